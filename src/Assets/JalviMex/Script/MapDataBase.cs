@@ -1,0 +1,8 @@
+using ZalvovexUtils;
+using UnityEngine;
+using ZalvovexSystem.Core;
+using ZalvovexSystem.ProceduralGeneration;
+
+public class MapDataBase : Singleton<MapDataBase>
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class OutfitRenderer : MonoBehaviour {
+
+    void Start()
+    {
+        Outfits.Instance.AddMaterialRenderer(renderer);
+    }
+}

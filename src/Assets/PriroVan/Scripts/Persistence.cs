@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Persistence : ZalvovexUtils.Singleton<Persistence> {
+
+    void Awake()
+    {
+        DontDestroyOnLoad(this);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class RemoveOnStart : MonoBehaviour {
+	
+	void Start () {
+		DestroyImmediate(gameObject);
+	}
+}

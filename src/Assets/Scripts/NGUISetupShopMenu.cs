@@ -1,0 +1,6 @@
+using UnityEngine;
+using NSProfile;
+
+public class NGUISetupShopMenu : MonoBehaviour
+{
+}

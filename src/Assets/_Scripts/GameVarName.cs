@@ -1,0 +1,21 @@
+using UnityEngine;
+using DetatchedSerialization;
+
+[ExecuteInEditMode]
+public class GameVarName : MonoBehaviour
+{
+	public string gameVarName
+	{
+		get
+		{
+			return GameVarManager.GetName(gameObject);
+		}
+	}
+
+	void Awake()
+	{
+		if (Application.isPlaying)
+			GameVarManager.LoadGameVars(gameObject);
+	}
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GemResetOnBuy : MonoBehaviour
+{
+	void OnBuy(int amount)
+	{
+		Gem.ResetGems();
+	}
+}

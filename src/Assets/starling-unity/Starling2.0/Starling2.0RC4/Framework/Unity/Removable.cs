@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Removable : MonoBehaviour {
+
+    public bool destroyAfterBatching = false;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class Vibrator : ShmUtils.Singleton<Vibrator> {
+	
+	public void Vibrate(float time)
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+using MiniJSON;
+
+public class DisableAdsOnBuy : MonoBehaviour {
+
+	void OnBuy(int amount) {
+		AdManager.Instance.RemoveAdsPermanently();
+	}
+}

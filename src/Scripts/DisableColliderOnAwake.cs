@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DisableColliderOnAwake : MonoBehaviour {
+
+	void Awake() {
+		if (collider) {
+			collider.enabled = false;
+		}
+	}
+}

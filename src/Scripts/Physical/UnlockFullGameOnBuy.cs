@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UnlockFullGameOnBuy : MonoBehaviour
+{
+    void Awake()
+    {
+        GetComponent<Item>().displayInShop = false;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class NGUIQuitButton : MonoBehaviour
+{
+	private void OnClick()
+	{
+		Application.Quit();
+	}
+}
