@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using ZalvovexUtils;
+using static ShmUtils;
 using UnityEngine;
 
 public class NTDSettings : Singleton<NTDSettings> {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ZalvovexUtils;
+using static ShmUtils;
 using UnityEngine;
 
 public class NotificationManager : Singleton<NotificationManager> {

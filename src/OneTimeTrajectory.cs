@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ZalvovexUtils;
+using static ShmUtils;
 
 public class OneTimeTrajectory : RareUpdateable {
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ZalvovexUtils;
+using static ShmUtils;
 
 /// <summary>
 /// This is the orc that talks with the player. Walking close to him will start

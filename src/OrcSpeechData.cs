@@ -1,5 +1,5 @@
 using UnityEngine;
-using ZalvovexUtils;
+using static ShmUtils;
 using System.Collections.Generic;
 
 [ExecuteInEditMode]

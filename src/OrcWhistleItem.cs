@@ -1,5 +1,5 @@
 using UnityEngine;
-using ZalvovexUtils;
+using static ShmUtils;
 
 /// <summary>
 /// The whistle item, to control several orcs

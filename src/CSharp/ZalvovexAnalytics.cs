@@ -461,3 +461,5 @@ public class ZalvovexAnalytics : ZalvovexUtils.Singleton<ZalvovexAnalytics> {
 		callback(result);
 	}
 }
+
+public class ShmAnalytics : ZalvovexAnalytics {}

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ZalvovexUtils;
+using static ShmUtils;
 using Wintellect.PowerCollections;
 
 [RequireComponent(typeof(ZalvovexGuid))]

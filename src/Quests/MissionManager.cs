@@ -1,5 +1,5 @@
 using UnityEngine;
-using ZalvovexUtils;
+using static ShmUtils;
 using Hedgehog.Json;
 
 public class MissionManager : Singleton<MissionManager>

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ShmFacebookManager : ShmUtils.Singleton<ShmFacebookManager>
+public class ZalvovexFacebookManager : ShmUtils.Singleton<ZalvovexFacebookManager>
 {
 	[GameVar(true)]
 	public string sharedURL;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-[RequireComponent(typeof(ShmGuid))]
+[RequireComponent(typeof(ZalvovexGuid))]
 public class NGUIItemCaller : MonoBehaviour {
 	[System.NonSerialized] public bool pressed;
 	private float pressStart = float.NegativeInfinity;
@@ -21,7 +21,7 @@ public class NGUIItemCaller : MonoBehaviour {
 
 	private string myGuid;
 
-	private static ShmList<NGUIItemCaller> callers = null;
+	private static ZalvovexList<NGUIItemCaller> callers = null;
 	public static bool consoleAssigning = false;
 
 	private static Queue<Item> tryAssignItems = new Queue<Item>();
@@ -66,14 +66,14 @@ public class NGUIItemCaller : MonoBehaviour {
 		NGUIAssignableItemButtons.Instance.StopAssign();
 		
 		lastCount = -1;
-		myGuid = GetComponent<ShmGuid>().shmGUID;
+		myGuid = GetComponent<ZalvovexGuid>().zalvovexGUID;
 		if(assignable && PlayerPrefsEnc.Instance.HasKey(myGuid)) {
 			string guid = PlayerPrefsEnc.Instance.GetString(myGuid, null);
 			if(guid.Length == 0) {
 				item = null;
 			} else {
 				foreach(Item it in (Item[])FindObjectsOfType(typeof(Item))) {
-					if(it.GetComponent<ShmGuid>().shmGUID == guid) {
+					if(it.GetComponent<ZalvovexGuid>().zalvovexGUID == guid) {
 						if(it.OwnedCount() > 0 && !it.assigned) {
 							item = it;
 							item.Assign();
@@ -106,10 +106,10 @@ public class NGUIItemCaller : MonoBehaviour {
 		}
 	}
 
-	public static ShmList<NGUIItemCaller> GetCallers() {
+	public static ZalvovexList<NGUIItemCaller> GetCallers() {
 		if(callers == null) {
-			callers = new ShmList<NGUIItemCaller>(5);
-			ShmList<GameObject> rootObjs = ShmUtils.GetAllActiveRootObjects();
+			callers = new ZalvovexList<NGUIItemCaller>(5);
+			ZalvovexList<GameObject> rootObjs = ShmUtils.GetAllActiveRootObjects();
 			for(int i = 0; i < rootObjs.Count; ++i) {
 				callers.AddRange(rootObjs[i].GetComponentsInChildren<NGUIItemCaller>(true));
 			}
@@ -217,12 +217,12 @@ public class NGUIItemCaller : MonoBehaviour {
 		if(newItem != null) {
 			ShmAnalytics.GAAction("itemAssign:"+newItem.itemName);
 			foreach(NGUIItemCaller call in GetCallers()) {
-				if(call.item != null && call.item.GetComponent<ShmGuid>().shmGUID == newItem.GetComponent<ShmGuid>().shmGUID) {
+				if(call.item != null && call.item.GetComponent<ZalvovexGuid>().zalvovexGUID == newItem.GetComponent<ZalvovexGuid>().zalvovexGUID) {
 					call.Assign(null);
 				}
 			}
 			item = newItem;
-            PlayerPrefsEnc.Instance.SetString(myGuid, newItem.GetComponent<ShmGuid>().shmGUID);
+            PlayerPrefsEnc.Instance.SetString(myGuid, newItem.GetComponent<ZalvovexGuid>().zalvovexGUID);
             PlayerPrefsEnc.Instance.Save(false);
 			item.Assign();
 		} else {
@@ -247,7 +247,7 @@ public class NGUIItemCaller : MonoBehaviour {
 	}
 	
 	public static void Unassign(Item item) {
-		ShmList<NGUIItemCaller> callers = GetCallers();
+		ZalvovexList<NGUIItemCaller> callers = GetCallers();
 		NGUIItemCaller caller = callers.Find(o => o.item == item);
 		if(caller != null) {
 			caller.Assign(null);
@@ -259,7 +259,7 @@ public class NGUIItemCaller : MonoBehaviour {
 	}
 	
 	public static void DirtyAll() {
-		ShmList<NGUIItemCaller> callers = GetCallers();
+		ZalvovexList<NGUIItemCaller> callers = GetCallers();
 		foreach(NGUIItemCaller caller in callers) {
 			caller.SetDirty();
 		}
@@ -270,7 +270,7 @@ public class NGUIItemCaller : MonoBehaviour {
 		if(consoleAssigning)
 			yield break;
 		Item[] items = NGUIAssignableItemButtons.Instance.items;
-		ShmList<Item> haveItems = ShmObjectPool<ShmList<Item>>.Get();
+		ZalvovexList<Item> haveItems = ShmObjectPool<ZalvovexList<Item>>.Get();
 		haveItems.AddRange(items);
 		haveItems.RemoveAll(o => o.OwnedCount() <= 0);
 		if(haveItems.Count <= 0)
@@ -292,9 +292,9 @@ public class NGUIItemCaller : MonoBehaviour {
 		holder.transform.localRotation = Quaternion.identity;
 		float y = 0;
 
-		ShmList<float> heights = ShmObjectPool<ShmList<float>>.Get();
+		ZalvovexList<float> heights = ShmObjectPool<ZalvovexList<float>>.Get();
 		heights.Reserve(haveItems.Count);
-		ShmList<GameObject> objs = ShmObjectPool<ShmList<GameObject>>.Get();
+		ZalvovexList<GameObject> objs = ShmObjectPool<ZalvovexList<GameObject>>.Get();
 		objs.Reserve(haveItems.Count);
 
 		for(int i = 0; i < haveItems.Count; ++i) {
@@ -361,9 +361,9 @@ public class NGUIItemCaller : MonoBehaviour {
 			yield return null;
 		}
 		
-		ShmCollectionPool<ShmList<GameObject>, GameObject>.Put(objs);
-		ShmCollectionPool<ShmList<float>, float>.Put(heights);
-		ShmCollectionPool<ShmList<Item>, Item>.Put(haveItems);
+		ShmCollectionPool<ZalvovexList<GameObject>, GameObject>.Put(objs);
+		ShmCollectionPool<ZalvovexList<float>, float>.Put(heights);
+		ShmCollectionPool<ZalvovexList<Item>, Item>.Put(haveItems);
 		Destroy(holder);
 		consoleAssigning = false;
 	}

@@ -25,7 +25,7 @@ public class NGUIItemPickupDrawer : ShmUtils.Singleton<NGUIItemPickupDrawer> {
 
 	public UILabel label;
 
-	ShmList<PickUpData> items = new ShmList<PickUpData>();
+	ZalvovexList<PickUpData> items = new ZalvovexList<PickUpData>();
 	
 	string currentSprite;
 	int currentAmount;

@@ -93,11 +93,11 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 		return IsDead() || IsHiding() || !enabled || !gameObject.activeInHierarchy;
 	}
 
-	public static ShmList<Hitable> GetListFromPool() {
-		return ShmObjectPool<ShmList<Hitable>>.Get();
+	public static ZalvovexList<Hitable> GetListFromPool() {
+		return ShmObjectPool<ZalvovexList<Hitable>>.Get();
 	}
-	public static void AddListToPool(ShmList<Hitable> list) {
-		ShmCollectionPool<ShmList<Hitable>, Hitable>.Put(list);
+	public static void AddListToPool(ZalvovexList<Hitable> list) {
+		ShmCollectionPool<ZalvovexList<Hitable>, Hitable>.Put(list);
 	}
 
 	public static QuadTree hitableTree = null;
@@ -227,8 +227,8 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 		return false;
 	}
 
-	public static ShmList<Hitable> FindHitables(Vector2 location, float radius, int targetFlags, Hitable toIgnore = null) {
-		ShmList<Hitable> hitables = null;
+	public static ZalvovexList<Hitable> FindHitables(Vector2 location, float radius, int targetFlags, Hitable toIgnore = null) {
+		ZalvovexList<Hitable> hitables = null;
 		if (hitableTree != null && radius > 0) {
 			LookupSelector selector = ShmObjectPool<LookupSelector>.Get();
 			selector.Setup(targetFlags, toIgnore);
@@ -249,8 +249,8 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 		}
 	}
 
-	public static ShmList<Hitable> FindHitablesInLineOfSight(Vector2 location, float radius, int targetFlags, Hitable toIgnore, Vector2 lineOfSightStart, bool checkPlayerColliders = false) {
-		ShmList<Hitable> hitables = null;
+	public static ZalvovexList<Hitable> FindHitablesInLineOfSight(Vector2 location, float radius, int targetFlags, Hitable toIgnore, Vector2 lineOfSightStart, bool checkPlayerColliders = false) {
+		ZalvovexList<Hitable> hitables = null;
 		if (hitableTree != null && radius > 0) {
 			LookupSelector selector = ShmObjectPool<LookupSelector>.Get();
 			selector.Setup(targetFlags, toIgnore, lineOfSightStart, checkPlayerColliders);
@@ -266,7 +266,7 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	private class LookupSelector : QuadTree.Selector, QuadTree.Collector, Resetable {
 		private int flags;
 		private Hitable toIgnore;
-		public ShmList<Hitable> hits;
+		public ZalvovexList<Hitable> hits;
 		private bool checkLineOfSight;
 		private Vector2 lineOfSightStart;
 		private bool checkPlayerColliders;
@@ -435,7 +435,7 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	}
 
 	public static bool GlobalHit(Vector2 position, float radius, Damager origin, int targetFlags, Hitable toIgnore = null) {
-		ShmList<Hitable> hitables = FindHitables(position, radius, targetFlags, toIgnore);
+		ZalvovexList<Hitable> hitables = FindHitables(position, radius, targetFlags, toIgnore);
 		bool atLeastOneHit = false;
 		if (hitables != null) {
 			for(int i = 0; i < hitables.Count; ++i)

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 public class LinearTrajectory: Trajectory {
-	public override ShmList<Vector3> GetTrajectoryPositions(Vector2 end) {
+	public override ZalvovexList<Vector3> GetTrajectoryPositions(Vector2 end) {
 
-		ShmList<Vector3> result = ShmObjectPool<ShmList<Vector3>>.Get();
+		ZalvovexList<Vector3> result = ShmObjectPool<ZalvovexList<Vector3>>.Get();
 
 		Vector3 actualStart = transform.position+Vector3.up*startYOffset;
 		Vector3 actualEnd;

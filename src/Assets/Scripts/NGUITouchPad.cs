@@ -95,8 +95,8 @@ public class NGUITouchPad : MonoBehaviour
 
 		coll.enabled = !PlayerBombTargeter.canBomb;
 
-		if(pressed && !ShmTime.paused && ShmUtils.Singleton<ShmInput>.Instance.GetTouchCount() > touchId){
-			Vector2 pos = ShmUtils.Singleton<ShmInput>.Instance.GetRealTouch(touchId);
+		if(pressed && !ShmTime.paused && ShmUtils.Singleton<ZalvovexInput>.Instance.GetTouchCount() > touchId){
+			Vector2 pos = ShmUtils.Singleton<ZalvovexInput>.Instance.GetRealTouch(touchId);
 			Vector2 dif = pos-dragStart;
 
 			if(directions > 0){

@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using DetatchedSerialization;
+using static DetatchedSerialization;
 
 public class GameVar : PropertyAttribute
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DetatchedSerialization;
+using static DetatchedSerialization;
 
 [ExecuteInEditMode]
 public class GameVarName : MonoBehaviour

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using DetatchedSerialization;
+using static DetatchedSerialization;
 
 [RequireComponent(typeof(TargetMarker))]
 public class Gate : RareUpdateable

@@ -123,7 +123,7 @@ public class TutorialEventObject : MonoBehaviour, ResourceManager.Listener, NTDE
 
         if (unassignAllItems)
         {
-            ShmList<GameObject> ro = ShmUtils.GetAllActiveRootObjects();
+            ZalvovexList<GameObject> ro = ShmUtils.GetAllActiveRootObjects();
             foreach (GameObject g in ro)
             {
                 NGUIItemCaller[] callers = g.GetComponentsInChildren<NGUIItemCaller>(true);

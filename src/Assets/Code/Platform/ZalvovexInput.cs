@@ -730,3 +730,5 @@ public class ZalvovexInput : ZalvovexUtils.Singleton<ZalvovexInput>
         }
     }
 }
+
+public class ShmInput : ZalvovexInput {}

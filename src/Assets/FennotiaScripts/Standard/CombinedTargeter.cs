@@ -1,5 +1,5 @@
 using UnityEngine;
-using DetatchedSerialization;
+using static DetatchedSerialization;
 
 [RequireComponent(typeof(TargetMarker))]
 public class CombinedTargeter : Targeter {

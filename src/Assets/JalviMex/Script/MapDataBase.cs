@@ -1,4 +1,4 @@
-using ZalvovexUtils;
+using static ShmUtils;
 using UnityEngine;
 using ZalvovexSystem.Core;
 using ZalvovexSystem.ProceduralGeneration;

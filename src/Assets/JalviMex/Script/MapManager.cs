@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 
-using ZalvovexUtils;
+using static ShmUtils;
 
 [ExecuteInEditMode]
 public class MapManager : Singleton<MapManager>

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using ZalvovexUtils;
+using static ShmUtils;
 
 public class MenuManager : Singleton<MenuManager>
 {

@@ -39,7 +39,7 @@ public class Chest : OnDeathBase
 		}
 	}
 	
-	private ShmList<DropInfoCount> dropCounts;
+	private ZalvovexList<DropInfoCount> dropCounts;
 	private int totalDrops;
 	
 	private TargetMarker tm;
@@ -57,7 +57,7 @@ public class Chest : OnDeathBase
 	{
 		if (dropCounts == null)
 		{
-			dropCounts = new ShmList<DropInfoCount>();
+			dropCounts = new ZalvovexList<DropInfoCount>();
 			
 			if (goldMinDrops <= goldMaxDrops && goldMaxDrops > 0)	
 			{

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using DetatchedSerialization;
+using static DetatchedSerialization;
 
 public class ActivateTutorialWhenPlayerClose : RareUpdateable {
 	public DetachableFloat radius = 3f;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using DetatchedSerialization;
+using static DetatchedSerialization;
 
 [RequireComponent(typeof(TargetMarker))]
 public class AddRandomSpawnObject : MonoBehaviour {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ZalvovexUtils;
+using static ShmUtils;
 
 [RequireComponent(typeof(TerrainCollider))]
 [RequireComponent(typeof(Terrain))]

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Pathfinding;
-using ZalvovexUtils;
+using static ShmUtils;
 
 [RequireComponent(typeof(OrcSpeechData))]
 [ExecuteInEditMode]

@@ -4,10 +4,10 @@ using System.Collections;
 using System;
 using System.Linq;
 using Pathfinding;
-using DetatchedSerialization;
+using static DetatchedSerialization;
 using Pathfinding.RVO;
 using System.Xml.Serialization;
-using ShmUtils;
+using static ShmUtils;
 
 public class TargetFollower : RareUpdateable
 {
@@ -61,7 +61,7 @@ public class TargetFollower : RareUpdateable
     #endregion
 
     #region Path Fields
-    private ShmList<Vector2> path = null;
+    private ZalvovexList<Vector2> path = null;
     private TileBase tb = null;
     public bool pathFindingEnabled = true;
     private int currentWaypointIndex = -1;
@@ -126,7 +126,7 @@ public class TargetFollower : RareUpdateable
 
         startTime = ShmTime.time;
 
-        ShmCollectionPool<ShmList<Vector2>, Vector2>.Put(path);
+        ShmCollectionPool<ZalvovexList<Vector2>, Vector2>.Put(path);
         path = null;
 
         localAvoidance = localAvoidance && Singleton<NTDSettings>.Instance.seekerSettings.localAvoidanceEnabled;
@@ -181,7 +181,7 @@ public class TargetFollower : RareUpdateable
             if (!periodicDestinationUpdate)
             {
                 // need to delete the path so it isn't considered valid anymore
-                ShmCollectionPool<ShmList<Vector2>, Vector2>.Put(path);
+                ShmCollectionPool<ZalvovexList<Vector2>, Vector2>.Put(path);
                 path = null;
             }
             hasTarget = true;
@@ -190,7 +190,7 @@ public class TargetFollower : RareUpdateable
         }
     }
 
-    void FindWalkablePortionOfRoute(ShmList<Vector2> points)
+    void FindWalkablePortionOfRoute(ZalvovexList<Vector2> points)
     {
         for (int i = 0; i < points.Count - 1; i++)
         {
@@ -211,7 +211,7 @@ public class TargetFollower : RareUpdateable
 
     IEnumerator FindPath()
     {
-        var newpath = ShmObjectPool<ShmList<Vector2>>.Get();
+        var newpath = ShmObjectPool<ZalvovexList<Vector2>>.Get();
         var targetPos = target.position;
 
         if (Singleton<NTDSettings>.Instance.seekerSettings.optimizeIfInLOS &&
@@ -267,7 +267,7 @@ public class TargetFollower : RareUpdateable
             }
         }
 
-        ShmCollectionPool<ShmList<Vector2>, Vector2>.Put(path);
+        ShmCollectionPool<ZalvovexList<Vector2>, Vector2>.Put(path);
         lastUpdate = ShmTime.time;
         path = newpath;
 
@@ -569,7 +569,7 @@ public class TargetFollower : RareUpdateable
     {
         if (pathFindingEnabled)
         {
-            ShmCollectionPool<ShmList<Vector2>, Vector2>.Put(path);
+            ShmCollectionPool<ZalvovexList<Vector2>, Vector2>.Put(path);
             path = null;
             pathFindingEnabled = false;
             target = null;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Wintellect.PowerCollections;
-using DetatchedSerialization;
+using static DetatchedSerialization;
 
 public class TargetMarker : MonoBehaviour
 { 

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using ZalvovexUtils;
+using static ShmUtils;
 using ZalvovexUtils.Operations;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ZalvovexUtils;
+using static ShmUtils;
 
 /// <summary>
 /// Handles where the player should be placed when loading a map.

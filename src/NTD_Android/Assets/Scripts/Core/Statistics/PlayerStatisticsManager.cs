@@ -1,5 +1,5 @@
 using UnityEngine;
-using ZalvovexUtils;
+using static ShmUtils;
 
 public class PlayerStatisticsManager : Singleton<PlayerStatisticsManager>
 {

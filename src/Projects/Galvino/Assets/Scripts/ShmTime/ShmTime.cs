@@ -76,3 +76,5 @@ public class ShmTime
 		}
 	}
 }
+
+public class ZalvovexTime : ShmTime {}

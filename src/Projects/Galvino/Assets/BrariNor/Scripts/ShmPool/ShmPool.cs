@@ -22,7 +22,7 @@ public class ShmPool : ShmUtils.Singleton<ShmPool> {
 		void OnInstantiate(GameObject pooled);
 	}
 
-	ShmList<CallBack> callBacks = new ShmList<CallBack>();
+	ZalvovexList<CallBack> callBacks = new ZalvovexList<CallBack>();
 	
 	public void AddCallBack(CallBack callBack, bool runOnExisting = true)
 	{
@@ -273,3 +273,5 @@ public class ShmPool : ShmUtils.Singleton<ShmPool> {
 		DeactivateObject(instance);
 	}
 }
+
+public class ZalvovexPool : ShmPool {}

@@ -350,10 +350,10 @@ public class ShmUtils
 		}
 	}
 
-	public static ShmList<GameObject> GetAllActiveRootObjects()
+	public static ZalvovexList<GameObject> GetAllActiveRootObjects()
 	{
 		var gos = UnityEngine.Object.FindObjectsOfType(typeof(GameObject)) as GameObject[];
-		var retval = ShmObjectPool<ShmList<GameObject>>.Get();
+		var retval = ShmObjectPool<ZalvovexList<GameObject>>.Get();
 		foreach (var go in gos)
 		{
 			if (go.transform.parent == null)
@@ -365,10 +365,10 @@ public class ShmUtils
 	}
 
 	// returns all objects in scene, even if disabled
-	public static ShmList<GameObject> GetAllObjects()
+	public static ZalvovexList<GameObject> GetAllObjects()
 	{
 		var roots = GetAllActiveRootObjects();
-		var retval = new ShmList<GameObject>();
+		var retval = new ZalvovexList<GameObject>();
 		var stack = new Stack<GameObject>();
 
 		foreach (var root in roots)
@@ -433,3 +433,5 @@ public class ShmUtils
 			}
 		}
 }
+
+public class ZalvovexUtils : ShmUtils {}
