@@ -22,6 +22,11 @@ public class ZalvovexList<T> : IList<T> {
 		get { return count; }
 	}
 
+	public int Capacity {
+		get { return items.Length; }
+		set { Array.Resize(ref items, value); }
+	}
+
 	public bool IsReadOnly {
 		get { return false; }
 	}
@@ -115,6 +120,24 @@ public class ZalvovexList<T> : IList<T> {
 		int removed = count - kept;
 		Resize(kept);
 		return removed;
+	}
+
+	public T Find(Predicate<T> match) {
+		for (int i = 0; i < count; i++) {
+			if (match(items[i]))
+				return items[i];
+		}
+		return default(T);
+	}
+
+	public void Sort(Comparison<T> comparison) {
+		Array.Sort(items, 0, count, Comparer<T>.Create(comparison));
+	}
+
+	public T[] ToArray() {
+		T[] array = new T[count];
+		Array.Copy(items, array, count);
+		return array;
 	}
 
 	public void Clear() {
