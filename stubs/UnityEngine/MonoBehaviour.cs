@@ -1,5 +1,61 @@
-// Stand-in for UnityEngine.MonoBehaviour: script messages, coroutines and Invoke.
+// Stand-in for UnityEngine.MonoBehaviour and its coroutine yield instructions: coroutines, Invoke and print.
+using System.Collections;
+using System.Collections.Generic;
+
 namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
+		internal bool awoken, started, enabledCalled;
+
+		public bool useGUILayout = true;
+
+		public static void print(object message) { Debug.Log(message); }
+
+		public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public Coroutine StartCoroutine(string methodName, object value) {
+			var routine = (IEnumerator)Engine.Call(this, methodName, value);
+			return routine == null ? null : StartCoroutine(routine, methodName);
+		}
+		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
+		Coroutine StartCoroutine(IEnumerator routine, string name) {
+			var co = new Coroutine { owner = this, name = name };
+			if (!go.activeInHierarchy) {
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				co.done = true;
+				return co;
+			}
+			co.stack.Push(routine);
+			Engine.coroutines.Add(co);
+			Engine.Advance(co);
+			return co;
+		}
+		public void StopCoroutine(string methodName) { foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.name == methodName) c.done = true; }
+		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.stack.Contains(routine)) c.done = true; }
+		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
+		public void StopAllCoroutines() { foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true; }
+
+		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time, rate = repeatRate }); }
+		public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == this); }
+		public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
+		public bool IsInvoking(string methodName) { return Engine.invokes.Exists(i => i.owner == this && i.method == methodName); }
+		public bool IsInvoking() { return Engine.invokes.Exists(i => i.owner == this); }
 	}
+
+	public class YieldInstruction { }
+	public sealed class Coroutine : YieldInstruction {
+		internal MonoBehaviour owner;
+		internal string name;
+		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal object wait;
+		internal float until;
+		internal int frame;
+		internal bool done;
+	}
+	public sealed class WaitForSeconds : YieldInstruction {
+		internal float seconds;
+		public WaitForSeconds(float seconds) { this.seconds = seconds; }
+	}
+	public sealed class WaitForFixedUpdate : YieldInstruction { }
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
 }

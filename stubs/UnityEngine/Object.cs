@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Object: identity, names, Unity's null rules for destroyed objects, Instantiate/Destroy.
+// Stand-in for UnityEngine.Object and ScriptableObject: identity, names, Unity's null rules for destroyed objects, Instantiate/Destroy/Find.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine {
 	public class Object {
@@ -22,5 +24,121 @@ namespace UnityEngine {
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Object ob ? this == ob : (o == null && !this); }
 		public override int GetHashCode() { return id; }
+
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+		public static void Destroy(Object obj, float t) { if (obj) Engine.toDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
+		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
+		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Engine.DestroyNow(obj); }
+		public static void DontDestroyOnLoad(Object target) {
+			GameObject g = target as GameObject ?? (target as Component)?.gameObject;
+			if (g != null) g.transform.root.gameObject.keep = true;
+		}
+
+		public static Object FindObjectOfType(Type type) { Object[] all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
+		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+		public static T[] FindObjectsOfType<T>() where T : Object { return (T[])FindObjectsOfType(typeof(T)); }
+		public static Object[] FindObjectsOfType(Type type) {
+			var found = new List<Object>();
+			foreach (GameObject g in Engine.objects.ToArray()) {
+				if (!g.activeInHierarchy) continue;
+				if (type.IsInstanceOfType(g)) found.Add(g);
+				foreach (Component c in g.components) if (type.IsInstanceOfType(c)) found.Add(c);
+			}
+			Array a = Array.CreateInstance(type, found.Count);
+			for (int i = 0; i < found.Count; i++) a.SetValue(found[i], i);
+			return (Object[])a;
+		}
+
+		public static Object Instantiate(Object original) {
+			Transform t = (original as GameObject)?.transform ?? (original as Component)?.transform;
+			return t != null ? Instantiate(original, t.position, t.rotation) : Clone(original);
+		}
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
+			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
+			if (src == null) return Clone(original);
+			var map = new Dictionary<object, object>();
+			GameObject copy = null;
+			Engine.Build(() => {
+				copy = CopyTree(src, null, map);
+				copy.name = src.name + "(Clone)";
+				copy.transform.localPosition = position;
+				copy.transform.localRotation = rotation;
+				foreach (var pair in map) if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map, 0);
+			});
+			return (Object)map[original];
+		}
+
+		static GameObject CopyTree(GameObject src, Transform parent, Dictionary<object, object> map) {
+			var g = new GameObject(src.name);
+			map[src] = g;
+			map[src.transform] = g.transform;
+			g.tag = src.tag;
+			g.layer = src.layer;
+			g.activeSelf = src.activeSelf;
+			Transform t = g.transform, s = src.transform;
+			t.parentT = parent;
+			if (parent != null) parent.children.Add(t);
+			t.localPosition = s.localPosition;
+			t.localRotation = s.localRotation;
+			t.localScale = s.localScale;
+			foreach (Component c in src.components) {
+				if (c is Transform) continue;
+				var nc = (Component)Activator.CreateInstance(c.GetType(), true);
+				map[c] = nc;
+				g.Attach(nc);
+			}
+			foreach (Transform child in s.children) CopyTree(child.gameObject, t, map);
+			return g;
+		}
+
+		static Object Clone(Object original) {
+			var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+			CopyFields(original, copy, new Dictionary<object, object>(), 0);
+			copy.name = original.name + "(Clone)";
+			return copy;
+		}
+
+		// Copies what Unity serializes: public or [SerializeField] fields, not [NonSerialized] ones; references into the copied hierarchy are remapped.
+		static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth) {
+			for (Type t = src.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(MonoBehaviour); t = t.BaseType) {
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+					if (f.IsInitOnly || f.IsNotSerialized) continue;
+					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && t.Assembly != typeof(Object).Assembly) continue;
+					if (!Serializable(f.FieldType)) continue;
+					f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
+				}
+			}
+		}
+
+		static bool Serializable(Type t) {
+			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+			if (t.IsArray) return Serializable(t.GetElementType());
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
+			return t.IsValueType || t.IsSerializable || t.Namespace == "UnityEngine";
+		}
+
+		static object CopyValue(object v, Dictionary<object, object> map, int depth) {
+			if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return v;
+			if (v is Object) return map.TryGetValue(v, out object m) ? m : v;
+			if (v is Array a) {
+				Array na = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+				for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
+				return na;
+			}
+			if (v is IList l && v.GetType().IsGenericType) {
+				var nl = (IList)Activator.CreateInstance(v.GetType());
+				foreach (object e in l) nl.Add(CopyValue(e, map, depth + 1));
+				return nl;
+			}
+			if (depth > 7 || (v.GetType().IsValueType && v.GetType().Namespace == "UnityEngine")) return v;
+			object n = v.GetType().IsValueType ? v : Activator.CreateInstance(v.GetType(), true);
+			CopyFields(v, n, map, depth + 1);
+			return n;
+		}
+	}
+
+	public class ScriptableObject : Object {
+		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
+		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 	}
 }

@@ -1,0 +1,39 @@
+// Stand-in for UnityEngine.Application: scenes registered with Engine, platform, paths, quit and log callbacks.
+using System;
+using System.IO;
+
+namespace UnityEngine {
+	public enum RuntimePlatform {
+		OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor, IPhonePlayer,
+		XBOX360, PS3, Android, NaCl, LinuxPlayer, FlashPlayer, MetroPlayerX86, MetroPlayerX64, MetroPlayerARM, WP8Player, BB10Player
+	}
+	public enum LogType { Error, Assert, Warning, Log, Exception }
+
+	public static class Application {
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		internal static LogCallback logCallback;
+
+		public static bool isPlaying { get { return true; } }
+		public static bool isEditor { get { return false; } }
+		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+		public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Assets"); } }
+		public static string persistentDataPath { get { return AppContext.BaseDirectory; } }
+		public static int loadedLevel { get; internal set; } = -1;
+		public static string loadedLevelName { get; internal set; }
+		public static bool isLoadingLevel { get { return Engine.loads.Count > 0; } }
+
+		public static void LoadLevel(string name) { LoadLevel(Engine.SceneIndex(name)); }
+		public static void LoadLevel(int index) { Engine.loads.Add(new System.Collections.Generic.KeyValuePair<int, bool>(index, false)); }
+		public static void LoadLevelAdditive(string name) { LoadLevelAdditive(Engine.SceneIndex(name)); }
+		public static void LoadLevelAdditive(int index) { Engine.loads.Add(new System.Collections.Generic.KeyValuePair<int, bool>(index, true)); }
+		public static bool CanStreamedLevelBeLoaded(string name) { return Engine.SceneIndex(name) >= 0; }
+		public static bool CanStreamedLevelBeLoaded(int index) { return index >= 0 && index < Engine.scenes.Count; }
+
+		public static void Quit() {
+			Engine.quit = true;
+			foreach (MonoBehaviour mb in Engine.behaviours.ToArray()) if (mb.awoken && !mb.destroyed) Engine.Call(mb, "OnApplicationQuit", null);
+		}
+		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
+		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
+	}
+}
