@@ -38,11 +38,11 @@ public abstract class UITweener : MonoBehaviour {
 		return tween;
 	}
 
-	void OnEnable() {
+	protected void OnEnable() {
 		mLastTime = Time.realtimeSinceStartup;
 	}
 
-	void Update() {
+	protected void Update() {
 		float now = Time.realtimeSinceStartup;
 		float delta = ignoreTimeScale ? now - mLastTime : Time.deltaTime;
 		mLastTime = now;
