@@ -18,6 +18,7 @@ public class TilePaintGenerator : GridGraph {
 
 	public override void ScanInternal(OnScanStatus statusCallback) {
 		var b = ZalvovexUtils.Singleton<TileBase>.Instance.bounds;
+		walkablePoints = NTDSettings.FloodFillWalkabilityFromPlayerStartSlow();
 		center = new Vector3(b.center.x + 0.5f, 0, b.center.y + 0.5f);
 
 		// ugly, unoptimal postprocess for better grid with symmetry

@@ -33,7 +33,7 @@ public class TileBase : Singleton<TileBase> {
     {
         get
         {
-            Bounds ret = new Bounds(LocalToWorld(dimensions * 0.5f - Vector2.one, 0.0f), LocalToWorld(dimensions));
+            Bounds ret = new Bounds(dimensions * 0.5f - Vector2.one, dimensions);
             foreach (ModelPlane plane in gameObject.GetComponentsInChildren<ModelPlane>())
             {
                 ret.Encapsulate(plane.GetBounds());
