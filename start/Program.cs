@@ -1,1 +1,81 @@
-public static class Program { public static void Main(string[] args) { } }
+// The start: registers the scenes built in code, loads the splash, runs the engine stand-in's player loop,
+// and reads typed lines that stand in for the player's hands (see README.md).
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public static class Program
+{
+	public static void Main(string[] args)
+	{
+		Scenes.Register();
+		Engine.LoadFirst("Splash");
+		Engine.RunSeconds(1);
+		string line;
+		while (!Engine.quit && (line = Console.ReadLine()) != null)
+		{
+			Command(line.Trim());
+		}
+		Scenes.Stop();
+	}
+
+	public static void Command(string line)
+	{
+		string[] words = line.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0 || words[0].StartsWith("#")) return;
+		string rest = words.Length > 1 ? words[1] : "";
+		switch (words[0])
+		{
+			case "wait":
+				Engine.RunSeconds(float.Parse(rest, CultureInfo.InvariantCulture));
+				return;
+			case "press":
+				Input.SetKey(Key(rest), true);
+				Engine.Step();
+				Input.SetKey(Key(rest), false);
+				break;
+			case "hold":
+				Input.SetKey(Key(rest), true);
+				break;
+			case "release":
+				Input.SetKey(Key(rest), false);
+				break;
+			case "axis":
+				string[] axis = rest.Split(' ');
+				Input.SetAxis(axis[0], float.Parse(axis[1], CultureInfo.InvariantCulture));
+				break;
+			case "touch":
+				GameObject go = GameObject.Find(rest);
+				if (go) UICamera.Touch(go); else Console.WriteLine("no active object named " + rest);
+				break;
+			case "click":
+				GUILayout.Click(rest);
+				break;
+			case "look":
+				Look();
+				return;
+			case "quit":
+				Application.Quit();
+				return;
+			default:
+				Console.WriteLine("words: wait <seconds>, press|hold|release <key>, axis <name> <value>, touch <object>, click <label>, look, quit");
+				return;
+		}
+		Engine.Run(2);
+	}
+
+	static KeyCode Key(string name)
+	{
+		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+	}
+
+	static void Look()
+	{
+		if (MenuManager.Instance) Console.WriteLine("menu: " + MenuManager.Instance.currentMenu);
+		Console.WriteLine("scene: " + Application.loadedLevelName);
+		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+		{
+			if (!string.IsNullOrEmpty(label.text)) Console.WriteLine("  " + label.name + ": " + label.text);
+		}
+	}
+}
