@@ -9,6 +9,7 @@ public class NTDSettings : Singleton<NTDSettings> {
 	private const float capsuleCastOffset = 26f;
 
 	public static readonly bool fullGameUnlocked;
+	public const int hitableMask = Hitable.AllTeams;
 
 	private static int _gameVersion = -1;
 	public static int gameVersion {

@@ -25,6 +25,7 @@ public class Mission : MonoBehaviour
 	void OnEnable()
 	{
 		missions.Add(this);
+		StartCoroutine(CheckRequirements());
 	}
 	
 	void OnDisable()
@@ -64,7 +65,6 @@ public class Mission : MonoBehaviour
 		if(Application.isPlaying)
 		{
 			CheckActiveMissions();
-			StartCoroutine(CheckRequirements());		
 		}
 	}
 

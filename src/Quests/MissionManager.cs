@@ -1,6 +1,5 @@
 using UnityEngine;
 using ZalvovexUtils;
-using Hedgehog.Json;
 
 public class MissionManager : Singleton<MissionManager>
 {
@@ -13,6 +12,8 @@ public class MissionManager : Singleton<MissionManager>
 
 	public void RunActiveMissionCheck()
 	{		
+		foreach (Mission mission in GetComponentsInChildren<Mission>(true))
+			mission.CheckActiveMissions();
 	}
 	
 	public void ResetAllMissions()

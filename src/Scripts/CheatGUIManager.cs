@@ -80,6 +80,7 @@ public class CheatGUIManager : MonoBehaviour {
 					
 					// all Player Prefs Enc
 					PlayerPrefsEnc.Instance.DeleteAll();
+					BroadcastedFunctions.OnSaveLoaded();
 				}
 
 				if (GUILayout.Button("Save Resources")) {

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using MiniJSON;
 
 public class DisableAdsOnBuy : MonoBehaviour {
 

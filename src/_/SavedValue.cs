@@ -3,7 +3,7 @@ using UnityEngine;
 public class SavedValue
 {
   public class Int{
-    public Int(string saveKey, int defaultValue){
+    public Int(string saveKey, int defaultValue = 0){
       saveName = saveKey;
       _value = defaultValue;
       this.defaultValue = defaultValue;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum HitableTeam { Orc = Hitable.PlayerTeam, All = Hitable.AllTeams }
+
 public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	public const int NoTeam = 1;
 	public const int PlayerTeam = 1 << 1;
@@ -9,6 +11,7 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	public const int AOETeam = 1 << 3;
 	public const int MineGoldableTeam = 1 << 4;
 	public const int AllTeams = NoTeam | PlayerTeam | TowerTeam | AOETeam;
+	public static class Team { public const int Player = PlayerTeam; public const int Enemy = TowerTeam; }
 
 	[GameVar(false)]
 	public bool targetableByPlayerTeam;

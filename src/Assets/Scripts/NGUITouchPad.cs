@@ -1,5 +1,4 @@
 using UnityEngine;
-using NSProfile;
 
 public class NGUITouchPad : MonoBehaviour
 {

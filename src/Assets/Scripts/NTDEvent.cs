@@ -14,6 +14,7 @@ public class NTDEvent
 		PlayerDodge,
 
 		MerchantSeen,
+		timeout = none,
 	}
 
 	public interface Listener{

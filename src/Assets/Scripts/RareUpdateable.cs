@@ -37,7 +37,10 @@ public abstract class RareUpdateable : MonoBehaviour
     public enum UpdateMode
     {
         Slow,
-        Normal
+        Normal,
+        Observed = Normal,
+        NotActive = Slow,
+        Hidden0 = Slow
     }
 
     //Functions
@@ -148,7 +151,7 @@ public abstract class RareUpdateable : MonoBehaviour
         caller.AddUpdate(this, updateInfo.hasRareUpdate, updateInfo.hasRareTimedUpdate, updateInfo.hasRareFixedUpdate);
     }
 
-    protected void OnDisable()
+    protected virtual void OnDisable()
     {
         if (!Application.isPlaying)
             return;

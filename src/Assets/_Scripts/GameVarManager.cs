@@ -9,6 +9,8 @@ public class GameVar : PropertyAttribute
 {
 	private bool export;
 	private string comment;
+	public bool useDefault = true;
+	public string description { get { return comment; } set { comment = value; } }
 	
 	[AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
     public class GameVarHolder : Attribute { }
@@ -18,6 +20,8 @@ public class GameVar : PropertyAttribute
 		this.export = doExport;
 		this.comment = comment;
 	}
+
+	public GameVar(string comment) : this(true, comment) { }
 
 	public bool Exported()
 	{

@@ -61,8 +61,11 @@ public class RewardManager : ZalvovexUtils.Singleton<RewardManager> {
             timeStart = ZalvovexTime.time;        
     }
 
+    private float[] scores = new float[(int)ScoreType.count];
+
     public void AddReward(float count, ScoreType type)
     {
+        scores[(int)type] += count;
     }
 
     public float CurrentTime()

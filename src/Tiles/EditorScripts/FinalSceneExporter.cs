@@ -1,8 +1,5 @@
 using UnityEngine;
-using UnityEditor;
-using Ionic.Zip;
 
-using Settings = FinalExport_Settings;
 
 
 public class FinalSceneExporter {

@@ -312,7 +312,13 @@ public class ZalvovexInput : ZalvovexUtils.Singleton<ZalvovexInput>
         Touch,
         X360,
         OUYA,
-        FireTVGamepad
+        FireTVGamepad,
+        None,
+        Nothing = None,
+        Undefined = None,
+        Auto = None,
+        Analog = Keyboard,
+        Mouse = Keyboard
     }
 
     public enum GenericKey
@@ -326,7 +332,8 @@ public class ZalvovexInput : ZalvovexUtils.Singleton<ZalvovexInput>
         B3,
         B4,
         Back,
-        None
+        None,
+        Nothing = None
     }
 
     private InputMode inputMode;

@@ -1,7 +1,5 @@
 using ZalvovexUtils;
 using UnityEngine;
-using ZalvovexSystem.Core;
-using ZalvovexSystem.ProceduralGeneration;
 
 public class MapDataBase : Singleton<MapDataBase>
 {

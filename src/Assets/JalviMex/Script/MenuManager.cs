@@ -25,6 +25,7 @@ public class MenuManager : Singleton<MenuManager>
 		EndOfMap,
 		Promo,
 		Options,
+		World = HUD,
 	}
 	
 	public List<MenuType> menus;

@@ -35,7 +35,7 @@ public class SpeechBubble : RareUpdateable
 	
 	public enum BubbleType
 	{
-		EnemyDetect, Attack, AttackStop, Damaged, Death, Spawn
+		EnemyDetect, Attack, AttackStop, Damaged, Death, Spawn, None
 	}
 
 	void OnDetectEnemy()

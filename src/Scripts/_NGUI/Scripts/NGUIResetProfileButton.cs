@@ -22,6 +22,7 @@ public class NGUIResetProfileButton : MonoBehaviour {
 				ZalvovexAnalytics.GAAction("resetProfile");
 				ZalvovexUtils.Singleton<MenuManager>.Instance.ChangeMenu(MenuManager.Menu.MainMenu, true, true);
 				PlayerPrefsEnc.Instance.DeleteAll();
+				BroadcastedFunctions.OnSaveLoaded();
 			},
 			
 		    cancelButton = "Back",

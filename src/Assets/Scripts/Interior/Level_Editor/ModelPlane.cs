@@ -70,7 +70,7 @@ public class ModelPlane : TileBase.TileBasePlane
 	public Bounds GetBounds()
 	{
 		Bounds ret = new Bounds(TileBase.LocalToWorld(ZalvovexUtils.Singleton<TileBase>.Instance.dimensions*0.5f - Vector2.one, 0f), TileBase.LocalToWorld(ZalvovexUtils.Singleton<TileBase>.Instance.dimensions, 0f));
-		foreach(var i in models)
+		foreach(KeyValuePair<Vector2, ModelMap.ModelInstance> i in models)
 		{
 			ret.Encapsulate((Vector3)i.Key - new Vector3(0.5f, 0.5f));
 		}
@@ -113,7 +113,7 @@ public class ModelPlane : TileBase.TileBasePlane
 		offset.y = Mathf.Floor(offset.y);
 		if(offset.Equals(Vector2.zero))return;
 		ModelMap newModels = new ModelMap();
-		foreach(var i in models)
+		foreach(KeyValuePair<Vector2, ModelMap.ModelInstance> i in models)
 		{
 			newModels.Add(i.Key + offset, i.Value);
 		}
@@ -126,7 +126,7 @@ public class ModelPlane : TileBase.TileBasePlane
 	public void RotateAndMirror(Vector2 center, byte rotation, bool horizMirror)
 	{
 		ModelMap newModels = new ModelMap();
-		foreach(var i in models)
+		foreach(KeyValuePair<Vector2, ModelMap.ModelInstance> i in models)
 		{
 			Vector2 key = i.Key;
 			key -= center;
@@ -257,7 +257,7 @@ public class ModelPlane : TileBase.TileBasePlane
 
 			Transform bomt = baseOfModels.transform;
 			
-			foreach(var m in models)
+			foreach(KeyValuePair<Vector2, ModelMap.ModelInstance> m in models)
 			{
 				i++;
 				GameObject spIns = (GameObject)GameObject.Instantiate(m.Value.obj);

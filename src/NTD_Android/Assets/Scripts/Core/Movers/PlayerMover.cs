@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using ZalvovexUtils;
-using ZalvovexUtils.Operations;
 
 /// <summary>
 /// Handles player movement.
