@@ -259,6 +259,7 @@ public class ShmUtils
 		}
 		
 		xw.WriteEndElement();
+		xw.Flush();
 		
 		return sb.ToString();
 	}
