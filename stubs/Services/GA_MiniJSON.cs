@@ -1,0 +1,45 @@
+// Stand-in for GameAnalytics' GA_MiniJSON: decodes JSON into Hashtable, ArrayList, string, double, bool or null.
+using System.Collections;
+using System.Text.Json;
+
+public class GA_MiniJSON
+{
+	public static object JsonDecode(string json)
+	{
+		try {
+			using (JsonDocument doc = JsonDocument.Parse(json)) {
+				return ToObject(doc.RootElement);
+			}
+		} catch (JsonException) {
+			return null;
+		}
+	}
+
+	static object ToObject(JsonElement e)
+	{
+		switch (e.ValueKind) {
+		case JsonValueKind.Object:
+			Hashtable table = new Hashtable();
+			foreach (JsonProperty p in e.EnumerateObject()) {
+				table[p.Name] = ToObject(p.Value);
+			}
+			return table;
+		case JsonValueKind.Array:
+			ArrayList list = new ArrayList();
+			foreach (JsonElement item in e.EnumerateArray()) {
+				list.Add(ToObject(item));
+			}
+			return list;
+		case JsonValueKind.String:
+			return e.GetString();
+		case JsonValueKind.Number:
+			return e.GetDouble();
+		case JsonValueKind.True:
+			return true;
+		case JsonValueKind.False:
+			return false;
+		default:
+			return null;
+		}
+	}
+}

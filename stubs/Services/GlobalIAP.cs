@@ -1,0 +1,71 @@
+// Stand-in for the in-app billing plugin (GlobalIAPManager, GlobalIAPInterface, GlobalIAPProduct): answers unpaid unless a test's call sets paid.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[Serializable]
+public struct GlobalIAPProduct
+{
+	public string promoID;
+	public bool consumable;
+	public bool enabled;
+	public string priceString;
+}
+
+public class GlobalIAPInterface
+{
+	public enum BuyStatus
+	{
+		Success,
+		Failure,
+		TemporaryFailure
+	}
+
+	public delegate void OnBuyComplete(BuyStatus status);
+	public delegate void ProductCallback(IAPProductHolder holder);
+
+	public interface IAPProductHolder
+	{
+		GlobalIAPProduct getProduct();
+		void OnIAPProductPurchased(bool restored = false);
+		void OnIAPProductConsumed(bool restored = false);
+	}
+}
+
+public class GlobalIAPManager : ShmUtils.Singleton<GlobalIAPManager>
+{
+	public bool paid;
+	public List<GlobalIAPInterface.IAPProductHolder> bought = new List<GlobalIAPInterface.IAPProductHolder>();
+	public int restoreCount;
+
+	public void Buy(GlobalIAPInterface.OnBuyComplete callback, GlobalIAPInterface.IAPProductHolder holder)
+	{
+		if (!paid) {
+			callback(GlobalIAPInterface.BuyStatus.Failure);
+			return;
+		}
+		bought.Add(holder);
+		holder.OnIAPProductPurchased(false);
+		callback(GlobalIAPInterface.BuyStatus.Success);
+	}
+
+	public void Consume(GlobalIAPInterface.IAPProductHolder holder)
+	{
+		holder.OnIAPProductConsumed(false);
+	}
+
+	public bool CanRestorePurchases()
+	{
+		return true;
+	}
+
+	public void RestorePurchases()
+	{
+		restoreCount++;
+	}
+
+	public void OnCheatGUI()
+	{
+		GUILayout.Label("IAP stand-in: " + (paid ? "paid" : "unpaid") + ", bought " + bought.Count);
+	}
+}
