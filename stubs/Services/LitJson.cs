@@ -1,5 +1,6 @@
 // Stand-in for LitJson's JsonWriter: writes objects, arrays, property names and strings as JSON into a StringBuilder.
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace LitJson
@@ -48,13 +49,13 @@ namespace LitJson
 
 		public void WritePropertyName(string name)
 		{
-			Append("\"" + JsonEncodedText.Encode(name) + "\":");
+			Append("\"" + JsonEncodedText.Encode(name, JavaScriptEncoder.UnsafeRelaxedJsonEscaping) + "\":");
 			needComma = false;
 		}
 
 		public void Write(string value)
 		{
-			Append(value == null ? "null" : "\"" + JsonEncodedText.Encode(value) + "\"");
+			Append(value == null ? "null" : "\"" + JsonEncodedText.Encode(value, JavaScriptEncoder.UnsafeRelaxedJsonEscaping) + "\"");
 			needComma = true;
 		}
 	}
