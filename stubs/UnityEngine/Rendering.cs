@@ -162,7 +162,9 @@ namespace UnityEngine {
 		}
 	}
 
-	public class RenderTexture : Texture { }
+	public class RenderTexture : Texture {
+		public void DiscardContents() { }
+	}
 
 	public static class Graphics {
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
