@@ -24,6 +24,8 @@ namespace UnityEngine {
 
 		public Renderer renderer { get { return go.renderer; } }
 		public Collider collider { get { return go.collider; } }
+		public Light light { get { return go.light; } }
+		public ParticleSystem particleSystem { get { return go.particleSystem; } }
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
 		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, null, options); }

@@ -1,7 +1,11 @@
-// Stand-in for UnityEngine.Debug: logs to the console (and to Application's log callback); draws nothing.
+// Stand-in for UnityEngine.Debug and UnityException: logs to the console (and to Application's log callback); draws nothing.
 using System;
 
 namespace UnityEngine {
+	public class UnityException : Exception {
+		public UnityException(string message) : base(message) { }
+	}
+
 	public static class Debug {
 		static void Write(LogType type, object message) {
 			string text = message == null ? "Null" : message.ToString();

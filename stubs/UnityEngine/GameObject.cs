@@ -10,6 +10,7 @@ namespace UnityEngine {
 		internal bool activeSelfValue = true, keep, asset;
 		public string tag = "Untagged";
 		public int layer;
+		public bool isStatic;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) {
@@ -83,6 +84,8 @@ namespace UnityEngine {
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
+		public Light light { get { return GetComponent<Light>(); } }
+		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
 		public static GameObject Find(string name) {
 			if (name.Contains("/")) {
