@@ -163,7 +163,7 @@ namespace UnityEngine {
 	}
 
 	public class RenderTexture : Texture {
-		public void DiscardContents() { }
+		public void DiscardContents(bool discardColor, bool discardDepth) { }
 	}
 
 	public static class Graphics {
