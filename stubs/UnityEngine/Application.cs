@@ -29,10 +29,7 @@ namespace UnityEngine {
 		public static bool CanStreamedLevelBeLoaded(string name) { return Engine.SceneIndex(name) >= 0; }
 		public static bool CanStreamedLevelBeLoaded(int index) { return index >= 0 && index < Engine.scenes.Count; }
 
-		public static void Quit() {
-			Engine.quit = true;
-			foreach (MonoBehaviour mb in Engine.behaviours.ToArray()) if (mb.awoken && !mb.destroyed) Engine.Call(mb, "OnApplicationQuit", null);
-		}
+		public static void Quit() { Engine.quit = true; }
 		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
 	}

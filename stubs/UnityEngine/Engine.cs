@@ -26,7 +26,7 @@ namespace UnityEngine {
 
 		public static void RegisterScene(string name, Action build) { scenes.Add(new KeyValuePair<string, Action>(name, build)); }
 		public static int SceneIndex(string name) { return scenes.FindIndex(s => s.Key == name); }
-		public static void LoadFirst(string name) { LoadNow(SceneIndex(name), false); }
+		public static void LoadFirst(string name) { LoadNow(SceneIndex(name), false, false); }
 
 		// Runs build with Awake/OnEnable held back until it ends, as a scene load or Instantiate does.
 		public static void Build(Action build) {
@@ -75,7 +75,7 @@ namespace UnityEngine {
 			while (loads.Count > 0) {
 				var l = loads[0];
 				loads.RemoveAt(0);
-				LoadNow(l.Key, l.Value);
+				LoadNow(l.Key, l.Value, true);
 			}
 			coroutines.RemoveAll(c => c.done);
 			Input.EndFrame();
@@ -104,7 +104,8 @@ namespace UnityEngine {
 			Resources.assets.Clear();
 		}
 
-		internal static void LoadNow(int index, bool additive) {
+		static void LoadNow(int index, bool additive, bool message) {
+			if (index < 0 || index >= scenes.Count) { Debug.LogError("Level " + index + " couldn't be loaded because it has not been registered"); return; }
 			if (!additive)
 				foreach (GameObject g in objects.ToArray())
 					if (g.transform.parentT == null && !g.keep) DestroyNow(g);
@@ -113,8 +114,9 @@ namespace UnityEngine {
 			Application.loadedLevel = index;
 			Application.loadedLevelName = scenes[index].Key;
 			Time.levelStart = Time.time;
-			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (Live(mb) && FindMethod(mb.GetType(), "OnLevelWasLoaded", true) != null) Call(mb, "OnLevelWasLoaded", index);
+			if (message)
+				foreach (MonoBehaviour mb in behaviours.ToArray())
+					if (Live(mb) && FindMethod(mb.GetType(), "OnLevelWasLoaded", true).m != null) Call(mb, "OnLevelWasLoaded", index);
 		}
 
 		static bool Live(MonoBehaviour mb) { return !mb.destroyed && mb.awoken && mb.isEnabled && mb.go.activeInHierarchy; }
@@ -133,7 +135,7 @@ namespace UnityEngine {
 
 		static void Phase(string message) {
 			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (mb.started && Live(mb) && FindMethod(mb.GetType(), message, false) != null) Call(mb, message, null);
+				if (mb.started && Live(mb) && FindMethod(mb.GetType(), message, false).m != null) Call(mb, message, null);
 		}
 
 		// phase 0: after FixedUpdate, 1: after Update, 2: end of frame
@@ -210,7 +212,10 @@ namespace UnityEngine {
 					if (now) {
 						if (!mb.awoken) { if (deferring == 0) Awaken(mb); }
 						else if (mb.isEnabled && !mb.enabledCalled) Enable(mb);
-					} else if (mb.enabledCalled) Disable(mb);
+					} else {
+						if (mb.enabledCalled) Disable(mb);
+						StopCoroutines(mb);
+					}
 				}
 			}
 		}
@@ -230,6 +235,7 @@ namespace UnityEngine {
 					if (mb.enabledCalled) Disable(mb);
 					if (mb.awoken) Call(mb, "OnDestroy", null);
 					behaviours.Remove(mb);
+					StopCoroutines(mb);
 					invokes.RemoveAll(i => i.owner == mb);
 				}
 				c.destroyed = true;
@@ -242,7 +248,7 @@ namespace UnityEngine {
 			foreach (GameObject g in gos) {
 				if (!g || !g.activeInHierarchy) continue;
 				foreach (Component c in g.components.ToArray()) {
-					if (!(c is MonoBehaviour mb) || mb.destroyed || FindMethod(mb.GetType(), name, value != null) == null) continue;
+					if (!(c is MonoBehaviour mb) || mb.destroyed || FindMethod(mb.GetType(), name, value != null).m == null) continue;
 					any = true;
 					if (Call(mb, name, value) is IEnumerator e && mb.go.activeInHierarchy) mb.StartCoroutine(e);
 				}
@@ -252,29 +258,31 @@ namespace UnityEngine {
 
 		// Calls a message method found by name, whatever its access, with 0 or 1 argument; exceptions are logged as Unity does.
 		internal static object Call(MonoBehaviour mb, string name, object arg) {
-			MethodInfo m = FindMethod(mb.GetType(), name, arg != null);
-			if (m == null) return null;
+			var found = FindMethod(mb.GetType(), name, arg != null);
+			if (found.m == null) return null;
 			try {
-				return m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg });
+				return found.m.Invoke(mb, found.args == 0 ? null : new[] { arg });
 			} catch (Exception e) {
 				Report(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e);
 				return null;
 			}
 		}
 
-		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
-		internal static MethodInfo FindMethod(Type type, string name, bool withArg) {
-			string key = type.FullName + ":" + name + withArg;
-			if (methods.TryGetValue(key, out MethodInfo found)) return found;
-			MethodInfo other = null;
+		static Dictionary<(Type, string, bool), (MethodInfo m, int args)> methods = new Dictionary<(Type, string, bool), (MethodInfo, int)>();
+		internal static (MethodInfo m, int args) FindMethod(Type type, string name, bool withArg) {
+			if (methods.TryGetValue((type, name, withArg), out var cached)) return cached;
+			MethodInfo found = null, other = null;
 			for (Type t = type; found == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (m.Name != name || m.GetParameters().Length > 1 || m.IsGenericMethodDefinition) continue;
 					if ((m.GetParameters().Length == 1) == withArg) { found = m; break; }
 					if (other == null) other = m;
 				}
-			return methods[key] = found ?? other;
+			found = found ?? other;
+			return methods[(type, name, withArg)] = (found, found == null ? 0 : found.GetParameters().Length);
 		}
+
+		static void StopCoroutines(MonoBehaviour mb) { foreach (Coroutine c in coroutines) if (c.owner == mb) c.done = true; }
 
 		internal static void Report(Exception e) {
 			exceptions.Add(e);

@@ -111,6 +111,7 @@ namespace UnityEngine {
 		}
 
 		static bool Serializable(Type t) {
+			if (typeof(Delegate).IsAssignableFrom(t)) return false;
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
 			if (t.IsArray) return Serializable(t.GetElementType());
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
