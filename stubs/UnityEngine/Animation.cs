@@ -4,7 +4,6 @@ using System.Collections.Generic;
 namespace UnityEngine {
 	public struct AnimatorStateInfo {
 		public int nameHash;
-		public float normalizedTime;
 	}
 
 	public class Animator : Behaviour {
@@ -23,7 +22,7 @@ namespace UnityEngine {
 		public int GetInteger(string name) { object v; return parameters.TryGetValue(name, out v) ? (int)v : 0; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return state; }
 		public void Play(int stateNameHash, int layer, float normalizedTime) {
-			state = new AnimatorStateInfo { nameHash = stateNameHash, normalizedTime = normalizedTime };
+			state = new AnimatorStateInfo { nameHash = stateNameHash };
 		}
 	}
 

@@ -10,9 +10,7 @@ namespace UnityEngine {
 		bool playing;
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
 		public float minDistance = 1f;
 		public float maxDistance = 500f;

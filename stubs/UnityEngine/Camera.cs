@@ -5,10 +5,6 @@ namespace UnityEngine {
 		public bool orthographic;
 		public float orthographicSize = 5f;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
-		public float depth;
-		public int cullingMask = -1;
-		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public Rect rect = new Rect(0, 0, 1, 1);
 		internal Shader replacementShader;
 
@@ -24,9 +20,7 @@ namespace UnityEngine {
 			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
 			set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
 		}
-		public float pixelWidth { get { return pixelRect.width; } }
-		public float pixelHeight { get { return pixelRect.height; } }
-		public float aspect { get { return pixelHeight > 0 ? pixelWidth / pixelHeight : 1f; } }
+		public float aspect { get { Rect r = pixelRect; return r.height > 0 ? r.width / r.height : 1f; } }
 
 		public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; }
 
@@ -66,8 +60,7 @@ namespace UnityEngine {
 		static int w = 1280, h = 720;
 		public static int width { get { return w; } }
 		public static int height { get { return h; } }
-		public static bool fullScreen;
 		public static float dpi = 96f;
-		public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; fullScreen = fullscreen; }
+		public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; }
 	}
 }

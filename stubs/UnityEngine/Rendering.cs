@@ -11,8 +11,6 @@ namespace UnityEngine {
 		Material[] shared = new Material[0];
 		bool instanced;
 		public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
-		public bool castShadows = true;
-		public bool receiveShadows = true;
 		public Material sharedMaterial {
 			get { return shared.Length > 0 ? shared[0] : null; }
 			set { shared = new Material[] { value }; instanced = false; }
@@ -74,16 +72,15 @@ namespace UnityEngine {
 		Dictionary<string, float> floats = new Dictionary<string, float>();
 		Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		public Shader shader;
-		public int renderQueue = 2000;
 		public Material(Shader shader) { this.shader = shader; colors["_Color"] = Color.white; textures["_MainTex"] = null; }
 		public Material(Material source) {
-			name = source.name; shader = source.shader; renderQueue = source.renderQueue;
+			name = source.name; shader = source.shader;
 			colors = new Dictionary<string, Color>(source.colors);
 			floats = new Dictionary<string, float>(source.floats);
 			textures = new Dictionary<string, Texture>(source.textures);
 		}
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+		public Texture mainTexture { get { Texture t; textures.TryGetValue("_MainTex", out t); return t; } set { textures["_MainTex"] = value; } }
 		public bool HasProperty(string propertyName) {
 			return colors.ContainsKey(propertyName) || floats.ContainsKey(propertyName) || textures.ContainsKey(propertyName);
 		}
@@ -91,8 +88,6 @@ namespace UnityEngine {
 		public Color GetColor(string propertyName) { Color c; colors.TryGetValue(propertyName, out c); return c; }
 		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 		public float GetFloat(string propertyName) { float f; floats.TryGetValue(propertyName, out f); return f; }
-		public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
-		public Texture GetTexture(string propertyName) { Texture t; textures.TryGetValue(propertyName, out t); return t; }
 	}
 
 	public class Mesh : Object {
@@ -135,21 +130,19 @@ namespace UnityEngine {
 
 	public class Texture : Object {
 		protected int w, h;
-		public virtual int width { get { return w; } set { w = value; } }
-		public virtual int height { get { return h; } set { h = value; } }
+		public int width { get { return w; } }
+		public int height { get { return h; } }
 		public FilterMode filterMode = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode;
 	}
 
 	public class Texture2D : Texture {
 		Color[] pixels;
-		public TextureFormat format;
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) {
-			w = width; h = height; this.format = format; pixels = new Color[width * height];
+			w = width; h = height; pixels = new Color[width * height];
 		}
 		public void SetPixel(int x, int y, Color color) { pixels[y * w + x] = color; }
-		public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)]; }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		// Takes the size from a PNG's header; the pixels are not decoded.
@@ -180,7 +173,6 @@ namespace UnityEngine {
 			for (int y = 0; y < values.GetLength(0); y++)
 				for (int x = 0; x < values.GetLength(1); x++) heights[yBase + y, xBase + x] = values[y, x];
 		}
-		public float GetHeight(int x, int y) { return heights[y, x] * size.y; }
 	}
 
 	public class Terrain : Behaviour {
@@ -195,7 +187,6 @@ namespace UnityEngine {
 	public class Light : Behaviour {
 		public LightType type = LightType.Point;
 		public Color color = Color.white;
-		public float intensity = 1f;
 		public float range = 10f;
 	}
 
