@@ -80,7 +80,7 @@ namespace UnityEngine {
 			textures = new Dictionary<string, Texture>(source.textures);
 		}
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { Texture t; textures.TryGetValue("_MainTex", out t); return t; } set { textures["_MainTex"] = value; } }
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public bool HasProperty(string propertyName) {
 			return colors.ContainsKey(propertyName) || floats.ContainsKey(propertyName) || textures.ContainsKey(propertyName);
 		}
@@ -88,6 +88,8 @@ namespace UnityEngine {
 		public Color GetColor(string propertyName) { Color c; colors.TryGetValue(propertyName, out c); return c; }
 		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 		public float GetFloat(string propertyName) { float f; floats.TryGetValue(propertyName, out f); return f; }
+		public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
+		public Texture GetTexture(string propertyName) { Texture t; textures.TryGetValue(propertyName, out t); return t; }
 	}
 
 	public class Mesh : Object {
