@@ -179,7 +179,7 @@ namespace UnityEngine {
 
 	public class Terrain : Behaviour {
 		public TerrainData terrainData;
-		public static Terrain activeTerrain { get { return Object.FindObjectOfType<Terrain>(); } }
+		public static Terrain activeTerrain { get { return (Terrain)Object.FindObjectOfType(typeof(Terrain)); } }
 		public Vector3 GetPosition() { return transform.position; }
 		public void Flush() { }
 	}
