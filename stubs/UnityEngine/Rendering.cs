@@ -2,8 +2,8 @@
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum TextureFormat { RGB24 = 3, ARGB32 = 5 }
+	public enum FilterMode { Point, Bilinear }
 	public enum TextureWrapMode { Repeat, Clamp }
 
 	public class Renderer : Component {
@@ -11,8 +11,6 @@ namespace UnityEngine {
 		Material[] shared = new Material[0];
 		bool instanced;
 		public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
-		public bool castShadows = true;
-		public bool receiveShadows = true;
 		public Material sharedMaterial {
 			get { return shared.Length > 0 ? shared[0] : null; }
 			set { shared = new Material[] { value }; instanced = false; }
@@ -74,10 +72,9 @@ namespace UnityEngine {
 		Dictionary<string, float> floats = new Dictionary<string, float>();
 		Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		public Shader shader;
-		public int renderQueue = 2000;
 		public Material(Shader shader) { this.shader = shader; colors["_Color"] = Color.white; textures["_MainTex"] = null; }
 		public Material(Material source) {
-			name = source.name; shader = source.shader; renderQueue = source.renderQueue;
+			name = source.name; shader = source.shader;
 			colors = new Dictionary<string, Color>(source.colors);
 			floats = new Dictionary<string, float>(source.floats);
 			textures = new Dictionary<string, Texture>(source.textures);
@@ -135,21 +132,19 @@ namespace UnityEngine {
 
 	public class Texture : Object {
 		protected int w, h;
-		public virtual int width { get { return w; } set { w = value; } }
-		public virtual int height { get { return h; } set { h = value; } }
+		public int width { get { return w; } }
+		public int height { get { return h; } }
 		public FilterMode filterMode = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode;
 	}
 
 	public class Texture2D : Texture {
 		Color[] pixels;
-		public TextureFormat format;
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) {
-			w = width; h = height; this.format = format; pixels = new Color[width * height];
+			w = width; h = height; pixels = new Color[width * height];
 		}
 		public void SetPixel(int x, int y, Color color) { pixels[y * w + x] = color; }
-		public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)]; }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		// Takes the size from a PNG's header; the pixels are not decoded.
@@ -162,7 +157,9 @@ namespace UnityEngine {
 		}
 	}
 
-	public class RenderTexture : Texture { }
+	public class RenderTexture : Texture {
+		public void DiscardContents(bool discardColor, bool discardDepth) { }
+	}
 
 	public static class Graphics {
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
@@ -178,12 +175,11 @@ namespace UnityEngine {
 			for (int y = 0; y < values.GetLength(0); y++)
 				for (int x = 0; x < values.GetLength(1); x++) heights[yBase + y, xBase + x] = values[y, x];
 		}
-		public float GetHeight(int x, int y) { return heights[y, x] * size.y; }
 	}
 
 	public class Terrain : Behaviour {
 		public TerrainData terrainData;
-		public static Terrain activeTerrain { get { return Object.FindObjectOfType<Terrain>(); } }
+		public static Terrain activeTerrain { get { return (Terrain)Object.FindObjectOfType(typeof(Terrain)); } }
 		public Vector3 GetPosition() { return transform.position; }
 		public void Flush() { }
 	}
@@ -193,7 +189,6 @@ namespace UnityEngine {
 	public class Light : Behaviour {
 		public LightType type = LightType.Point;
 		public Color color = Color.white;
-		public float intensity = 1f;
 		public float range = 10f;
 	}
 
