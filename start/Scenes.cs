@@ -1,0 +1,36 @@
+// The scenes, built in code as a Unity scene would hold them, registered by name.
+using UnityEngine;
+
+public static class Scenes
+{
+	public static GameServer server;
+
+	public static void Register()
+	{
+		server = new GameServer();
+		Engine.RegisterScene("Splash", Splash);
+		Engine.RegisterScene("Menu", MenuScene.Build);
+	}
+
+	public static void Stop()
+	{
+		server.Stop();
+	}
+
+	// The splash: LoadScene fades its texture in, loads the game variables, then the menus additively.
+	static void Splash()
+	{
+		GameObject managers = new GameObject("Managers");
+		Object.DontDestroyOnLoad(managers);
+		managers.AddComponent<GameVarManager>();
+		managers.AddComponent<ZalvovexAnalytics>().baseURL = server.Start();
+
+		GameObject root = new GameObject("SplashRoot");
+		GameObject texture = new GameObject("SplashTexture");
+		texture.transform.parent = root.transform;
+		LoadScene load = root.AddComponent<LoadScene>();
+		load.texture = texture.AddComponent<UITexture>();
+		load.root = root;
+		load.nextScene = "Menu";
+	}
+}
