@@ -9,6 +9,8 @@ public class GameVar : PropertyAttribute
 {
 	private bool export;
 	private string comment;
+	public bool useDefault = true;
+	public string description { get { return comment; } set { comment = value; } }
 	
 	[AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
     public class GameVarHolder : Attribute { }
@@ -18,6 +20,8 @@ public class GameVar : PropertyAttribute
 		this.export = doExport;
 		this.comment = comment;
 	}
+
+	public GameVar(string comment) : this(true, comment) { }
 
 	public bool Exported()
 	{
@@ -220,14 +224,14 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 					}
 					else if (actualField is string)
 					{
-						field.SetValue (holdingObject, value.Replace("\\n", "\n"));
+						this.field.SetValue (holdingObject, value.Replace("\\n", "\n"));
 					}
 					else if (actualField is int)
 					{
 						int i;
 						if (int.TryParse(value, out i))
 						{
-							field.SetValue (holdingObject, i);
+							this.field.SetValue (holdingObject, i);
 						}
 						else
 						{
@@ -239,7 +243,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 						float f;
 						if (float.TryParse(value, out f))
 						{
-							field.SetValue (holdingObject, f);
+							this.field.SetValue (holdingObject, f);
 						}
 						else
 						{
@@ -251,7 +255,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 						object x = Enum.Parse(actualField.GetType(), value, true);
 						if (x != null)
 						{
-							field.SetValue (holdingObject, x);
+							this.field.SetValue (holdingObject, x);
 						}
 					}
 					else if (actualField is bool)
@@ -259,7 +263,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 						bool x;
 						if (bool.TryParse(value, out x))
 						{
-							field.SetValue (holdingObject, x);
+							this.field.SetValue (holdingObject, x);
 						}
 						else
 						{
@@ -267,7 +271,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 							if (int.TryParse(value, out y))
 							{
 								x = (y > 0);
-								field.SetValue (holdingObject, x);
+								this.field.SetValue (holdingObject, x);
 							}
 							else
 								Debug.LogError ("bool could not be parsed: " + value);

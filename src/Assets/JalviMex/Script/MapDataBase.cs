@@ -1,7 +1,5 @@
 using static ShmUtils;
 using UnityEngine;
-using ZalvovexSystem.Core;
-using ZalvovexSystem.ProceduralGeneration;
 
 public class MapDataBase : Singleton<MapDataBase>
 {

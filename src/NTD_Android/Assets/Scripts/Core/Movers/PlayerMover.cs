@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using static ShmUtils;
-using ZalvovexUtils.Operations;
 
 /// <summary>
 /// Handles player movement.
