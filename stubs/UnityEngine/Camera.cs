@@ -11,7 +11,7 @@ namespace UnityEngine {
 		// The first enabled camera tagged MainCamera.
 		public static Camera main {
 			get {
-				foreach (Camera c in Object.FindObjectsOfType<Camera>()) if (c.enabled && c.CompareTag("MainCamera")) return c;
+				foreach (Camera c in (Camera[])Object.FindObjectsOfType(typeof(Camera))) if (c.enabled && c.gameObject.tag == "MainCamera") return c;
 				return null;
 			}
 		}
@@ -52,7 +52,7 @@ namespace UnityEngine {
 		public Ray ScreenPointToRay(Vector3 position) {
 			position.z = nearClipPlane;
 			Vector3 origin = ScreenToWorldPoint(position);
-			return new Ray(origin, orthographic ? transform.forward : origin - transform.position);
+			return new Ray(origin, orthographic ? transform.rotation * Vector3.forward : origin - transform.position);
 		}
 	}
 

@@ -14,7 +14,7 @@ namespace UnityEngine {
 		public override Bounds bounds {
 			get {
 				Vector3 s = Vector3.Scale(size, transform.lossyScale);
-				return new Bounds(transform.TransformPoint(center), new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)));
+				return new Bounds(transform.position + transform.rotation * Vector3.Scale(center, transform.lossyScale), new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)));
 			}
 		}
 	}
@@ -28,7 +28,7 @@ namespace UnityEngine {
 
 		static List<Collider> Colliders(int layerMask) {
 			var ret = new List<Collider>();
-			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			foreach (Collider c in (Collider[])Object.FindObjectsOfType(typeof(Collider)))
 				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0) ret.Add(c);
 			return ret;
 		}

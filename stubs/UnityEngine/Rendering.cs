@@ -35,10 +35,12 @@ namespace UnityEngine {
 			get {
 				MeshFilter mf = GetComponent<MeshFilter>();
 				if (mf == null || mf.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-				Bounds local = mf.sharedMesh.bounds, b = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
-				Vector3 min = local.min, max = local.max;
+				Bounds local = mf.sharedMesh.bounds;
+				Vector3 min = local.min, max = local.max, p = transform.position, s = transform.lossyScale;
+				Quaternion r = transform.rotation;
+				Bounds b = new Bounds(p + r * Vector3.Scale(min, s), Vector3.zero);
 				for (int i = 1; i < 8; i++)
-					b.Encapsulate(transform.TransformPoint(new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z)));
+					b.Encapsulate(p + r * Vector3.Scale(new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z), s));
 				return b;
 			}
 		}
