@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Application: scenes registered with Engine, platform, paths, quit and log callbacks.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine {
@@ -17,17 +18,13 @@ namespace UnityEngine {
 		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Assets"); } }
-		public static string persistentDataPath { get { return AppContext.BaseDirectory; } }
 		public static int loadedLevel { get; internal set; } = -1;
 		public static string loadedLevelName { get; internal set; }
-		public static bool isLoadingLevel { get { return Engine.loads.Count > 0; } }
 
 		public static void LoadLevel(string name) { LoadLevel(Engine.SceneIndex(name)); }
-		public static void LoadLevel(int index) { Engine.loads.Add(new System.Collections.Generic.KeyValuePair<int, bool>(index, false)); }
-		public static void LoadLevelAdditive(string name) { LoadLevelAdditive(Engine.SceneIndex(name)); }
-		public static void LoadLevelAdditive(int index) { Engine.loads.Add(new System.Collections.Generic.KeyValuePair<int, bool>(index, true)); }
+		public static void LoadLevel(int index) { Engine.loads.Add(new KeyValuePair<int, bool>(index, false)); }
+		public static void LoadLevelAdditive(string name) { Engine.loads.Add(new KeyValuePair<int, bool>(Engine.SceneIndex(name), true)); }
 		public static bool CanStreamedLevelBeLoaded(string name) { return Engine.SceneIndex(name) >= 0; }
-		public static bool CanStreamedLevelBeLoaded(int index) { return index >= 0 && index < Engine.scenes.Count; }
 
 		public static void Quit() { Engine.quit = true; }
 		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }

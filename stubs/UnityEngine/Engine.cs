@@ -6,13 +6,13 @@ using System.Reflection;
 
 namespace UnityEngine {
 	public static class Engine {
-		internal class Invocation { public MonoBehaviour owner; public string method; public float at, rate; }
+		internal class Invocation { public MonoBehaviour owner; public string method; public float at; }
 
 		internal static List<GameObject> objects = new List<GameObject>();
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static List<Invocation> invokes = new List<Invocation>();
-		internal static List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
+		internal static List<Object> toDestroy = new List<Object>();
 		internal static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		internal static List<KeyValuePair<int, bool>> loads = new List<KeyValuePair<int, bool>>();
 		internal static int prefabMode;
@@ -63,15 +63,17 @@ namespace UnityEngine {
 			Resume(1);
 			foreach (Invocation inv in invokes.ToArray()) {
 				if (!inv.owner) { invokes.Remove(inv); continue; }
-				if (inv.at > Time.time || !invokes.Contains(inv)) continue;
-				if (inv.rate < 0) invokes.Remove(inv); else inv.at += Math.Max(inv.rate, 1e-4f);
+				if (inv.at > Time.time || !invokes.Remove(inv)) continue;
 				Call(inv.owner, inv.method, null);
 			}
 			Phase("LateUpdate");
 			Phase("OnGUI");
 			Resume(2);
-			foreach (var d in toDestroy.ToArray())
-				if (d.Value <= Time.time) { toDestroy.Remove(d); DestroyNow(d.Key); }
+			while (toDestroy.Count > 0) {
+				Object d = toDestroy[0];
+				toDestroy.RemoveAt(0);
+				DestroyNow(d);
+			}
 			while (loads.Count > 0) {
 				var l = loads[0];
 				loads.RemoveAt(0);
@@ -289,21 +291,6 @@ namespace UnityEngine {
 			Debug.LogException(e);
 		}
 
-		static Dictionary<string, Type> types = new Dictionary<string, Type>();
-		internal static Type FindType(string name) {
-			if (types.TryGetValue(name, out Type found)) return found;
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
-				Type t = a.GetType(name) ?? a.GetType("UnityEngine." + name);
-				if (t != null) return types[name] = t;
-			}
-			return null;
-		}
-
-		internal static Component[] TypedArray(Type type, List<Component> list) {
-			Array a = Array.CreateInstance(typeof(Component).IsAssignableFrom(type) ? type : typeof(Component), list.Count);
-			for (int i = 0; i < list.Count; i++) a.SetValue(list[i], i);
-			return (Component[])a;
-		}
 		internal static T[] Cast<T>(List<Component> list) {
 			var a = new T[list.Count];
 			for (int i = 0; i < list.Count; i++) a[i] = (T)(object)list[i];

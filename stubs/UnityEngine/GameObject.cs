@@ -19,9 +19,6 @@ namespace UnityEngine {
 			if (!asset) Engine.objects.Add(this);
 			components.Add(new Transform { go = this });
 		}
-		public GameObject(string name, params Type[] components) : this(name) {
-			foreach (Type t in components) AddComponent(t);
-		}
 
 		public Transform transform { get { return (Transform)components[0]; } }
 		public GameObject gameObject { get { return this; } }
@@ -33,7 +30,6 @@ namespace UnityEngine {
 			if (value == activeSelfValue) return;
 			Engine.ChangeActive(this, () => activeSelfValue = value);
 		}
-		public bool CompareTag(string t) { return tag == t; }
 
 		public Component AddComponent(Type type) {
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -44,7 +40,6 @@ namespace UnityEngine {
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(string className) { return AddComponent(Engine.FindType(className)); }
 
 		internal void Attach(Component c) {
 			c.go = this;
@@ -57,8 +52,6 @@ namespace UnityEngine {
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type) { Type t = Engine.FindType(type); return t == null ? null : GetComponent(t); }
-		public Component[] GetComponents(Type type) { return Engine.TypedArray(type, components.FindAll(c => type.IsInstanceOfType(c))); }
 		public T[] GetComponents<T>() { return Engine.Cast<T>(components.FindAll(c => c is T)); }
 
 		internal List<Component> InChildren(Type type, bool includeInactive) {
@@ -71,21 +64,15 @@ namespace UnityEngine {
 			foreach (Component c in g.components) if (type.IsInstanceOfType(c)) found.Add(c);
 			foreach (Transform child in g.transform.children) Collect(child.go, type, includeInactive, found);
 		}
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Engine.TypedArray(type, InChildren(type, includeInactive)); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Engine.Cast<T>(InChildren(typeof(T), includeInactive)); }
-		public Component GetComponentInChildren(Type type) { List<Component> all = InChildren(type, false); return all.Count > 0 ? all[0] : null; }
-		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-		public Component GetComponentInParent(Type type) {
+		public T GetComponentInChildren<T>() { List<Component> all = InChildren(typeof(T), false); return all.Count > 0 ? (T)(object)all[0] : default(T); }
+		public T GetComponentInParent<T>() {
 			for (Transform t = transform; t != null; t = t.parentT)
-				if (t.go.activeInHierarchy && t.go.GetComponent(type) is Component c) return c;
-			return null;
+				if (t.go.activeInHierarchy && t.go.GetComponent(typeof(T)) is Component c) return (T)(object)c;
+			return default(T);
 		}
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
 		public static GameObject Find(string name) {
 			if (name.Contains("/")) {
@@ -99,18 +86,10 @@ namespace UnityEngine {
 			}
 			return Engine.objects.Find(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag) { return Engine.objects.Find(g => g.tag == tag && g.activeInHierarchy); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.objects.FindAll(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Engine.Send(new[] { this }, methodName, value, options); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-			var gos = new List<GameObject>();
-			for (Transform t = transform; t != null; t = t.parentT) gos.Add(t.go);
-			Engine.Send(gos, methodName, value, options);
-		}
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
 			var gos = new List<GameObject>();
 			foreach (Transform t in GetComponentsInChildren<Transform>()) gos.Add(t.go);

@@ -10,11 +10,7 @@ namespace UnityEngine {
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
 	public struct Touch {
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -22,23 +18,19 @@ namespace UnityEngine {
 		static HashSet<KeyCode> keys = new HashSet<KeyCode>(), lastKeys = new HashSet<KeyCode>();
 		static Dictionary<string, float> axes = new Dictionary<string, float>();
 		static Touch[] touchList = new Touch[0];
-		static bool[] buttons = new bool[3], lastButtons = new bool[3];
+		static bool[] buttons = new bool[3];
 
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !lastKeys.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !keys.Contains(key) && lastKeys.Contains(key); }
 		public static float GetAxisRaw(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
-		public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 		public static string[] GetJoystickNames() { return new string[0]; }
 
 		public static int touchCount { get { return touchList.Length; } }
 		public static Touch GetTouch(int index) { return touchList[index]; }
-		public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
 
 		public static Vector3 mousePosition { get; private set; }
 		public static bool GetMouseButton(int button) { return buttons[button]; }
-		public static bool GetMouseButtonDown(int button) { return buttons[button] && !lastButtons[button]; }
-		public static bool GetMouseButtonUp(int button) { return !buttons[button] && lastButtons[button]; }
 
 		// Stand-in only: the driver's hands. Down/Up show on the next frame after a change.
 		public static void SetKey(KeyCode key, bool down) { if (down) keys.Add(key); else keys.Remove(key); }
@@ -48,12 +40,11 @@ namespace UnityEngine {
 
 		internal static void EndFrame() {
 			lastKeys = new HashSet<KeyCode>(keys);
-			lastButtons = (bool[])buttons.Clone();
 		}
 		internal static void Clear() {
 			keys.Clear(); lastKeys.Clear(); axes.Clear();
 			touchList = new Touch[0];
-			buttons = new bool[3]; lastButtons = new bool[3];
+			buttons = new bool[3];
 			mousePosition = Vector3.zero;
 		}
 	}

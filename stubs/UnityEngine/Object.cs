@@ -6,13 +6,10 @@ using System.Reflection;
 
 namespace UnityEngine {
 	public class Object {
-		static int lastId;
-		int id = ++lastId;
 		internal bool destroyed;
 		string ownName;
 
 		public virtual string name { get { return ownName; } set { ownName = value; } }
-		public int GetInstanceID() { return id; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
@@ -23,19 +20,16 @@ namespace UnityEngine {
 		}
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Object ob ? this == ob : (o == null && !this); }
-		public override int GetHashCode() { return id; }
+		public override int GetHashCode() { return base.GetHashCode(); }
 
-		public static void Destroy(Object obj) { Destroy(obj, 0f); }
-		public static void Destroy(Object obj, float t) { if (obj) Engine.toDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
+		public static void Destroy(Object obj) { if (obj) Engine.toDestroy.Add(obj); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target) {
 			GameObject g = target as GameObject ?? (target as Component)?.gameObject;
-			if (g != null) g.transform.root.gameObject.keep = true;
+			g.transform.root.go.keep = true;
 		}
 
 		public static Object FindObjectOfType(Type type) { Object[] all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return (T[])FindObjectsOfType(typeof(T)); }
 		public static Object[] FindObjectsOfType(Type type) {
 			var found = new List<Object>();
@@ -51,11 +45,10 @@ namespace UnityEngine {
 
 		public static Object Instantiate(Object original) {
 			Transform t = (original as GameObject)?.transform ?? (original as Component)?.transform;
-			return t != null ? Instantiate(original, t.position, t.rotation) : Clone(original);
+			return Instantiate(original, t.position, t.rotation);
 		}
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
-			if (src == null) return Clone(original);
+			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<object, object>();
 			GameObject copy = null;
 			Engine.Build(() => {
@@ -89,13 +82,6 @@ namespace UnityEngine {
 			}
 			foreach (Transform child in s.children) CopyTree(child.gameObject, t, map);
 			return g;
-		}
-
-		static Object Clone(Object original) {
-			var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-			CopyFields(original, copy, new Dictionary<object, object>(), 0);
-			copy.name = original.name + "(Clone)";
-			return copy;
 		}
 
 		// Copies what Unity serializes: public or [SerializeField] fields, not [NonSerialized] ones; references into the copied hierarchy are remapped.
@@ -138,8 +124,5 @@ namespace UnityEngine {
 		}
 	}
 
-	public class ScriptableObject : Object {
-		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-	}
+	public class ScriptableObject : Object { }
 }

@@ -19,15 +19,12 @@ namespace UnityEngine {
 		}
 	}
 
-	public class WWW : IDisposable {
+	public class WWW {
 		static HttpClient client = new HttpClient();
 		Task<byte[]> task;
 		string failure;
 
-		public string url { get; private set; }
-		public WWW(string url) { this.url = url; task = Fetch(() => client.GetAsync(url)); }
 		public WWW(string url, WWWForm form) {
-			this.url = url;
 			byte[] body = form.data;
 			task = Fetch(() => {
 				var content = new ByteArrayContent(body);
@@ -50,6 +47,5 @@ namespace UnityEngine {
 		public byte[] bytes { get { return task.Result; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public string error { get { task.Wait(); return failure; } }
-		public void Dispose() { }
 	}
 }
