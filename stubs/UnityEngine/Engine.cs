@@ -68,7 +68,6 @@ namespace UnityEngine {
 			}
 			Phase("LateUpdate");
 			Phase("OnGUI");
-			Resume(2);
 			while (toDestroy.Count > 0) {
 				Object d = toDestroy[0];
 				toDestroy.RemoveAt(0);
@@ -140,7 +139,7 @@ namespace UnityEngine {
 				if (mb.started && Live(mb) && FindMethod(mb.GetType(), message, false).m != null) Call(mb, message, null);
 		}
 
-		// phase 0: after FixedUpdate, 1: after Update, 2: end of frame
+		// phase 0: after FixedUpdate, 1: after Update
 		static void Resume(int phase) {
 			foreach (Coroutine co in coroutines.ToArray()) {
 				if (co.done) continue;
@@ -148,7 +147,6 @@ namespace UnityEngine {
 				object w = co.wait;
 				bool ready;
 				if (w is WaitForFixedUpdate) ready = phase == 0;
-				else if (w is WaitForEndOfFrame) ready = phase == 2;
 				else if (phase != 1 || co.frame == Time.frameCount) ready = false;
 				else if (w is WaitForSeconds) ready = Time.time >= co.until;
 				else if (w is Coroutine c) ready = c.done;

@@ -25,7 +25,6 @@ namespace UnityEngine {
 
 		public bool activeSelf { get { return activeSelfValue; } internal set { activeSelfValue = value; } }
 		public bool activeInHierarchy { get { return activeSelfValue && (transform.parentT == null || transform.parentT.go.activeInHierarchy); } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public void SetActive(bool value) {
 			if (value == activeSelfValue) return;
 			Engine.ChangeActive(this, () => activeSelfValue = value);

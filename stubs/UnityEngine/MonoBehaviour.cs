@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour and its coroutine yield instructions: coroutines, Invoke and print.
+// Stand-in for UnityEngine.MonoBehaviour and its coroutine yield instructions: coroutines and Invoke.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -25,8 +25,6 @@ namespace UnityEngine {
 			return co;
 		}
 		public void StopCoroutine(string methodName) { foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.name == methodName) c.done = true; }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.stack.Contains(routine)) c.done = true; }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
 		public void StopAllCoroutines() { foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true; }
 
 		public void Invoke(string methodName, float time) { Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time }); }
@@ -47,5 +45,4 @@ namespace UnityEngine {
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 }
