@@ -56,8 +56,11 @@ namespace UnityEngine {
 			fixedAccum += Time.deltaTime;
 			while (fixedAccum >= Time.fixedDeltaTime - 1e-5f && Time.fixedDeltaTime > 0) {
 				fixedAccum -= Time.fixedDeltaTime;
+				float frameDelta = Time.deltaTime;
+				Time.deltaTime = Time.fixedDeltaTime;
 				Phase("FixedUpdate");
 				Resume(0);
+				Time.deltaTime = frameDelta;
 			}
 			Phase("Update");
 			Resume(1);
@@ -226,8 +229,8 @@ namespace UnityEngine {
 				foreach (Transform child in g.transform.children.ToArray()) DestroyNow(child.go);
 				foreach (Component c in g.components.ToArray()) if (!(c is Transform)) DestroyNow(c);
 				g.transform.parentT?.children.Remove(g.transform);
-				g.transform.destroyed = g.destroyed = true;
 				objects.Remove(g);
+				g.transform.destroyed = g.destroyed = true;
 			} else if (obj is Transform) {
 				DestroyNow(((Transform)obj).go);
 			} else if (obj is Component c) {
@@ -238,8 +241,8 @@ namespace UnityEngine {
 					StopCoroutines(mb);
 					invokes.RemoveAll(i => i.owner == mb);
 				}
-				c.destroyed = true;
 				c.go.components.Remove(c);
+				c.destroyed = true;
 			} else obj.destroyed = true;
 		}
 

@@ -86,7 +86,8 @@ namespace UnityEngine {
 
 		// Copies what Unity serializes: public or [SerializeField] fields, not [NonSerialized] ones; references into the copied hierarchy are remapped.
 		static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth) {
-			for (Type t = src.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(MonoBehaviour); t = t.BaseType) {
+			for (Type t = src.GetType(); t != null && t != typeof(Object) && t != typeof(Component); t = t.BaseType) {
+				if (t == typeof(MonoBehaviour)) continue;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && t.Assembly != typeof(Object).Assembly) continue;

@@ -13,6 +13,7 @@ namespace UnityEngine {
 		public Transform parent {
 			get { return parentT; }
 			set {
+				if (value == parentT) return;
 				Vector3 p = position, s = lossyScale; Quaternion r = rotation;
 				Engine.ChangeActive(go, () => {
 					parentT?.children.Remove(this);
