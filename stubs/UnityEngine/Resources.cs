@@ -7,7 +7,7 @@ using System.Text;
 namespace UnityEngine {
 	public class TextAsset : Object {
 		public byte[] bytes { get; internal set; }
-		public string text { get { return Encoding.UTF8.GetString(bytes); } }
+		public string text { get { return Encoding.UTF8.GetString(bytes).TrimStart((char)0xFEFF); } }
 	}
 
 	public static class Resources {
@@ -16,7 +16,6 @@ namespace UnityEngine {
 		// Stand-in only: an asset built in code (a prefab, a ScriptableObject) that Load finds under path.
 		public static void Add(string path, Object asset) { assets[path] = asset; }
 
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static Object Load(string path, Type systemTypeInstance) {
 			if (assets.TryGetValue(path, out Object asset)) return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
 			if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
