@@ -12,7 +12,7 @@ namespace UnityEngine {
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static List<Invocation> invokes = new List<Invocation>();
-		internal static List<Object> toDestroy = new List<Object>();
+		internal static List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
 		internal static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		internal static List<KeyValuePair<int, bool>> loads = new List<KeyValuePair<int, bool>>();
 		internal static int prefabMode;
@@ -71,9 +71,10 @@ namespace UnityEngine {
 			}
 			Phase("LateUpdate");
 			Phase("OnGUI");
-			while (toDestroy.Count > 0) {
-				Object d = toDestroy[0];
-				toDestroy.RemoveAt(0);
+			for (int i = 0; i < toDestroy.Count; i++) {
+				if (toDestroy[i].Value > Time.time) continue;
+				Object d = toDestroy[i].Key;
+				toDestroy.RemoveAt(i--);
 				DestroyNow(d);
 			}
 			while (loads.Count > 0) {

@@ -22,7 +22,8 @@ namespace UnityEngine {
 		public override bool Equals(object o) { return o is Object ob ? this == ob : (o == null && !this); }
 		public override int GetHashCode() { return base.GetHashCode(); }
 
-		public static void Destroy(Object obj) { if (obj) Engine.toDestroy.Add(obj); }
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+		public static void Destroy(Object obj, float t) { if (obj) Engine.toDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target) {
 			GameObject g = target as GameObject ?? (target as Component)?.gameObject;
