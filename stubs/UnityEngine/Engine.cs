@@ -12,7 +12,7 @@ namespace UnityEngine {
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static List<Invocation> invokes = new List<Invocation>();
-		internal static List<Object> toDestroy = new List<Object>();
+		internal static List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
 		internal static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		internal static List<KeyValuePair<int, bool>> loads = new List<KeyValuePair<int, bool>>();
 		internal static int prefabMode;
@@ -56,8 +56,11 @@ namespace UnityEngine {
 			fixedAccum += Time.deltaTime;
 			while (fixedAccum >= Time.fixedDeltaTime - 1e-5f && Time.fixedDeltaTime > 0) {
 				fixedAccum -= Time.fixedDeltaTime;
+				float frameDelta = Time.deltaTime;
+				Time.deltaTime = Time.fixedDeltaTime;
 				Phase("FixedUpdate");
 				Resume(0);
+				Time.deltaTime = frameDelta;
 			}
 			Phase("Update");
 			Resume(1);
@@ -68,10 +71,10 @@ namespace UnityEngine {
 			}
 			Phase("LateUpdate");
 			Phase("OnGUI");
-			Resume(2);
-			while (toDestroy.Count > 0) {
-				Object d = toDestroy[0];
-				toDestroy.RemoveAt(0);
+			for (int i = 0; i < toDestroy.Count; i++) {
+				if (toDestroy[i].Value > Time.time) continue;
+				Object d = toDestroy[i].Key;
+				toDestroy.RemoveAt(i--);
 				DestroyNow(d);
 			}
 			while (loads.Count > 0) {
@@ -140,7 +143,7 @@ namespace UnityEngine {
 				if (mb.started && Live(mb) && FindMethod(mb.GetType(), message, false).m != null) Call(mb, message, null);
 		}
 
-		// phase 0: after FixedUpdate, 1: after Update, 2: end of frame
+		// phase 0: after FixedUpdate, 1: after Update
 		static void Resume(int phase) {
 			foreach (Coroutine co in coroutines.ToArray()) {
 				if (co.done) continue;
@@ -148,7 +151,6 @@ namespace UnityEngine {
 				object w = co.wait;
 				bool ready;
 				if (w is WaitForFixedUpdate) ready = phase == 0;
-				else if (w is WaitForEndOfFrame) ready = phase == 2;
 				else if (phase != 1 || co.frame == Time.frameCount) ready = false;
 				else if (w is WaitForSeconds) ready = Time.time >= co.until;
 				else if (w is Coroutine c) ready = c.done;
@@ -228,8 +230,8 @@ namespace UnityEngine {
 				foreach (Transform child in g.transform.children.ToArray()) DestroyNow(child.go);
 				foreach (Component c in g.components.ToArray()) if (!(c is Transform)) DestroyNow(c);
 				g.transform.parentT?.children.Remove(g.transform);
-				g.transform.destroyed = g.destroyed = true;
 				objects.Remove(g);
+				g.transform.destroyed = g.destroyed = true;
 			} else if (obj is Transform) {
 				DestroyNow(((Transform)obj).go);
 			} else if (obj is Component c) {
@@ -240,8 +242,8 @@ namespace UnityEngine {
 					StopCoroutines(mb);
 					invokes.RemoveAll(i => i.owner == mb);
 				}
-				c.destroyed = true;
 				c.go.components.Remove(c);
+				c.destroyed = true;
 			} else obj.destroyed = true;
 		}
 

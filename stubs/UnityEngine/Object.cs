@@ -22,7 +22,8 @@ namespace UnityEngine {
 		public override bool Equals(object o) { return o is Object ob ? this == ob : (o == null && !this); }
 		public override int GetHashCode() { return base.GetHashCode(); }
 
-		public static void Destroy(Object obj) { if (obj) Engine.toDestroy.Add(obj); }
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+		public static void Destroy(Object obj, float t) { if (obj) Engine.toDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target) {
 			GameObject g = target as GameObject ?? (target as Component)?.gameObject;
@@ -86,7 +87,8 @@ namespace UnityEngine {
 
 		// Copies what Unity serializes: public or [SerializeField] fields, not [NonSerialized] ones; references into the copied hierarchy are remapped.
 		static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth) {
-			for (Type t = src.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(MonoBehaviour); t = t.BaseType) {
+			for (Type t = src.GetType(); t != null && t != typeof(Object) && t != typeof(Component); t = t.BaseType) {
+				if (t == typeof(MonoBehaviour)) continue;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && t.Assembly != typeof(Object).Assembly) continue;
