@@ -1,10 +1,367 @@
-// A small map, built in code; one builder serves every map name.
+// A small map, built in code as the map scenes hold it; one builder serves every map name (the TileBase's saveName).
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class MapScene
 {
+	public const int HitableLayer = NTDSettings.PhysicsValues.HitableBit;
+	public const int GUILayer = NTDSettings.PhysicsValues.GUIBit;
+
+	// Where things stand on the 20x20 map (local x, y = world x, z).
+	public static readonly Vector2 playerStart = new Vector2(2.5f, 2.5f);
+	public static readonly Vector2 spawnerPos = new Vector2(2.5f, 2.5f);
+	public static readonly Vector2 rallyPos = new Vector2(6.5f, 2.5f);
+	public static readonly Vector2 rallyTarget = new Vector2(15.5f, 4.5f);
+	public static readonly Vector2 towerPos = new Vector2(13.5f, 12.5f);
+	public static readonly Vector2 gemPos = new Vector2(5.5f, 8.5f);
+	public static readonly Vector2 chestPos = new Vector2(7.5f, 6.5f);
+	public static readonly Vector2 endPos = new Vector2(17.5f, 17.5f);
+	public const float wallX = 10.5f;
+	public const int wallLength = 14;
+
 	public static void Build()
 	{
 		MenuScene.Build();
+		BuildManagersUntilGUI();
+		BuildMap(Application.loadedLevelName);
+	}
+
+	// The managers and GUI every scene holds; MenuScene.BuildGUI() will build them, then this goes.
+	public static void BuildManagersUntilGUI()
+	{
+		if (Persistence.Instance) return;
+		GameObject persistent = new GameObject("Persistence");
+		persistent.AddComponent<Persistence>();
+		persistent.AddComponent<ZalvovexInput>();
+		persistent.AddComponent<Vibrator>();
+		persistent.AddComponent<VolumeManager>();
+		persistent.AddComponent<MusicManager>();
+		persistent.AddComponent<AdManager>();
+		persistent.AddComponent<GlobalInterstitialManager>();
+		persistent.AddComponent<GlobalBannerManager>();
+		MapManager maps = persistent.AddComponent<MapManager>();
+		maps.EmptyScenes = new List<string>();
+		maps.starsToGems = new List<MapManager.StarToGem> { new MapManager.StarToGem { starCount = 3, gemCount = 1 } };
+		maps.maps = new List<MapManager.MapInfo> { new MapManager.MapInfo("Map1"), new MapManager.MapInfo("Map2"), new MapManager.MapInfo("Map3") };
+		ResourceManager resources = persistent.AddComponent<ResourceManager>();
+		resources.resourceTypes = new List<ResourceManager.ResourceType>();
+		foreach (string name in new[] { "invalid", "HP", "gold", "gem", "tutorial", "GenericResistance", "BaseResistance", "FireResistance",
+			"EarthResistance", "IceResistance", "GasResistance", "GoldMultiplier", "RunSpeedMultiplier", "LooterRadius" })
+		{
+			resources.resourceTypes.Add(new ResourceManager.ResourceType { name = name, prettyName = name, min = name.EndsWith("Multiplier") ? -1 : 0 });
+		}
+		ResourceManager.ResourceType hp = resources.GetResourceType("HP");
+		hp.startAmount = hp.max = 100;
+		resources.GetResourceType("gold").saveValue = true;
+		resources.GetResourceType("gem").saveValue = true;
+		resources.GetResourceType("tutorial").max = 100;
+
+		GameObject gui = new GameObject("GUI");
+		gui.layer = GUILayer;
+		gui.transform.parent = persistent.transform;
+		GameObject floating = Child("FloatingTexts", gui, Vector3.zero, GUILayer);
+		floating.AddComponent<NGUIFloatingTextManager>().floatingTextPrefab = Engine.Prefab(() =>
+		{
+			GameObject label = new GameObject("FloatingText");
+			label.layer = GUILayer;
+			label.AddComponent<UILabel>();
+			return label;
+		});
+	}
+
+	public static void BuildMap(string saveName)
+	{
+		Material ground = Mat(new Color(0.4f, 0.6f, 0.3f));
+		Material stone = Mat(new Color(0.5f, 0.5f, 0.5f));
+
+		GameObject settingsGo = new GameObject("NTDSettings");
+		NTDSettings settings = settingsGo.AddComponent<NTDSettings>();
+		settings.persistentObj = Engine.Prefab(() =>
+		{
+			GameObject p = new GameObject("Persistence");
+			p.AddComponent<Persistence>();
+			return p;
+		}).GetComponent<Persistence>();
+		settings.playerSettings = new NTDSettings.PlayerSettings { playerSpeed = 3, playerRadius = 0.3f, maxMovementSlope = 45, playerSlopeSlideSpeed = 1 };
+		settings.towerSettings = new NTDSettings.TowerSettings { trajectorySegmentsCount = 10 };
+		settings.seekerSettings = new NTDSettings.SeekerSettings();
+		settings.exportSettings = new NTDSettings.ExportSettings();
+		settings.buttonSoundVolume = 1;
+		settings.bgMusicVolume = 1;
+		settings.dynamicGUIElementsBack = Child("DynamicGUIBack", settingsGo, Vector3.zero, GUILayer);
+		settings.dynamicGUIElementsFront = Child("DynamicGUIFront", settingsGo, Vector3.zero, GUILayer);
+		settingsGo.AddComponent<ShmPool>();
+		settingsGo.AddComponent<RewardManager>();
+		settingsGo.AddComponent<MissionManager>();
+		settingsGo.AddComponent<NotificationManager>();
+		settingsGo.AddComponent<DeviceSpeedManager>();
+		settingsGo.AddComponent<DynamicLightMap>();
+		settingsGo.AddComponent<RVOSimulator>();
+
+		// the map: TileBase, its painted ground and its model planes
+		GameObject map = new GameObject("TileBase");
+		TileBase tileBase = map.AddComponent<TileBase>();
+		tileBase.saveName = saveName;
+		tileBase.dimensions = new Vector2(20, 20);
+		tileBase.maxOrcCount = 5;
+		tileBase.timeForStar = 100;
+
+		GameObject groundGo = Child("Ground", map, Vector3.zero, 0);
+		PaintablePlane paint = groundGo.AddComponent<PaintablePlane>();
+		paint.tileBase = tileBase;
+		groundGo.AddComponent<MeshFilter>();
+		groundGo.AddComponent<MeshRenderer>().sharedMaterial = ground;
+
+		ModelPlane walls = Child("Walls", map, Vector3.zero, 0).AddComponent<ModelPlane>();
+		walls.layerName = "walls";
+		GameObject wall = Engine.Prefab(() =>
+		{
+			GameObject w = new GameObject("Wall");
+			w.isStatic = true;
+			w.AddComponent<BoxCollider>();
+			w.AddComponent<MeshFilter>();
+			w.AddComponent<MeshRenderer>().sharedMaterial = stone;
+			return w;
+		});
+		// a border round the map's bounds, and a wall across it that the orcs must go round
+		for (int i = 0; i < 20; i++)
+		{
+			walls.models.Add(new Vector2(i - 0.5f, -0.5f), Model(wall));
+			walls.models.Add(new Vector2(i - 0.5f, 18.5f), Model(wall));
+			if (i == 0 || i == 19) continue;
+			walls.models.Add(new Vector2(-0.5f, i - 0.5f), Model(wall));
+			walls.models.Add(new Vector2(18.5f, i - 0.5f), Model(wall));
+		}
+		for (int i = 0; i < wallLength; i++) walls.models.Add(new Vector2(wallX, i + 0.5f), Model(wall));
+
+		ModelPlane objects = Child("Objects", map, Vector3.zero, 0).AddComponent<ModelPlane>();
+		objects.layerName = "objects";
+		GameObject orc = OrcPrefab();
+		objects.models.Add(spawnerPos, Model(SpawnerPrefab(orc)));
+		objects.models.Add(rallyPos, Model(RallyPrefab()));
+		objects.models.Add(towerPos, Model(TowerPrefab()));
+		objects.models.Add(gemPos, Model(GemPrefab()));
+		objects.models.Add(chestPos, Model(ChestPrefab()));
+		objects.models.Add(endPos, Model(EndPrefab()));
+
+		GameObject start = new GameObject("PlayerStart");
+		start.transform.position = TileBase.LocalToWorld(playerStart);
+		start.AddComponent<PlayerStart>();
+
+		GameObject player = BuildPlayer();
+
+		GameObject camera = new GameObject("Main Camera");
+		camera.tag = "MainCamera";
+		camera.transform.position = player.transform.position + new Vector3(0, 10, -6);
+		camera.AddComponent<Camera>();
+		camera.AddComponent<AudioListener>();
+		CameraLookAtPlayer look = camera.AddComponent<CameraLookAtPlayer>();
+		look.target = player.transform;
+		player.GetComponent<PlayerMover>().playerCamera = camera.transform;
+	}
+
+	static GameObject BuildPlayer()
+	{
+		GameObject player = new GameObject("Player");
+		player.layer = HitableLayer;
+		player.transform.position = TileBase.LocalToWorld(playerStart);
+		Hitable hitable = player.AddComponent<Hitable>();
+		hitable.targetableByTowerTeam = true;
+		hitable.priority = 2;
+		player.AddComponent<RareUpdateCaller>();
+		player.AddComponent<AudioController>().movementSound = new AudioClip { name = "run" };
+		GameObject model = Child("PlayerModel", player, Vector3.zero, HitableLayer);
+		model.AddComponent<MeshFilter>();
+		model.AddComponent<MeshRenderer>().sharedMaterial = Mat(Color.green);
+		PlayerMover mover = player.AddComponent<PlayerMover>();
+		mover.playerAnim = model.AddComponent<Animator>();
+		mover.sprintTrail = Child("SprintTrail", player, Vector3.zero, HitableLayer).AddComponent<TrailRenderer>();
+		mover.sprintTrail.sharedMaterial = Mat(Color.white);
+		mover.moveEvent = new NTDEvent { name = NTDEvent.Event.PlayerMove, count = 1 };
+		mover.rushEvent = new NTDEvent { name = NTDEvent.Event.PlayerRush, count = 1 };
+		mover.dodgeEvent = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 };
+		LooterAura looter = player.AddComponent<LooterAura>();
+		looter.radiusResource = "LooterRadius";
+		return player;
+	}
+
+	static GameObject OrcPrefab()
+	{
+		return Engine.Prefab(() =>
+		{
+			GameObject orc = new GameObject("Orc");
+			orc.layer = HitableLayer;
+			Hitable hitable = orc.AddComponent<Hitable>();
+			hitable.targetableByTowerTeam = true;
+			orc.AddComponent<RareUpdateCaller>();
+			SimpleHPHolder hp = orc.AddComponent<SimpleHPHolder>();
+			hp.hp = 6;
+			hp.removeCorpseTime = 1;
+			GameObject model = Child("OrcModel", orc, Vector3.zero, HitableLayer);
+			model.AddComponent<MeshFilter>();
+			model.AddComponent<MeshRenderer>().sharedMaterial = Mat(new Color(0.2f, 0.5f, 0.1f));
+			Animator anim = model.AddComponent<Animator>();
+			orc.AddComponent<TargetMarker>();
+			CombinedTargeter targeter = orc.AddComponent<CombinedTargeter>();
+			targeter.targetingMode = CombinedTargeter.TargetingMode.HitableOverridesMarker;
+			targeter.targetPlayerTeam = false;
+			targeter.detectionRadius = 2.5f;
+			targeter.aimRadius = 2.5f;
+			targeter.hitRadius = 2.5f;
+			targeter.leadTarget = false;
+			TargetFollower follower = orc.AddComponent<TargetFollower>();
+			follower.speed = 2;
+			follower.objectToRotate = model.transform;
+			follower.walkAnimator = anim;
+			Orc o = orc.AddComponent<Orc>();
+			o.attackAnimator = anim;
+			o.damagePerAttack = new Damager(2);
+			o.startDelay = 1;
+			orc.AddComponent<AudioController>();
+			return orc;
+		});
+	}
+
+	static GameObject SpawnerPrefab(GameObject orc)
+	{
+		return Engine.Prefab(() =>
+		{
+			GameObject spawner = new GameObject("OrcSpawner");
+			spawner.AddComponent<MeshFilter>();
+			spawner.AddComponent<MeshRenderer>().sharedMaterial = Mat(Color.white);
+			spawner.AddComponent<TargetMarker>().targets = new List<Vector2> { rallyPos - spawnerPos };
+			OrcSpawner s = spawner.AddComponent<OrcSpawner>();
+			s.orcToSpawn = orc.GetComponent<Orc>();
+			s.interval = 3;
+			spawner.AddComponent<Checkpoint>();
+			return spawner;
+		});
+	}
+
+	static GameObject RallyPrefab()
+	{
+		return Engine.Prefab(() =>
+		{
+			GameObject rally = new GameObject("OrcRallyPoint");
+			rally.AddComponent<TargetMarker>().targets = new List<Vector2> { rallyTarget - rallyPos };
+			rally.AddComponent<OrcRallyPoint>().radius = 2;
+			return rally;
+		});
+	}
+
+	static GameObject TowerPrefab()
+	{
+		GameObject shot = Engine.Prefab(() =>
+		{
+			GameObject s = new GameObject("Shot");
+			s.AddComponent<MeshFilter>();
+			s.AddComponent<MeshRenderer>().sharedMaterial = Mat(Color.red);
+			s.AddComponent<Shot>().speed = 8;
+			DamageInRadius damage = s.AddComponent<DamageInRadius>();
+			damage.radius = 1;
+			damage.damager = new Damager(2);
+			return s;
+		});
+		return Engine.Prefab(() =>
+		{
+			GameObject tower = new GameObject("Tower");
+			tower.layer = HitableLayer;
+			Hitable hitable = tower.AddComponent<Hitable>();
+			hitable.targetableByTowerTeam = false;
+			hitable.targetableByPlayerTeam = true;
+			hitable.staticPosition = true;
+			tower.AddComponent<RareUpdateCaller>();
+			tower.AddComponent<SimpleHPHolder>().hp = 30;
+			tower.AddComponent<MeshFilter>();
+			tower.AddComponent<MeshRenderer>().sharedMaterial = Mat(new Color(0.5f, 0.5f, 0.5f));
+			tower.AddComponent<TargetMarker>();
+			CombinedTargeter targeter = tower.AddComponent<CombinedTargeter>();
+			targeter.targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			SkewedParaboleTrajectory trajectory = tower.AddComponent<SkewedParaboleTrajectory>();
+			trajectory.maxHeight = 2;
+			trajectory.startYOffset = 1;
+			Tower t = tower.AddComponent<Tower>();
+			t.shot = shot.GetComponent<Shot>();
+			return tower;
+		});
+	}
+
+	static GameObject GemPrefab()
+	{
+		GameObject zone = Engine.Prefab(() =>
+		{
+			GameObject z = new GameObject("GemZone");
+			z.AddComponent<GemZone>().radius = 3;
+			return z;
+		});
+		return Engine.Prefab(() =>
+		{
+			GameObject gem = new GameObject("Gem");
+			gem.AddComponent<MeshFilter>();
+			gem.AddComponent<MeshRenderer>().sharedMaterial = Mat(new Color(0, 1, 1));
+			gem.AddComponent<Gem>().gemZone = zone;
+			return gem;
+		});
+	}
+
+	static GameObject ChestPrefab()
+	{
+		GameObject gold = Engine.Prefab(() =>
+		{
+			GameObject g = new GameObject("Gold");
+			g.AddComponent<MeshFilter>();
+			g.AddComponent<MeshRenderer>().sharedMaterial = Mat(Color.yellow);
+			Collectable c = g.AddComponent<Collectable>();
+			c.type = "gold";
+			c.randomMin = c.randomMax = 5;
+			return g;
+		});
+		return Engine.Prefab(() =>
+		{
+			GameObject chest = new GameObject("Chest");
+			chest.layer = HitableLayer;
+			Hitable hitable = chest.AddComponent<Hitable>();
+			hitable.targetableByTowerTeam = false;
+			hitable.staticPosition = true;
+			chest.AddComponent<RareUpdateCaller>();
+			chest.AddComponent<SimpleHPHolder>().hp = 1;
+			chest.AddComponent<MeshFilter>();
+			chest.AddComponent<MeshRenderer>().sharedMaterial = Mat(new Color(0.5f, 0.3f, 0.1f));
+			chest.AddComponent<TargetMarker>();
+			chest.AddComponent<LinearTrajectory>();
+			RandomChest c = chest.AddComponent<RandomChest>();
+			c.packets = new List<RandomChest.Packet> { new RandomChest.Packet { obj = gold, count = 3, chance = 1 } };
+			return chest;
+		});
+	}
+
+	static GameObject EndPrefab()
+	{
+		return Engine.Prefab(() =>
+		{
+			GameObject end = new GameObject("EndOfMap");
+			end.AddComponent<EndOfMap>().radius = 1.5f;
+			return end;
+		});
+	}
+
+	// a model as the level editor keeps it: the prefab and its per-instance values (DetatchedSerialization)
+	static ModelMap.ModelInstance Model(GameObject prefab)
+	{
+		return new ModelMap.ModelInstance(prefab, DetatchedSerialization.Serialize(prefab));
+	}
+
+	static GameObject Child(string name, GameObject parent, Vector3 localPosition, int layer)
+	{
+		GameObject go = new GameObject(name);
+		go.layer = layer;
+		go.transform.parent = parent.transform;
+		go.transform.localPosition = localPosition;
+		return go;
+	}
+
+	static Material Mat(Color color)
+	{
+		return new Material(Shader.Find("Diffuse")) { color = color };
 	}
 }

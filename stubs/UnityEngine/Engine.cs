@@ -114,11 +114,13 @@ namespace UnityEngine {
 			if (!additive)
 				foreach (GameObject g in objects.ToArray())
 					if (g.transform.parentT == null && !g.keep) DestroyNow(g);
+			if (!additive) {
+				Application.loadedLevel = index;
+				Application.loadedLevelName = scenes[index].Key;
+				Time.levelStart = Time.time;
+			}
 			Build(scenes[index].Value);
 			if (additive) return;
-			Application.loadedLevel = index;
-			Application.loadedLevelName = scenes[index].Key;
-			Time.levelStart = Time.time;
 			if (message)
 				foreach (MonoBehaviour mb in behaviours.ToArray())
 					if (Live(mb) && FindMethod(mb.GetType(), "OnLevelWasLoaded", true).m != null) Call(mb, "OnLevelWasLoaded", index);

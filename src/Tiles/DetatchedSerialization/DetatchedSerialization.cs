@@ -43,6 +43,7 @@ public class DetatchedSerialization {
                 StringBuilder itemSB = new StringBuilder();
                 XmlWriter componentWriter = CreateXMLWriter(out itemSB);
                 Serialize(component, componentWriter);
+                componentWriter.Flush();
                 if (componentWriter.WriteState != WriteState.Start)
                 {
                     rootWriter.WriteStartElement(component.GetType().Name);
@@ -53,6 +54,7 @@ public class DetatchedSerialization {
             }
         }
         rootWriter.WriteEndElement();
+        rootWriter.Flush();
         return hadContents ? sb.ToString() : string.Empty;
     }
     public static bool Deserialize(GameObject obj, string serialized, 
