@@ -11,9 +11,9 @@ public static class MapScene
 	public static readonly Vector2 playerStart = new Vector2(2.5f, 2.5f);
 	public static readonly Vector2 spawnerPos = new Vector2(2.5f, 2.5f);
 	public static readonly Vector2 rallyPos = new Vector2(6.5f, 2.5f);
-	public static readonly Vector2 rallyTarget = new Vector2(15.5f, 4.5f);
-	public static readonly Vector2 towerPos = new Vector2(13.5f, 12.5f);
-	public static readonly Vector2 gemPos = new Vector2(5.5f, 8.5f);
+	public static readonly Vector2 rallyTarget = new Vector2(15.5f, 9.5f);
+	public static readonly Vector2 towerPos = new Vector2(17.5f, 13.5f);
+	public static readonly Vector2 gemPos = new Vector2(4.5f, 8.5f);
 	public static readonly Vector2 chestPos = new Vector2(7.5f, 6.5f);
 	public static readonly Vector2 endPos = new Vector2(17.5f, 17.5f);
 	public const float wallX = 10.5f;
@@ -29,52 +29,7 @@ public static class MapScene
 	// The managers and GUI every scene holds; MenuScene.BuildGUI() will build them, then this goes.
 	public static void BuildManagersUntilGUI()
 	{
-		if (Persistence.Instance) return;
-		GameObject persistent = new GameObject("Persistence");
-		persistent.AddComponent<Persistence>();
-		persistent.AddComponent<ZalvovexInput>();
-		persistent.AddComponent<Vibrator>();
-		persistent.AddComponent<VolumeManager>();
-		persistent.AddComponent<MusicManager>();
-		persistent.AddComponent<AdManager>();
-		persistent.AddComponent<GlobalInterstitialManager>();
-		persistent.AddComponent<GlobalBannerManager>();
-		MapManager maps = persistent.AddComponent<MapManager>();
-		maps.EmptyScenes = new List<string>();
-		maps.starsToGems = new List<MapManager.StarToGem> { new MapManager.StarToGem { starCount = 3, gemCount = 1 } };
-		maps.maps = new List<MapManager.MapInfo> { new MapManager.MapInfo("Map1"), new MapManager.MapInfo("Map2"), new MapManager.MapInfo("Map3") };
-		ResourceManager resources = persistent.AddComponent<ResourceManager>();
-		resources.resourceTypes = new List<ResourceManager.ResourceType>();
-		foreach (string name in new[] { "invalid", "HP", "gold", "gem", "tutorial", "GenericResistance", "BaseResistance", "FireResistance",
-			"EarthResistance", "IceResistance", "GasResistance", "GoldMultiplier", "RunSpeedMultiplier", "LooterRadius" })
-		{
-			resources.resourceTypes.Add(new ResourceManager.ResourceType { name = name, prettyName = name, min = name.EndsWith("Multiplier") ? -1 : 0 });
-		}
-		ResourceManager.ResourceType hp = resources.GetResourceType("HP");
-		hp.startAmount = hp.max = 100;
-		resources.GetResourceType("gold").saveValue = true;
-		resources.GetResourceType("gem").saveValue = true;
-		resources.GetResourceType("tutorial").max = 100;
-
-		GameObject gui = new GameObject("GUI");
-		gui.layer = GUILayer;
-		gui.transform.parent = persistent.transform;
-		GameObject floating = Child("FloatingTexts", gui, Vector3.zero, GUILayer);
-		floating.AddComponent<NGUIFloatingTextManager>().floatingTextPrefab = Engine.Prefab(() =>
-		{
-			GameObject label = new GameObject("FloatingText");
-			label.layer = GUILayer;
-			label.AddComponent<UILabel>();
-			return label;
-		});
-	}
-
-	public static void BuildMap(string saveName)
-	{
-		Material ground = Mat(new Color(0.4f, 0.6f, 0.3f));
-		Material stone = Mat(new Color(0.5f, 0.5f, 0.5f));
-
-		GameObject settingsGo = new GameObject("NTDSettings");
+		GameObject settingsGo = new GameObject("Settings");
 		NTDSettings settings = settingsGo.AddComponent<NTDSettings>();
 		settings.persistentObj = Engine.Prefab(() =>
 		{
@@ -88,15 +43,76 @@ public static class MapScene
 		settings.exportSettings = new NTDSettings.ExportSettings();
 		settings.buttonSoundVolume = 1;
 		settings.bgMusicVolume = 1;
-		settings.dynamicGUIElementsBack = Child("DynamicGUIBack", settingsGo, Vector3.zero, GUILayer);
-		settings.dynamicGUIElementsFront = Child("DynamicGUIFront", settingsGo, Vector3.zero, GUILayer);
-		settingsGo.AddComponent<ShmPool>();
-		settingsGo.AddComponent<RewardManager>();
-		settingsGo.AddComponent<MissionManager>();
-		settingsGo.AddComponent<NotificationManager>();
-		settingsGo.AddComponent<DeviceSpeedManager>();
-		settingsGo.AddComponent<DynamicLightMap>();
-		settingsGo.AddComponent<RVOSimulator>();
+
+		GameObject managers = new GameObject("SceneManagers");
+		managers.AddComponent<ZalvovexInput>();
+		managers.AddComponent<Vibrator>();
+		managers.AddComponent<VolumeManager>();
+		managers.AddComponent<MusicManager>();
+		managers.AddComponent<RewardManager>();
+		managers.AddComponent<AdManager>();
+		managers.AddComponent<GlobalInterstitialManager>();
+		managers.AddComponent<GlobalBannerManager>();
+		managers.AddComponent<MapDataBase>();
+		MapManager maps = managers.AddComponent<MapManager>();
+		maps.EmptyScenes = new List<string>();
+		maps.starsToGems = new List<MapManager.StarToGem> { new MapManager.StarToGem { starCount = 3, gemCount = 1 } };
+		maps.maps = new List<MapManager.MapInfo> { new MapManager.MapInfo("Map1"), new MapManager.MapInfo("Map2"), new MapManager.MapInfo("Map3") };
+		ResourceManager resources = managers.AddComponent<ResourceManager>();
+		resources.resourceTypes = new List<ResourceManager.ResourceType>();
+		foreach (string name in new[] { "invalid", "HP", "gold", "gem", "tutorial", "GenericResistance", "BaseResistance", "FireResistance",
+			"EarthResistance", "IceResistance", "GasResistance", "GoldMultiplier", "RunSpeedMultiplier", "LooterRadius" })
+		{
+			resources.resourceTypes.Add(new ResourceManager.ResourceType { name = name, prettyName = name });
+		}
+		ResourceManager.ResourceType hp = resources.GetResourceType("HP");
+		hp.startAmount = hp.max = 100;
+		resources.GetResourceType("gold").saveValue = true;
+		resources.GetResourceType("gem").saveValue = true;
+
+		GameObject gui = new GameObject("UI Root");
+		gui.layer = GUILayer;
+		settings.dynamicGUIElementsBack = Child("DynamicGUIBack", gui, Vector3.zero, GUILayer);
+		settings.dynamicGUIElementsFront = Child("DynamicGUIFront", gui, Vector3.zero, GUILayer);
+		GameObject floating = Child("FloatingTexts", gui, Vector3.zero, GUILayer);
+		floating.AddComponent<NGUIFloatingTextManager>().floatingTextPrefab = Engine.Prefab(() =>
+		{
+			GameObject label = new GameObject("FloatingText");
+			label.layer = GUILayer;
+			label.AddComponent<UILabel>();
+			return label;
+		});
+		GameObject hud = Child("HUD", gui, Vector3.zero, GUILayer);
+		GameObject end = Child("EndOfMap", gui, Vector3.zero, GUILayer);
+		NGUIEndOfMapPopup popup = end.AddComponent<NGUIEndOfMapPopup>();
+		popup.currentTime = Child("EndTime", end, Vector3.zero, GUILayer).AddComponent<UILabel>();
+		popup.requiredTime = Child("EndRequiredTime", end, Vector3.zero, GUILayer).AddComponent<UILabel>();
+		popup.deathStar = Child("DeathStar", end, Vector3.zero, GUILayer).AddComponent<NGUISelectableButton>();
+		popup.timeStar = Child("TimeStar", end, Vector3.zero, GUILayer).AddComponent<NGUISelectableButton>();
+		popup.gemStar = Child("GemStar", end, Vector3.zero, GUILayer).AddComponent<NGUISelectableButton>();
+		popup.restartButton = Child("EndRestartButton", end, Vector3.zero, GUILayer).AddComponent<NGUIButtonChecker>();
+		popup.nextButton = Child("EndNextButton", end, Vector3.zero, GUILayer).AddComponent<NGUIButtonChecker>();
+		end.SetActive(false);
+		MenuManager menus = gui.AddComponent<MenuManager>();
+		menus.menus = new List<MenuManager.MenuType>
+		{
+			new MenuManager.MenuType { menu = MenuManager.Menu.HUD, GUIObject = hud },
+			new MenuManager.MenuType { menu = MenuManager.Menu.EndOfMap, GUIObject = end },
+		};
+	}
+
+	public static void BuildMap(string saveName)
+	{
+		Material ground = Mat(new Color(0.4f, 0.6f, 0.3f));
+		Material stone = Mat(new Color(0.5f, 0.5f, 0.5f));
+
+		GameObject mapManagers = new GameObject("MapManagers");
+		mapManagers.AddComponent<ShmPool>();
+		mapManagers.AddComponent<MissionManager>();
+		mapManagers.AddComponent<NotificationManager>();
+		mapManagers.AddComponent<DeviceSpeedManager>();
+		mapManagers.AddComponent<DynamicLightMap>();
+		mapManagers.AddComponent<RVOSimulator>();
 
 		// the map: TileBase, its painted ground and its model planes
 		GameObject map = new GameObject("TileBase");

@@ -68,6 +68,7 @@ namespace UnityEngine {
 			map[src.transform] = g.transform;
 			g.tag = src.tag;
 			g.layer = src.layer;
+			g.isStatic = src.isStatic;
 			g.activeSelf = src.activeSelf;
 			Transform t = g.transform, s = src.transform;
 			t.parentT = parent;

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The map scene MapScene builds, entered as the game enters a map (a level load after the splash's managers).
+[Collection("Engine")]
+public class MapTests : IDisposable
+{
+	readonly GameServer server = new GameServer();
+	readonly List<string> errors = new List<string>();
+
+	public MapTests()
+	{
+		Engine.Reset();
+		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "map-tests-" + Guid.NewGuid() + ".prefs");
+		Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); });
+		string url = server.Start(0);
+		Engine.RegisterScene("Boot", () =>
+		{
+			GameObject managers = new GameObject("Managers");
+			UnityEngine.Object.DontDestroyOnLoad(managers);
+			managers.AddComponent<ZalvovexAnalytics>().baseURL = url;
+		});
+		Engine.RegisterScene("Map1", MapScene.Build);
+		Engine.LoadFirst("Boot");
+		Application.LoadLevel("Map1");
+		Engine.Step();
+	}
+
+	public void Dispose()
+	{
+		Input.SetKey(KeyCode.RightArrow, false);
+		Input.SetKey(KeyCode.UpArrow, false);
+		server.Stop();
+		Assert.Empty(Engine.exceptions);
+		Assert.Empty(errors);
+	}
+
+	static Vector2 PlayerPos()
+	{
+		return TileBase.WorldToLocal(PlayerMover.GetPlayerHitable().transform.position);
+	}
+
+	[Fact]
+	public void MapWorldIsScannedIntoAnAstarGridRoundItsWalls()
+	{
+		Engine.RunSeconds(1);
+		Assert.Equal("Map1", TileBase.Instance.saveName);
+		Assert.True(NTDSettings.IsTileGraphWalkable(MapScene.rallyPos));
+		Assert.False(NTDSettings.IsTileGraphWalkable(new Vector2(MapScene.wallX, 5.5f)));
+		Assert.False(NTDSettings.IsPointWalkable(new Vector2(MapScene.wallX, 5.5f), 0.3f));
+		Assert.False(NTDSettings.IsTileGraphWalkable(new Vector2(-0.5f, 5.5f)));
+
+		var path = new GameObject("Seeker").AddComponent<Seeker>().StartPath(TileBase.LocalToWorld(MapScene.rallyPos), TileBase.LocalToWorld(MapScene.rallyTarget));
+		Assert.Equal(PathCompleteState.Complete, path.CompleteState);
+		Assert.Contains(path.vectorPath, p => p.z > MapScene.wallLength);
+		Assert.DoesNotContain(path.vectorPath, p => Mathf.Abs(p.x - MapScene.wallX) < 0.5f && p.z < MapScene.wallLength);
+	}
+
+	[Fact]
+	public void PlayerMovesWhileAKeyIsHeldAndStopsAtAWall()
+	{
+		Engine.RunSeconds(1);
+		Vector2 start = PlayerPos();
+		Input.SetKey(KeyCode.RightArrow, true);
+		Engine.RunSeconds(1);
+		Assert.InRange(PlayerPos().x - start.x, 2.5f, 3.5f);
+		Assert.Equal(start.y, PlayerPos().y, 2);
+
+		Engine.RunSeconds(5);
+		Assert.InRange(PlayerPos().x, MapScene.wallX - 1.3f, MapScene.wallX - 0.5f - 0.3f);
+
+		Input.SetKey(KeyCode.RightArrow, false);
+		Vector2 stopped = PlayerPos();
+		Engine.RunSeconds(1);
+		Assert.Equal(stopped, PlayerPos());
+	}
+
+	[Fact]
+	public void TowerFiresShotsThatHurtTheOrcs()
+	{
+		Tower tower = UnityEngine.Object.FindObjectOfType(typeof(Tower)) as Tower;
+		bool fired = false, hurt = false;
+		for (int i = 0; i < 60 * 50 && !(fired && hurt); i++)
+		{
+			Engine.Step();
+			foreach (Shot shot in UnityEngine.Object.FindObjectsOfType<Shot>()) fired |= shot.tower == tower;
+			foreach (Orc orc in UnityEngine.Object.FindObjectsOfType<Orc>()) hurt |= orc.GetComponent<SimpleHPHolder>().hp < 6;
+		}
+		Assert.True(fired);
+		Assert.True(hurt);
+	}
+
+	[Fact]
+	public void OrcsSpawnAtTheCheckpointSpawnerUpToTheMapsCount()
+	{
+		Engine.RunSeconds(1);
+		Assert.Equal(0, OrcSpawner.orcCount);
+		Assert.Equal(GameObject.Find("OrcSpawner(Clone)").GetComponent<Checkpoint>(), Checkpoint.lastTouchedCheckpoint);
+
+		Engine.RunSeconds(4);
+		Assert.True(OrcSpawner.orcCount >= 1);
+		Orc first = UnityEngine.Object.FindObjectOfType(typeof(Orc)) as Orc;
+		Assert.True(Vector2.Distance(TileBase.WorldToLocal(first.transform.position), MapScene.spawnerPos) < 4);
+
+		for (int i = 0; i < 55; i++)
+		{
+			Engine.RunSeconds(1);
+			Assert.True(OrcSpawner.orcCount <= TileBase.Instance.maxOrcCount);
+		}
+	}
+
+	[Fact]
+	public void OrcsFollowAnAstarPathRoundTheWallToTheRallyPointsTarget()
+	{
+		Engine.RunSeconds(4);
+		Orc orc = UnityEngine.Object.FindObjectOfType(typeof(Orc)) as Orc;
+		float crossedAt = -1;
+		for (int i = 0; i < 20 * 50; i++)
+		{
+			Engine.Step();
+			Vector2 pos = TileBase.WorldToLocal(orc.transform.position);
+			if (crossedAt < 0 && pos.x > MapScene.wallX) crossedAt = pos.y;
+			if (Vector2.Distance(pos, MapScene.rallyTarget) < 1) break;
+		}
+		Assert.True(Vector2.Distance(TileBase.WorldToLocal(orc.transform.position), MapScene.rallyTarget) < 1, orc.transform.position + " " + Time.time + " " + orc.GetComponent<SimpleHPHolder>().hp);
+		Assert.True(crossedAt > MapScene.wallLength - 2, crossedAt.ToString());
+	}
+
+	[Fact]
+	public void ReachingTheEndOfTheMapGivesStarsUnlocksTheNextMapAndShowsThePopup()
+	{
+		Engine.RunSeconds(1);
+		Input.SetKey(KeyCode.UpArrow, true);
+		Engine.RunSeconds(8);
+		Input.SetKey(KeyCode.UpArrow, false);
+		Engine.RunSeconds(1);
+
+		Assert.Equal(MenuManager.Menu.EndOfMap, MenuManager.Instance.currentMenu);
+		Assert.True(GameObject.Find("EndOfMap").activeInHierarchy);
+		Assert.Equal(3, RewardManager.GetStarCount("Map1"));
+		Assert.Equal(1, ResourceManager.Instance.GetResource("gem"));
+		Assert.Equal(1, (int)MapManager.lastUnlockedMap);
+	}
+}
