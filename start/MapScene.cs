@@ -122,6 +122,8 @@ public static class MapScene
 		tileBase.maxOrcCount = 5;
 		tileBase.timeForStar = 100;
 
+		tileBase.AddTerrainPlane();
+
 		GameObject groundGo = Child("Ground", map, Vector3.zero, 0);
 		PaintablePlane paint = groundGo.AddComponent<PaintablePlane>();
 		paint.tileBase = tileBase;
@@ -189,6 +191,8 @@ public static class MapScene
 		GameObject model = Child("PlayerModel", player, Vector3.zero, HitableLayer);
 		model.AddComponent<MeshFilter>();
 		model.AddComponent<MeshRenderer>().sharedMaterial = Mat(Color.green);
+		model.AddComponent<OutfitRenderer>();
+		player.AddComponent<Outfits>().defaultOutfitMaterial = Mat(Color.green);
 		PlayerMover mover = player.AddComponent<PlayerMover>();
 		mover.playerAnim = model.AddComponent<Animator>();
 		mover.sprintTrail = Child("SprintTrail", player, Vector3.zero, HitableLayer).AddComponent<TrailRenderer>();
