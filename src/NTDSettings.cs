@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using ZalvovexUtils;
+using static ShmUtils;
 using UnityEngine;
 
 public class NTDSettings : Singleton<NTDSettings> {
@@ -9,6 +9,7 @@ public class NTDSettings : Singleton<NTDSettings> {
 	private const float capsuleCastOffset = 26f;
 
 	public static readonly bool fullGameUnlocked;
+	public const int hitableMask = Hitable.AllTeams;
 
 	private static int _gameVersion = -1;
 	public static int gameVersion {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum HitableTeam { Orc = Hitable.PlayerTeam, All = Hitable.AllTeams }
+
 public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	public const int NoTeam = 1;
 	public const int PlayerTeam = 1 << 1;
@@ -9,6 +11,7 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	public const int AOETeam = 1 << 3;
 	public const int MineGoldableTeam = 1 << 4;
 	public const int AllTeams = NoTeam | PlayerTeam | TowerTeam | AOETeam;
+	public static class Team { public const int Player = PlayerTeam; public const int Enemy = TowerTeam; }
 
 	[GameVar(false)]
 	public bool targetableByPlayerTeam;
@@ -93,11 +96,11 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 		return IsDead() || IsHiding() || !enabled || !gameObject.activeInHierarchy;
 	}
 
-	public static ShmList<Hitable> GetListFromPool() {
-		return ShmObjectPool<ShmList<Hitable>>.Get();
+	public static ZalvovexList<Hitable> GetListFromPool() {
+		return ShmObjectPool<ZalvovexList<Hitable>>.Get();
 	}
-	public static void AddListToPool(ShmList<Hitable> list) {
-		ShmCollectionPool<ShmList<Hitable>, Hitable>.Put(list);
+	public static void AddListToPool(ZalvovexList<Hitable> list) {
+		ShmCollectionPool<ZalvovexList<Hitable>, Hitable>.Put(list);
 	}
 
 	public static QuadTree hitableTree = null;
@@ -227,8 +230,8 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 		return false;
 	}
 
-	public static ShmList<Hitable> FindHitables(Vector2 location, float radius, int targetFlags, Hitable toIgnore = null) {
-		ShmList<Hitable> hitables = null;
+	public static ZalvovexList<Hitable> FindHitables(Vector2 location, float radius, int targetFlags, Hitable toIgnore = null) {
+		ZalvovexList<Hitable> hitables = null;
 		if (hitableTree != null && radius > 0) {
 			LookupSelector selector = ShmObjectPool<LookupSelector>.Get();
 			selector.Setup(targetFlags, toIgnore);
@@ -249,8 +252,8 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 		}
 	}
 
-	public static ShmList<Hitable> FindHitablesInLineOfSight(Vector2 location, float radius, int targetFlags, Hitable toIgnore, Vector2 lineOfSightStart, bool checkPlayerColliders = false) {
-		ShmList<Hitable> hitables = null;
+	public static ZalvovexList<Hitable> FindHitablesInLineOfSight(Vector2 location, float radius, int targetFlags, Hitable toIgnore, Vector2 lineOfSightStart, bool checkPlayerColliders = false) {
+		ZalvovexList<Hitable> hitables = null;
 		if (hitableTree != null && radius > 0) {
 			LookupSelector selector = ShmObjectPool<LookupSelector>.Get();
 			selector.Setup(targetFlags, toIgnore, lineOfSightStart, checkPlayerColliders);
@@ -266,7 +269,7 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	private class LookupSelector : QuadTree.Selector, QuadTree.Collector, Resetable {
 		private int flags;
 		private Hitable toIgnore;
-		public ShmList<Hitable> hits;
+		public ZalvovexList<Hitable> hits;
 		private bool checkLineOfSight;
 		private Vector2 lineOfSightStart;
 		private bool checkPlayerColliders;
@@ -435,7 +438,7 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	}
 
 	public static bool GlobalHit(Vector2 position, float radius, Damager origin, int targetFlags, Hitable toIgnore = null) {
-		ShmList<Hitable> hitables = FindHitables(position, radius, targetFlags, toIgnore);
+		ZalvovexList<Hitable> hitables = FindHitables(position, radius, targetFlags, toIgnore);
 		bool atLeastOneHit = false;
 		if (hitables != null) {
 			for(int i = 0; i < hitables.Count; ++i)

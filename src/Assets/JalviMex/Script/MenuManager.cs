@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using ZalvovexUtils;
+using static ShmUtils;
 
 public class MenuManager : Singleton<MenuManager>
 {
@@ -25,6 +25,7 @@ public class MenuManager : Singleton<MenuManager>
 		EndOfMap,
 		Promo,
 		Options,
+		World = HUD,
 	}
 	
 	public List<MenuType> menus;

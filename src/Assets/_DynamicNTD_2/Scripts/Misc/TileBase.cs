@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Pathfinding;
-using ZalvovexUtils;
+using static ShmUtils;
 
 [RequireComponent(typeof(OrcSpeechData))]
 [ExecuteInEditMode]
@@ -33,7 +33,7 @@ public class TileBase : Singleton<TileBase> {
     {
         get
         {
-            Bounds ret = new Bounds(LocalToWorld(dimensions * 0.5f - Vector2.one, 0.0f), LocalToWorld(dimensions));
+            Bounds ret = new Bounds(dimensions * 0.5f - Vector2.one, dimensions);
             foreach (ModelPlane plane in gameObject.GetComponentsInChildren<ModelPlane>())
             {
                 ret.Encapsulate(plane.GetBounds());

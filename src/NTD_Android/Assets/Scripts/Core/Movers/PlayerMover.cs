@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
-using ZalvovexUtils;
-using ZalvovexUtils.Operations;
+using static ShmUtils;
 
 /// <summary>
 /// Handles player movement.
