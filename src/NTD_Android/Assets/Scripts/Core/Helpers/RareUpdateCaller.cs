@@ -244,7 +244,7 @@ public class RareUpdateCaller : MonoBehaviour
 
             if (enabled)
             {
-                currentUpdateMode = PlayerMover.IsInPlayerRadius(cachedTransform) ? RareUpdateable.UpdateMode.Observed : RareUpdateable.UpdateMode.Normal;
+                currentUpdateMode = PlayerMover.IsInPlayerRadius(cachedTransform) ? RareUpdateable.UpdateMode.Observed : RareUpdateable.UpdateMode.Slow;
             }
 
             if (currentUpdateMode == RareUpdateable.UpdateMode.Normal)
