@@ -183,3 +183,329 @@ public class DebugOverlayTests
 		Assert.Empty(Engine.exceptions);
 	}
 }
+
+[Collection("Engine")]
+public class MissionTests
+{
+	public MissionTests() { MiscWorld.Fresh(); }
+
+	static List<UILabel> bars = new List<UILabel>();
+
+	static Mission a, b;
+
+	static void BuildMissions(out Mission gold, out Mission dodge)
+	{
+		Engine.RegisterScene("missions", () => {
+			MiscWorld.Settings();
+			GameObject bar = Engine.Prefab(() => {
+				var p = new GameObject("Notification bar");
+				new GameObject("Label") { transform = { parent = p.transform } }.AddComponent<UILabel>();
+				return p;
+			});
+			var nm = new GameObject("Notifications").AddComponent<NotificationManager>();
+			nm.panel = new GameObject("Panel");
+			nm.notificationBar = bar;
+			var manager = new GameObject("Missions").AddComponent<MissionManager>();
+
+			a = new GameObject("Gold digger") { transform = { parent = manager.transform } }.AddComponent<Mission>();
+			a.description = "Gold digger";
+			a.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "mission-gold";
+			var collect = a.gameObject.AddComponent<CollectResourceRequirement>();
+			collect.resourceType = "gold";
+			collect.amount = 10;
+			collect.requirementGuid = "req-gold";
+
+			b = new GameObject("Dodger") { transform = { parent = manager.transform } }.AddComponent<Mission>();
+			b.description = "Dodger";
+			b.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "mission-dodge";
+			b.activateAfter.Add(a);
+			var count = b.gameObject.AddComponent<EventCountRequirement>();
+			count.eventToHandle = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 2 };
+			count.requirementGuid = "req-dodge";
+		});
+		Engine.LoadFirst("missions");
+		gold = a; dodge = b;
+	}
+
+	static List<string> Notifications()
+	{
+		var texts = new List<string>();
+		foreach (UILabel l in Object.FindObjectsOfType(typeof(UILabel)) as UILabel[]) if (l.transform.parent.name.StartsWith("Notification bar")) texts.Add(l.text);
+		return texts;
+	}
+
+	static void Dodge() { NTDEvent.ReportEvent(new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 }); }
+
+	// J35: collecting gold completes the first mission, which is saved and opens the chained one.
+	[Fact]
+	public void CollectingGoldCompletesMissionAndOpensTheNext()
+	{
+		BuildMissions(out Mission gold, out Mission dodge);
+		Engine.Run(2);
+		Assert.True(gold.gameObject.activeSelf);
+		Assert.False(dodge.gameObject.activeSelf);
+
+		ResourceManager.Instance.AddResource("gold", 10, ResourceManager.AdditionSource.none);
+		Engine.RunSeconds(0.6f);
+		Assert.False(gold);
+		Assert.True(dodge.gameObject.activeSelf);
+		Assert.True(PlayerPrefsEnc.Instance.HasKey("mission-gold"));
+		Assert.Contains("Completed: Collect 10 gold (10)", Notifications());
+		Assert.Contains("Gold digger completed.", Notifications());
+
+		Dodge(); Dodge();
+		Engine.RunSeconds(0.6f);
+		Assert.False(dodge);
+		Assert.True(PlayerPrefsEnc.Instance.HasKey("mission-dodge"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void ProgressAndCompletionSurviveTheNextLoad()
+	{
+		BuildMissions(out Mission gold, out Mission dodge);
+		Engine.Run(2);
+		ResourceManager.Instance.AddResource("gold", 4, ResourceManager.AdditionSource.none);
+		Engine.RunSeconds(0.6f);
+		Engine.LoadFirst("missions");
+		gold = a; dodge = b;
+		Engine.Run(2);
+		ResourceManager.Instance.AddResource("gold", 6, ResourceManager.AdditionSource.none);
+		Engine.RunSeconds(0.6f);
+		Assert.False(gold);
+		Assert.True(dodge.gameObject.activeSelf);
+
+		Engine.LoadFirst("missions");
+		Engine.Run(2);
+		Assert.False(a);
+		Assert.True(b.gameObject.activeSelf);
+		ResourceManager.Instance.AddResource("gold", 10, ResourceManager.AdditionSource.none);
+		Engine.RunSeconds(0.6f);
+		Assert.DoesNotContain("Gold digger completed.", Notifications());
+	}
+
+	[Fact]
+	public void ChainedMissionWaitsForAllItFollows()
+	{
+		BuildMissions(out Mission gold, out Mission dodge);
+		Engine.Run(2);
+		Dodge(); Dodge();
+		Engine.RunSeconds(1);
+		Assert.False(dodge.gameObject.activeSelf);
+		Assert.False(PlayerPrefsEnc.Instance.HasKey("mission-dodge"));
+	}
+}
+
+[Collection("Engine")]
+public class SoundTests
+{
+	public SoundTests() { MiscWorld.Fresh(); }
+
+	static UISlider slider;
+	static NGUIButtonChecker musicButton;
+	static UILabel musicLabel;
+	static AudioClip song = new AudioClip();
+
+	static void BuildOptions()
+	{
+		Engine.Build(() => {
+			GameObject s = MiscWorld.Settings();
+			var vm = s.AddComponent<VolumeManager>();
+			vm.defaultVolume = 0.8f;
+			vm.muteThreshold = 0.1f;
+			s.AddComponent<ZalvovexAnalytics>();
+			var sl = new GameObject("Volume slider");
+			slider = sl.AddComponent<UISlider>();
+			sl.AddComponent<NGUIVolumeSlider>();
+			musicButton = MiscWorld.Button("Music");
+			var toggle = musicButton.gameObject.AddComponent<NGUIMusicToggleButton>();
+			toggle.sbutton = new GameObject("Music sprite") { transform = { parent = musicButton.transform } }.AddComponent<NGUISelectableButton>();
+			musicLabel = toggle.label = new GameObject("Music label").AddComponent<UILabel>();
+			new GameObject("Level music").AddComponent<BackgroundMusic>().music = song;
+		});
+	}
+
+	// J37: the slider sets and saves the volume; the music comes in and the toggle fades it out, saved.
+	[Fact]
+	public void VolumeSliderAndMusicToggle()
+	{
+		BuildOptions();
+		Engine.Run(3);
+		Assert.Equal(0.8f, slider.sliderValue, 3);
+		Assert.Equal(0.8f, AudioListener.volume, 3);
+		slider.sliderValue = 0.5f;
+		Assert.Equal(0.5f, AudioListener.volume, 3);
+
+		Engine.RunSeconds(3);
+		AudioSource music = MusicManager.Instance.GetComponent<AudioSource>();
+		Assert.Same(song, music.clip);
+		Assert.Equal(1f, music.volume, 3);
+		Assert.True(music.isPlaying);
+		Assert.Equal("MUSIC: ON", musicLabel.text);
+
+		UICamera.Touch(musicButton.gameObject);
+		Engine.RunSeconds(1);
+		Assert.Equal("MUSIC: OFF", musicLabel.text);
+		Assert.Equal(0f, music.volume);
+		Assert.False(music.isPlaying);
+
+		PlayerPrefs.path = PlayerPrefs.path;
+		Assert.Equal(0.5f, PlayerPrefsEnc.Instance.GetFloat("Volume"), 3);
+		Assert.Equal(1, PlayerPrefsEnc.Instance.GetInt("MusicManager/stopped"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void LowVolumeMutesAndMusicOnUnmutes()
+	{
+		BuildOptions();
+		Engine.Run(3);
+		slider.sliderValue = 0.05f;
+		Assert.True(VolumeManager.Instance.muted);
+		Assert.True(AudioListener.pause);
+		Assert.True(MusicManager.Instance.stopped);
+
+		MusicManager.Instance.stopped = false;
+		Assert.False(VolumeManager.Instance.muted);
+		Assert.Equal(0.8f, AudioListener.volume, 3);
+		Assert.False(AudioListener.pause);
+	}
+}
+
+[Collection("Engine")]
+public class SavedDataTests
+{
+	public SavedDataTests() { MiscWorld.Fresh(); }
+
+	// J39: saved values come back from the encrypted prefs; the profile reset clears them and the managers reload.
+	[Fact]
+	public void SavedValuesComeBackAndProfileResetClearsThem()
+	{
+		Engine.Build(() => {
+			GameObject s = MiscWorld.Settings();
+			s.AddComponent<VolumeManager>().defaultVolume = 0.8f;
+			s.AddComponent<AdjustableViewportManager>();
+		});
+		Engine.Run(2);
+		VolumeManager.Instance.volume = 0.3f;
+		AdjustableViewportManager.Instance.SetCompensation(1);
+		var stars = new SavedValue.Int("map1/stars", 0);
+		stars.value = 3;
+		PlayerPrefsEnc.Instance.Save();
+
+		PlayerPrefs.path = PlayerPrefs.path;
+		Assert.Equal(3, new SavedValue.Int("map1/stars", 0).value);
+		Assert.Equal(0.3f, PlayerPrefsEnc.Instance.GetFloat("Volume"), 3);
+
+		PlayerPrefsEnc.Instance.DeleteAll();
+		BroadcastedFunctions.OnSaveLoaded();
+		Assert.Equal(0.8f, VolumeManager.Instance.volume, 3);
+		Assert.Equal(0.8f, AudioListener.volume, 3);
+		Assert.Equal(0, new SavedValue.Int("map1/stars", 0).value);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void EveryGuidComponentGetsItsOwnId()
+	{
+		var a = new GameObject("a").AddComponent<ZalvovexGuid>();
+		var b = Object.Instantiate(a.gameObject) as GameObject;
+		Assert.False(string.IsNullOrEmpty(a.zalvovexGUID));
+		Assert.NotEqual((string)a.zalvovexGUID, (string)new GameObject("c").AddComponent<ZalvovexGuid>().zalvovexGUID);
+	}
+}
+
+[Collection("Engine")]
+public class DisplayTests
+{
+	public DisplayTests() { MiscWorld.Fresh(); }
+
+	// J38: the overscan buttons shrink the camera's viewport, kept for the next start.
+	[Fact]
+	public void OverscanButtonsShrinkTheViewport()
+	{
+		Camera cam = null;
+		NGUIButtonChecker[] buttons = new NGUIButtonChecker[3];
+		Engine.Build(() => {
+			MiscWorld.Settings().AddComponent<AdjustableViewportManager>().minSize = 0.8f;
+			cam = new GameObject("Main Camera").AddComponent<Camera>();
+			cam.gameObject.AddComponent<AdjustableViewport>();
+			var area = new GameObject("Overscan").AddComponent<NGUIOverscanArea>();
+			for (int i = 0; i < 3; i++) buttons[i] = MiscWorld.Button("Overscan " + i, area.transform);
+			area.overscanButtons = buttons;
+		});
+		Engine.Run(2);
+		Assert.Equal(new Rect(0, 0, 1, 1), cam.rect);
+		UICamera.Touch(buttons[2].gameObject);
+		Engine.Run(2);
+		Assert.Equal(0.2f, cam.rect.x, 3);
+		Assert.Equal(0.6f, cam.rect.width, 3);
+		UICamera.Touch(buttons[1].gameObject);
+		Engine.Run(2);
+		Assert.Equal(0.1f, cam.rect.y, 3);
+		Assert.Equal(0.5f, new SavedValue.Float("AdjustableViewportManager/overscanComp", 0).value, 3);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void UiScalesToANarrowScreenAndGrowsForTouch()
+	{
+		Screen.SetResolution(1024, 768, true);
+		Transform ui = null, button = null;
+		Engine.Build(() => {
+			GameObject s = MiscWorld.Settings();
+			ui = new GameObject("UI Root").AddComponent<NGUIMaximizeResolution>().transform;
+			var r = new GameObject("Big button").AddComponent<NGUIResizeOnTouch>();
+			r.touchScale = new Vector3(1.5f, 1.5f, 1);
+			button = r.transform;
+		});
+		ZalvovexInput.Instance.SetInput(ZalvovexInput.InputMode.Touch);
+		Engine.Run(2);
+		Assert.Equal(0.75f, ui.localScale.x, 3);
+		Assert.Equal(1.5f, button.localScale.x, 3);
+	}
+}
+
+[Collection("Engine")]
+public class CosmeticTests
+{
+	public CosmeticTests() { MiscWorld.Fresh(); PlayerMover.cachedPlayerLastPosLL = new Vector2(-16, -16); }
+
+	// J44: a torch that blinks, faces the camera, turns, lights and shadows, with its name from the strings table.
+	[Fact]
+	public void CosmeticComponentsRun()
+	{
+		Blinkable torch = null;
+		Camera cam = null;
+		Engine.Build(() => {
+			GameObject s = MiscWorld.Settings();
+			s.GetComponent<NTDSettings>().shadow = Engine.Prefab(() => new GameObject("Shadow"));
+			var strings = s.AddComponent<StringManager>();
+			strings.stringDatas = new List<StringManager.StringData> { new StringManager.StringData { name = "torch", text = "Burning\\ntorch" } };
+			cam = new GameObject("Main Camera") { tag = "MainCamera", transform = { position = new Vector3(0, 10, -10) } }.AddComponent<Camera>();
+			var go = new GameObject("Torch") { transform = { position = new Vector3(2, 0, 2) } };
+			go.AddComponent<MeshRenderer>();
+			torch = go.AddComponent<Blinkable>();
+			go.AddComponent<AutoRotate>();
+			go.AddComponent<HasShadow>().shadowSize = 2;
+			go.AddComponent<ParticleSystem>();
+			go.AddComponent<ParticleDistanceController>();
+			go.AddComponent<Light>();
+			go.AddComponent<RandomLight>();
+			var bb = new GameObject("Sign") { transform = { parent = go.transform } }.AddComponent<SimpleBillboard>();
+			var anim = new GameObject("Flame") { transform = { parent = go.transform } }.AddComponent<Animator>();
+			anim.gameObject.AddComponent<AnimatorEqualWeights>().animatorToUse = anim;
+			anim.gameObject.AddComponent<AnimatorIgnoreTimeScale>();
+		});
+		Engine.Run(3);
+		torch.Blink(new Blinkable.BlinkData { good = false, time = 0.5f });
+		Engine.RunSeconds(0.1f);
+		Assert.NotNull(torch.GetComponent<ColorModifier>());
+		Engine.RunSeconds(1);
+		Assert.Equal(2f, torch.transform.Find("Shadow(Clone)").localScale.x);
+		Assert.True(torch.GetComponent<ParticleSystem>().isPlaying);
+		Assert.InRange(torch.GetComponent<Light>().range, 1f, 10f);
+		Assert.Equal("Burning\ntorch", (string)(StringManager.String)"torch");
+		Assert.Empty(Engine.exceptions);
+	}
+}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 // The managers a game scene holds for the misc jobs, with their inspector values.
@@ -9,6 +10,7 @@ static class MiscWorld
 	{
 		Engine.Reset();
 		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "MiscTests-" + Path.GetRandomFileName() + ".json");
+		typeof(VolumeManager).GetField("_volume", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1f);
 	}
 
 	public static GameObject Settings()
@@ -24,10 +26,20 @@ static class MiscWorld
 		s.exportSettings = new NTDSettings.ExportSettings();
 		s.bgMusicVolume = 1f;
 		go.AddComponent<ShmPool>();
+		go.AddComponent<ZalvovexInput>();
+		go.AddComponent<DeviceSpeedManager>();
+		go.AddComponent<Vibrator>();
 		ResourceManager rm = go.AddComponent<ResourceManager>();
 		rm.resourceTypes = new List<ResourceManager.ResourceType>();
 		foreach (string name in new[] { "invalid", "gold", "gem", "HP", "tutorial" })
 			rm.resourceTypes.Add(new ResourceManager.ResourceType { name = name, max = 0, min = 0, saveValue = true });
 		return go;
+	}
+
+	public static NGUIButtonChecker Button(string name, Transform parent = null)
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent;
+		return go.AddComponent<NGUIButtonChecker>();
 	}
 }
