@@ -509,3 +509,59 @@ public class CosmeticTests
 		Assert.Empty(Engine.exceptions);
 	}
 }
+
+[Collection("Engine")]
+public class TutorialTests
+{
+	public TutorialTests() { MiscWorld.Fresh(); }
+
+	static TutorialEventObject Step(string name, float enableAt, float disableAt)
+	{
+		var t = new GameObject(name).AddComponent<TutorialEventObject>();
+		t.enableAt = enableAt;
+		t.disableAt = disableAt;
+		t.continueOnEvent = new NTDEvent { name = NTDEvent.Event.invalid };
+		new GameObject(name + " arrow") { transform = { parent = t.transform } }.AddComponent<UISprite>();
+		return t;
+	}
+
+	// J34: step one blinks an arrow and blocks input until the shop button is touched; step two goes on a dodge.
+	[Fact]
+	public void TutorialStepsAdvanceOnTouchAndOnEvent()
+	{
+		TutorialEventObject touchStep = null, dodgeStep = null;
+		GameObject shop = null;
+		Engine.Build(() => {
+			MiscWorld.Settings();
+			new GameObject("UI Camera") { transform = { position = new Vector3(0, 0, -10) } }.AddComponent<Camera>().gameObject.AddComponent<UICamera>();
+			shop = new GameObject("Shop button");
+			BoxCollider col = shop.AddComponent<BoxCollider>();
+			touchStep = Step("Touch the shop", 0, 1);
+			touchStep.blockColliders = touchStep.advanceOnTouch = true;
+			touchStep.enabledCollider = col;
+			dodgeStep = Step("Dodge", 1, 2);
+			dodgeStep.continueOnEvent = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 };
+		});
+		Engine.Run(2);
+		Transform arrow = touchStep.transform.GetChild(0);
+		Assert.True(arrow.gameObject.activeSelf);
+		Assert.NotNull(arrow.GetComponent<TweenAlpha>());
+		Assert.NotNull(touchStep.GetComponent<BoxCollider>());
+		Assert.False(dodgeStep.transform.GetChild(0).gameObject.activeSelf);
+
+		UICamera.Touch(shop);
+		Assert.True(touchStep.gameObject.activeSelf);
+		Engine.RunSeconds(1.1f);
+		UICamera.Touch(shop);
+		Engine.Run(2);
+		Assert.Equal(1f, ResourceManager.Instance.GetResource("tutorial"));
+		Assert.False(touchStep.gameObject.activeSelf);
+		Assert.True(dodgeStep.transform.GetChild(0).gameObject.activeSelf);
+
+		NTDEvent.ReportEvent(new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 });
+		Engine.Step();
+		Assert.Equal(2f, ResourceManager.Instance.GetResource("tutorial"));
+		Assert.False(dodgeStep.gameObject.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+}
