@@ -565,3 +565,40 @@ public class TutorialTests
 		Assert.Empty(Engine.exceptions);
 	}
 }
+
+[Collection("Engine")]
+public class LevelEditorTests
+{
+	public LevelEditorTests() { MiscWorld.Fresh(); }
+
+	// J12: a model placed on the plane keeps its own value: saved from the live object, given back when rebuilt.
+	[Fact]
+	public void PerInstanceValuesAreSavedAndLoadedBack()
+	{
+		GameObject fan = Engine.Prefab(() => { var p = new GameObject("Fan"); p.AddComponent<AutoRotate>().rotationSpeed = 10; return p; });
+		ModelPlane plane = null;
+		Engine.Build(() => {
+			MiscWorld.Settings();
+			var tb = new GameObject("Map").AddComponent<TileBase>();
+			tb.enabled = false;
+			plane = new GameObject("Models") { transform = { parent = tb.transform } }.AddComponent<ModelPlane>();
+			plane.models.Add(new Vector2(2.5f, 3.5f), new ModelMap.ModelInstance(fan, string.Empty) { rotation = 1 });
+		});
+		Engine.Step();
+		GameObject live = plane.FindLiveObjectAtPosition(new Vector2(2.5f, 3.5f));
+		Assert.Equal(90f, live.transform.rotation.eulerAngles.y, 2);
+		AutoRotate rotor = live.GetComponent<AutoRotate>();
+		Assert.Equal(10f, (float)rotor.rotationSpeed);
+
+		rotor.rotationSpeed.detached = true;
+		rotor.rotationSpeed.detachedData = 45;
+		plane.SavePrefabDifferences();
+		Assert.Contains("45", plane.models.At(2.5f, 3.5f).serializedData);
+
+		plane.CreateAllChildren(true);
+		rotor = plane.FindLiveObjectAtPosition(new Vector2(2.5f, 3.5f)).GetComponent<AutoRotate>();
+		Assert.NotSame(live, rotor.gameObject);
+		Assert.Equal(45f, (float)rotor.rotationSpeed);
+		Assert.Equal(10f, (float)fan.GetComponent<AutoRotate>().rotationSpeed);
+	}
+}

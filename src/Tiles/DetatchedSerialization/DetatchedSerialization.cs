@@ -45,6 +45,7 @@ public class DetatchedSerialization {
                 Serialize(component, componentWriter);
                 if (componentWriter.WriteState != WriteState.Start)
                 {
+                    componentWriter.Flush();
                     rootWriter.WriteStartElement(component.GetType().Name);
                     rootWriter.WriteRaw(itemSB.ToString());
                     rootWriter.WriteEndElement();
@@ -53,6 +54,7 @@ public class DetatchedSerialization {
             }
         }
         rootWriter.WriteEndElement();
+        rootWriter.Flush();
         return hadContents ? sb.ToString() : string.Empty;
     }
     public static bool Deserialize(GameObject obj, string serialized, 
@@ -171,6 +173,7 @@ public class DetatchedSerialization {
 
                     if (containerWriter.WriteState != WriteState.Start)
                     {
+                        containerWriter.Flush();
                         writer.WriteStartElement(field.Name);
                         writer.WriteRaw(sb.ToString());
                         writer.WriteEndElement();
