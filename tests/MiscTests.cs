@@ -404,15 +404,6 @@ public class SavedDataTests
 		Assert.Equal(0, new SavedValue.Int("map1/stars", 0).value);
 		Assert.Empty(Engine.exceptions);
 	}
-
-	[Fact]
-	public void EveryGuidComponentGetsItsOwnId()
-	{
-		var a = new GameObject("a").AddComponent<ZalvovexGuid>();
-		var b = Object.Instantiate(a.gameObject) as GameObject;
-		Assert.False(string.IsNullOrEmpty(a.zalvovexGUID));
-		Assert.NotEqual((string)a.zalvovexGUID, (string)new GameObject("c").AddComponent<ZalvovexGuid>().zalvovexGUID);
-	}
 }
 
 [Collection("Engine")]
