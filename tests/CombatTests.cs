@@ -76,4 +76,187 @@ public class CombatTests
 		Assert.False(unit);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	static T Hazard<T>(Vector2 at, System.Action<T> setup) where T : Component
+	{
+		T comp = null;
+		Engine.Build(() => {
+			var go = new GameObject(typeof(T).Name);
+			go.transform.position = TileBase.LocalToWorld(at);
+			comp = go.AddComponent<T>();
+			setup(comp);
+		});
+		return comp;
+	}
+
+	[Fact]
+	public void J20_FireAreaSetsAFireDebuffThatBurnsOnAfterLeaving()
+	{
+		var flames = Engine.Prefab(() => new GameObject("Flames"));
+		var unit = World.Unit("Goblin", new Vector2(4, 4), 100);
+		var area = Hazard<FireArea>(new Vector2(4.5f, 4), a => {
+			a.radius = 1; a.damageRate = 2; a.effect = flames;
+			a.lastingDamage = new Damager(3) { damageType = Damager.ElementType.Fire };
+		});
+		Engine.RunSeconds(1);
+		var debuff = unit.hitable.fireDebuff;
+		Assert.True(debuff.enabled);
+		Assert.Equal(98, unit.hp, 0);
+		Assert.Equal(1, unit.transform.childCount);
+
+		Object.Destroy(area.gameObject);
+		Engine.RunSeconds(3);
+		Assert.False(debuff.enabled);
+		Assert.Equal(95, unit.hp, 0);
+		Assert.Equal(0, unit.transform.childCount);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// Pushes a unit along the x axis at speed for the given seconds, frame by frame, as its mover would.
+	static void Walk(Component unit, float speed, float seconds)
+	{
+		for (float t = 0; t < seconds; t += Engine.frameTime) {
+			unit.transform.position += new Vector3(speed * Time.deltaTime, 0, 0);
+			Engine.Step();
+		}
+	}
+
+	[Fact]
+	public void DpsInRadiusHurtsPerSecondWithinItsScaledRadiusButNotItself()
+	{
+		var inside = World.Unit("Inside", new Vector2(0.8f, 0), 10);
+		var outside = World.Unit("Outside", new Vector2(1.5f, 0), 10);
+		var self = World.Unit("Cloud", Vector2.zero, 10);
+		Engine.Build(() => {
+			self.transform.localScale = Vector3.one * 2;
+			var dps = self.gameObject.AddComponent<DPSInRadius>();
+			dps.radius = 0.5f;
+			dps.dps = new Damager(5);
+		});
+		Engine.RunSeconds(1);
+		Assert.Equal(5, inside.hp, 0);
+		Assert.Equal(10, outside.hp);
+		Assert.Equal(10, self.hp);
+	}
+
+	[Fact]
+	public void DelayedDpsHitsEachUnitOncePerDelay()
+	{
+		var unit = World.Unit("Goblin", new Vector2(0.2f, 0), 10);
+		Hazard<DelayedDpsInRadius>(Vector2.zero, d => { d.damage = new Damager(1); d.damageDelay = 0.3f; });
+		Engine.RunSeconds(1);
+		Assert.Equal(7, unit.hp);
+	}
+
+	[Fact]
+	public void DamageOnHitOpensAndHurtsOnlyWhileThePlayersTeamIsNear()
+	{
+		var tower = World.Unit("Tower", new Vector2(0.2f, 0), 10, towerTeam: true);
+		var anim = Engine.Prefab(() => new GameObject("Anim")).AddComponent<Animator>();
+		var spikes = Hazard<DamageOnHit>(Vector2.zero, d => { d.damager = new Damager(1); d.damageOpenRadius = 2; d.openAnimator = anim; });
+		Engine.Run(5);
+		Assert.Equal(10, tower.hp);
+		Assert.Equal(0, anim.GetFloat("open"));
+
+		var orc = World.Unit("Orc", new Vector2(1.5f, 0), 10);
+		Engine.Run(5);
+		Assert.Equal(1, anim.GetFloat("open"));
+		Assert.True(tower.hp < 10);
+		Assert.Equal(10, orc.hp);
+	}
+
+	[Fact]
+	public void IceSlowingHoldsAMovingUnitBackUntilItExpiresAndFireBreaksIt()
+	{
+		var unit = World.Unit("Goblin", Vector2.zero, 10);
+		var shot = ShotPrefab(go => { var a = go.AddComponent<ApplyIceSlowingDebuff>(); a.duration = 1; a.speedRatio = 0.5f; });
+		Engine.Run(2);
+		Fire(shot, new Vector2(0, -2), Vector2.zero);
+		Engine.RunSeconds(0.3f);
+		var slowing = unit.hitable.iceSlowingDebuff;
+		Assert.True(slowing.enabled);
+
+		float x = unit.transform.position.x;
+		Walk(unit, 1, 0.5f);
+		Assert.InRange(unit.transform.position.x - x, 0.2f, 0.4f);
+
+		Engine.RunSeconds(0.5f);
+		Assert.False(slowing.enabled);
+		x = unit.transform.position.x;
+		Walk(unit, 1, 0.5f);
+		Assert.Equal(0.5f, unit.transform.position.x - x, 2);
+
+		slowing.Reset();
+		unit.hitable.GotHit(new Damager(3) { damageType = Damager.ElementType.Fire });
+		Assert.False(slowing.enabled);
+		Assert.Equal(10, unit.hp);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void IcePutsOutFireInsteadOfSlowingOrHurting()
+	{
+		var unit = World.Unit("Goblin", Vector2.zero, 10);
+		var flames = Engine.Prefab(() => new GameObject("Flames"));
+		var fire = Hazard<FireArea>(Vector2.zero, a => { a.effect = flames; a.damageRate = 1; a.lastingDamage = new Damager(5); });
+		Engine.Run(3);
+		Object.Destroy(fire.gameObject);
+		Engine.Run(1);
+		Assert.True(unit.hitable.fireDebuff.enabled);
+
+		var shot = ShotPrefab(go => go.AddComponent<ApplyIceSlowingDebuff>());
+		Fire(shot, new Vector2(0, -1), Vector2.zero);
+		Engine.RunSeconds(0.3f);
+		Assert.False(unit.hitable.fireDebuff.enabled);
+		Assert.Null(unit.hitable.iceSlowingDebuff);
+
+		unit.hitable.fireDebuff.Reset();
+		float hp = unit.hp;
+		unit.hitable.GotHit(new Damager(3) { damageType = Damager.ElementType.Ice });
+		Assert.False(unit.hitable.fireDebuff.enabled);
+		Assert.Equal(hp, unit.hp);
+	}
+
+	[Fact]
+	public void IceAreaKeepsAUnitSlidingAfterItStopsAndLetsGoOutside()
+	{
+		var unit = World.Unit("Goblin", Vector2.zero, 10);
+		Hazard<IceArea>(new Vector2(1, 0), a => { a.radius = 3; a.descriptor = new IceDebuff.IceDebuffDescriptor { slideFactor = 1, slideChangeSpeed = 1, movementMultiplier = 1 }; });
+		Walk(unit, 1, 1);
+		Assert.True(unit.hitable.iceDebuff.enabled);
+		float x = unit.transform.position.x;
+		Engine.RunSeconds(0.5f);
+		Assert.True(unit.transform.position.x - x > 0.05f);
+
+		unit.transform.position = new Vector3(10, 0, 0);
+		Engine.RunSeconds(0.5f);
+		Assert.False(unit.hitable.iceDebuff.enabled);
+		x = unit.transform.position.x;
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(x, unit.transform.position.x);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void LightningMineStrikesMineGoldableUnitsUntilTheyDie()
+	{
+		var bolt = Engine.Prefab(() => { var go = new GameObject("Bolt"); go.AddComponent<LineRenderer>(); return go; });
+		var coin = Engine.Prefab(() => new GameObject("Coin"));
+		var plain = World.Unit("Plain", new Vector2(1, 0), 10);
+		var goldable = World.Unit("Goldable", new Vector2(2, 0), 10);
+		goldable.hitable.mineGoldable = true;
+		var mine = World.Unit("Mine", Vector2.zero, 10);
+		Engine.Build(() => {
+			var mg = mine.gameObject.AddComponent<MineGolder>();
+			mg.lightning = bolt; mg.spawnOnDeath = coin; mg.dpsDamager = new Damager(20);
+		});
+		Engine.Run(2);
+		mine.BroadcastMessage("MineGold", 3f);
+		Engine.RunSeconds(1);
+		Assert.False(goldable);
+		Assert.Equal(10, plain.hp);
+		Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Coin") && t.position == TileBase.LocalToWorld(new Vector2(2, 0)));
+		Assert.DoesNotContain(Object.FindObjectsOfType<LineRenderer>(), l => l.gameObject.activeInHierarchy);
+		Assert.Empty(Engine.exceptions);
+	}
 }
