@@ -259,4 +259,41 @@ public class CombatTests
 		Assert.DoesNotContain(Object.FindObjectsOfType<LineRenderer>(), l => l.gameObject.activeInHierarchy);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	// An orc as its prefab holds it: a hitable on the orcs' side, a path follower, a targeter looking for towers, the attack.
+	static Orc OrcAt(Vector2 at)
+	{
+		var unit = World.Unit("Orc", at, 10);
+		Orc orc = null;
+		Engine.Build(() => {
+			var go = unit.gameObject;
+			go.AddComponent<TargetFollower>();
+			var targeter = go.AddComponent<CombinedTargeter>();
+			targeter.targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			targeter.targetPlayerTeam = false;
+			targeter.leadTarget = false;
+			orc = go.AddComponent<Orc>();
+			orc.attackAnimator = go.AddComponent<Animator>();
+			orc.damagePerAttack = new Damager(3);
+			orc.startDelay = 0;
+			orc.attackInterval = 1;
+		});
+		return orc;
+	}
+
+	[Fact]
+	public void J24_OrcHitsTheTowerInReachEveryInterval()
+	{
+		var tower = World.Unit("Tower", new Vector2(1.5f, 0), 10, towerTeam: true);
+		var friend = World.Unit("Friend", new Vector2(1.5f, 0), 10);
+		OrcAt(Vector2.zero);
+		Engine.RunSeconds(1.3f);
+		Assert.Equal(10, tower.hp);
+		Engine.RunSeconds(0.2f);
+		Assert.Equal(7, tower.hp);
+		Engine.RunSeconds(1);
+		Assert.Equal(4, tower.hp);
+		Assert.Equal(10, friend.hp);
+		Assert.Empty(Engine.exceptions);
+	}
 }

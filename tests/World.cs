@@ -20,7 +20,7 @@ public static class World
 			var settings = go.AddComponent<NTDSettings>();
 			settings.playerSettings = new NTDSettings.PlayerSettings { playerRadius = 0.3f };
 			settings.towerSettings = new NTDSettings.TowerSettings { trajectorySegmentsCount = 10 };
-			settings.seekerSettings = new NTDSettings.SeekerSettings();
+			settings.seekerSettings = new NTDSettings.SeekerSettings { optimizeIfInLOS = true };
 			settings.dynamicGUIElementsBack = new GameObject("GUI Back");
 			go.AddComponent<ZalvovexPool>();
 			var rm = go.AddComponent<ResourceManager>();
