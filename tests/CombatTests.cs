@@ -296,4 +296,44 @@ public class CombatTests
 		Assert.Equal(10, friend.hp);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void J25_WhistleCallsOrcsThatFollowThePlayerUntilTheyDie()
+	{
+		var orcPrefab = Engine.Prefab(() => {
+			var go = OrcAt(Vector2.zero).gameObject;
+			go.AddComponent<Orcontrolable>().priority = 2;
+			return go;
+		});
+		GameObject player = null, whistle = null;
+		Engine.Build(() => {
+			player = new GameObject("Player");
+			player.AddComponent<Hitable>();
+			// the player's own movement (J14) and sounds (J37) are held still; the test moves the player
+			player.AddComponent<AudioController>().enabled = false;
+			var mover = player.AddComponent<PlayerMover>();
+			mover.sprintTrail = player.AddComponent<TrailRenderer>();
+			mover.enabled = false;
+			player.AddComponent<Orcontroler>().orc = orcPrefab;
+			whistle = new GameObject("Whistle");
+			var call = whistle.AddComponent<CallPlayerFunction>();
+			call.functionName = "Orcontrol";
+			call.arg = 2;
+		});
+		Engine.Run(2);
+		whistle.BroadcastMessage("UseItem");
+		Engine.Run(2);
+		var called = new System.Collections.Generic.List<Orcontrolable>(Orcontroler.Instance.controledOrcs);
+		Assert.Equal(2, called.Count);
+		Assert.All(called, o => Assert.True(o.IsOrcontroling()));
+
+		player.transform.position = TileBase.LocalToWorld(new Vector2(4, 0));
+		Engine.RunSeconds(4);
+		Assert.All(called, o => Assert.InRange(Vector3.Distance(o.transform.position, player.transform.position), 0, 2));
+
+		called[0].GetComponent<SimpleHPHolder>().Die();
+		Engine.Run(2);
+		Assert.Single(Orcontroler.Instance.controledOrcs);
+		Assert.Empty(Engine.exceptions);
+	}
 }

@@ -26,7 +26,7 @@ public static class World
 			var rm = go.AddComponent<ResourceManager>();
 			rm.resourceTypes = new List<ResourceManager.ResourceType>();
 			foreach (string name in new[] { "gold", "gem", "tutorial", "HP", "IceResistance", "FireResistance" })
-				rm.resourceTypes.Add(new ResourceManager.ResourceType { name = name, max = 100 });
+				rm.resourceTypes.Add(new ResourceManager.ResourceType { name = name, max = 100, startAmount = name == "HP" ? 100 : 0 });
 			foreach (string name in resources)
 				rm.resourceTypes.Add(new ResourceManager.ResourceType { name = name, max = 100 });
 		});
