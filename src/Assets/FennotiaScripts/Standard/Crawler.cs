@@ -62,7 +62,7 @@ public class Crawler : RareUpdateable {
         if (I != null)
             isHidden = false;
 
-        if (!(hideDelayAfterSpawn > 0 && ZalvovexTime.time + hideDelayAfterSpawn > spawnTime))
+        if (!(hideDelayAfterSpawn > 0 && ZalvovexTime.time > spawnTime + hideDelayAfterSpawn))
             isHidden = false;
 
         if (I != null && I.canFire && I.attackableTarget && ZalvovexMath.CircleContainsPoint(myPos, attackRadius, I.position)) {
