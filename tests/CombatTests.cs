@@ -336,4 +336,68 @@ public class CombatTests
 		Assert.Single(Orcontroler.Instance.controledOrcs);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void J21_SpikeTrapHidesFromOrcsAndStrikesThoseThatStepOnIt()
+	{
+		var trap = World.Unit("Spike Trap", Vector2.zero, 10, towerTeam: true);
+		SpikeTrap spikes = null;
+		Engine.Build(() => {
+			trap.gameObject.AddComponent<AudioController>();
+			spikes = trap.gameObject.AddComponent<SpikeTrap>();
+			spikes.animator = trap.gameObject.AddComponent<Animator>();
+			spikes.damager = new Damager(4);
+			spikes.enemyDetectionRadius = 5;
+			spikes.maxAttacks = 2;
+			trap.GetComponent<TargetFollower>().enabled = false;
+		});
+		Engine.RunSeconds(1);
+		Assert.False(trap.hitable.IsHiding());
+
+		var orc = World.Unit("Orc", new Vector2(3, 0), 10);
+		Engine.RunSeconds(0.5f);
+		Assert.True(trap.hitable.IsHiding());
+		Assert.True(spikes.animator.GetBool("hidden"));
+		Assert.Equal(10, orc.hp);
+
+		orc.transform.position = TileBase.LocalToWorld(new Vector2(0.3f, 0));
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(6, orc.hp);
+		Assert.Equal(10, trap.hp);
+		Engine.RunSeconds(1.5f);
+		Assert.Equal(2, orc.hp);
+		Assert.False(trap);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void CrawlerWaitsHiddenThenBlowsUpNextToAnOrc()
+	{
+		var crawler = World.Unit("Crawler", Vector2.zero, 10, towerTeam: true);
+		Animator anim = null;
+		Engine.Build(() => {
+			var go = crawler.gameObject;
+			var targeter = go.AddComponent<CombinedTargeter>();
+			targeter.targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			targeter.leadTarget = false;
+			var c = go.AddComponent<Crawler>();
+			c.animator = anim = go.AddComponent<Animator>();
+			c.hideDelayAfterSpawn = 0.5f;
+			var blast = go.AddComponent<DamageInRadius>();
+			blast.radius = 1.5f;
+			blast.damager = new Damager(5);
+		});
+		Engine.RunSeconds(0.3f);
+		Assert.False(anim.GetBool("hidden"));
+		Engine.RunSeconds(0.5f);
+		Assert.True(anim.GetBool("hidden"));
+
+		var orc = World.Unit("Orc", new Vector2(3, 0), 10);
+		Engine.RunSeconds(0.3f);
+		Assert.False(anim.GetBool("hidden"));
+		Engine.RunSeconds(3);
+		Assert.Equal(5, orc.hp);
+		Assert.False(crawler);
+		Assert.Empty(Engine.exceptions);
+	}
 }

@@ -23,6 +23,7 @@ public static class World
 			settings.seekerSettings = new NTDSettings.SeekerSettings { optimizeIfInLOS = true };
 			settings.dynamicGUIElementsBack = new GameObject("GUI Back");
 			go.AddComponent<ZalvovexPool>();
+			go.AddComponent<VolumeManager>();
 			var rm = go.AddComponent<ResourceManager>();
 			rm.resourceTypes = new List<ResourceManager.ResourceType>();
 			foreach (string name in new[] { "gold", "gem", "tutorial", "HP", "IceResistance", "FireResistance" })
