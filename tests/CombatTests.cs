@@ -400,4 +400,89 @@ public class CombatTests
 		Assert.False(crawler);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void FalloffDamageIsFullNearTheCentreAndFadesToTheEdge()
+	{
+		var centre = World.Unit("Centre", new Vector2(0.3f, 0), 20);
+		var middle = World.Unit("Middle", new Vector2(0, 1.25f), 20);
+		var beyond = World.Unit("Beyond", new Vector2(2.5f, 0), 20);
+		var shot = ShotPrefab(go => { var d = go.AddComponent<DamageWithFalloffRadius>(); d.radius = 2; d.fullDamageRadius = 0.5f; d.damager = new Damager(10); });
+		Engine.Run(2);
+		Fire(shot, new Vector2(-2, 0), Vector2.zero);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(10, centre.hp);
+		Assert.Equal(15, middle.hp, 3);
+		Assert.Equal(20, beyond.hp);
+	}
+
+	[Fact]
+	public void HitsReachOnlyTheTeamsTheFlagsName()
+	{
+		var orc = World.Unit("Orc", Vector2.zero, 10);
+		var tower = World.Unit("Tower", Vector2.zero, 10, towerTeam: true);
+		var prop = World.Unit("Prop", Vector2.zero, 10);
+		var hidden = World.Unit("Hidden", Vector2.zero, 10);
+		Engine.Build(() => {
+			prop.hitable.targetableByTowerTeam = false;
+			prop.hitable.affectedByAOE = false;
+			hidden.hitable.mineGoldable = true;
+			orc.hitable.affectedByAOE = tower.hitable.affectedByAOE = hidden.hitable.affectedByAOE = false;
+		});
+		Engine.Run(2);
+		hidden.hitable.Disable();
+		var one = new Damager(1);
+		Hitable.GlobalHit(Vector2.zero, 1, one, Hitable.TowerTeam);
+		Hitable.GlobalHit(Vector2.zero, 1, one, Hitable.PlayerTeam, orc.hitable);
+		Hitable.GlobalHit(Vector2.zero, 1, one, Hitable.NoTeam);
+		Hitable.GlobalHit(Vector2.zero, 1, one, Hitable.MineGoldableTeam);
+		Assert.Equal(new float[] { 10, 9, 9, 9 }, new[] { orc.hp, tower.hp, prop.hp, hidden.hp });
+
+		Hitable.GlobalHit(Vector2.zero, 1, one, Hitable.AOETeam);
+		Assert.Equal(10, orc.hp);
+		orc.hitable.affectedByAOE = true;
+		Hitable.GlobalHit(Vector2.zero, 1, one, Hitable.AOETeam);
+		Assert.Equal(9, orc.hp);
+	}
+
+	[Fact]
+	public void TargeterPicksThePriorityTargetLeadsMoversAndFollowsMarkersInTurn()
+	{
+		var near = World.Unit("Near", new Vector2(1, 0), 10);
+		var important = World.Unit("Important", new Vector2(0, 3), 10);
+		important.hitable.priority = 2;
+		CombinedTargeter targeter = null;
+		Engine.Build(() => {
+			var go = new GameObject("Tower");
+			go.AddComponent<TargetMarker>();
+			targeter = go.AddComponent<CombinedTargeter>();
+			targeter.targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			targeter.hitRadius = 2;
+		});
+		Engine.Run(2);
+		var info = Targeter.GetBestTargetPosition(targeter.gameObject, 10);
+		Assert.Equal(new Vector2(0, 3), info.position);
+		Assert.True(info.attackableTarget);
+		Assert.False(info.canFire);
+
+		important.hitable.priority = 1;
+		targeter.findNearest = true;
+		for (int i = 0; i < 10; i++) important.hitable.AddVelocity(Vector2.zero);
+		Assert.Equal(new Vector2(1, 0), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
+
+		for (int i = 0; i < 10; i++) near.hitable.AddVelocity(new Vector2(0, 5));
+		Vector2 led = Targeter.GetBestTargetPosition(targeter.gameObject, 10).position;
+		Assert.Equal(1, led.x, 3);
+		Assert.True(led.y > 0.3f);
+
+		var marker = targeter.GetComponent<TargetMarker>();
+		marker.targets.Add(new Vector2(4, 4));
+		marker.targets.Add(new Vector2(-4, 4));
+		targeter.targetingMode = CombinedTargeter.TargetingMode.MarkerOverridesHitable;
+		Assert.Equal(new Vector2(4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
+		Targeter.ResetTargeters(targeter.gameObject);
+		Assert.Equal(new Vector2(-4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
+		Targeter.ResetTargeters(targeter.gameObject);
+		Assert.Equal(new Vector2(4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
+	}
 }
