@@ -485,4 +485,40 @@ public class CombatTests
 		Targeter.ResetTargeters(targeter.gameObject);
 		Assert.Equal(new Vector2(4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
 	}
+
+	[Fact]
+	public void LineMoverGoesToTheEndOfItsLineWaitsAndComesBack()
+	{
+		var mover = Hazard<TargetMarker>(Vector2.zero, m => {
+			m.targets.Add(Vector2.zero);
+			m.targets.Add(new Vector2(2, 0));
+			m.gameObject.AddComponent<SimpleLineMover>().speed = 2;
+		});
+		Engine.RunSeconds(0.52f);
+		Assert.Equal(1, mover.transform.position.x, 1);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(2, mover.transform.position.x, 1);
+		Engine.RunSeconds(0.25f);
+		Assert.Equal(2, mover.transform.position.x, 1);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(1.5f, mover.transform.position.x, 1);
+	}
+
+	[Fact]
+	public void BounceAndDieHopsAlongItsDirectionThenDiesWithItsOnDeathEffects()
+	{
+		var unit = World.Unit("Goblin", new Vector2(1, 0), 10);
+		var bomb = Hazard<BounceAndDie>(Vector2.zero, b => {
+			b.bounceTime = 1;
+			var d = b.gameObject.AddComponent<DamageInRadius>();
+			d.radius = 0.5f; d.damager = new Damager(3);
+		});
+		BroadcastedFunctions.SetDirection(bomb.gameObject, new Vector2(3, 0));
+		Engine.RunSeconds(0.5f);
+		Assert.True(bomb.transform.position.y > 0);
+		Assert.Equal(0.5f, bomb.transform.position.x, 1);
+		Engine.RunSeconds(0.6f);
+		Assert.False(bomb);
+		Assert.Equal(7, unit.hp);
+	}
 }
