@@ -10,6 +10,7 @@ public static class Scenes
 		server = new GameServer();
 		Engine.RegisterScene("Splash", Splash);
 		Engine.RegisterScene("Menu", MenuScene.Build);
+		foreach (string map in new[] { "Map1", "Map2", "Map3" }) Engine.RegisterScene(map, MapScene.Build);
 	}
 
 	public static void Stop()

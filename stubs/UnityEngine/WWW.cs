@@ -25,7 +25,9 @@ namespace UnityEngine {
 		string failure;
 
 		public string url { get; private set; }
-		public WWW(string url) { this.url = url; task = Fetch(() => client.GetAsync(url)); }
+		// Each request is answered before the constructor returns: under .NET on Linux the first request still in flight
+		// when the start blocks reading its typed lines never completes.
+		public WWW(string url) { this.url = url; task = Fetch(() => client.GetAsync(url)); task.Wait(); }
 		public WWW(string url, WWWForm form) {
 			this.url = url;
 			byte[] body = form.data;
@@ -34,6 +36,7 @@ namespace UnityEngine {
 				content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
 				return client.PostAsync(url, content);
 			});
+			task.Wait();
 		}
 		async Task<byte[]> Fetch(Func<Task<HttpResponseMessage>> send) {
 			try {
