@@ -6,6 +6,7 @@ public class NGUIMapButtons : ZalvovexUtils.Singleton<NGUIMapButtons>
 {
 	public List<NGUIMapButton> buttons;
 	public GameObject connector;
+	int connected;
 	
 	public void AssignButtons()
 	{
@@ -22,7 +23,7 @@ public class NGUIMapButtons : ZalvovexUtils.Singleton<NGUIMapButtons>
 			}
 		}
 		
-		for(int i = 0; i < Mathf.Min(buttons.Count, ZalvovexUtils.Singleton<MapManager>.Instance.maps.Count) - 1; i++)
+		for(int i = connected; i < Mathf.Min(buttons.Count, ZalvovexUtils.Singleton<MapManager>.Instance.maps.Count) - 1; i++, connected++)
 		{
 			GameObject o = Instantiate(connector) as GameObject;
 			o.transform.parent = transform;

@@ -1,0 +1,186 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The boot and menu jobs through the scenes the start builds: splash, menus, map select, play.
+[Collection("Engine")]
+public class MenuTests : IDisposable
+{
+	readonly string prefs = Path.Combine(Path.GetTempPath(), "MenuTests-" + Path.GetRandomFileName() + ".json");
+
+	public MenuTests()
+	{
+		Engine.Reset();
+		PlayerPrefs.path = prefs;
+		MapManager.lastUnlockedMap.Load();
+		Scenes.Register();
+	}
+
+	public void Dispose()
+	{
+		Scenes.Stop();
+		File.Delete(prefs);
+	}
+
+	static void Boot()
+	{
+		Engine.LoadFirst("Splash");
+		Engine.RunSeconds(8);
+	}
+
+	static void Touch(string name)
+	{
+		UICamera.Touch(GameObject.Find(name));
+		Engine.RunSeconds(0.5f);
+	}
+
+	static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Engine.Step();
+		Input.SetKey(key, false);
+		Engine.RunSeconds(0.5f);
+	}
+
+	static string Text(string label)
+	{
+		return GameObject.Find(label).GetComponent<UILabel>().text;
+	}
+
+	static MenuManager.Menu Current
+	{
+		get { return MenuManager.Instance.currentMenu; }
+	}
+
+	[Fact]
+	public void J1_SplashFadesInLoadsTheMenusAdditivelyAndRemovesItself()
+	{
+		Engine.LoadFirst("Splash");
+		UITexture texture = GameObject.Find("SplashTexture").GetComponent<UITexture>();
+		Engine.RunSeconds(1);
+		Assert.InRange(texture.alpha, 0.05f, 0.95f);
+		Assert.Null(MenuManager.Instance);
+		Engine.RunSeconds(1.5f);
+		Assert.NotNull(MenuManager.Instance);
+		Assert.NotNull(GameObject.Find("SplashRoot"));
+
+		Engine.RunSeconds(5);
+		Assert.Null(GameObject.Find("SplashRoot"));
+		Assert.Equal("Splash", Application.loadedLevelName);
+		Assert.NotNull(GameObject.Find("Managers"));
+		Assert.Equal(MenuManager.Menu.MainMenu, Current);
+		Assert.Equal("Play!", Text("PlayButtonLabel"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void J2_MenusFollowButtonsBackKeyAndPause()
+	{
+		Boot();
+		Assert.Null(GameObject.Find("BackButton"));
+		Assert.Null(GameObject.Find("Options"));
+
+		Touch("OptionsButton");
+		Assert.Equal(MenuManager.Menu.Options, Current);
+		Assert.NotNull(GameObject.Find("BackButton"));
+		Assert.Null(GameObject.Find("MainMenu"));
+		Assert.Equal("MUSIC: ON", Text("MusicToggleLabel"));
+		Touch("BackButton");
+		Assert.Equal(MenuManager.Menu.MainMenu, Current);
+		Assert.Null(GameObject.Find("BackButton"));
+
+		Touch("StoreButton");
+		Assert.Equal(MenuManager.Menu.Store, Current);
+		Press(KeyCode.Escape);
+		Assert.Equal(MenuManager.Menu.MainMenu, Current);
+
+		Press(KeyCode.Escape);
+		Assert.Equal(MenuManager.Menu.PopUp, Current);
+		Assert.Equal("Quit", Text("PopupTitle"));
+		Touch("PopupCancel");
+		Assert.Equal(MenuManager.Menu.MainMenu, Current);
+		Assert.False(Engine.quit);
+
+		MenuManager.Instance.ChangeMenu(MenuManager.Menu.HUD, true);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Null(GameObject.Find("GrayGround"));
+		Touch("PauseButton");
+		Assert.Equal(MenuManager.Menu.Pause, Current);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.NotNull(GameObject.Find("GrayGround"));
+		Press(KeyCode.Escape);
+		Assert.Equal(MenuManager.Menu.HUD, Current);
+		Assert.Equal(1f, Time.timeScale);
+		Press(KeyCode.Escape);
+		Touch("ResumeButton");
+		Assert.Equal(MenuManager.Menu.HUD, Current);
+
+		MenuManager.Instance.ChangeMenu(MenuManager.Menu.MainMenu, true);
+		Engine.RunSeconds(0.5f);
+		Press(KeyCode.Escape);
+		Touch("PopupYes");
+		Assert.True(Engine.quit);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void J6_MapSelectShowsProgressAndPlaysAnUnlockedMap()
+	{
+		Boot();
+		MapManager.lastUnlockedMap.value = 1;
+		RewardManager.ApplyStarCount("Map1", 2);
+
+		Touch("EpisodesButton");
+		Assert.Equal(MenuManager.Menu.Episodes, Current);
+		Assert.Equal("#star 2 / 6", Text("StarCounter"));
+		Assert.Equal(2, Enumerable.Range(1, 3).Count(s => GameObject.Find("MapStar1_" + s) != null));
+		Assert.True(GameObject.Find("MapButton2").GetComponent<UIButton>().isEnabled);
+		Assert.False(GameObject.Find("MapButton4").GetComponent<UIButton>().isEnabled);
+		Assert.NotNull(GameObject.Find("StarGate3"));
+		Assert.Equal("4", Text("GatePrice3"));
+		Assert.Null(GameObject.Find("MapSlot5"));
+
+		Touch("BackButton");
+		Touch("EpisodesButton");
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<GameObject>().Count(g => g.name == "Connector(Clone)"));
+
+		Touch("MapButton4");
+		Assert.Equal(MenuManager.Menu.Episodes, Current);
+		Touch("MapButton2");
+		Assert.Equal(MenuManager.Menu.PopUp, Current);
+		Assert.Equal("Loading 2/4", Text("PopupTitle"));
+		Engine.RunSeconds(3.5f);
+		Assert.Equal("Map2", Application.loadedLevelName);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void J7_PlayShowsTheLoadingPopupWithATipThenLoadsTheMap()
+	{
+		Boot();
+		Touch("PlayButton");
+		Assert.Equal(MenuManager.Menu.PopUp, Current);
+		Assert.Equal("Loading 1/4", Text("PopupTitle"));
+		Assert.Contains(AboutAndHelpManager.Instance.tipPrefixes, p => Text("PopupText").StartsWith(p + " "));
+		Engine.RunSeconds(2);
+		Assert.Equal("Splash", Application.loadedLevelName);
+		Engine.RunSeconds(1.5f);
+		Assert.Equal("Map1", Application.loadedLevelName);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void ContinueOnALockedGateOpensTheMapSelect()
+	{
+		Boot();
+		MapManager.lastUnlockedMap.value = 2;
+		Engine.Step();
+		Assert.Equal("CONTINUE", Text("PlayButtonLabel"));
+		Touch("PlayButton");
+		Assert.Equal(MenuManager.Menu.Episodes, Current);
+		Assert.Equal("Splash", Application.loadedLevelName);
+	}
+}
