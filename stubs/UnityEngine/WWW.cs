@@ -24,6 +24,8 @@ namespace UnityEngine {
 		Task<byte[]> task;
 		string failure;
 
+		// Each request is answered before the constructor returns: under .NET on Linux the first request still in flight
+		// when the start blocks reading its typed lines never completes.
 		public WWW(string url, WWWForm form) {
 			byte[] body = form.data;
 			task = Fetch(() => {
@@ -31,6 +33,7 @@ namespace UnityEngine {
 				content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
 				return client.PostAsync(url, content);
 			});
+			task.Wait();
 		}
 		async Task<byte[]> Fetch(Func<Task<HttpResponseMessage>> send) {
 			try {

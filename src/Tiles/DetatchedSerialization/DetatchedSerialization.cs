@@ -46,6 +46,7 @@ public class DetatchedSerialization {
                 componentWriter.Flush();
                 if (componentWriter.WriteState != WriteState.Start)
                 {
+                    componentWriter.Flush();
                     rootWriter.WriteStartElement(component.GetType().Name);
                     rootWriter.WriteRaw(itemSB.ToString());
                     rootWriter.WriteEndElement();
@@ -173,6 +174,7 @@ public class DetatchedSerialization {
 
                     if (containerWriter.WriteState != WriteState.Start)
                     {
+                        containerWriter.Flush();
                         writer.WriteStartElement(field.Name);
                         writer.WriteRaw(sb.ToString());
                         writer.WriteEndElement();
