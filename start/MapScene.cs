@@ -21,57 +21,27 @@ public static class MapScene
 
 	public static void Build()
 	{
-		MenuScene.Build();
-		BuildManagersUntilGUI();
+		MenuScene.BuildGUI();
+		BuildMissingFromGUI();
 		BuildMap(Application.loadedLevelName);
 	}
 
-	// The managers and GUI every scene holds; MenuScene.BuildGUI() will build them, then this goes.
-	public static void BuildManagersUntilGUI()
+	// What the map reaches that MenuScene.BuildGUI() does not build yet; it belongs there (then this goes).
+	public static void BuildMissingFromGUI()
 	{
-		GameObject settingsGo = new GameObject("Settings");
-		NTDSettings settings = settingsGo.AddComponent<NTDSettings>();
-		settings.persistentObj = Engine.Prefab(() =>
-		{
-			GameObject p = new GameObject("Persistence");
-			p.AddComponent<Persistence>();
-			return p;
-		}).GetComponent<Persistence>();
-		settings.playerSettings = new NTDSettings.PlayerSettings { playerSpeed = 3, playerRadius = 0.3f, maxMovementSlope = 45, playerSlopeSlideSpeed = 1 };
-		settings.towerSettings = new NTDSettings.TowerSettings { trajectorySegmentsCount = 10 };
-		settings.seekerSettings = new NTDSettings.SeekerSettings();
-		settings.exportSettings = new NTDSettings.ExportSettings();
-		settings.buttonSoundVolume = 1;
-		settings.bgMusicVolume = 1;
+		NTDSettings settings = Object.FindObjectOfType(typeof(NTDSettings)) as NTDSettings;
+		settings.towerSettings.trajectorySegmentsCount = 10;
+		ResourceManager resources = Object.FindObjectOfType(typeof(ResourceManager)) as ResourceManager;
+		resources.resourceTypes.Add(new ResourceManager.ResourceType { name = "LooterRadius" });
 
-		GameObject managers = new GameObject("SceneManagers");
-		managers.AddComponent<ZalvovexInput>();
-		managers.AddComponent<Vibrator>();
-		managers.AddComponent<VolumeManager>();
+		GameObject managers = new GameObject("MoreManagers");
 		managers.AddComponent<MusicManager>();
-		managers.AddComponent<RewardManager>();
 		managers.AddComponent<AdManager>();
 		managers.AddComponent<GlobalInterstitialManager>();
 		managers.AddComponent<GlobalBannerManager>();
 		managers.AddComponent<MapDataBase>();
-		MapManager maps = managers.AddComponent<MapManager>();
-		maps.EmptyScenes = new List<string>();
-		maps.starsToGems = new List<MapManager.StarToGem> { new MapManager.StarToGem { starCount = 3, gemCount = 1 } };
-		maps.maps = new List<MapManager.MapInfo> { new MapManager.MapInfo("Map1"), new MapManager.MapInfo("Map2"), new MapManager.MapInfo("Map3") };
-		ResourceManager resources = managers.AddComponent<ResourceManager>();
-		resources.resourceTypes = new List<ResourceManager.ResourceType>();
-		foreach (string name in new[] { "invalid", "HP", "gold", "gem", "tutorial", "GenericResistance", "BaseResistance", "FireResistance",
-			"EarthResistance", "IceResistance", "GasResistance", "GoldMultiplier", "RunSpeedMultiplier", "LooterRadius" })
-		{
-			resources.resourceTypes.Add(new ResourceManager.ResourceType { name = name, prettyName = name });
-		}
-		ResourceManager.ResourceType hp = resources.GetResourceType("HP");
-		hp.startAmount = hp.max = 100;
-		resources.GetResourceType("gold").saveValue = true;
-		resources.GetResourceType("gem").saveValue = true;
 
-		GameObject gui = new GameObject("UI Root");
-		gui.layer = GUILayer;
+		GameObject gui = (Object.FindObjectOfType(typeof(UIPanel)) as UIPanel).gameObject;
 		settings.dynamicGUIElementsBack = Child("DynamicGUIBack", gui, Vector3.zero, GUILayer);
 		settings.dynamicGUIElementsFront = Child("DynamicGUIFront", gui, Vector3.zero, GUILayer);
 		GameObject floating = Child("FloatingTexts", gui, Vector3.zero, GUILayer);
@@ -82,23 +52,6 @@ public static class MapScene
 			label.AddComponent<UILabel>();
 			return label;
 		});
-		GameObject hud = Child("HUD", gui, Vector3.zero, GUILayer);
-		GameObject end = Child("EndOfMap", gui, Vector3.zero, GUILayer);
-		NGUIEndOfMapPopup popup = end.AddComponent<NGUIEndOfMapPopup>();
-		popup.currentTime = Child("EndTime", end, Vector3.zero, GUILayer).AddComponent<UILabel>();
-		popup.requiredTime = Child("EndRequiredTime", end, Vector3.zero, GUILayer).AddComponent<UILabel>();
-		popup.deathStar = Child("DeathStar", end, Vector3.zero, GUILayer).AddComponent<NGUISelectableButton>();
-		popup.timeStar = Child("TimeStar", end, Vector3.zero, GUILayer).AddComponent<NGUISelectableButton>();
-		popup.gemStar = Child("GemStar", end, Vector3.zero, GUILayer).AddComponent<NGUISelectableButton>();
-		popup.restartButton = Child("EndRestartButton", end, Vector3.zero, GUILayer).AddComponent<NGUIButtonChecker>();
-		popup.nextButton = Child("EndNextButton", end, Vector3.zero, GUILayer).AddComponent<NGUIButtonChecker>();
-		end.SetActive(false);
-		MenuManager menus = gui.AddComponent<MenuManager>();
-		menus.menus = new List<MenuManager.MenuType>
-		{
-			new MenuManager.MenuType { menu = MenuManager.Menu.HUD, GUIObject = hud },
-			new MenuManager.MenuType { menu = MenuManager.Menu.EndOfMap, GUIObject = end },
-		};
 	}
 
 	public static void BuildMap(string saveName)

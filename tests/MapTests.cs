@@ -11,6 +11,8 @@ public class MapTests : IDisposable
 	readonly GameServer server = new GameServer();
 	readonly List<string> errors = new List<string>();
 
+	readonly Vector2 playerPos = PlayerMover.cachedPlayerLastPos, playerPosLL = PlayerMover.cachedPlayerLastPosLL;
+
 	public MapTests()
 	{
 		Engine.Reset();
@@ -27,6 +29,7 @@ public class MapTests : IDisposable
 		Engine.LoadFirst("Boot");
 		Application.LoadLevel("Map1");
 		Engine.Step();
+		BroadcastedFunctions.OnSaveLoaded();
 	}
 
 	public void Dispose()
@@ -34,6 +37,9 @@ public class MapTests : IDisposable
 		Input.SetKey(KeyCode.RightArrow, false);
 		Input.SetKey(KeyCode.UpArrow, false);
 		server.Stop();
+		// the player's cached position is a static the game keeps across scenes: leave it as it was found
+		PlayerMover.cachedPlayerLastPos = playerPos;
+		PlayerMover.cachedPlayerLastPosLL = playerPosLL;
 		Assert.Empty(Engine.exceptions);
 		Assert.Empty(errors);
 	}
@@ -66,7 +72,8 @@ public class MapTests : IDisposable
 		Vector2 start = PlayerPos();
 		Input.SetKey(KeyCode.RightArrow, true);
 		Engine.RunSeconds(1);
-		Assert.InRange(PlayerPos().x - start.x, 2.5f, 3.5f);
+		float speed = NTDSettings.Instance.playerSettings.playerSpeed * (1 + ResourceManager.Instance.GetResource("RunSpeedMultiplier"));
+		Assert.InRange(PlayerPos().x - start.x, speed - 0.5f, speed + 0.1f);
 		Assert.Equal(start.y, PlayerPos().y, 2);
 
 		Engine.RunSeconds(5);
@@ -133,6 +140,7 @@ public class MapTests : IDisposable
 	public void ReachingTheEndOfTheMapGivesStarsUnlocksTheNextMapAndShowsThePopup()
 	{
 		Engine.RunSeconds(1);
+		float gems = ResourceManager.Instance.GetResource("gem");
 		Input.SetKey(KeyCode.UpArrow, true);
 		Engine.RunSeconds(8);
 		Input.SetKey(KeyCode.UpArrow, false);
@@ -141,7 +149,7 @@ public class MapTests : IDisposable
 		Assert.Equal(MenuManager.Menu.EndOfMap, MenuManager.Instance.currentMenu);
 		Assert.True(GameObject.Find("EndOfMap").activeInHierarchy);
 		Assert.Equal(3, RewardManager.GetStarCount("Map1"));
-		Assert.Equal(1, ResourceManager.Instance.GetResource("gem"));
+		Assert.Equal(gems + 1, ResourceManager.Instance.GetResource("gem"));
 		Assert.Equal(1, (int)MapManager.lastUnlockedMap);
 	}
 }

@@ -43,7 +43,6 @@ public class DetatchedSerialization {
                 StringBuilder itemSB = new StringBuilder();
                 XmlWriter componentWriter = CreateXMLWriter(out itemSB);
                 Serialize(component, componentWriter);
-                componentWriter.Flush();
                 if (componentWriter.WriteState != WriteState.Start)
                 {
                     componentWriter.Flush();
