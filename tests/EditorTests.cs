@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The level editor's map as a scene holds it: a TileBase with a paintable ground plane and a model plane under it.
+static class EditorWorld
+{
+	public static TileBase Map(out PaintablePlane ground, out ModelPlane models)
+	{
+		TileBase tb = null;
+		Engine.Build(() => {
+			tb = new GameObject("Map").AddComponent<TileBase>();
+			tb.dimensions = new Vector2(10, 10);
+			tb.AddPaintablePlane();
+			tb.AddModelPlane();
+		});
+		ground = tb.GetComponentInChildren<PaintablePlane>();
+		models = tb.GetComponentInChildren<ModelPlane>();
+		ground.inEditMode = models.inEditMode = true;
+		return tb;
+	}
+
+	public static GameObject Model(string name)
+	{
+		return Engine.Prefab(() => new GameObject(name));
+	}
+
+	// The painted quads' lower-left corners.
+	public static List<Vector2> Tiles(PaintablePlane plane)
+	{
+		Vector3[] v = plane.GetComponent<MeshFilter>().sharedMesh.vertices;
+		var ret = new List<Vector2>();
+		for (int i = 0; i < v.Length; i += 4) ret.Add(v[i]);
+		return ret;
+	}
+}
+
+[Collection("Engine")]
+public class EditorTests
+{
+	public EditorTests() { MiscWorld.Fresh(); }
+
+	// J12: the editor paints ground with a 2x1 brush, places, turns and removes models, and lays a flat terrain.
+	[Fact]
+	public void EditorPaintsGroundPlacesModelsAndLaysFlatTerrain()
+	{
+		PaintablePlane ground;
+		ModelPlane models;
+		TileBase tb = EditorWorld.Map(out ground, out models);
+		GameObject rock = EditorWorld.Model("Rock");
+
+		ground.selectionSize = new Vector2(1, 0);
+		ground.tileOffset = new Vector2(2, 3);
+		Brush brush = Brush.CreateBrush(ground, new Material(Shader.Find("Tiles/Unlit")));
+		brush.plane = ground;
+		brush.UpdateBrush(ground);
+		Assert.Equal(8, brush.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+		ground.DrawTile(new Vector2(4, 6));
+		Assert.Equal(new[] { new Vector2(4, 6), new Vector2(6, 6) }, EditorWorld.Tiles(ground));
+
+		models.Add(rock, new Vector2(3.2f, 4.7f), 1);
+		models.RotateAt(new Vector2(3.9f, 4.1f));
+		GameObject live = models.FindLiveObjectAtPosition(new Vector2(3.5f, 4.5f));
+		Assert.Equal(2, models.models.At(3.5f, 4.5f).rotation);
+		Assert.Equal(new Vector3(3.5f, 0, 4.5f), live.transform.position);
+		Assert.Equal(180f, live.transform.rotation.eulerAngles.y, 2);
+		models.RemoveAt(new Vector2(3.1f, 4.9f));
+		Assert.Equal(0, models.models.Count);
+		Assert.False(live);
+
+		tb.AddTerrainPlane();
+		Terrain terrain = tb.GetComponentInChildren<Terrain>();
+		Assert.Equal(new Vector2(0.5f, 0.5f), TileBase.LocalToTerrainNormalized(tb.dimensions * 0.5f));
+		Assert.Same(terrain.terrainData, terrain.GetComponent<TerrainCollider>().terrainData);
+		Assert.Empty(Engine.exceptions);
+	}
+}
