@@ -76,3 +76,74 @@ public class EditorTests
 		Assert.Empty(Engine.exceptions);
 	}
 }
+
+[Collection("Engine")]
+public class GroundPaintingTests
+{
+	public GroundPaintingTests() { MiscWorld.Fresh(); }
+
+	static Vector2 Wrap(Vector2 uv) { return new Vector2(uv.x - Mathf.Floor(uv.x + 0.001f), uv.y - Mathf.Floor(uv.y + 0.001f)); }
+
+	// A brush dragged left and down covers 2x3 tiles; the brush shows, corner for corner, the texture tiles it lays.
+	[Fact]
+	public void BrushShapeMatchesThePaintedTiles()
+	{
+		PaintablePlane ground;
+		ModelPlane models;
+		EditorWorld.Map(out ground, out models);
+		ground.selectionSize = new Vector2(-1, 2);
+		ground.tileOffset = new Vector2(3, 1);
+		Mesh brush = Brush.UpdateBrushes(ground);
+		ground.DrawTile(new Vector2(4, 6));
+
+		Mesh painted = ground.GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal(24, painted.vertices.Length);
+		Assert.Equal(new[] { new Vector2(4, 6), new Vector2(2, 6), new Vector2(4, 4), new Vector2(2, 4), new Vector2(4, 2), new Vector2(2, 2) }, EditorWorld.Tiles(ground));
+		Assert.Equal(brush.vertices.Select(v => new Vector3(4, 6) + v * ground.gridSize), painted.vertices);
+		Assert.Equal(brush.uv.Select(Wrap), painted.uv.Select(Wrap));
+		Assert.Equal(brush.triangles, painted.triangles);
+	}
+
+	// Painting over a tile changes its texture only; erasing takes its quad out and keeps the others whole.
+	[Fact]
+	public void RepaintChangesTextureAndEraseRemovesTheQuad()
+	{
+		PaintablePlane ground;
+		ModelPlane models;
+		EditorWorld.Map(out ground, out models);
+		ground.DrawTile(new Vector2(0, 0));
+		ground.DrawTile(new Vector2(2, 0));
+		ground.DrawTile(new Vector2(4, 0));
+		Mesh mesh = ground.GetComponent<MeshFilter>().sharedMesh;
+		Vector2[] before = mesh.uv;
+
+		ground.tileOffset = new Vector2(1, 0);
+		ground.DrawTile(new Vector2(2, 0));
+		Assert.Equal(12, mesh.vertices.Length);
+		Assert.Equal(before[4] + new Vector2(1f / ground.tileCount, 0), mesh.uv[4]);
+		Assert.Equal(before[0], mesh.uv[0]);
+
+		ground.DrawTile(new Vector2(2, 0), true);
+		Assert.Equal(new[] { new Vector2(0, 0), new Vector2(4, 0) }, EditorWorld.Tiles(ground));
+		Assert.Equal(new[] { 0, 2, 1, 2, 0, 3, 4, 6, 5, 6, 4, 7 }, mesh.triangles);
+		Assert.Equal(8, mesh.uv.Length);
+		ground.DrawTile(new Vector2(8, 8), true);
+		Assert.Equal(8, mesh.vertices.Length);
+	}
+
+	// Fill clears the plane and covers the map and its overdraw border with whole brush steps.
+	[Fact]
+	public void FillCoversTheMapAndItsBorder()
+	{
+		PaintablePlane ground;
+		ModelPlane models;
+		EditorWorld.Map(out ground, out models);
+		ground.DrawTile(new Vector2(1, 1));
+		ground.Fill();
+		List<Vector2> tiles = EditorWorld.Tiles(ground);
+		Assert.Equal(15 * 16, tiles.Count);
+		Assert.DoesNotContain(new Vector2(1, 1), tiles);
+		Assert.Equal(new Vector2(-10, -12), new Vector2(tiles.Min(t => t.x), tiles.Min(t => t.y)));
+		Assert.Equal(new Vector2(18, 18), new Vector2(tiles.Max(t => t.x), tiles.Max(t => t.y)));
+	}
+}

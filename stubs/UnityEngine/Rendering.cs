@@ -95,8 +95,11 @@ namespace UnityEngine {
 	}
 
 	public class Mesh : Object {
-		public Vector3[] vertices = new Vector3[0];
-		public int[] triangles = new int[0];
+		Vector3[] verts = new Vector3[0];
+		int[] tris = new int[0];
+		// As in Unity, assigning null leaves the mesh without them: reading gives an empty array.
+		public Vector3[] vertices { get { return verts; } set { verts = value ?? new Vector3[0]; } }
+		public int[] triangles { get { return tris; } set { tris = value ?? new int[0]; } }
 		public Vector2[] uv = new Vector2[0];
 		public Vector2[] uv1, uv2;
 		public Vector3[] normals = new Vector3[0];
