@@ -1,0 +1,195 @@
+// Test helper: the managers, menus, popup and store a menu scene holds, built as the scene holds them (inspector fields set).
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+public static class EconomyScene
+{
+	public static void Reset()
+	{
+		Engine.Reset();
+		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "Economy-" + Path.GetRandomFileName() + ".json");
+	}
+
+	// Drops the loaded values so the next read comes from the saved file, as a restart of the game.
+	public static void Reload()
+	{
+		PlayerPrefsEnc.Instance.Save();
+		PlayerPrefs.path = PlayerPrefs.path;
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go;
+	}
+
+	static UILabel Label(GameObject parent, string name)
+	{
+		return Child(parent, name).AddComponent<UILabel>();
+	}
+
+	public static NGUIButtonChecker Button(GameObject parent, string name)
+	{
+		var go = Child(parent, name);
+		go.AddComponent<BoxCollider>();
+		Child(go, "Background").AddComponent<UISprite>().gameObject.AddComponent<NGUIChangeableSprite>();
+		Label(go, "Label");
+		return go.AddComponent<NGUIButtonChecker>();
+	}
+
+	public static ResourceManager.ResourceType Type(string name, float start = 0, float max = 0, bool save = false)
+	{
+		return new ResourceManager.ResourceType { name = name, startAmount = start, max = max, saveValue = save };
+	}
+
+	// The managers: settings, input, analytics, billing, resources, menus with the popup; items go under "Items".
+	public static UIAtlas atlas;
+
+	public static void Managers(params ResourceManager.ResourceType[] extra)
+	{
+		Engine.Build(() => {
+			var go = new GameObject("Managers");
+			go.AddComponent<Persistence>();
+			var settings = go.AddComponent<NTDSettings>();
+			settings.playerSettings = new NTDSettings.PlayerSettings();
+			settings.towerSettings = new NTDSettings.TowerSettings();
+			settings.seekerSettings = new NTDSettings.SeekerSettings();
+			go.AddComponent<ZalvovexInput>();
+			go.AddComponent<Vibrator>();
+			go.AddComponent<ZalvovexPool>();
+			go.AddComponent<ZalvovexAnalytics>().enabled = false;
+			go.AddComponent<GlobalIAPManager>();
+			go.AddComponent<AppRatingManager>();
+			var rm = go.AddComponent<ResourceManager>();
+			rm.resourceTypes = new List<ResourceManager.ResourceType> {
+				Type(ResourceManager.ResourceType.INVALID), Type("HP", 100, 100), Type("gold", 0, 0, true), Type("gem", 0, 0, true),
+				Type("tutorial"), Type("GoldMultiplier") };
+			rm.resourceTypes.AddRange(extra);
+			var floating = go.AddComponent<NGUIFloatingTextManager>();
+			floating.floatingTextPrefab = Engine.Prefab(() => { var l = new GameObject("FloatingText"); l.AddComponent<UILabel>(); return l; });
+
+			new GameObject("Items").AddComponent<MapDataBase>();
+			atlas = new GameObject("Atlas").AddComponent<UIAtlas>();
+
+			var menus = new GameObject("Menus").AddComponent<MenuManager>();
+			menus.menus = new List<MenuManager.MenuType>();
+			foreach (MenuManager.Menu m in new[] { MenuManager.Menu.MainMenu, MenuManager.Menu.Episodes, MenuManager.Menu.HUD, MenuManager.Menu.Store, MenuManager.Menu.PopUp })
+				menus.menus.Add(new MenuManager.MenuType { menu = m, GUIObject = Child(menus.gameObject, m.ToString()) });
+
+			var popupGo = Menu(MenuManager.Menu.PopUp);
+			var popup = popupGo.AddComponent<NGUIPopupMenu>();
+			popup.title = Label(popupGo, "Title");
+			popup.mainText = Label(popupGo, "MainText");
+			popup.inputLabel = Label(popupGo, "Input");
+			popup.cancelButton = Button(popupGo, "Cancel");
+			popup.yesButton = Button(popupGo, "Yes");
+			popup.okButton = Button(popupGo, "Ok");
+			popup.talkerHead = Child(popupGo, "Talker").AddComponent<NGUIChangeableSprite>();
+		});
+	}
+
+	public static GameObject Menu(MenuManager.Menu menu)
+	{
+		return MenuManager.Instance.menus.Find(m => m.menu == menu).GUIObject;
+	}
+
+	public static GameObject Category(string name)
+	{
+		GameObject go = null;
+		Engine.Build(() => go = Child(Object.FindObjectOfType<MapDataBase>().gameObject, name));
+		return go;
+	}
+
+	// An item as the store holds it: a guid, the item, its icon and the given effect components; levels as child objects.
+	public static Item Item(GameObject category, string name, int price, Item.Currency currency = global::Item.Currency.Gold, params string[] levels)
+	{
+		Item item = null;
+		Engine.Build(() => {
+			var go = Child(category, name);
+			go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = name;
+			item = go.AddComponent<Item>();
+			item.itemName = name;
+			item.price = price;
+			item.currency = currency;
+			item.itemLevels = new List<Item.ItemLevel>();
+			foreach (string level in levels)
+				item.itemLevels.Add(new Item.ItemLevel { description = level, levelObject = Child(go, level) });
+			var icon = go.AddComponent<UISprite>();
+			icon.atlas = atlas;
+			icon.spriteName = name;
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 32) });
+		});
+		return item;
+	}
+
+	// The store menu: one category button per category object, and the item button prefab the select area copies.
+	public static NGUIItemSelectArea Store(params GameObject[] categories)
+	{
+		NGUIItemSelectArea area = null;
+		Engine.Build(() => {
+			var store = Menu(MenuManager.Menu.Store);
+			var areaGo = Child(store, "SelectArea");
+			area = areaGo.AddComponent<NGUIItemSelectArea>();
+			area.top = Child(store, "Top");
+			area.bottom = Child(store, "Bottom");
+			area.bottom.transform.localPosition = new Vector3(0, -400, 0);
+			area.categories = new List<NGUIItemSelectArea.ShopCategory>();
+			foreach (GameObject c in categories) {
+				var b = Button(store, "Category " + c.name);
+				b.gameObject.AddComponent<UISprite>();
+				b.gameObject.AddComponent<NGUISelectableButton>();
+				area.categories.Add(new NGUIItemSelectArea.ShopCategory { button = b, itemObject = c });
+			}
+			area.itemButton = Engine.Prefab(ItemButton).GetComponent<NGUIItemSelectButton>();
+		});
+		return area;
+	}
+
+	static GameObject ItemButton()
+	{
+		var go = new GameObject("ItemButton");
+		go.AddComponent<BoxCollider>().size = new Vector3(100, 40, 1);
+		go.AddComponent<NGUIButtonChecker>();
+		var b = go.AddComponent<NGUIItemSelectButton>();
+		b.nameLabel = Label(go, "Name");
+		b.ownedLabel = Label(go, "Owned");
+		b.icon = Child(go, "Icon").AddComponent<UISprite>();
+		b.background = Child(go, "Background").AddComponent<UISprite>();
+		b.background.gameObject.AddComponent<NGUISelectableButton>();
+		b.itemDescriptionLabel = Label(go, "Description");
+		b.buyButton = Button(go, "Buy");
+		b.assignButton = Button(go, "Assign");
+		b.upgradeButton = Button(go, "Upgrade");
+		b.unlockLabel = Label(go, "Unlock");
+		b.separatorLabel = Label(go, "Separator");
+		b.upgradeLevels = new List<NGUISelectableButton>();
+		for (int i = 0; i < 3; i++) {
+			var level = Child(go, "Level" + i);
+			level.AddComponent<UISprite>();
+			b.upgradeLevels.Add(level.AddComponent<NGUISelectableButton>());
+		}
+		return go;
+	}
+
+	// The item button the store shows for an item.
+	public static NGUIItemSelectButton ButtonFor(Item item)
+	{
+		foreach (NGUIItemSelectButton b in Object.FindObjectsOfType<NGUIItemSelectButton>())
+			if (b.currentItem == item) return b;
+		return null;
+	}
+
+	public static void Tap(Component button)
+	{
+		UICamera.Touch(button.gameObject);
+		Engine.Run(2);
+	}
+
+	public static void Open(MenuManager.Menu menu)
+	{
+		MenuManager.Instance.ChangeMenu(menu, true);
+		Engine.Run(2);
+	}
+}
