@@ -34,9 +34,17 @@ public static class EconomyScene
 	{
 		var go = Child(parent, name);
 		go.AddComponent<BoxCollider>();
-		Child(go, "Background").AddComponent<UISprite>().gameObject.AddComponent<NGUIChangeableSprite>();
+		Sprite(Child(go, "Background"), "button").gameObject.AddComponent<NGUIChangeableSprite>();
 		Label(go, "Label");
 		return go.AddComponent<NGUIButtonChecker>();
+	}
+
+	static UISprite Sprite(GameObject go, string name)
+	{
+		var sprite = go.AddComponent<UISprite>();
+		sprite.atlas = atlas;
+		sprite.spriteName = name;
+		return sprite;
 	}
 
 	public static ResourceManager.ResourceType Type(string name, float start = 0, float max = 0, bool save = false)
@@ -50,6 +58,8 @@ public static class EconomyScene
 	public static void Managers(params ResourceManager.ResourceType[] extra)
 	{
 		Engine.Build(() => {
+			atlas = new GameObject("Atlas").AddComponent<UIAtlas>();
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = "button", outer = new Rect(0, 0, 80, 30) });
 			var go = new GameObject("Managers");
 			go.AddComponent<Persistence>();
 			var settings = go.AddComponent<NTDSettings>();
@@ -71,7 +81,6 @@ public static class EconomyScene
 			floating.floatingTextPrefab = Engine.Prefab(() => { var l = new GameObject("FloatingText"); l.AddComponent<UILabel>(); return l; });
 
 			new GameObject("Items").AddComponent<MapDataBase>();
-			atlas = new GameObject("Atlas").AddComponent<UIAtlas>();
 
 			var menus = new GameObject("Menus").AddComponent<MenuManager>();
 			menus.menus = new List<MenuManager.MenuType>();
@@ -86,8 +95,52 @@ public static class EconomyScene
 			popup.cancelButton = Button(popupGo, "Cancel");
 			popup.yesButton = Button(popupGo, "Yes");
 			popup.okButton = Button(popupGo, "Ok");
-			popup.talkerHead = Child(popupGo, "Talker").AddComponent<NGUIChangeableSprite>();
+			popup.talkerHead = Sprite(Child(popupGo, "Talker"), "button").gameObject.AddComponent<NGUIChangeableSprite>();
 		});
+	}
+
+	// The maps (a name is a map, a star or gem count a gate) and the episodes screen: one map button per entry.
+	public static MapManager Maps(params MapManager.MapInfo[] maps)
+	{
+		MapManager manager = null;
+		Engine.Build(() => {
+			manager = new GameObject("MapManager").AddComponent<MapManager>();
+			manager.maps = new List<MapManager.MapInfo>(maps);
+			manager.starsToGems = new List<MapManager.StarToGem>();
+			var episodes = Menu(MenuManager.Menu.Episodes);
+			var screen = episodes.AddComponent<NGUIDragableLevelsScreen>();
+			var buttonsGo = Child(episodes, "MapButtons");
+			screen.buttons = buttonsGo;
+			screen.leftMarker = Child(episodes, "Left");
+			screen.rightMarker = Child(episodes, "Right");
+			screen.moveObjects = new[] { buttonsGo };
+			var buttons = buttonsGo.AddComponent<NGUIMapButtons>();
+			buttons.connector = Engine.Prefab(() => { var c = new GameObject("Connector"); c.AddComponent<UISprite>(); return c; });
+			buttons.buttons = new List<NGUIMapButton>();
+			for (int i = 0; i < maps.Length; i++) {
+				var go = Child(buttonsGo, "MapButton" + i);
+				go.transform.localPosition = new Vector3(100 * i, 0, 0);
+				var b = go.AddComponent<NGUIMapButton>();
+				b.map = Child(go, "Map");
+				b.mapButton = Button(b.map, "Play");
+				b.mapCounter = Label(b.map, "Counter");
+				b.gem = Child(b.map, "Gem").AddComponent<UISprite>();
+				b.stars = new List<GameObject> { Child(b.map, "Star1"), Child(b.map, "Star2"), Child(b.map, "Star3") };
+				b.gate = Child(go, "Gate");
+				b.gateButton = Button(b.gate, "Unlock");
+				b.gemGate = Child(b.gateButton.gameObject, "GemGate");
+				b.starGate = Child(b.gateButton.gameObject, "StarGate");
+				b.openGate = Child(b.gateButton.gameObject, "OpenGate");
+				b.label = Label(b.gate, "Count");
+				buttons.buttons.Add(b);
+			}
+		});
+		return manager;
+	}
+
+	public static MapManager.MapInfo Gate(int stars, int gems, bool fullVersion = false)
+	{
+		return new MapManager.MapInfo(null) { gateStarCount = stars, gateGemCount = gems, unlocksWithFullVersion = fullVersion };
 	}
 
 	public static GameObject Menu(MenuManager.Menu menu)
@@ -116,9 +169,7 @@ public static class EconomyScene
 			item.itemLevels = new List<Item.ItemLevel>();
 			foreach (string level in levels)
 				item.itemLevels.Add(new Item.ItemLevel { description = level, levelObject = Child(go, level) });
-			var icon = go.AddComponent<UISprite>();
-			icon.atlas = atlas;
-			icon.spriteName = name;
+			Sprite(go, name);
 			atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 32) });
 		});
 		return item;

@@ -41,4 +41,39 @@ public class EconomyTests
 		Assert.Equal(1, pack.OwnedCount());
 		Assert.Equal("x1", button.ownedLabel.text);
 	}
+
+	[Fact]
+	public void GatesUnlockByStarsOrByGemsAndDemoGatesStayLocked()
+	{
+		EconomyScene.Managers();
+		EconomyScene.Maps(new MapManager.MapInfo("m1"), EconomyScene.Gate(3, 0), new MapManager.MapInfo("m2"),
+			EconomyScene.Gate(6, 5), new MapManager.MapInfo("m3"), EconomyScene.Gate(1, 0, true), new MapManager.MapInfo("m4"));
+		Engine.Run(2);
+		RewardManager.ApplyStarCount("m1", 3);
+		MapManager.lastUnlockedMap.value = 1;
+		EconomyScene.Open(MenuManager.Menu.Episodes);
+		var buttons = NGUIMapButtons.Instance.buttons;
+
+		EconomyScene.Tap(buttons[1].gateButton);
+		Assert.Equal(2, (int)MapManager.lastUnlockedMap);
+
+		RewardManager.ApplyStarCount("m2", 1);
+		MapManager.lastUnlockedMap.value = 3;
+		Resources.AddResource("gem", 12, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.Episodes);
+		EconomyScene.Tap(buttons[3].gateButton);
+		Assert.Equal("Unlock Gate", NGUIPopupMenu.Instance.title.text);
+		EconomyScene.Tap(NGUIPopupMenu.Instance.yesButton);
+		Assert.Equal(4, (int)MapManager.lastUnlockedMap);
+		Assert.Equal(7, Resources.GetResource("gem"));
+		Assert.Equal(MenuManager.Menu.Episodes, MenuManager.Instance.currentMenu);
+
+		RewardManager.ApplyStarCount("m3", 3);
+		MapManager.lastUnlockedMap.value = 5;
+		EconomyScene.Open(MenuManager.Menu.Episodes);
+		EconomyScene.Tap(buttons[5].gateButton);
+		Assert.Equal("End of demo", NGUIPopupMenu.Instance.title.text);
+		Assert.Equal(5, (int)MapManager.lastUnlockedMap);
+		NoExceptions();
+	}
 }
