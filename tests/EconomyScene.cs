@@ -1,6 +1,7 @@
 // Test helper: the managers, menus, popup and store a menu scene holds, built as the scene holds them (inspector fields set).
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 public static class EconomyScene
@@ -9,13 +10,28 @@ public static class EconomyScene
 	{
 		Engine.Reset();
 		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "Economy-" + Path.GetRandomFileName() + ".json");
+		Statics();
 	}
 
-	// Drops the loaded values so the next read comes from the saved file, as a restart of the game.
-	public static void Reload()
+	// What a new process starts with: static saved values read again from the file, the item list empty.
+	static void Statics()
 	{
-		PlayerPrefsEnc.Instance.Save();
-		PlayerPrefs.path = PlayerPrefs.path;
+		const BindingFlags all = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		foreach (System.Type t in typeof(Item).Assembly.GetTypes())
+			foreach (FieldInfo f in t.GetFields(all))
+				if (!t.ContainsGenericParameters && (f.FieldType == typeof(SavedValue.Int) || f.FieldType == typeof(SavedValue.Bool)))
+					f.FieldType.GetMethod("Load").Invoke(f.GetValue(null), null);
+		((ZalvovexList<Item>)typeof(Item).GetField("_allItems", all).GetValue(null)).Clear();
+		Merchant.nearPlayer = false;
+	}
+
+	// A restart of the game: everything goes, the saved file stays and is read again.
+	public static void Restart()
+	{
+		string path = PlayerPrefs.path;
+		Engine.Reset();
+		PlayerPrefs.path = path;
+		Statics();
 	}
 
 	static GameObject Child(GameObject parent, string name)

@@ -76,4 +76,59 @@ public class EconomyTests
 		Assert.Equal(5, (int)MapManager.lastUnlockedMap);
 		NoExceptions();
 	}
+
+	static Material hatMaterial = new Material(Shader.Find("Diffuse"));
+
+	static Renderer OutfitScene(out Item hat, out Item boots)
+	{
+		EconomyScene.Managers();
+		var cat = EconomyScene.Category("Outfits");
+		hat = EconomyScene.Item(cat, "hat", 10);
+		hat.slot = Item.ItemSlot.Outfit;
+		hat.outfitSlot = Outfits.Slot.Head;
+		hat.outfitMaterial = hatMaterial;
+		boots = EconomyScene.Item(cat, "boots", 10);
+		boots.slot = Item.ItemSlot.Outfit;
+		boots.outfitSlot = Outfits.Slot.Greaves;
+		EconomyScene.Store(cat);
+		Renderer body = null;
+		Engine.Build(() => {
+			var outfits = new GameObject("Outfits").AddComponent<Outfits>();
+			outfits.defaultOutfitMaterial = new Material(Shader.Find("Diffuse"));
+			var player = new GameObject("Player");
+			body = player.AddComponent<MeshRenderer>();
+			player.AddComponent<OutfitRenderer>();
+		});
+		Engine.Run(2);
+		return body;
+	}
+
+	[Fact]
+	public void OutfitsAreEquippedPerSlotSavedAndShownOnThePlayer()
+	{
+		Item hat, boots;
+		Renderer body = OutfitScene(out hat, out boots);
+		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.Store);
+		var button = EconomyScene.ButtonFor(hat);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+		Assert.True(hat.assigned);
+		Assert.Same(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		Assert.Equal("Unequip", button.assignButton.GetLabel().text);
+
+		EconomyScene.Tap(button.assignButton);
+		Assert.False(hat.assigned);
+		Assert.NotSame(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		EconomyScene.Tap(button.assignButton);
+		NoExceptions();
+
+		EconomyScene.Restart();
+		body = OutfitScene(out hat, out boots);
+		Assert.Equal(15, Resources.GetResource("gold"));
+		Assert.True(hat.assigned);
+		Assert.False(boots.assigned);
+		Assert.Same(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		NoExceptions();
+	}
 }
