@@ -256,6 +256,7 @@ public static class EconomyScene
 
 	public static void Open(MenuManager.Menu menu)
 	{
+		Engine.Step();
 		MenuManager.Instance.ChangeMenu(menu, true);
 		Engine.Run(2);
 	}

@@ -131,4 +131,64 @@ public class EconomyTests
 		Assert.Same(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
 		NoExceptions();
 	}
+
+	static void ResourceHud(out UILabel gold, out UILabel gems, out UISlider hp)
+	{
+		EconomyScene.Managers(EconomyScene.Type("mana", 10));
+		UILabel g = null, d = null;
+		UISlider h = null;
+		Engine.Build(() => {
+			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
+			var goldGo = new GameObject("GoldLabel");
+			goldGo.transform.parent = hud.transform;
+			g = goldGo.AddComponent<UILabel>();
+			var label = goldGo.AddComponent<NGUIGoldLabel>();
+			label.resource = "gold";
+			label.prefix = "Gold: ";
+			var gemGo = new GameObject("GemDisplay");
+			gemGo.transform.parent = hud.transform;
+			var display = gemGo.AddComponent<ResourceDisplay>();
+			display.resource = "gem";
+			display.label = d = gemGo.AddComponent<UILabel>();
+			var hpGo = new GameObject("HPBar");
+			hpGo.transform.parent = hud.transform;
+			h = hpGo.AddComponent<UISlider>();
+			hpGo.AddComponent<NGUIPlayerResourceProgressBar>().resource = "HP";
+			var transform = hud.AddComponent<AutomaticResourceTransform>();
+			transform.useType = "mana";
+			transform.awardedType = "gold";
+			transform.speed = 5;
+		});
+		gold = g; gems = d; hp = h;
+		EconomyScene.Open(MenuManager.Menu.HUD);
+	}
+
+	[Fact]
+	public void ResourcesAreShownChangedAndSaved()
+	{
+		UILabel gold, gems;
+		UISlider hp;
+		ResourceHud(out gold, out gems, out hp);
+		Engine.RunSeconds(1);
+		Assert.InRange(Resources.GetResource("gold"), 4.5f, 5.5f);
+		Assert.Equal("Gold: " + Mathf.FloorToInt(Resources.GetResource("gold")), gold.text);
+
+		Resources.AddResource("gem", 3, ResourceManager.AdditionSource.pickup);
+		Assert.True(Resources.UseResource("HP", 40));
+		Engine.RunSeconds(1.5f);
+		float goldNow = Resources.GetResource("gold");
+		Assert.Equal(10, goldNow + Resources.GetResource("mana"), 3);
+		Assert.True(Resources.GetResource("mana") < 0.1f);
+		Assert.Equal("gem: 3", gems.text);
+		Assert.Equal(0.6f, hp.sliderValue, 3);
+
+		Engine.RunSeconds(5);
+		NoExceptions();
+		EconomyScene.Restart();
+		ResourceHud(out gold, out gems, out hp);
+		Engine.Run(2);
+		Assert.InRange(Resources.GetResource("gold"), goldNow, goldNow + 1);
+		Assert.Equal(3, Resources.GetResource("gem"));
+		Assert.Equal(100, Resources.GetResource("HP"));
+	}
 }
