@@ -191,4 +191,104 @@ public class EconomyTests
 		Assert.Equal(3, Resources.GetResource("gem"));
 		Assert.Equal(100, Resources.GetResource("HP"));
 	}
+
+	// Shop rules
+
+	[Fact]
+	public void BuyingWithoutEnoughGoldBuysNothingAndLeadsToTheGoldPacks()
+	{
+		EconomyScene.Managers();
+		var tools = EconomyScene.Category("Tools");
+		var outfits = EconomyScene.Category("Outfits");
+		var stash = EconomyScene.Category("Stash");
+		Item sword = EconomyScene.Item(tools, "sword", 50);
+		Item small = EconomyScene.Item(stash, "smallgold", 1, Item.Currency.Gem);
+		Item big = EconomyScene.Item(stash, "biggold", 3, Item.Currency.Gem);
+		big.shopOrder = 1;
+		Engine.Build(() => {
+			small.gameObject.AddComponent<AddResourceOnBuy>().resource = "gold";
+			big.gameObject.AddComponent<AddResourceOnBuy>().resource = "gold";
+		});
+		small.GetComponent<AddResourceOnBuy>().amountToAdd = 20;
+		big.GetComponent<AddResourceOnBuy>().amountToAdd = 100;
+		var area = EconomyScene.Store(tools, outfits, stash);
+		Resources.AddResource("gold", 30, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.Store);
+
+		var button = EconomyScene.ButtonFor(sword);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+		Assert.Equal("Low on #gold", NGUIPopupMenu.Instance.title.text);
+		Assert.Equal(0, sword.OwnedCount());
+		Assert.Equal(30, Resources.GetResource("gold"));
+
+		EconomyScene.Tap(NGUIPopupMenu.Instance.okButton);
+		Engine.Run(2);
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		Assert.Same(big, area.activeItem);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void UpgradesDoubleInCostStopAtTheLastLevelAndUnlockOtherItems()
+	{
+		EconomyScene.Managers();
+		var tools = EconomyScene.Category("Tools");
+		Item bomb = EconomyScene.Item(tools, "bomb", 10, Item.Currency.Gold, "small", "medium", "large");
+		Item nuke = EconomyScene.Item(tools, "nuke", 5);
+		nuke.upgradesToUnlock = 2;
+		EconomyScene.Store(tools);
+		Resources.AddResource("gold", 100, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.Store);
+		Assert.False(nuke.CanBuy());
+
+		var button = EconomyScene.ButtonFor(bomb);
+		EconomyScene.Tap(button);
+		Assert.Equal("Upgrade: 10#gold", button.upgradeButton.GetLabel().text);
+		EconomyScene.Tap(button.upgradeButton);
+		Assert.Equal("Upgrade: 20#gold", button.upgradeButton.GetLabel().text);
+		EconomyScene.Tap(button.upgradeButton);
+		Assert.Equal(70, Resources.GetResource("gold"));
+		Assert.Equal(2, bomb.GetUseLevel());
+		Assert.Equal("large", bomb.GetBroadcastObject().name);
+		Assert.False(bomb.CanBeUpgraded());
+		Assert.False(button.upgradeButton.gameObject.activeSelf);
+		Assert.True(nuke.CanBuy());
+
+		bomb.Upgrade();
+		Assert.Equal(70, Resources.GetResource("gold"));
+		NoExceptions();
+
+		EconomyScene.Restart();
+		EconomyScene.Managers();
+		bomb = EconomyScene.Item(EconomyScene.Category("Tools"), "bomb", 10, Item.Currency.Gold, "small", "medium", "large");
+		Assert.Equal(2, bomb.GetUseLevel());
+	}
+
+	[Fact]
+	public void BuyEffectsDoubleGoldPickupsAndResetGems()
+	{
+		EconomyScene.Managers();
+		var stash = EconomyScene.Category("Stash");
+		Item doubler = EconomyScene.Item(stash, "doubler", 5, Item.Currency.Gem);
+		Item reset = EconomyScene.Item(stash, "gemreset", 1, Item.Currency.Gem);
+		Engine.Build(() => {
+			doubler.gameObject.AddComponent<GoldDoublerOnBuy>();
+			reset.gameObject.AddComponent<GemResetOnBuy>();
+		});
+		Engine.Run(2);
+		Resources.AddResource("gem", 10, ResourceManager.AdditionSource.extra);
+		Gem.MarkGemCollected("m1");
+
+		doubler.Buy();
+		Resources.OnPickUpCollectable(Resources.GetResourceType("gold").identifier, 7);
+		Resources.AddResource("gold", 1, ResourceManager.AdditionSource.purchase);
+		Assert.Equal(15, Resources.GetResource("gold"));
+		Assert.True(Gem.IsGemCollected("m1"));
+
+		reset.Buy();
+		Assert.False(Gem.IsGemCollected("m1"));
+		Assert.Equal(4, Resources.GetResource("gem"));
+		NoExceptions();
+	}
 }
