@@ -260,4 +260,41 @@ public static class EconomyScene
 		MenuManager.Instance.ChangeMenu(menu, true);
 		Engine.Run(2);
 	}
+
+	// A map scene: the map base with its save name, the map list holding it, and the player at a position.
+	public static Hitable World(string map, Vector2 playerAt)
+	{
+		Hitable player = null;
+		Engine.Build(() => {
+			new GameObject("Map").AddComponent<TileBase>().saveName = map;
+			var ads = new GameObject("Ads");
+			ads.AddComponent<AdManager>();
+			ads.AddComponent<GlobalInterstitialManager>();
+			ads.AddComponent<GlobalBannerManager>();
+			ads.AddComponent<VolumeManager>();
+			var manager = new GameObject("MapManager").AddComponent<MapManager>();
+			manager.maps = new List<MapManager.MapInfo> { new MapManager.MapInfo(map) };
+			manager.starsToGems = new List<MapManager.StarToGem>();
+			new GameObject("Rewards").AddComponent<RewardManager>();
+			var go = new GameObject("Player");
+			go.transform.position = TileBase.LocalToWorld(playerAt);
+			player = go.AddComponent<Hitable>();
+			go.AddComponent<AudioController>().movementSound = new AudioClip();
+			var mover = go.AddComponent<PlayerMover>();
+			mover.sprintTrail = Child(go, "Trail").AddComponent<TrailRenderer>();
+			mover.playerAnim = Child(go, "Model").AddComponent<Animator>();
+			mover.moveEvent = new NTDEvent();
+			mover.rushEvent = new NTDEvent();
+			mover.dodgeEvent = new NTDEvent();
+		});
+		return player;
+	}
+
+	public static ResourceManager.ResourceType[] PlayerTypes()
+	{
+		var types = new List<ResourceManager.ResourceType>();
+		foreach (string name in new[] { "GenericResistance", "EarthResistance", "BaseResistance", "FireResistance", "GasResistance", "IceResistance", "RunSpeedMultiplier" })
+			types.Add(Type(name));
+		return types.ToArray();
+	}
 }

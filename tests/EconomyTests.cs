@@ -291,4 +291,83 @@ public class EconomyTests
 		Assert.Equal(4, Resources.GetResource("gem"));
 		NoExceptions();
 	}
+
+	// Resource rules
+
+	class Recorder : ResourceManager.Listener
+	{
+		public System.Collections.Generic.List<float> seen = new System.Collections.Generic.List<float>();
+		public void OnPlayerResourceChange(int name, float delta, float newAmount) { seen.Add(newAmount); }
+	}
+
+	[Fact]
+	public void ResourcesStayWithinTheirBoundsAndTellTheirListeners()
+	{
+		EconomyScene.Managers(EconomyScene.Type("arrows", 5, 10));
+		Engine.Run(2);
+		int arrows = Resources.GetResourceType("arrows").identifier;
+		var listener = new Recorder();
+		Resources.RegisterListener(listener, arrows);
+
+		Resources.AddResource(arrows, 20, ResourceManager.AdditionSource.pickup);
+		Assert.Equal(10, Resources.GetResource(arrows));
+		Assert.True(Resources.GetResourceType(arrows).IsMaxed());
+		Assert.False(Resources.UseResource(arrows, 11));
+		Assert.False(Resources.UseResource(arrows, 0));
+		Assert.True(Resources.UseResource(arrows, 4));
+		Resources.SetResource(arrows, -3);
+		Assert.Equal(0, Resources.GetResource(arrows));
+
+		Resources.UnRegisterListener(listener, arrows);
+		Resources.AddResource(arrows, 1, ResourceManager.AdditionSource.pickup);
+		Assert.Equal(new float[] { 10, 6, 0 }, listener.seen);
+
+		Resources.AddResource(0, 5, ResourceManager.AdditionSource.extra);
+		Assert.Equal(0, Resources.GetResource(0));
+		NoExceptions();
+	}
+
+	// Map jobs
+
+	static Gem GemScene()
+	{
+		EconomyScene.Managers(EconomyScene.PlayerTypes());
+		EconomyScene.World("m1", new Vector2(5, 5));
+		Gem gem = null;
+		Engine.Build(() => {
+			var go = new GameObject("Gem");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(12, 5));
+			gem = go.AddComponent<Gem>();
+			gem.gemZone = Engine.Prefab(() => new GameObject("GemZone").AddComponent<GemZone>().gameObject);
+			gem.replacement = Engine.Prefab(() => new GameObject("EmptyGemPlace"));
+		});
+		return gem;
+	}
+
+	static bool Shown(string text)
+	{
+		return Object.FindObjectsOfType<UILabel>().Any(l => l.text == text);
+	}
+
+	[Fact]
+	public void HiddenGemAreaIsFoundAndTheGemStaysCollected()
+	{
+		Gem gem = GemScene();
+		Engine.RunSeconds(1);
+		Assert.False(Shown("Found #gem Area"));
+		PlayerMover.GetPlayerHitable().transform.position = TileBase.LocalToWorld(new Vector2(10, 5));
+		for (int i = 0; i < 100 && !Shown("Found #gem Area"); i++) Engine.Step();
+		Assert.True(Shown("Found #gem Area"));
+
+		BroadcastedFunctions.OnDeath(gem.gameObject);
+		Assert.True(Gem.IsGemCollected("m1"));
+		NoExceptions();
+
+		EconomyScene.Restart();
+		gem = GemScene();
+		Engine.Run(2);
+		Assert.True(gem == null);
+		Assert.NotNull(GameObject.Find("EmptyGemPlace(Clone)"));
+		NoExceptions();
+	}
 }
