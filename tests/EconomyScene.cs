@@ -186,7 +186,7 @@ public static class EconomyScene
 			foreach (string level in levels)
 				item.itemLevels.Add(new Item.ItemLevel { description = level, levelObject = Child(go, level) });
 			Sprite(go, name);
-			atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 32) });
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 32), inner = new Rect(0, 0, 32, 32) });
 		});
 		return item;
 	}

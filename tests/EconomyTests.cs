@@ -370,4 +370,73 @@ public class EconomyTests
 		Assert.NotNull(GameObject.Find("EmptyGemPlace(Clone)"));
 		NoExceptions();
 	}
+
+	[Fact]
+	public void BoughtItemGoesToAHudSlotAndATapUsesItForATimedBuff()
+	{
+		EconomyScene.Managers(EconomyScene.PlayerTypes().Append(EconomyScene.Type("strength")).ToArray());
+		var tools = EconomyScene.Category("Tools");
+		Item potion = EconomyScene.Item(tools, "potion", 10);
+		potion.slot = Item.ItemSlot.Button;
+		Engine.Build(() => {
+			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
+			buff.resource = "strength";
+			buff.amount = 5;
+			buff.timeout = 2;
+			buff.addBuffIcon = true;
+		});
+		EconomyScene.World("m1", new Vector2(5, 5));
+		NGUIItemCaller slot = null;
+		UISprite icon = null;
+		Engine.Build(() => {
+			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
+			var slotGo = new GameObject("ItemSlot");
+			slotGo.transform.parent = hud.transform;
+			slotGo.AddComponent<BoxCollider>();
+			slot = slotGo.AddComponent<NGUIItemCaller>();
+			slot.assignable = true;
+			slot.oneTimeTutorialLevel = 0;
+			var spriteGo = new GameObject("Sprite");
+			spriteGo.transform.parent = slotGo.transform;
+			spriteGo.AddComponent<UISprite>();
+			slot.sprite = spriteGo.AddComponent<NGUIChangeableSprite>();
+			var countGo = new GameObject("Count");
+			countGo.transform.parent = slotGo.transform;
+			slot.countLabel = countGo.AddComponent<UILabel>();
+			var assign = hud.AddComponent<NGUIAssignableItemButtons>();
+			assign.itemsHolder = tools;
+			assign.itemButtons = new System.Collections.Generic.List<Transform> { hud.transform };
+			assign.itemButtonPrefab = Engine.Prefab(() => {
+				var b = new GameObject("AssignButton");
+				b.AddComponent<UISprite>();
+				var ab = b.AddComponent<NGUIAssignableItemButton>();
+				ab.sprite = b.AddComponent<NGUIChangeableSprite>();
+				ab.countLabel = b.AddComponent<UILabel>();
+				b.AddComponent<NGUIButtonChecker>();
+				return b;
+			});
+			var buffs = hud.AddComponent<NGUIBuffIconManager>();
+			icon = new GameObject("BuffIcon").AddComponent<UISprite>();
+			icon.transform.parent = hud.transform;
+			buffs.icons = new System.Collections.Generic.List<UISprite> { icon };
+		});
+		Engine.Run(2);
+		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
+
+		potion.Buy();
+		Engine.Run(2);
+		Assert.Same(potion, slot.item);
+		Assert.Equal("1", slot.countLabel.text);
+
+		EconomyScene.Tap(slot);
+		Assert.Equal(5, Resources.GetResource("strength"));
+		Assert.Equal(0, potion.OwnedCount());
+		Assert.True(icon.enabled);
+		Assert.Equal("potion", icon.spriteName);
+		Engine.RunSeconds(2.5f);
+		Assert.Equal(0, Resources.GetResource("strength"));
+		Assert.False(icon.enabled);
+		Assert.Null(slot.item);
+		NoExceptions();
+	}
 }
