@@ -439,4 +439,50 @@ public class EconomyTests
 		Assert.Null(slot.item);
 		NoExceptions();
 	}
+
+	static GameObject Coin(string name, string type, GameObject switchTo = null)
+	{
+		return Engine.Prefab(() => {
+			var go = new GameObject(name);
+			var c = go.AddComponent<Collectable>();
+			c.type = type;
+			c.randomMin = c.randomMax = 1;
+			if (switchTo) go.AddComponent<CollectableReplace>().switchTo = switchTo;
+			return go;
+		});
+	}
+
+	static DropCollectable Crate(GameObject drop)
+	{
+		DropCollectable crate = null;
+		Engine.Build(() => {
+			var go = new GameObject("Crate");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(6, 5));
+			crate = go.AddComponent<DropCollectable>();
+			crate.randomDropRadius = 0;
+			crate.drops = new System.Collections.Generic.List<DropCollectable.DropableData> { new DropCollectable.DropableData { collectable = drop, chance = 1.01f } };
+		});
+		return crate;
+	}
+
+	[Fact]
+	public void DropsAreCollectedByTheLooterAuraAndFarmedOnesAreReplaced()
+	{
+		EconomyScene.Managers(EconomyScene.PlayerTypes().Append(EconomyScene.Type("keys")).Append(EconomyScene.Type("stones")).Append(EconomyScene.Type("LootRadius")).ToArray());
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
+		MapManager.lastUnlockedMap.value = 1;
+		GameObject key = Coin("Key", "keys", Coin("Stone", "stones"));
+		Engine.Run(2);
+
+		BroadcastedFunctions.OnDeath(Crate(key).gameObject);
+		Engine.RunSeconds(4);
+		Assert.Equal(1, Resources.GetResource("keys"));
+
+		BroadcastedFunctions.OnDeath(Crate(key).gameObject);
+		Engine.RunSeconds(4);
+		Assert.Equal(1, Resources.GetResource("keys"));
+		Assert.Equal(1, Resources.GetResource("stones"));
+		NoExceptions();
+	}
 }
