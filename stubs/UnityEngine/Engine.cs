@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine {
 	public static class Engine {
-		internal class Invocation { public MonoBehaviour owner; public string method; public float at, rate; }
+		internal class Invocation { public MonoBehaviour owner; public string method; public float at; }
 
 		internal static List<GameObject> objects = new List<GameObject>();
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -56,22 +56,27 @@ namespace UnityEngine {
 			fixedAccum += Time.deltaTime;
 			while (fixedAccum >= Time.fixedDeltaTime - 1e-5f && Time.fixedDeltaTime > 0) {
 				fixedAccum -= Time.fixedDeltaTime;
+				float frameDelta = Time.deltaTime;
+				Time.deltaTime = Time.fixedDeltaTime;
 				Phase("FixedUpdate");
 				Resume(0);
+				Time.deltaTime = frameDelta;
 			}
 			Phase("Update");
 			Resume(1);
 			foreach (Invocation inv in invokes.ToArray()) {
 				if (!inv.owner) { invokes.Remove(inv); continue; }
-				if (inv.at > Time.time || !invokes.Contains(inv)) continue;
-				if (inv.rate < 0) invokes.Remove(inv); else inv.at += Math.Max(inv.rate, 1e-4f);
+				if (inv.at > Time.time || !invokes.Remove(inv)) continue;
 				Call(inv.owner, inv.method, null);
 			}
 			Phase("LateUpdate");
 			Phase("OnGUI");
-			Resume(2);
-			foreach (var d in toDestroy.ToArray())
-				if (d.Value <= Time.time) { toDestroy.Remove(d); DestroyNow(d.Key); }
+			for (int i = 0; i < toDestroy.Count; i++) {
+				if (toDestroy[i].Value > Time.time) continue;
+				Object d = toDestroy[i].Key;
+				toDestroy.RemoveAt(i--);
+				DestroyNow(d);
+			}
 			while (loads.Count > 0) {
 				var l = loads[0];
 				loads.RemoveAt(0);
@@ -138,7 +143,7 @@ namespace UnityEngine {
 				if (mb.started && Live(mb) && FindMethod(mb.GetType(), message, false).m != null) Call(mb, message, null);
 		}
 
-		// phase 0: after FixedUpdate, 1: after Update, 2: end of frame
+		// phase 0: after FixedUpdate, 1: after Update
 		static void Resume(int phase) {
 			foreach (Coroutine co in coroutines.ToArray()) {
 				if (co.done) continue;
@@ -146,7 +151,6 @@ namespace UnityEngine {
 				object w = co.wait;
 				bool ready;
 				if (w is WaitForFixedUpdate) ready = phase == 0;
-				else if (w is WaitForEndOfFrame) ready = phase == 2;
 				else if (phase != 1 || co.frame == Time.frameCount) ready = false;
 				else if (w is WaitForSeconds) ready = Time.time >= co.until;
 				else if (w is Coroutine c) ready = c.done;
@@ -226,8 +230,8 @@ namespace UnityEngine {
 				foreach (Transform child in g.transform.children.ToArray()) DestroyNow(child.go);
 				foreach (Component c in g.components.ToArray()) if (!(c is Transform)) DestroyNow(c);
 				g.transform.parentT?.children.Remove(g.transform);
-				g.transform.destroyed = g.destroyed = true;
 				objects.Remove(g);
+				g.transform.destroyed = g.destroyed = true;
 			} else if (obj is Transform) {
 				DestroyNow(((Transform)obj).go);
 			} else if (obj is Component c) {
@@ -238,8 +242,8 @@ namespace UnityEngine {
 					StopCoroutines(mb);
 					invokes.RemoveAll(i => i.owner == mb);
 				}
-				c.destroyed = true;
 				c.go.components.Remove(c);
+				c.destroyed = true;
 			} else obj.destroyed = true;
 		}
 
@@ -289,21 +293,6 @@ namespace UnityEngine {
 			Debug.LogException(e);
 		}
 
-		static Dictionary<string, Type> types = new Dictionary<string, Type>();
-		internal static Type FindType(string name) {
-			if (types.TryGetValue(name, out Type found)) return found;
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
-				Type t = a.GetType(name) ?? a.GetType("UnityEngine." + name);
-				if (t != null) return types[name] = t;
-			}
-			return null;
-		}
-
-		internal static Component[] TypedArray(Type type, List<Component> list) {
-			Array a = Array.CreateInstance(typeof(Component).IsAssignableFrom(type) ? type : typeof(Component), list.Count);
-			for (int i = 0; i < list.Count; i++) a.SetValue(list[i], i);
-			return (Component[])a;
-		}
 		internal static T[] Cast<T>(List<Component> list) {
 			var a = new T[list.Count];
 			for (int i = 0; i < list.Count; i++) a[i] = (T)(object)list[i];
