@@ -21,12 +21,13 @@ public class EconomyTests
 	[Fact]
 	public void ShopBuysAnItemWithGoldAndItsEffectIsApplied()
 	{
-		EconomyScene.Managers();
-		var cat = EconomyScene.Category("Stash");
-		Item pack = EconomyScene.Item(cat, "gempack", 30);
-		Engine.Build(() => pack.gameObject.AddComponent<AddResourceOnBuy>().resource = "gem");
-		pack.GetComponent<AddResourceOnBuy>().amountToAdd = 5;
-		EconomyScene.Store(cat);
+		Item pack = null;
+		EconomyScene.Managers(() => {
+			pack = EconomyScene.Item(EconomyScene.Category(0), "gempack", 30);
+			var add = pack.gameObject.AddComponent<AddResourceOnBuy>();
+			add.resource = "gem";
+			add.amountToAdd = 5;
+		});
 		Engine.Run(2);
 		Resources.AddResource("gold", 100, ResourceManager.AdditionSource.extra);
 		EconomyScene.Open(MenuManager.Menu.Store);
@@ -45,9 +46,8 @@ public class EconomyTests
 	[Fact]
 	public void GatesUnlockByStarsOrByGemsAndDemoGatesStayLocked()
 	{
-		EconomyScene.Managers();
-		EconomyScene.Maps(new MapManager.MapInfo("m1"), EconomyScene.Gate(3, 0), new MapManager.MapInfo("m2"),
-			EconomyScene.Gate(6, 5), new MapManager.MapInfo("m3"), EconomyScene.Gate(1, 0, true), new MapManager.MapInfo("m4"));
+		EconomyScene.Managers(() => MapManager.Instance.maps = new System.Collections.Generic.List<MapManager.MapInfo> {
+			new MapManager.MapInfo("m1"), EconomyScene.Gate(3, 0), EconomyScene.Gate(6, 5), EconomyScene.Gate(1, 0, true), new MapManager.MapInfo("m2") });
 		Engine.Run(2);
 		RewardManager.ApplyStarCount("m1", 3);
 		MapManager.lastUnlockedMap.value = 1;
@@ -57,23 +57,20 @@ public class EconomyTests
 		EconomyScene.Tap(buttons[1].gateButton);
 		Assert.Equal(2, (int)MapManager.lastUnlockedMap);
 
-		RewardManager.ApplyStarCount("m2", 1);
-		MapManager.lastUnlockedMap.value = 3;
 		Resources.AddResource("gem", 12, ResourceManager.AdditionSource.extra);
+		float gems = Resources.GetResource("gem");
 		EconomyScene.Open(MenuManager.Menu.Episodes);
-		EconomyScene.Tap(buttons[3].gateButton);
+		EconomyScene.Tap(buttons[2].gateButton);
 		Assert.Equal("Unlock Gate", NGUIPopupMenu.Instance.title.text);
 		EconomyScene.Tap(NGUIPopupMenu.Instance.yesButton);
-		Assert.Equal(4, (int)MapManager.lastUnlockedMap);
-		Assert.Equal(7, Resources.GetResource("gem"));
+		Assert.Equal(3, (int)MapManager.lastUnlockedMap);
+		Assert.Equal(gems - 5, Resources.GetResource("gem"));
 		Assert.Equal(MenuManager.Menu.Episodes, MenuManager.Instance.currentMenu);
 
-		RewardManager.ApplyStarCount("m3", 3);
-		MapManager.lastUnlockedMap.value = 5;
 		EconomyScene.Open(MenuManager.Menu.Episodes);
-		EconomyScene.Tap(buttons[5].gateButton);
+		EconomyScene.Tap(buttons[3].gateButton);
 		Assert.Equal("End of demo", NGUIPopupMenu.Instance.title.text);
-		Assert.Equal(5, (int)MapManager.lastUnlockedMap);
+		Assert.Equal(3, (int)MapManager.lastUnlockedMap);
 		NoExceptions();
 	}
 
@@ -81,18 +78,17 @@ public class EconomyTests
 
 	static Renderer OutfitScene(out Item hat, out Item boots)
 	{
-		EconomyScene.Managers();
-		var cat = EconomyScene.Category("Outfits");
-		hat = EconomyScene.Item(cat, "hat", 10);
-		hat.slot = Item.ItemSlot.Outfit;
-		hat.outfitSlot = Outfits.Slot.Head;
-		hat.outfitMaterial = hatMaterial;
-		boots = EconomyScene.Item(cat, "boots", 10);
-		boots.slot = Item.ItemSlot.Outfit;
-		boots.outfitSlot = Outfits.Slot.Greaves;
-		EconomyScene.Store(cat);
+		Item h = null, b = null;
 		Renderer body = null;
-		Engine.Build(() => {
+		EconomyScene.Managers(() => {
+			var cat = EconomyScene.Category(1);
+			h = EconomyScene.Item(cat, "hat", 10);
+			h.slot = Item.ItemSlot.Outfit;
+			h.outfitSlot = Outfits.Slot.Head;
+			h.outfitMaterial = hatMaterial;
+			b = EconomyScene.Item(cat, "boots", 10);
+			b.slot = Item.ItemSlot.Outfit;
+			b.outfitSlot = Outfits.Slot.Greaves;
 			var outfits = new GameObject("Outfits").AddComponent<Outfits>();
 			outfits.defaultOutfitMaterial = new Material(Shader.Find("Diffuse"));
 			var player = new GameObject("Player");
@@ -100,6 +96,8 @@ public class EconomyTests
 			player.AddComponent<OutfitRenderer>();
 		});
 		Engine.Run(2);
+		hat = h;
+		boots = b;
 		return body;
 	}
 
@@ -110,6 +108,7 @@ public class EconomyTests
 		Renderer body = OutfitScene(out hat, out boots);
 		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
 		EconomyScene.Open(MenuManager.Menu.Store);
+		EconomyScene.Tap(NGUIItemSelectArea.Instance.categories[1].button);
 		var button = EconomyScene.ButtonFor(hat);
 		EconomyScene.Tap(button);
 		EconomyScene.Tap(button.buyButton);
@@ -134,10 +133,9 @@ public class EconomyTests
 
 	static void ResourceHud(out UILabel gold, out UILabel gems, out UISlider hp)
 	{
-		EconomyScene.Managers(EconomyScene.Type("mana", 10));
 		UILabel g = null, d = null;
 		UISlider h = null;
-		Engine.Build(() => {
+		EconomyScene.Managers(() => {
 			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
 			var goldGo = new GameObject("GoldLabel");
 			goldGo.transform.parent = hud.transform;
@@ -158,7 +156,7 @@ public class EconomyTests
 			transform.useType = "mana";
 			transform.awardedType = "gold";
 			transform.speed = 5;
-		});
+		}, EconomyScene.Type("mana", 10));
 		gold = g; gems = d; hp = h;
 		EconomyScene.Open(MenuManager.Menu.HUD);
 	}
@@ -197,21 +195,19 @@ public class EconomyTests
 	[Fact]
 	public void BuyingWithoutEnoughGoldBuysNothingAndLeadsToTheGoldPacks()
 	{
-		EconomyScene.Managers();
-		var tools = EconomyScene.Category("Tools");
-		var outfits = EconomyScene.Category("Outfits");
-		var stash = EconomyScene.Category("Stash");
-		Item sword = EconomyScene.Item(tools, "sword", 50);
-		Item small = EconomyScene.Item(stash, "smallgold", 1, Item.Currency.Gem);
-		Item big = EconomyScene.Item(stash, "biggold", 3, Item.Currency.Gem);
-		big.shopOrder = 1;
-		Engine.Build(() => {
-			small.gameObject.AddComponent<AddResourceOnBuy>().resource = "gold";
-			big.gameObject.AddComponent<AddResourceOnBuy>().resource = "gold";
+		Item sword = null, small = null, big = null;
+		EconomyScene.Managers(() => {
+			sword = EconomyScene.Item(EconomyScene.Category(0), "sword", 50);
+			small = EconomyScene.Item(EconomyScene.Category(2), "smallgold", 1, Item.Currency.Gem);
+			big = EconomyScene.Item(EconomyScene.Category(2), "biggold", 3, Item.Currency.Gem);
+			big.shopOrder = 1;
+			var add = small.gameObject.AddComponent<AddResourceOnBuy>();
+			add.resource = "gold";
+			add.amountToAdd = 20;
+			add = big.gameObject.AddComponent<AddResourceOnBuy>();
+			add.resource = "gold";
+			add.amountToAdd = 100;
 		});
-		small.GetComponent<AddResourceOnBuy>().amountToAdd = 20;
-		big.GetComponent<AddResourceOnBuy>().amountToAdd = 100;
-		var area = EconomyScene.Store(tools, outfits, stash);
 		Resources.AddResource("gold", 30, ResourceManager.AdditionSource.extra);
 		EconomyScene.Open(MenuManager.Menu.Store);
 
@@ -225,19 +221,19 @@ public class EconomyTests
 		EconomyScene.Tap(NGUIPopupMenu.Instance.okButton);
 		Engine.Run(2);
 		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
-		Assert.Same(big, area.activeItem);
+		Assert.Same(big, NGUIItemSelectArea.Instance.activeItem);
 		NoExceptions();
 	}
 
 	[Fact]
 	public void UpgradesDoubleInCostStopAtTheLastLevelAndUnlockOtherItems()
 	{
-		EconomyScene.Managers();
-		var tools = EconomyScene.Category("Tools");
-		Item bomb = EconomyScene.Item(tools, "bomb", 10, Item.Currency.Gold, "small", "medium", "large");
-		Item nuke = EconomyScene.Item(tools, "nuke", 5);
-		nuke.upgradesToUnlock = 2;
-		EconomyScene.Store(tools);
+		Item bomb = null, nuke = null;
+		EconomyScene.Managers(() => {
+			bomb = EconomyScene.Item(EconomyScene.Category(0), "bomb", 10, Item.Currency.Gold, "small", "medium", "large");
+			nuke = EconomyScene.Item(EconomyScene.Category(0), "nuke", 5);
+			nuke.upgradesToUnlock = 2;
+		});
 		Resources.AddResource("gold", 100, ResourceManager.AdditionSource.extra);
 		EconomyScene.Open(MenuManager.Menu.Store);
 		Assert.False(nuke.CanBuy());
@@ -260,19 +256,17 @@ public class EconomyTests
 		NoExceptions();
 
 		EconomyScene.Restart();
-		EconomyScene.Managers();
-		bomb = EconomyScene.Item(EconomyScene.Category("Tools"), "bomb", 10, Item.Currency.Gold, "small", "medium", "large");
+		EconomyScene.Managers(() => bomb = EconomyScene.Item(EconomyScene.Category(0), "bomb", 10, Item.Currency.Gold, "small", "medium", "large"));
 		Assert.Equal(2, bomb.GetUseLevel());
 	}
 
 	[Fact]
 	public void BuyEffectsDoubleGoldPickupsAndResetGems()
 	{
-		EconomyScene.Managers();
-		var stash = EconomyScene.Category("Stash");
-		Item doubler = EconomyScene.Item(stash, "doubler", 5, Item.Currency.Gem);
-		Item reset = EconomyScene.Item(stash, "gemreset", 1, Item.Currency.Gem);
-		Engine.Build(() => {
+		Item doubler = null, reset = null;
+		EconomyScene.Managers(() => {
+			doubler = EconomyScene.Item(EconomyScene.Category(2), "doubler", 5, Item.Currency.Gem);
+			reset = EconomyScene.Item(EconomyScene.Category(2), "gemreset", 1, Item.Currency.Gem);
 			doubler.gameObject.AddComponent<GoldDoublerOnBuy>();
 			reset.gameObject.AddComponent<GemResetOnBuy>();
 		});
@@ -303,7 +297,7 @@ public class EconomyTests
 	[Fact]
 	public void ResourcesStayWithinTheirBoundsAndTellTheirListeners()
 	{
-		EconomyScene.Managers(EconomyScene.Type("arrows", 5, 10));
+		EconomyScene.Managers(null, EconomyScene.Type("arrows", 5, 10));
 		Engine.Run(2);
 		int arrows = Resources.GetResourceType("arrows").identifier;
 		var listener = new Recorder();
@@ -331,7 +325,7 @@ public class EconomyTests
 
 	static Gem GemScene()
 	{
-		EconomyScene.Managers(EconomyScene.PlayerTypes());
+		EconomyScene.Managers();
 		EconomyScene.World("m1", new Vector2(5, 5));
 		Gem gem = null;
 		Engine.Build(() => {
@@ -374,17 +368,16 @@ public class EconomyTests
 	[Fact]
 	public void BoughtItemGoesToAHudSlotAndATapUsesItForATimedBuff()
 	{
-		EconomyScene.Managers(EconomyScene.PlayerTypes().Append(EconomyScene.Type("strength")).ToArray());
-		var tools = EconomyScene.Category("Tools");
-		Item potion = EconomyScene.Item(tools, "potion", 10);
-		potion.slot = Item.ItemSlot.Button;
-		Engine.Build(() => {
+		Item potion = null;
+		EconomyScene.Managers(() => {
+			potion = EconomyScene.Item(EconomyScene.Category(0), "potion", 10);
+			potion.slot = Item.ItemSlot.Button;
 			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
 			buff.resource = "strength";
 			buff.amount = 5;
 			buff.timeout = 2;
 			buff.addBuffIcon = true;
-		});
+		}, EconomyScene.Type("strength"));
 		EconomyScene.World("m1", new Vector2(5, 5));
 		NGUIItemCaller slot = null;
 		UISprite icon = null;
@@ -404,7 +397,7 @@ public class EconomyTests
 			countGo.transform.parent = slotGo.transform;
 			slot.countLabel = countGo.AddComponent<UILabel>();
 			var assign = hud.AddComponent<NGUIAssignableItemButtons>();
-			assign.itemsHolder = tools;
+			assign.itemsHolder = EconomyScene.Category(0);
 			assign.itemButtons = new System.Collections.Generic.List<Transform> { hud.transform };
 			assign.itemButtonPrefab = Engine.Prefab(() => {
 				var b = new GameObject("AssignButton");
@@ -457,7 +450,7 @@ public class EconomyTests
 		DropCollectable crate = null;
 		Engine.Build(() => {
 			var go = new GameObject("Crate");
-			go.transform.position = TileBase.LocalToWorld(new Vector2(6, 5));
+			go.transform.position = TileBase.LocalToWorld(new Vector2(5.5f, 5));
 			crate = go.AddComponent<DropCollectable>();
 			crate.randomDropRadius = 0;
 			crate.drops = new System.Collections.Generic.List<DropCollectable.DropableData> { new DropCollectable.DropableData { collectable = drop, chance = 1.01f } };
@@ -468,7 +461,7 @@ public class EconomyTests
 	[Fact]
 	public void DropsAreCollectedByTheLooterAuraAndFarmedOnesAreReplaced()
 	{
-		EconomyScene.Managers(EconomyScene.PlayerTypes().Append(EconomyScene.Type("keys")).Append(EconomyScene.Type("stones")).Append(EconomyScene.Type("LootRadius")).ToArray());
+		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius"));
 		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
 		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
 		MapManager.lastUnlockedMap.value = 1;
