@@ -257,6 +257,11 @@ public class TargetFollower : RareUpdateable
                 {
                     newpath.Add(TileBase.WorldToLocal(p.vectorPath[i]));
                 }
+                var smoothed = new List<Vector2>(newpath);
+                if (Singleton<NTDSettings>.Instance.seekerSettings.useNTDSmoother) NTDSmoother.SmoothPath(smoothed);
+                if (Singleton<NTDSettings>.Instance.seekerSettings.randomPathModifier) NTDSmoother.RandomizePath(smoothed);
+                newpath.Clear();
+                newpath.AddRange(smoothed);
             }
             p.Release(this);
             p = null;
