@@ -19,18 +19,24 @@ namespace UnityEngine {
 		}
 	}
 
-	public class WWW {
+	public class WWW : IDisposable {
 		static HttpClient client = new HttpClient();
 		Task<byte[]> task;
 		string failure;
 
+		public string url { get; private set; }
+		// Each request is answered before the constructor returns: under .NET on Linux the first request still in flight
+		// when the start blocks reading its typed lines never completes.
+		public WWW(string url) { this.url = url; task = Fetch(() => client.GetAsync(url)); task.Wait(); }
 		public WWW(string url, WWWForm form) {
+			this.url = url;
 			byte[] body = form.data;
 			task = Fetch(() => {
 				var content = new ByteArrayContent(body);
 				content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
 				return client.PostAsync(url, content);
 			});
+			task.Wait();
 		}
 		async Task<byte[]> Fetch(Func<Task<HttpResponseMessage>> send) {
 			try {
@@ -47,5 +53,6 @@ namespace UnityEngine {
 		public byte[] bytes { get { return task.Result; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public string error { get { task.Wait(); return failure; } }
+		public void Dispose() { }
 	}
 }
