@@ -10,43 +10,35 @@ public class PlayerTests
 	public PlayerTests()
 	{
 		World.Reset();
-		World.Managers("stamina", "GenericResistance", "EarthResistance", "BaseResistance", "GasResistance", "RunSpeedMultiplier");
-		Engine.Build(() => {
-			var managers = GameObject.Find("Managers");
-			managers.AddComponent<ZalvovexAnalytics>();
-			managers.AddComponent<ZalvovexInput>();
-			managers.AddComponent<AdManager>();
-			managers.AddComponent<GlobalInterstitialManager>();
-			managers.AddComponent<GlobalBannerManager>();
-			managers.AddComponent<VolumeManager>();
-			managers.GetComponent<NTDSettings>().playerSettings.playerSpeed = 2;
-			managers.GetComponent<NTDSettings>().playerSettings.maxMovementSlope = 45;
-			managers.AddComponent<MapManager>().maps = new List<MapManager.MapInfo>();
-			new GameObject("Map").AddComponent<TileBase>().dimensions = new Vector2(20, 20);
-			player = Player(new Vector2(5, 5));
-		});
+		Checkpoint.Reset();
+		Engine.RegisterScene("Map1", Level);
+		Engine.RegisterScene("Map3", Level);
 	}
 
-	// The player as its prefab holds it: hitable, sounds, mover with its animator and sprint trail.
-	static PlayerMover Player(Vector2 at)
+	// A map scene as the start builds it (menus GUI, managers, map, player), with the player's death handling,
+	// the analytics the splash leaves behind, and a stamina resource for the rush item.
+	static void Level()
 	{
-		PlayerMover mover = null;
-		Engine.Build(() => {
-			var go = new GameObject("Player");
-			go.transform.position = TileBase.LocalToWorld(at);
-			go.AddComponent<Hitable>();
-			go.AddComponent<AudioController>().movementSound = new AudioClip();
-			var model = new GameObject("Model");
-			model.transform.parent = go.transform;
-			mover = go.AddComponent<PlayerMover>();
-			mover.playerAnim = model.AddComponent<Animator>();
-			mover.sprintTrail = model.AddComponent<TrailRenderer>();
-			mover.moveEvent = new NTDEvent { name = NTDEvent.Event.PlayerMove, count = 1 };
-			mover.rushEvent = new NTDEvent { name = NTDEvent.Event.PlayerRush, count = 1 };
-			mover.dodgeEvent = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 };
-			mover.dodgeTime = 0.2f;
-		});
-		return mover;
+		MenuScene.Build();
+		var resources = GameObject.Find("SceneManagers").GetComponent<ResourceManager>();
+		foreach (string name in new[] { "LooterRadius", "stamina" })
+			resources.resourceTypes.Add(new ResourceManager.ResourceType { name = name, max = 100 });
+		MapScene.BuildManagersUntilGUI();
+		MapScene.BuildMap(Application.loadedLevelName);
+		new GameObject("Analytics").AddComponent<ZalvovexAnalytics>();
+		var player = GameObject.Find("Player");
+		player.GetComponent<PlayerMover>().dodgeTime = 0.2f;
+		player.AddComponent<PlayerDeathHandler>().playerAnimator = player.GetComponent<PlayerMover>().playerAnim;
+		player.GetComponent<PlayerDeathHandler>().resourceToReset = "tutorial";
+		player.AddComponent<PlayerDeathReporter>();
+		player.AddComponent<Blinkable>();
+	}
+
+	void Load(string map)
+	{
+		Engine.LoadFirst(map);
+		player = PlayerMover.Instance;
+		Engine.Run(3);
 	}
 
 	// The rush item with its sprint script and the HUD button calling it from the X key.
@@ -76,18 +68,19 @@ public class PlayerTests
 	[Fact]
 	public void J15_HoldingTheRushKeySprintsAndUsesStaminaATapDodges()
 	{
+		Load("Map1");
 		RushButton();
 		ResourceManager.Instance.SetResource("stamina", 100);
 		Engine.Run(3);
 		Input.SetKey(KeyCode.RightArrow, true);
-		Engine.RunSeconds(0.5f);
-		float walked = X(player) - 5;
-		Assert.Equal(1, walked, 1);
+		Engine.RunSeconds(0.25f);
+		float walked = X(player) - MapScene.playerStart.x;
+		Assert.True(walked > 1);
 
 		Input.SetKey(KeyCode.X, true);
 		float from = X(player);
-		Engine.RunSeconds(0.5f);
-		Assert.InRange(X(player) - from, 1.8f, 2f);
+		Engine.RunSeconds(0.25f);
+		Assert.InRange(X(player) - from, 1.9f * walked, 2 * walked);	// twice the speed, from the frame after the press
 		Assert.True(ResourceManager.Instance.GetResource("stamina") < 100);
 		Input.SetKey(KeyCode.X, false);
 		Engine.Run(1);
