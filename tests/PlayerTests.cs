@@ -32,6 +32,7 @@ public class PlayerTests
 		player.GetComponent<PlayerDeathHandler>().resourceToReset = "tutorial";
 		player.AddComponent<PlayerDeathReporter>();
 		player.AddComponent<Blinkable>();
+		player.AddComponent<ColorCanChange>();
 	}
 
 	void Load(string map)
@@ -90,9 +91,74 @@ public class PlayerTests
 		Engine.Run(2);
 		Input.SetKey(KeyCode.X, false);
 		Engine.Run(1);
-		System.IO.File.WriteAllText("/tmp/player-ex.txt", string.Join("\n----\n", Engine.exceptions)); Assert.Empty(Engine.exceptions);
+		Assert.Empty(Engine.exceptions);
 		Assert.True(player.dodging);
 		Assert.Equal(stamina - 40, ResourceManager.Instance.GetResource("stamina"), 1);
-		System.IO.File.WriteAllText("/tmp/player-ex.txt", string.Join("\n----\n", Engine.exceptions)); Assert.Empty(Engine.exceptions);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static Checkpoint CheckpointAt(Vector2 at, float radius)
+	{
+		Checkpoint checkpoint = null;
+		Engine.Build(() => {
+			var go = new GameObject("Checkpoint");
+			go.transform.position = TileBase.LocalToWorld(at);
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+			checkpoint = go.AddComponent<Checkpoint>();
+			checkpoint.radius = radius;
+		});
+		return checkpoint;
+	}
+
+	static void Walk(KeyCode key, float seconds)
+	{
+		Input.SetKey(key, true);
+		Engine.RunSeconds(seconds);
+		Input.SetKey(key, false);
+		Engine.Run(1);
+	}
+
+	static NGUIPopupMenu Popup { get { return NGUIPopupMenu.Instance; } }
+
+	void Die()
+	{
+		PlayerMover.GetPlayerHitable().GotHit(new Damager(1000));
+		Engine.Run(1);
+		Assert.False(player.enabled);
+	}
+
+	[Fact]
+	public void J16_DefeatThenContinueForGoldRevivesAtTheLastCheckpointBlinking()
+	{
+		Load("Map1");
+		var checkpoint = CheckpointAt(new Vector2(4.5f, 2.5f), 1);
+		ResourceManager.Instance.SetResource("gold", 100);
+		Walk(KeyCode.RightArrow, 0.6f);
+		Assert.Same(checkpoint, Checkpoint.lastTouchedCheckpoint);
+		Assert.Equal(Color.red, checkpoint.renderer.material.color);
+		Assert.True(X(player) > 5.5f);
+
+		Die();
+		Engine.RunSeconds(5.1f);
+		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
+		Assert.Equal("Defeat", Popup.title.text);
+		Assert.StartsWith("Would you like to continue for 40 #gold?", Popup.mainText.text);
+
+		UICamera.Touch(Popup.yesButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal(60, ResourceManager.Instance.GetResource("gold"));
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Assert.True(player.enabled);
+		Assert.Equal(100, ResourceManager.Instance.GetResource("HP"));
+		Assert.Equal(new Vector2(4.5f, 2.5f), TileBase.WorldToLocal(player.transform.position));
+		var model = player.playerAnim.GetComponent<Renderer>();
+		PlayerMover.GetPlayerHitable().GotHit(new Damager(10));
+		Assert.Equal(100, ResourceManager.Instance.GetResource("HP"));	// invulnerable for a second
+		bool blinked = false;
+		for (int i = 0; i < 40; i++) { Engine.Step(); blinked |= model.sharedMaterial.color == Color.green * Color.blue; }
+		Assert.True(blinked);
+		Engine.RunSeconds(1);
+		Assert.Equal(Color.green, model.sharedMaterial.color);
+		Assert.Empty(Engine.exceptions);
 	}
 }
