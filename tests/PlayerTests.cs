@@ -161,4 +161,54 @@ public class PlayerTests
 		Assert.Equal(Color.green, model.sharedMaterial.color);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void WhenTheContinueTimerRunsOutOnlyRestartIsLeftAndItReloadsTheMap()
+	{
+		Load("Map1");
+		TileBase.Instance.enabled = false;	// as in a played (exported) map: only there is the restart handler set
+		ResourceManager.Instance.SetResource("gold", 100);
+		var dead = player;
+		Die();
+		Engine.RunSeconds(5.1f);
+		Assert.True(Popup.yesButton.gameObject.activeSelf);
+		Assert.EndsWith("\n5", Popup.mainText.text);
+		Engine.RunSeconds(5.5f);
+		Assert.False(Popup.yesButton.gameObject.activeSelf);
+		Assert.Equal("Would you like to continue for 40 #gold?", Popup.mainText.text);
+
+		Assert.Equal("Restart", Popup.okButton.GetLabel().text);
+		UICamera.Touch(Popup.okButton.gameObject);
+		Engine.RunSeconds(4);
+		Assert.False(dead);
+		Assert.True(PlayerMover.Instance);
+		Assert.Equal(MapScene.playerStart, TileBase.WorldToLocal(PlayerMover.Instance.transform.position));
+		Assert.Equal(100, ResourceManager.Instance.GetResource("HP"));
+		Assert.True(PlayerMover.Instance.enabled);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void EachContinueCostsTwiceTheLastAndWithoutTheGoldTheStashIsOffered()
+	{
+		Load("Map1");
+		ResourceManager.Instance.SetResource("gold", 100);
+		Die();
+		Engine.RunSeconds(5.1f);
+		UICamera.Touch(Popup.yesButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal(60, ResourceManager.Instance.GetResource("gold"));
+		Assert.Equal(MapScene.playerStart, TileBase.WorldToLocal(player.transform.position));	// no checkpoint: where it fell
+
+		Engine.RunSeconds(2);
+		Die();
+		Engine.RunSeconds(5.1f);
+		Assert.StartsWith("Would you like to continue for 80 #gold?", Popup.mainText.text);
+		UICamera.Touch(Popup.yesButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal("Low on #gold", Popup.title.text);
+		Assert.Equal(60, ResourceManager.Instance.GetResource("gold"));
+		Assert.False(player.enabled);
+		Assert.Empty(Engine.exceptions);
+	}
 }
