@@ -211,4 +211,62 @@ public class PlayerTests
 		Assert.False(player.enabled);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	// The speech bubble prefab the settings hold, the map's sergeant lines and the sergeant himself.
+	static OrcSargeant Sargeant(Vector2 at, params string[] speech)
+	{
+		OrcSargeant sarge = null;
+		Engine.Build(() => {
+			// the menus' settings (the Instance) lack the map settings' front GUI layer
+			NTDSettings.Instance.dynamicGUIElementsFront = GameObject.Find("DynamicGUIFront");
+			NTDSettings.Instance.speechBubble = Engine.Prefab(() => {
+				var bubble = new GameObject("SpeechBubble");
+				bubble.AddComponent<NGUISpeechBubble>().text = bubble.AddComponent<UILabel>();
+				return bubble;
+			}).GetComponent<NGUISpeechBubble>();
+			// the sergeant's head the popup shows (the menus' atlas has no sprite under the name the game asks for)
+			MenuManager.Instance.menus.Find(m => m.menu == MenuManager.Menu.PopUp).GUIObject.GetComponentsInChildren<UISprite>(true)[0].atlas.spriteList.Add(new UIAtlas.Sprite { name = "sgt dialog", outer = new Rect(0, 0, 100, 100), inner = new Rect(0, 0, 100, 100) });
+			TileBase.Instance.GetComponent<OrcSpeechData>().speech = new List<string>(speech);	// the map's lines
+			var go = new GameObject("OrcSargeant");
+			go.transform.position = TileBase.LocalToWorld(at);
+			go.AddComponent<RareUpdateCaller>();
+			go.AddComponent<AudioController>();
+			go.AddComponent<SpeechBubble>().target = Vector3.up;
+			sarge = go.AddComponent<OrcSargeant>();
+			sarge.sounds = new[] { new AudioClip { name = "sgt1" }, new AudioClip { name = "sgt2" } };
+		});
+		return sarge;
+	}
+
+	static string Bubble()
+	{
+		var bubble = (NGUISpeechBubble)Object.FindObjectOfType(typeof(NGUISpeechBubble));
+		return bubble && bubble.gameObject.activeInHierarchy ? bubble.text.text : null;
+	}
+
+	[Fact]
+	public void J26_TheSergeantCallsThePlayerThenTalksInAPopupAndLeavesHisLastWordInABubble()
+	{
+		Load("Map1");
+		var sarge = Sargeant(new Vector2(6.5f, 5.5f), "Hey, you! Come here!", "Orcs follow you: lead them past the towers.", "Now go!");
+		Engine.RunSeconds(1);
+		Assert.Equal("Hey, you! Come here!", Bubble());
+		Assert.Equal("sgt2", sarge.transform.Find("Speech").GetComponent<AudioSource>().clip.name);
+
+		Input.SetKey(KeyCode.UpArrow, true);
+		Input.SetKey(KeyCode.RightArrow, true);
+		Engine.RunSeconds(0.6f);
+		Input.SetKey(KeyCode.UpArrow, false);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
+		Assert.Equal("Orc Sergeant", Popup.title.text);
+		Assert.Equal("Orcs follow you: lead them past the towers.", Popup.mainText.text);
+		Assert.Equal("Now go!", Bubble());
+
+		UICamera.Touch(Popup.yesButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Assert.Empty(Engine.exceptions);
+	}
 }
