@@ -269,4 +269,59 @@ public class PlayerTests
 		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	// The sergeant's tip box in the HUD: a holder shown with the tip's label.
+	static NGUIOrcTip Tips()
+	{
+		NGUIOrcTip tips = null;
+		Engine.Build(() => {
+			var go = new GameObject("OrcTip");
+			var holder = new GameObject("TipHolder");
+			holder.transform.parent = go.transform;
+			tips = go.AddComponent<NGUIOrcTip>();
+			tips.holder = holder;
+			tips.label = holder.AddComponent<UILabel>();
+			tips.lowHPTip = "Low on HP: step back!";
+			tips.goldTip = "Much gold: buy something!";
+			tips.tipDisplayTime = 1;
+		});
+		return tips;
+	}
+
+	[Fact]
+	public void TipsShowOnLowHPOrMuchGoldOneAtATimeFromTheThirdMap()
+	{
+		Load("Map3");
+		var tips = Tips();
+		Engine.Run(3);
+		ResourceManager.Instance.AddResource("HP", -50, ResourceManager.AdditionSource.none);
+		Engine.Run(2);
+		Assert.False(tips.holder.activeSelf);
+		ResourceManager.Instance.AddResource("HP", -35, ResourceManager.AdditionSource.none);
+		Engine.Run(2);
+		Assert.True(tips.holder.activeSelf);
+		Assert.Equal("Low on HP: step back!", tips.label.text);
+
+		ResourceManager.Instance.AddResource("gold", 700, ResourceManager.AdditionSource.none);	// while a tip is up: lost
+		Engine.RunSeconds(1);
+		Assert.False(tips.holder.activeSelf);
+		Engine.RunSeconds(1.1f);
+		ResourceManager.Instance.AddResource("gold", 10, ResourceManager.AdditionSource.none);
+		Engine.Run(2);
+		Assert.True(tips.holder.activeSelf);
+		Assert.Equal("Much gold: buy something!", tips.label.text);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void NoTipOnTheFirstMaps()
+	{
+		Load("Map1");
+		var tips = Tips();
+		Engine.Run(3);
+		ResourceManager.Instance.AddResource("HP", -90, ResourceManager.AdditionSource.none);
+		Engine.Run(2);
+		Assert.False(tips.holder.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
 }
