@@ -212,18 +212,24 @@ public class PlayerTests
 		Assert.Empty(Engine.exceptions);
 	}
 
-	// The speech bubble prefab the settings hold, the map's sergeant lines and the sergeant himself.
+	// The speech bubble prefab the settings hold.
+	static void BubblePrefab()
+	{
+		// the menus' settings (the Instance) lack the map settings' front GUI layer
+		NTDSettings.Instance.dynamicGUIElementsFront = GameObject.Find("DynamicGUIFront");
+		NTDSettings.Instance.speechBubble = Engine.Prefab(() => {
+			var bubble = new GameObject("SpeechBubble");
+			bubble.AddComponent<NGUISpeechBubble>().text = bubble.AddComponent<UILabel>();
+			return bubble;
+		}).GetComponent<NGUISpeechBubble>();
+	}
+
+	// The map's sergeant lines and the sergeant himself.
 	static OrcSargeant Sargeant(Vector2 at, params string[] speech)
 	{
 		OrcSargeant sarge = null;
 		Engine.Build(() => {
-			// the menus' settings (the Instance) lack the map settings' front GUI layer
-			NTDSettings.Instance.dynamicGUIElementsFront = GameObject.Find("DynamicGUIFront");
-			NTDSettings.Instance.speechBubble = Engine.Prefab(() => {
-				var bubble = new GameObject("SpeechBubble");
-				bubble.AddComponent<NGUISpeechBubble>().text = bubble.AddComponent<UILabel>();
-				return bubble;
-			}).GetComponent<NGUISpeechBubble>();
+			BubblePrefab();
 			// the sergeant's head the popup shows (the menus' atlas has no sprite under the name the game asks for)
 			MenuManager.Instance.menus.Find(m => m.menu == MenuManager.Menu.PopUp).GUIObject.GetComponentsInChildren<UISprite>(true)[0].atlas.spriteList.Add(new UIAtlas.Sprite { name = "sgt dialog", outer = new Rect(0, 0, 100, 100), inner = new Rect(0, 0, 100, 100) });
 			TileBase.Instance.GetComponent<OrcSpeechData>().speech = new List<string>(speech);	// the map's lines
@@ -322,6 +328,33 @@ public class PlayerTests
 		ResourceManager.Instance.AddResource("HP", -90, ResourceManager.AdditionSource.none);
 		Engine.Run(2);
 		Assert.False(tips.holder.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AHurtUnitSaysSoInABubbleForItsTimeAndCriesOut()
+	{
+		Load("Map1");
+		SimpleHPHolder orc = null;
+		Engine.Build(() => {
+			BubblePrefab();
+			var go = new GameObject("Orc");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(4.5f, 4.5f));
+			go.AddComponent<RareUpdateCaller>();
+			go.AddComponent<Hitable>().targetableByTowerTeam = true;
+			orc = go.AddComponent<SimpleHPHolder>();
+			orc.hp = 10;
+			go.AddComponent<SpeechBubble>().damagedText = "Ouch!";
+			go.AddComponent<AudioController>().tookDamageSound = new AudioClip { name = "ouch" };
+		});
+		Engine.RunSeconds(2.1f);	// a cry at most once per tookDamageTimeout (2 s), counted from the start
+		orc.hitable.GotHit(new Damager(2));
+		Assert.Equal("Ouch!", Bubble());
+		var speech = orc.transform.Find("Speech").GetComponent<AudioSource>();
+		Assert.Equal("ouch", speech.clip.name);
+		Assert.True(speech.isPlaying);
+		Engine.RunSeconds(1.5f);
+		Assert.Null(Bubble());
 		Assert.Empty(Engine.exceptions);
 	}
 }
