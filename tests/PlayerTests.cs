@@ -91,7 +91,6 @@ public class PlayerTests
 		Engine.Run(2);
 		Input.SetKey(KeyCode.X, false);
 		Engine.Run(1);
-		Assert.Empty(Engine.exceptions);
 		Assert.True(player.dodging);
 		Assert.Equal(stamina - 40, ResourceManager.Instance.GetResource("stamina"), 1);
 		Assert.Empty(Engine.exceptions);
