@@ -1,0 +1,359 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class PlayerTests
+{
+	PlayerMover player;
+
+	public PlayerTests()
+	{
+		World.Reset();
+		Checkpoint.Reset();
+		Engine.RegisterScene("Map1", Level);
+		Engine.RegisterScene("Map3", Level);
+	}
+
+	// A map scene as the start builds it (menus GUI, managers, map, player), with the player's death handling,
+	// the analytics the splash leaves behind, and a stamina resource for the rush item.
+	static void Level()
+	{
+		MenuScene.Build();
+		var resources = GameObject.Find("SceneManagers").GetComponent<ResourceManager>();
+		foreach (string name in new[] { "LooterRadius", "stamina" })
+			resources.resourceTypes.Add(new ResourceManager.ResourceType { name = name, max = 100 });
+		MapScene.BuildManagersUntilGUI();
+		MapScene.BuildMap(Application.loadedLevelName);
+		new GameObject("Analytics").AddComponent<ZalvovexAnalytics>();
+		var player = GameObject.Find("Player");
+		player.GetComponent<PlayerMover>().dodgeTime = 0.2f;
+		player.AddComponent<PlayerDeathHandler>().playerAnimator = player.GetComponent<PlayerMover>().playerAnim;
+		player.GetComponent<PlayerDeathHandler>().resourceToReset = "tutorial";
+		player.AddComponent<PlayerDeathReporter>();
+		player.AddComponent<Blinkable>();
+		player.AddComponent<ColorCanChange>();
+	}
+
+	void Load(string map)
+	{
+		Engine.LoadFirst(map);
+		player = PlayerMover.Instance;
+		Engine.Run(3);
+	}
+
+	// The rush item with its sprint script and the HUD button calling it from the X key.
+	static NGUIItemCaller RushButton()
+	{
+		NGUIItemCaller caller = null;
+		Engine.Build(() => {
+			var assign = new GameObject("Assignable Items").AddComponent<NGUIAssignableItemButtons>();
+			assign.itemsHolder = new GameObject("Items");
+			assign.itemButtons = new List<Transform>();
+			var item = new GameObject("Rush").AddComponent<Item>();
+			item.itemName = "Rush";
+			item.permanentItem = true;
+			item.itemLevels = new List<Item.ItemLevel>();
+			var sprint = item.gameObject.AddComponent<SprintOnHold>();
+			sprint.resource = "stamina";
+			var button = new GameObject("Rush Button");
+			caller = button.AddComponent<NGUIItemCaller>();
+			caller.item = item;
+			caller.callerKey = ShmInput.GenericKey.B1;
+		});
+		return caller;
+	}
+
+	static float X(Component c) { return TileBase.WorldToLocal(c.transform.position).x; }
+
+	[Fact]
+	public void J15_HoldingTheRushKeySprintsAndUsesStaminaATapDodges()
+	{
+		Load("Map1");
+		RushButton();
+		ResourceManager.Instance.SetResource("stamina", 100);
+		Engine.Run(3);
+		Input.SetKey(KeyCode.RightArrow, true);
+		Engine.RunSeconds(0.25f);
+		float walked = X(player) - MapScene.playerStart.x;
+		Assert.True(walked > 1);
+
+		Input.SetKey(KeyCode.X, true);
+		float from = X(player);
+		Engine.RunSeconds(0.25f);
+		Assert.InRange(X(player) - from, 1.9f * walked, 2 * walked);	// twice the speed, from the frame after the press
+		Assert.True(ResourceManager.Instance.GetResource("stamina") < 100);
+		Input.SetKey(KeyCode.X, false);
+		Engine.Run(1);
+
+		float stamina = ResourceManager.Instance.GetResource("stamina");
+		Input.SetKey(KeyCode.X, true);
+		Engine.Run(2);
+		Input.SetKey(KeyCode.X, false);
+		Engine.Run(1);
+		Assert.True(player.dodging);
+		Assert.Equal(stamina - 40, ResourceManager.Instance.GetResource("stamina"), 1);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static Checkpoint CheckpointAt(Vector2 at, float radius)
+	{
+		Checkpoint checkpoint = null;
+		Engine.Build(() => {
+			var go = new GameObject("Checkpoint");
+			go.transform.position = TileBase.LocalToWorld(at);
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+			checkpoint = go.AddComponent<Checkpoint>();
+			checkpoint.radius = radius;
+		});
+		return checkpoint;
+	}
+
+	static void Walk(KeyCode key, float seconds)
+	{
+		Input.SetKey(key, true);
+		Engine.RunSeconds(seconds);
+		Input.SetKey(key, false);
+		Engine.Run(1);
+	}
+
+	static NGUIPopupMenu Popup { get { return NGUIPopupMenu.Instance; } }
+
+	void Die()
+	{
+		PlayerMover.GetPlayerHitable().GotHit(new Damager(1000));
+		Engine.Run(1);
+		Assert.False(player.enabled);
+	}
+
+	[Fact]
+	public void J16_DefeatThenContinueForGoldRevivesAtTheLastCheckpointBlinking()
+	{
+		Load("Map1");
+		var checkpoint = CheckpointAt(new Vector2(4.5f, 2.5f), 1);
+		ResourceManager.Instance.SetResource("gold", 100);
+		Walk(KeyCode.RightArrow, 0.6f);
+		Assert.Same(checkpoint, Checkpoint.lastTouchedCheckpoint);
+		Assert.Equal(Color.red, checkpoint.renderer.material.color);
+		Assert.True(X(player) > 5.5f);
+
+		Die();
+		Engine.RunSeconds(5.1f);
+		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
+		Assert.Equal("Defeat", Popup.title.text);
+		Assert.StartsWith("Would you like to continue for 40 #gold?", Popup.mainText.text);
+
+		UICamera.Touch(Popup.yesButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal(60, ResourceManager.Instance.GetResource("gold"));
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Assert.True(player.enabled);
+		Assert.Equal(100, ResourceManager.Instance.GetResource("HP"));
+		Assert.Equal(new Vector2(4.5f, 2.5f), TileBase.WorldToLocal(player.transform.position));
+		var model = player.playerAnim.GetComponent<Renderer>();
+		PlayerMover.GetPlayerHitable().GotHit(new Damager(10));
+		Assert.Equal(100, ResourceManager.Instance.GetResource("HP"));	// invulnerable for a second
+		bool blinked = false;
+		for (int i = 0; i < 40; i++) { Engine.Step(); blinked |= model.sharedMaterial.color == Color.green * Color.blue; }
+		Assert.True(blinked);
+		Engine.RunSeconds(1);
+		Assert.Equal(Color.green, model.sharedMaterial.color);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void WhenTheContinueTimerRunsOutOnlyRestartIsLeftAndItReloadsTheMap()
+	{
+		Load("Map1");
+		TileBase.Instance.enabled = false;	// as in a played (exported) map: only there is the restart handler set
+		ResourceManager.Instance.SetResource("gold", 100);
+		var dead = player;
+		Die();
+		Engine.RunSeconds(5.1f);
+		Assert.True(Popup.yesButton.gameObject.activeSelf);
+		Assert.EndsWith("\n5", Popup.mainText.text);
+		Engine.RunSeconds(5.5f);
+		Assert.False(Popup.yesButton.gameObject.activeSelf);
+		Assert.Equal("Would you like to continue for 40 #gold?", Popup.mainText.text);
+
+		Assert.Equal("Restart", Popup.okButton.GetLabel().text);
+		UICamera.Touch(Popup.okButton.gameObject);
+		Engine.RunSeconds(4);
+		Assert.False(dead);
+		Assert.True(PlayerMover.Instance);
+		Assert.Equal(MapScene.playerStart, TileBase.WorldToLocal(PlayerMover.Instance.transform.position));
+		Assert.Equal(100, ResourceManager.Instance.GetResource("HP"));
+		Assert.True(PlayerMover.Instance.enabled);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void EachContinueCostsTwiceTheLastAndWithoutTheGoldTheStashIsOffered()
+	{
+		Load("Map1");
+		ResourceManager.Instance.SetResource("gold", 100);
+		Die();
+		Engine.RunSeconds(5.1f);
+		UICamera.Touch(Popup.yesButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal(60, ResourceManager.Instance.GetResource("gold"));
+		Assert.Equal(MapScene.playerStart, TileBase.WorldToLocal(player.transform.position));	// no checkpoint: where it fell
+
+		Engine.RunSeconds(2);
+		Die();
+		Engine.RunSeconds(5.1f);
+		Assert.StartsWith("Would you like to continue for 80 #gold?", Popup.mainText.text);
+		UICamera.Touch(Popup.yesButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal("Low on #gold", Popup.title.text);
+		Assert.Equal(60, ResourceManager.Instance.GetResource("gold"));
+		Assert.False(player.enabled);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// The speech bubble prefab the settings hold.
+	static void BubblePrefab()
+	{
+		// the menus' settings (the Instance) lack the map settings' front GUI layer
+		NTDSettings.Instance.dynamicGUIElementsFront = GameObject.Find("DynamicGUIFront");
+		NTDSettings.Instance.speechBubble = Engine.Prefab(() => {
+			var bubble = new GameObject("SpeechBubble");
+			bubble.AddComponent<NGUISpeechBubble>().text = bubble.AddComponent<UILabel>();
+			return bubble;
+		}).GetComponent<NGUISpeechBubble>();
+	}
+
+	// The map's sergeant lines and the sergeant himself.
+	static OrcSargeant Sargeant(Vector2 at, params string[] speech)
+	{
+		OrcSargeant sarge = null;
+		Engine.Build(() => {
+			BubblePrefab();
+			// the sergeant's head the popup shows (the menus' atlas has no sprite under the name the game asks for)
+			MenuManager.Instance.menus.Find(m => m.menu == MenuManager.Menu.PopUp).GUIObject.GetComponentsInChildren<UISprite>(true)[0].atlas.spriteList.Add(new UIAtlas.Sprite { name = "sgt dialog", outer = new Rect(0, 0, 100, 100), inner = new Rect(0, 0, 100, 100) });
+			TileBase.Instance.GetComponent<OrcSpeechData>().speech = new List<string>(speech);	// the map's lines
+			var go = new GameObject("OrcSargeant");
+			go.transform.position = TileBase.LocalToWorld(at);
+			go.AddComponent<RareUpdateCaller>();
+			go.AddComponent<AudioController>();
+			go.AddComponent<SpeechBubble>().target = Vector3.up;
+			sarge = go.AddComponent<OrcSargeant>();
+			sarge.sounds = new[] { new AudioClip { name = "sgt1" }, new AudioClip { name = "sgt2" } };
+		});
+		return sarge;
+	}
+
+	static string Bubble()
+	{
+		var bubble = (NGUISpeechBubble)Object.FindObjectOfType(typeof(NGUISpeechBubble));
+		return bubble && bubble.gameObject.activeInHierarchy ? bubble.text.text : null;
+	}
+
+	[Fact]
+	public void J26_TheSergeantCallsThePlayerThenTalksInAPopupAndLeavesHisLastWordInABubble()
+	{
+		Load("Map1");
+		var sarge = Sargeant(new Vector2(6.5f, 5.5f), "Hey, you! Come here!", "Orcs follow you: lead them past the towers.", "Now go!");
+		Engine.RunSeconds(1);
+		Assert.Equal("Hey, you! Come here!", Bubble());
+		Assert.Equal("sgt2", sarge.transform.Find("Speech").GetComponent<AudioSource>().clip.name);
+
+		Input.SetKey(KeyCode.UpArrow, true);
+		Input.SetKey(KeyCode.RightArrow, true);
+		Engine.RunSeconds(0.6f);
+		Input.SetKey(KeyCode.UpArrow, false);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
+		Assert.Equal("Orc Sergeant", Popup.title.text);
+		Assert.Equal("Orcs follow you: lead them past the towers.", Popup.mainText.text);
+		Assert.Equal("Now go!", Bubble());
+
+		UICamera.Touch(Popup.yesButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// The sergeant's tip box in the HUD: a holder shown with the tip's label.
+	static NGUIOrcTip Tips()
+	{
+		NGUIOrcTip tips = null;
+		Engine.Build(() => {
+			var go = new GameObject("OrcTip");
+			var holder = new GameObject("TipHolder");
+			holder.transform.parent = go.transform;
+			tips = go.AddComponent<NGUIOrcTip>();
+			tips.holder = holder;
+			tips.label = holder.AddComponent<UILabel>();
+			tips.lowHPTip = "Low on HP: step back!";
+			tips.goldTip = "Much gold: buy something!";
+			tips.tipDisplayTime = 1;
+		});
+		return tips;
+	}
+
+	[Fact]
+	public void TipsShowOnLowHPOrMuchGoldOneAtATimeFromTheThirdMap()
+	{
+		Load("Map3");
+		var tips = Tips();
+		Engine.Run(3);
+		ResourceManager.Instance.AddResource("HP", -50, ResourceManager.AdditionSource.none);
+		Engine.Run(2);
+		Assert.False(tips.holder.activeSelf);
+		ResourceManager.Instance.AddResource("HP", -35, ResourceManager.AdditionSource.none);
+		Engine.Run(2);
+		Assert.True(tips.holder.activeSelf);
+		Assert.Equal("Low on HP: step back!", tips.label.text);
+
+		ResourceManager.Instance.AddResource("gold", 700, ResourceManager.AdditionSource.none);	// while a tip is up: lost
+		Engine.RunSeconds(1);
+		Assert.False(tips.holder.activeSelf);
+		Engine.RunSeconds(1.1f);
+		ResourceManager.Instance.AddResource("gold", 10, ResourceManager.AdditionSource.none);
+		Engine.Run(2);
+		Assert.True(tips.holder.activeSelf);
+		Assert.Equal("Much gold: buy something!", tips.label.text);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void NoTipOnTheFirstMaps()
+	{
+		Load("Map1");
+		var tips = Tips();
+		Engine.Run(3);
+		ResourceManager.Instance.AddResource("HP", -90, ResourceManager.AdditionSource.none);
+		Engine.Run(2);
+		Assert.False(tips.holder.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AHurtUnitSaysSoInABubbleForItsTimeAndCriesOut()
+	{
+		Load("Map1");
+		SimpleHPHolder orc = null;
+		Engine.Build(() => {
+			BubblePrefab();
+			var go = new GameObject("Orc");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(4.5f, 4.5f));
+			go.AddComponent<RareUpdateCaller>();
+			go.AddComponent<Hitable>().targetableByTowerTeam = true;
+			orc = go.AddComponent<SimpleHPHolder>();
+			orc.hp = 10;
+			go.AddComponent<SpeechBubble>().damagedText = "Ouch!";
+			go.AddComponent<AudioController>().tookDamageSound = new AudioClip { name = "ouch" };
+		});
+		Engine.RunSeconds(2.1f);	// a cry at most once per tookDamageTimeout (2 s), counted from the start
+		orc.hitable.GotHit(new Damager(2));
+		Assert.Equal("Ouch!", Bubble());
+		var speech = orc.transform.Find("Speech").GetComponent<AudioSource>();
+		Assert.Equal("ouch", speech.clip.name);
+		Assert.True(speech.isPlaying);
+		Engine.RunSeconds(1.5f);
+		Assert.Null(Bubble());
+		Assert.Empty(Engine.exceptions);
+	}
+}
