@@ -31,8 +31,6 @@ public static class MapScene
 	{
 		NTDSettings settings = Object.FindObjectOfType(typeof(NTDSettings)) as NTDSettings;
 		settings.towerSettings.trajectorySegmentsCount = 10;
-		ResourceManager resources = Object.FindObjectOfType(typeof(ResourceManager)) as ResourceManager;
-		resources.resourceTypes.Add(new ResourceManager.ResourceType { name = "LooterRadius" });
 
 		GameObject managers = new GameObject("MoreManagers");
 		managers.AddComponent<MusicManager>();
@@ -74,6 +72,8 @@ public static class MapScene
 		tileBase.dimensions = new Vector2(20, 20);
 		tileBase.maxOrcCount = 5;
 		tileBase.timeForStar = 100;
+		// an exported map: the level editor's TileBase is off, the scene holds the A* object
+		tileBase.enabled = false;
 
 		tileBase.AddTerrainPlane();
 
@@ -129,6 +129,9 @@ public static class MapScene
 		CameraLookAtPlayer look = camera.AddComponent<CameraLookAtPlayer>();
 		look.target = player.transform;
 		player.GetComponent<PlayerMover>().playerCamera = camera.transform;
+
+		TileBase.CreateAstar();
+		AstarPath.active.scanOnStartup = true;
 	}
 
 	static GameObject BuildPlayer()
@@ -155,6 +158,12 @@ public static class MapScene
 		mover.dodgeEvent = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 };
 		LooterAura looter = player.AddComponent<LooterAura>();
 		looter.radiusResource = "LooterRadius";
+		PlayerDeathHandler death = player.AddComponent<PlayerDeathHandler>();
+		death.playerAnimator = mover.playerAnim;
+		death.resourceToReset = "tutorial";
+		player.AddComponent<PlayerDeathReporter>();
+		player.AddComponent<Blinkable>();
+		player.AddComponent<ColorCanChange>();
 		return player;
 	}
 

@@ -80,6 +80,8 @@ public static class MenuScene
 			Resource(ResourceManager.ResourceType.EarthResistance, 0, 100, false),
 			Resource(ResourceManager.ResourceType.IceResistance, 0, 100, false),
 			Resource(ResourceManager.ResourceType.GasResistance, 0, 100, false),
+			Resource("LooterRadius", 0, 0, false),
+			Resource("stamina", 100, 100, false),
 		};
 		resources.resourceTypes[1].prettyName = "#hp";
 		resources.resourceTypes[2].prettyName = "#gold";

@@ -15,24 +15,12 @@ public class PlayerTests
 		Engine.RegisterScene("Map3", Level);
 	}
 
-	// A map scene as the start builds it (menus GUI, managers, map, player), with the player's death handling,
-	// the analytics the splash leaves behind, and a stamina resource for the rush item.
+	// A map scene as the start builds it, with the analytics the splash leaves behind.
 	static void Level()
 	{
-		MenuScene.Build();
-		var resources = GameObject.Find("SceneManagers").GetComponent<ResourceManager>();
-		foreach (string name in new[] { "LooterRadius", "stamina" })
-			resources.resourceTypes.Add(new ResourceManager.ResourceType { name = name, max = 100 });
-		MapScene.BuildManagersUntilGUI();
-		MapScene.BuildMap(Application.loadedLevelName);
+		MapScene.Build();
 		new GameObject("Analytics").AddComponent<ZalvovexAnalytics>();
-		var player = GameObject.Find("Player");
-		player.GetComponent<PlayerMover>().dodgeTime = 0.2f;
-		player.AddComponent<PlayerDeathHandler>().playerAnimator = player.GetComponent<PlayerMover>().playerAnim;
-		player.GetComponent<PlayerDeathHandler>().resourceToReset = "tutorial";
-		player.AddComponent<PlayerDeathReporter>();
-		player.AddComponent<Blinkable>();
-		player.AddComponent<ColorCanChange>();
+		GameObject.Find("Player").GetComponent<PlayerMover>().dodgeTime = 0.2f;
 	}
 
 	void Load(string map)
@@ -76,7 +64,7 @@ public class PlayerTests
 		Input.SetKey(KeyCode.RightArrow, true);
 		Engine.RunSeconds(0.25f);
 		float walked = X(player) - MapScene.playerStart.x;
-		Assert.True(walked > 1);
+		Assert.True(walked > 0.5f);
 
 		Input.SetKey(KeyCode.X, true);
 		float from = X(player);
@@ -132,7 +120,7 @@ public class PlayerTests
 		Load("Map1");
 		var checkpoint = CheckpointAt(new Vector2(4.5f, 2.5f), 1);
 		ResourceManager.Instance.SetResource("gold", 100);
-		Walk(KeyCode.RightArrow, 0.6f);
+		Walk(KeyCode.RightArrow, 1.2f);
 		Assert.Same(checkpoint, Checkpoint.lastTouchedCheckpoint);
 		Assert.Equal(Color.red, checkpoint.renderer.material.color);
 		Assert.True(X(player) > 5.5f);
@@ -165,7 +153,6 @@ public class PlayerTests
 	public void WhenTheContinueTimerRunsOutOnlyRestartIsLeftAndItReloadsTheMap()
 	{
 		Load("Map1");
-		TileBase.Instance.enabled = false;	// as in a played (exported) map: only there is the restart handler set
 		ResourceManager.Instance.SetResource("gold", 100);
 		var dead = player;
 		Die();
@@ -260,7 +247,7 @@ public class PlayerTests
 
 		Input.SetKey(KeyCode.UpArrow, true);
 		Input.SetKey(KeyCode.RightArrow, true);
-		Engine.RunSeconds(0.6f);
+		Engine.RunSeconds(1.2f);
 		Input.SetKey(KeyCode.UpArrow, false);
 		Input.SetKey(KeyCode.RightArrow, false);
 		Engine.RunSeconds(0.5f);

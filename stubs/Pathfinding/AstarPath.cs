@@ -15,6 +15,14 @@ public class AstarPath : MonoBehaviour {
 	public ThreadCount threadCount;
 	public float maxNearestNodeDistance;
 
+	// A scene's A* object scans its graphs when the scene starts, if it is set to.
+	void Awake() {
+		SetUpReferences();
+		if (scanOnStartup) {
+			Scan();
+		}
+	}
+
 	public void SetUpReferences() {
 		active = this;
 		if (astarData == null) {
