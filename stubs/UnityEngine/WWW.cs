@@ -31,6 +31,7 @@ namespace UnityEngine {
 				content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
 				return client.PostAsync(url, content);
 			});
+			task.Wait();
 		}
 		async Task<byte[]> Fetch(Func<Task<HttpResponseMessage>> send) {
 			try {
