@@ -170,7 +170,10 @@ public static class MenuScene
 		promo.AddComponent<NGUIPromoButton>().button = Button("PromoButton", promo.transform, "PROMO CODE", new Vector3(100, -250), true, 0);
 
 		GameObject motd = UI("MessageOfTheDay", main.transform);
-		motd.AddComponent<NGUIMOTD>().label = Label("MessageOfTheDayText", motd.transform, "", new Vector3(0, -180));
+		motd.AddComponent<GameVarName>();
+		NGUIMOTD motdText = motd.AddComponent<NGUIMOTD>();
+		motdText.label = Label("MessageOfTheDayText", motd.transform, "", new Vector3(0, -180));
+		motdText.text = ""; // a scene holds a serialized string as "", so a game variable can fill it
 		return main;
 	}
 

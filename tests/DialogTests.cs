@@ -6,27 +6,25 @@ using Xunit;
 [Collection("Engine")]
 public class DialogTests : IDisposable
 {
-	GameServer server = new GameServer();
-
 	public DialogTests()
 	{
 		Engine.Reset();
 		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "DialogTests-" + Path.GetRandomFileName() + ".json");
-		string url = server.Start();
-		Engine.Build(() => {
-			GameObject managers = new GameObject("Managers");
-			managers.AddComponent<GameVarManager>();
-			managers.AddComponent<ZalvovexAnalytics>().baseURL = url;
-			MenuScene.BuildGUI();
-		});
-		Engine.Run(5);
 		NGUIButtonGroupManager.lastChangeTime = 0;
+		Scenes.Register();
 	}
 
 	public void Dispose()
 	{
-		server.Stop();
+		Scenes.Stop();
 		Engine.Reset();
+	}
+
+	// The start: the splash loads the game variables from the server, then the menus scene.
+	static void Boot()
+	{
+		Engine.LoadFirst("Splash");
+		Engine.RunSeconds(5);
 	}
 
 	static GameObject Find(string name)
@@ -58,6 +56,7 @@ public class DialogTests : IDisposable
 	[Fact]
 	public void BackOnTheMainMenuAsksBeforeQuitting()
 	{
+		Boot();
 		Assert.Equal(MenuManager.Menu.MainMenu, MenuManager.Instance.currentMenu);
 		Press(KeyCode.Escape);
 		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
@@ -75,11 +74,34 @@ public class DialogTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
+	[Fact]
+	public void AboutHelpAndTheMessageOfTheDay()
+	{
+		Scenes.server.gameVars["MessageOfTheDay/NGUIMOTD/text"] = "Double gold this weekend!";
+		Boot();
+		Assert.Equal("Double gold this weekend!", Text("MessageOfTheDayText"));
+		Touch("AboutButton");
+		Assert.Equal("About", Text("PopupTitle"));
+		Assert.Equal("NTD version " + NTDSettings.gameVersion + "-" + ZalvovexAnalytics.GetBuildPlatform() + "\nMade by the NTD team.", Text("PopupText"));
+		Touch("PopupYes");
+		Assert.Equal("Thanks for playing!", Text("PopupText"));
+		Assert.Equal("Back", Text("PopupOkLabel"));
+		Touch("PopupOk");
+		Assert.Equal(MenuManager.Menu.MainMenu, MenuManager.Instance.currentMenu);
+		Touch("HelpButton");
+		Assert.Equal("Help", Text("PopupTitle"));
+		Assert.EndsWith(" Orcs follow you: lead them past the towers.", Text("PopupText"));
+		Touch("PopupYes");
+		Assert.EndsWith(" Collect the hidden #gem on every map.", Text("PopupText"));
+		Assert.Empty(Engine.exceptions);
+	}
+
 	// J3 rules: key/pad focus, the single OK button, handlers, the talker head and the input field.
 
 	[Fact]
 	public void KeysMoveTheFocusBetweenPopupButtonsAndPressTheFocusedOne()
 	{
+		Boot();
 		Press(KeyCode.Escape);
 		Assert.Equal("PopupYes", NGUIButtonGroupManager.activeButton.name);
 		Engine.RunSeconds(NGUIButtonGroupManager.minTimeBetweenChanges);
@@ -97,6 +119,7 @@ public class DialogTests : IDisposable
 	[Fact]
 	public void OneButtonShowsAsOkAndRunsTheYesHandler()
 	{
+		Boot();
 		int yes = 0;
 		NGUIPopupMenu.ShowPopup(new NGUIPopupMenu.PopUpDescriptor { mainText = "Saved.", yesButton = "Fine", yesHandler = () => yes++, talkerHead = "orc_head" });
 		Engine.Run(3);
@@ -113,6 +136,7 @@ public class DialogTests : IDisposable
 	[Fact]
 	public void OkWithoutHandlersGoesBackToTheMenuBefore()
 	{
+		Boot();
 		NGUIPopupMenu.ShowPopup(new NGUIPopupMenu.PopUpDescriptor { title = "Note", cancelButton = "Close" });
 		Engine.Run(3);
 		Assert.Equal("Close", Text("PopupOkLabel"));
@@ -124,6 +148,7 @@ public class DialogTests : IDisposable
 	[Fact]
 	public void TheInputFieldGivesWhatWasTyped()
 	{
+		Boot();
 		string typed = null;
 		NGUIPopupMenu.ShowPopup(new NGUIPopupMenu.PopUpDescriptor { title = "Name", inputTextDefault = "type here", yesButton = "OK", yesHandler = () => typed = NGUIPopupMenu.inputTextResult });
 		Engine.Run(3);
@@ -132,5 +157,24 @@ public class DialogTests : IDisposable
 		Engine.Run(2);
 		Touch("PopupOk");
 		Assert.Equal("Grub", typed);
+	}
+
+	// J4 rules: no message hides its line; tips follow the input mode.
+
+	[Fact]
+	public void WithoutAMessageTheLineIsHiddenAndTipsFollowTheInputMode()
+	{
+		Boot();
+		Assert.False(Find("MessageOfTheDay").activeSelf);
+		AboutAndHelpManager help = AboutAndHelpManager.Instance;
+		Assert.Equal(4, help.helpTips.Count);
+		Assert.Contains(help.helpTips, t => t.text == "Move with the arrow keys.");
+		Assert.DoesNotContain(help.helpTips, t => t.touchOnly);
+		for (int i = 0; i < 20; i++)
+		{
+			string tip = help.GetRandomTip();
+			Assert.Contains(help.tipPrefixes, p => tip.StartsWith(p + " "));
+			Assert.Contains(help.helpTips, t => tip.EndsWith(" " + t.text));
+		}
 	}
 }
