@@ -89,7 +89,7 @@ public static class MenuScene
 		maps.EmptyScenes = new List<string> { "Menu" };
 		maps.maps = new List<MapManager.MapInfo>
 		{
-			new MapManager.MapInfo("Map1"),
+			new MapManager.MapInfo("Map1") { comicName = "intro" },
 			new MapManager.MapInfo("Map2"),
 			new MapManager.MapInfo(null) { gateStarCount = 4, gateGemCount = 5 },
 			new MapManager.MapInfo("Map3"),

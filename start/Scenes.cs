@@ -8,6 +8,7 @@ public static class Scenes
 	public static void Register()
 	{
 		server = new GameServer();
+		Comics.Add();
 		Engine.RegisterScene("Splash", Splash);
 		Engine.RegisterScene("Menu", MenuScene.Build);
 		foreach (string map in new[] { "Map1", "Map2", "Map3" }) Engine.RegisterScene(map, MapScene.Build);

@@ -96,6 +96,32 @@ public class DialogTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
+	[Fact]
+	public void TheComicPlaysStripByStripBeforeTheFirstMap()
+	{
+		Boot();
+		Touch("PlayButton");
+		Assert.Equal(MenuManager.Menu.Comic, MenuManager.Instance.currentMenu);
+		Assert.True(MusicManager.Instance.stopped);
+		Assert.Equal("The orcs lost their towers.", Text("ComicText"));
+		Assert.Equal(1920, Find("ComicTexture").GetComponent<UITexture>().mainTexture.width);
+		Engine.RunSeconds(2.5f);
+		Assert.Equal(1, Find("Comic").GetComponent<UIPanel>().alpha);
+		Touch("ComicNextButton");
+		Touch("ComicNextButton");
+		Assert.Equal("The orcs lost their towers.", Text("ComicText"));
+		Engine.RunSeconds(2);
+		Assert.Equal("Lead them back home!", Text("ComicText"));
+		Assert.NotEqual("Map1", Application.loadedLevelName);
+		Touch("ComicNextButton");
+		Touch("ComicNextButton");
+		Touch("ComicNextButton");
+		Engine.RunSeconds(5);
+		Assert.False(MusicManager.Instance.stopped);
+		Assert.Equal("Map1", Application.loadedLevelName);
+		Assert.Empty(Engine.exceptions);
+	}
+
 	// J3 rules: key/pad focus, the single OK button, handlers, the talker head and the input field.
 
 	[Fact]

@@ -6,7 +6,7 @@ using System.Text;
 
 namespace UnityEngine {
 	public class TextAsset : Object {
-		public byte[] bytes { get; internal set; }
+		public byte[] bytes { get; set; }
 		public string text { get { return Encoding.UTF8.GetString(bytes).TrimStart((char)0xFEFF); } }
 	}
 
