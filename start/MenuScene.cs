@@ -63,6 +63,9 @@ public static class MenuScene
 		managers.AddComponent<Vibrator>();
 		managers.AddComponent<VolumeManager>();
 		managers.AddComponent<RewardManager>();
+		managers.AddComponent<PlayerStatisticsManager>();
+		managers.AddComponent<AdManager>();
+		managers.AddComponent<AppRatingManager>();
 
 		ResourceManager resources = managers.AddComponent<ResourceManager>();
 		resources.resourceTypes = new List<ResourceManager.ResourceType>
@@ -89,10 +92,10 @@ public static class MenuScene
 		maps.EmptyScenes = new List<string> { "Menu" };
 		maps.maps = new List<MapManager.MapInfo>
 		{
-			new MapManager.MapInfo("Map1") { comicName = "intro" },
+			new MapManager.MapInfo("Map1"),
 			new MapManager.MapInfo("Map2"),
 			new MapManager.MapInfo(null) { gateStarCount = 4, gateGemCount = 5 },
-			new MapManager.MapInfo("Map3"),
+			new MapManager.MapInfo("Map3") { comicName = "intro" },
 		};
 		maps.starsToGems = new List<MapManager.StarToGem>
 		{
@@ -263,6 +266,8 @@ public static class MenuScene
 		select.categoryRightKey = ZalvovexInput.GenericKey.B1;
 		select.itemButton = Asset(ItemButton);
 		select.categories = new List<NGUIItemSelectArea.ShopCategory>();
+		GameObject items = new GameObject("Items");
+		items.AddComponent<MapDataBase>();
 		string[] names = { "ITEMS", "OUTFITS", "GEMS" };
 		for (int i = 0; i < names.Length; i++)
 		{
@@ -271,9 +276,28 @@ public static class MenuScene
 			selectable.atlas = atlas;
 			selectable.spriteName = "button";
 			selectable.selectedSpriteName = "button_green";
-			select.categories.Add(new NGUIItemSelectArea.ShopCategory { button = tab, itemObject = UI(names[i] + "Items", store.transform) });
+			select.categories.Add(new NGUIItemSelectArea.ShopCategory { button = tab, itemObject = UI(names[i] + "Items", items.transform) });
 		}
+		GemPack(select.categories[2].itemObject.transform, "10 gems", "gems10", 10);
 		return store;
+	}
+
+	// A pack of gems sold for USD through the billing plugin; its promo ID also lets a promo code grant it.
+	static void GemPack(Transform category, string name, string promoID, int gems)
+	{
+		GameObject go = UI(name, category);
+		go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = promoID;
+		Item item = go.AddComponent<Item>();
+		item.itemName = name;
+		item.itemLevels = new List<Item.ItemLevel>();
+		item.currency = Item.Currency.USD;
+		item.iapProduct = new GlobalIAPProduct { promoID = promoID, consumable = true, enabled = true, priceString = "$0.99" };
+		UISprite icon = go.AddComponent<UISprite>();
+		icon.atlas = atlas;
+		icon.spriteName = "gem";
+		AddResourceOnBuy add = go.AddComponent<AddResourceOnBuy>();
+		add.resource = ResourceManager.ResourceType.Gem;
+		add.amountToAdd = gems;
 	}
 
 	// The shop's item row (a prefab NGUIItemSelectArea copies once per item): name, count, icon, texts, buy/equip/upgrade.

@@ -1,56 +1,19 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
+using static TheStart;
 
 [Collection("Engine")]
 public class DialogTests : IDisposable
 {
 	public DialogTests()
 	{
-		Engine.Reset();
-		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "DialogTests-" + Path.GetRandomFileName() + ".json");
-		NGUIButtonGroupManager.lastChangeTime = 0;
-		Scenes.Register();
+		TheStart.Register("DialogTests");
 	}
 
 	public void Dispose()
 	{
-		Scenes.Stop();
-		Engine.Reset();
-	}
-
-	// The start: the splash loads the game variables from the server, then the menus scene.
-	static void Boot()
-	{
-		Engine.LoadFirst("Splash");
-		Engine.RunSeconds(5);
-	}
-
-	static GameObject Find(string name)
-	{
-		foreach (Transform t in GameObject.Find("UI Root").GetComponentsInChildren<Transform>(true))
-			if (t.name == name) return t.gameObject;
-		return null;
-	}
-
-	static string Text(string name)
-	{
-		return Find(name).GetComponent<UILabel>().text;
-	}
-
-	static void Touch(string name)
-	{
-		UICamera.Touch(Find(name));
-		Engine.Run(3);
-	}
-
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Run(3);
+		TheStart.Stop();
 	}
 
 	[Fact]
@@ -97,8 +60,9 @@ public class DialogTests : IDisposable
 	}
 
 	[Fact]
-	public void TheComicPlaysStripByStripBeforeTheFirstMap()
+	public void TheComicPlaysStripByStripBeforeTheThirdMap()
 	{
+		MapManager.lastUnlockedMap.value = 3;
 		Boot();
 		Touch("PlayButton");
 		Assert.Equal(MenuManager.Menu.Comic, MenuManager.Instance.currentMenu);
@@ -112,13 +76,13 @@ public class DialogTests : IDisposable
 		Assert.Equal("The orcs lost their towers.", Text("ComicText"));
 		Engine.RunSeconds(2);
 		Assert.Equal("Lead them back home!", Text("ComicText"));
-		Assert.NotEqual("Map1", Application.loadedLevelName);
+		Assert.NotEqual("Map3", Application.loadedLevelName);
 		Touch("ComicNextButton");
 		Touch("ComicNextButton");
 		Touch("ComicNextButton");
 		Engine.RunSeconds(5);
 		Assert.False(MusicManager.Instance.stopped);
-		Assert.Equal("Map1", Application.loadedLevelName);
+		Assert.Equal("Map3", Application.loadedLevelName);
 		Assert.Empty(Engine.exceptions);
 	}
 

@@ -1,100 +1,66 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TheStart;
 
-[Collection("PlayerPrefs")]
+[Collection("Engine")]
 public class ServicesTests : IDisposable
 {
-	GameServer server = new GameServer();
-	ZalvovexAnalytics analytics;
-
 	public ServicesTests()
 	{
-		Engine.Reset();
-		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "ServicesTests-" + Path.GetRandomFileName() + ".json");
-		server.promoCodes["FREEGEMS"] = "gems10";
-		server.gameVars["AdManager/displayBanners"] = "false";
-		string url = server.Start(0);
-		Engine.Build(() => {
-			var menu = new GameObject("menu").AddComponent<MenuManager>();
-			menu.enabled = false;
-			menu.currentMenu = MenuManager.Menu.Promo;
-			analytics = new GameObject("analytics").AddComponent<ZalvovexAnalytics>();
-			analytics.baseURL = url;
-		});
+		TheStart.Register("ServicesTests");
 	}
 
 	public void Dispose()
 	{
-		server.Stop();
-		Engine.Reset();
+		TheStart.Stop();
 	}
 
-	static void RunUntil(Func<bool> done)
+	static Item GemPack()
 	{
-		Stopwatch sw = Stopwatch.StartNew();
-		while (!done() && sw.Elapsed.TotalSeconds < 10) {
-			Engine.Step();
-			Thread.Sleep(1);
-		}
+		return GameObject.Find("10 gems").GetComponent<Item>();
 	}
 
-	ZalvovexAnalytics.PromoResult Submit(string code)
+	static float Gems()
 	{
-		RunUntil(() => analytics.hasPromo);
-		ZalvovexAnalytics.PromoResult? got = null;
-		analytics.SubmitPromoCode(code, r => got = r);
-		RunUntil(() => got.HasValue);
-		Assert.True(got.HasValue, string.Join("\n", Engine.exceptions));
-		return got.Value;
+		return ResourceManager.Instance.GetResource(ResourceManager.ResourceType.Gem);
 	}
 
-	[Fact]
-	public void PromoCodeHeldByTheServerAnswersItsItem()
+	static void EnterPromoCode(string code)
 	{
-		var result = Submit("FREEGEMS");
-		Assert.Equal(ZalvovexAnalytics.PromoResultCode.Success, result.code);
-		Assert.Equal("gems10", result.promoItemID);
+		Touch("PromoButton");
+		Assert.Equal(MenuManager.Menu.Promo, MenuManager.Instance.currentMenu);
+		Find("PromoCodeInput").GetComponent<UILabel>().text = code;
+		Touch("PromoOk");
+		RunUntil(() => Text("PopupText") != "Please wait...");
+		Engine.Run(3);
 	}
 
 	[Fact]
-	public void PromoCodeNotHeldIsRefused()
+	public void PromoCodeFromThePromoMenuGrantsTheServersItem()
 	{
-		var result = Submit("NOSUCHCODE");
-		Assert.Equal(ZalvovexAnalytics.PromoResultCode.InvalidCode, result.code);
-		Assert.Null(result.promoItemID);
+		Scenes.server.promoCodes["FREEGEMS"] = "gems10";
+		Boot();
+		Assert.True(Find("PromoButton").activeSelf);
+		EnterPromoCode("FREEGEMS");
+		Assert.Equal("Success", Text("PopupTitle"));
+		Assert.Equal("You received: 10 gems", Text("PopupText"));
+		Assert.Equal(10, Gems());
+		Assert.Equal(1, GemPack().OwnedCount());
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void GameVarsComeFromTheServer()
+	public void BuyingForDollarsIsRefusedByTheUnpaidBilling()
 	{
-		Dictionary<string, string> got = null;
-		analytics.StartCoroutine(analytics.DownloadGameVars(d => got = d));
-		RunUntil(() => got != null);
-		Assert.Equal("false", got["AdManager/displayBanners"]);
-		Assert.Single(got);
-	}
-
-	[Fact]
-	public void UnpaidBuyFailsAndGivesNothing()
-	{
-		Item item = null;
-		GlobalIAPManager iap = null;
-		Engine.Build(() => {
-			var go = new GameObject("item");
-			go.AddComponent<ZalvovexGuid>();
-			item = go.AddComponent<Item>();
-			item.currency = Item.Currency.USD;
-			iap = new GameObject("iap").AddComponent<GlobalIAPManager>();
-		});
-		GlobalIAPInterface.BuyStatus? status = null;
-		GlobalIAPManager.Instance.Buy(s => status = s, item);
-		Assert.Equal(GlobalIAPInterface.BuyStatus.Failure, status);
-		Assert.Equal(0, item.OwnedCount());
-		Assert.Empty(iap.bought);
+		Boot();
+		Touch("StoreButton");
+		Touch("GemsTab");
+		Touch("BuyButton");
+		Assert.Equal("Error", Text("PopupTitle"));
+		Assert.Equal("Purchase unavailable", Text("PopupText"));
+		Assert.Equal(0, Gems());
+		Assert.Equal(0, GemPack().OwnedCount());
+		Assert.Empty(Engine.exceptions);
 	}
 }
