@@ -1,0 +1,481 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class EconomyTests
+{
+	public EconomyTests()
+	{
+		EconomyScene.Reset();
+	}
+
+	static ResourceManager Resources { get { return ResourceManager.Instance; } }
+
+	static void NoExceptions()
+	{
+		Assert.True(Engine.exceptions.Count == 0, string.Join("\n", Engine.exceptions));
+	}
+
+	[Fact]
+	public void ShopBuysAnItemWithGoldAndItsEffectIsApplied()
+	{
+		Item pack = null;
+		EconomyScene.Managers(() => {
+			pack = EconomyScene.Item(EconomyScene.Category(0), "gempack", 30);
+			var add = pack.gameObject.AddComponent<AddResourceOnBuy>();
+			add.resource = "gem";
+			add.amountToAdd = 5;
+		});
+		Engine.Run(2);
+		Resources.AddResource("gold", 100, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.Store);
+
+		var button = EconomyScene.ButtonFor(pack);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+
+		NoExceptions();
+		Assert.Equal(70, Resources.GetResource("gold"));
+		Assert.Equal(5, Resources.GetResource("gem"));
+		Assert.Equal(1, pack.OwnedCount());
+		Assert.Equal("x1", button.ownedLabel.text);
+	}
+
+	[Fact]
+	public void GatesUnlockByStarsOrByGemsAndDemoGatesStayLocked()
+	{
+		EconomyScene.Managers(() => MapManager.Instance.maps = new System.Collections.Generic.List<MapManager.MapInfo> {
+			new MapManager.MapInfo("m1"), EconomyScene.Gate(3, 0), EconomyScene.Gate(6, 5), EconomyScene.Gate(1, 0, true), new MapManager.MapInfo("m2") });
+		Engine.Run(2);
+		RewardManager.ApplyStarCount("m1", 3);
+		MapManager.lastUnlockedMap.value = 1;
+		EconomyScene.Open(MenuManager.Menu.Episodes);
+		var buttons = NGUIMapButtons.Instance.buttons;
+
+		EconomyScene.Tap(buttons[1].gateButton);
+		Assert.Equal(2, (int)MapManager.lastUnlockedMap);
+
+		Resources.AddResource("gem", 12, ResourceManager.AdditionSource.extra);
+		float gems = Resources.GetResource("gem");
+		EconomyScene.Open(MenuManager.Menu.Episodes);
+		EconomyScene.Tap(buttons[2].gateButton);
+		Assert.Equal("Unlock Gate", NGUIPopupMenu.Instance.title.text);
+		EconomyScene.Tap(NGUIPopupMenu.Instance.yesButton);
+		Assert.Equal(3, (int)MapManager.lastUnlockedMap);
+		Assert.Equal(gems - 5, Resources.GetResource("gem"));
+		Assert.Equal(MenuManager.Menu.Episodes, MenuManager.Instance.currentMenu);
+
+		EconomyScene.Open(MenuManager.Menu.Episodes);
+		EconomyScene.Tap(buttons[3].gateButton);
+		Assert.Equal("End of demo", NGUIPopupMenu.Instance.title.text);
+		Assert.Equal(3, (int)MapManager.lastUnlockedMap);
+		NoExceptions();
+	}
+
+	static Material hatMaterial = new Material(Shader.Find("Diffuse"));
+
+	static Renderer OutfitScene(out Item hat, out Item boots)
+	{
+		Item h = null, b = null;
+		Renderer body = null;
+		EconomyScene.Managers(() => {
+			var cat = EconomyScene.Category(1);
+			h = EconomyScene.Item(cat, "hat", 10);
+			h.slot = Item.ItemSlot.Outfit;
+			h.outfitSlot = Outfits.Slot.Head;
+			h.outfitMaterial = hatMaterial;
+			b = EconomyScene.Item(cat, "boots", 10);
+			b.slot = Item.ItemSlot.Outfit;
+			b.outfitSlot = Outfits.Slot.Greaves;
+			var outfits = new GameObject("Outfits").AddComponent<Outfits>();
+			outfits.defaultOutfitMaterial = new Material(Shader.Find("Diffuse"));
+			var player = new GameObject("Player");
+			body = player.AddComponent<MeshRenderer>();
+			player.AddComponent<OutfitRenderer>();
+		});
+		Engine.Run(2);
+		hat = h;
+		boots = b;
+		return body;
+	}
+
+	[Fact]
+	public void OutfitsAreEquippedPerSlotSavedAndShownOnThePlayer()
+	{
+		Item hat, boots;
+		Renderer body = OutfitScene(out hat, out boots);
+		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.Store);
+		EconomyScene.Tap(NGUIItemSelectArea.Instance.categories[1].button);
+		var button = EconomyScene.ButtonFor(hat);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+		Assert.True(hat.assigned);
+		Assert.Same(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		Assert.Equal("Unequip", button.assignButton.GetLabel().text);
+
+		EconomyScene.Tap(button.assignButton);
+		Assert.False(hat.assigned);
+		Assert.NotSame(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		EconomyScene.Tap(button.assignButton);
+		NoExceptions();
+
+		EconomyScene.Restart();
+		body = OutfitScene(out hat, out boots);
+		Assert.Equal(15, Resources.GetResource("gold"));
+		Assert.True(hat.assigned);
+		Assert.False(boots.assigned);
+		Assert.Same(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		NoExceptions();
+	}
+
+	static void ResourceHud(out UILabel gold, out UILabel gems, out UISlider hp)
+	{
+		UILabel g = null, d = null;
+		UISlider h = null;
+		EconomyScene.Managers(() => {
+			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
+			var goldGo = new GameObject("GoldLabel");
+			goldGo.transform.parent = hud.transform;
+			g = goldGo.AddComponent<UILabel>();
+			var label = goldGo.AddComponent<NGUIGoldLabel>();
+			label.resource = "gold";
+			label.prefix = "Gold: ";
+			var gemGo = new GameObject("GemDisplay");
+			gemGo.transform.parent = hud.transform;
+			var display = gemGo.AddComponent<ResourceDisplay>();
+			display.resource = "gem";
+			display.label = d = gemGo.AddComponent<UILabel>();
+			var hpGo = new GameObject("HPBar");
+			hpGo.transform.parent = hud.transform;
+			h = hpGo.AddComponent<UISlider>();
+			hpGo.AddComponent<NGUIPlayerResourceProgressBar>().resource = "HP";
+			var transform = hud.AddComponent<AutomaticResourceTransform>();
+			transform.useType = "mana";
+			transform.awardedType = "gold";
+			transform.speed = 5;
+		}, EconomyScene.Type("mana", 10));
+		gold = g; gems = d; hp = h;
+		EconomyScene.Open(MenuManager.Menu.HUD);
+	}
+
+	[Fact]
+	public void ResourcesAreShownChangedAndSaved()
+	{
+		UILabel gold, gems;
+		UISlider hp;
+		ResourceHud(out gold, out gems, out hp);
+		Engine.RunSeconds(1);
+		Assert.InRange(Resources.GetResource("gold"), 4.5f, 5.5f);
+		Assert.Equal("Gold: " + Mathf.FloorToInt(Resources.GetResource("gold")), gold.text);
+
+		Resources.AddResource("gem", 3, ResourceManager.AdditionSource.pickup);
+		Assert.True(Resources.UseResource("HP", 40));
+		Engine.RunSeconds(1.5f);
+		float goldNow = Resources.GetResource("gold");
+		Assert.Equal(10, goldNow + Resources.GetResource("mana"), 3);
+		Assert.True(Resources.GetResource("mana") < 0.1f);
+		Assert.Equal("gem: 3", gems.text);
+		Assert.Equal(0.6f, hp.sliderValue, 3);
+
+		Engine.RunSeconds(5);
+		NoExceptions();
+		EconomyScene.Restart();
+		ResourceHud(out gold, out gems, out hp);
+		Engine.Run(2);
+		Assert.InRange(Resources.GetResource("gold"), goldNow, goldNow + 1);
+		Assert.Equal(3, Resources.GetResource("gem"));
+		Assert.Equal(100, Resources.GetResource("HP"));
+	}
+
+	// Shop rules
+
+	[Fact]
+	public void BuyingWithoutEnoughGoldBuysNothingAndLeadsToTheGoldPacks()
+	{
+		Item sword = null, small = null, big = null;
+		EconomyScene.Managers(() => {
+			sword = EconomyScene.Item(EconomyScene.Category(0), "sword", 50);
+			small = EconomyScene.Item(EconomyScene.Category(2), "smallgold", 1, Item.Currency.Gem);
+			big = EconomyScene.Item(EconomyScene.Category(2), "biggold", 3, Item.Currency.Gem);
+			big.shopOrder = 1;
+			var add = small.gameObject.AddComponent<AddResourceOnBuy>();
+			add.resource = "gold";
+			add.amountToAdd = 20;
+			add = big.gameObject.AddComponent<AddResourceOnBuy>();
+			add.resource = "gold";
+			add.amountToAdd = 100;
+		});
+		Resources.AddResource("gold", 30, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.Store);
+
+		var button = EconomyScene.ButtonFor(sword);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+		Assert.Equal("Low on #gold", NGUIPopupMenu.Instance.title.text);
+		Assert.Equal(0, sword.OwnedCount());
+		Assert.Equal(30, Resources.GetResource("gold"));
+
+		EconomyScene.Tap(NGUIPopupMenu.Instance.okButton);
+		Engine.Run(2);
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		Assert.Same(big, NGUIItemSelectArea.Instance.activeItem);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void UpgradesDoubleInCostStopAtTheLastLevelAndUnlockOtherItems()
+	{
+		Item bomb = null, nuke = null;
+		EconomyScene.Managers(() => {
+			bomb = EconomyScene.Item(EconomyScene.Category(0), "bomb", 10, Item.Currency.Gold, "small", "medium", "large");
+			nuke = EconomyScene.Item(EconomyScene.Category(0), "nuke", 5);
+			nuke.upgradesToUnlock = 2;
+		});
+		Resources.AddResource("gold", 100, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.Store);
+		Assert.False(nuke.CanBuy());
+
+		var button = EconomyScene.ButtonFor(bomb);
+		EconomyScene.Tap(button);
+		Assert.Equal("Upgrade: 10#gold", button.upgradeButton.GetLabel().text);
+		EconomyScene.Tap(button.upgradeButton);
+		Assert.Equal("Upgrade: 20#gold", button.upgradeButton.GetLabel().text);
+		EconomyScene.Tap(button.upgradeButton);
+		Assert.Equal(70, Resources.GetResource("gold"));
+		Assert.Equal(2, bomb.GetUseLevel());
+		Assert.Equal("large", bomb.GetBroadcastObject().name);
+		Assert.False(bomb.CanBeUpgraded());
+		Assert.False(button.upgradeButton.gameObject.activeSelf);
+		Assert.True(nuke.CanBuy());
+
+		bomb.Upgrade();
+		Assert.Equal(70, Resources.GetResource("gold"));
+		NoExceptions();
+
+		EconomyScene.Restart();
+		EconomyScene.Managers(() => bomb = EconomyScene.Item(EconomyScene.Category(0), "bomb", 10, Item.Currency.Gold, "small", "medium", "large"));
+		Assert.Equal(2, bomb.GetUseLevel());
+	}
+
+	[Fact]
+	public void BuyEffectsDoubleGoldPickupsAndResetGems()
+	{
+		Item doubler = null, reset = null;
+		EconomyScene.Managers(() => {
+			doubler = EconomyScene.Item(EconomyScene.Category(2), "doubler", 5, Item.Currency.Gem);
+			reset = EconomyScene.Item(EconomyScene.Category(2), "gemreset", 1, Item.Currency.Gem);
+			doubler.gameObject.AddComponent<GoldDoublerOnBuy>();
+			reset.gameObject.AddComponent<GemResetOnBuy>();
+		});
+		Engine.Run(2);
+		Resources.AddResource("gem", 10, ResourceManager.AdditionSource.extra);
+		Gem.MarkGemCollected("m1");
+
+		doubler.Buy();
+		Resources.OnPickUpCollectable(Resources.GetResourceType("gold").identifier, 7);
+		Resources.AddResource("gold", 1, ResourceManager.AdditionSource.purchase);
+		Assert.Equal(15, Resources.GetResource("gold"));
+		Assert.True(Gem.IsGemCollected("m1"));
+
+		reset.Buy();
+		Assert.False(Gem.IsGemCollected("m1"));
+		Assert.Equal(4, Resources.GetResource("gem"));
+		NoExceptions();
+	}
+
+	// Resource rules
+
+	class Recorder : ResourceManager.Listener
+	{
+		public System.Collections.Generic.List<float> seen = new System.Collections.Generic.List<float>();
+		public void OnPlayerResourceChange(int name, float delta, float newAmount) { seen.Add(newAmount); }
+	}
+
+	[Fact]
+	public void ResourcesStayWithinTheirBoundsAndTellTheirListeners()
+	{
+		EconomyScene.Managers(null, EconomyScene.Type("arrows", 5, 10));
+		Engine.Run(2);
+		int arrows = Resources.GetResourceType("arrows").identifier;
+		var listener = new Recorder();
+		Resources.RegisterListener(listener, arrows);
+
+		Resources.AddResource(arrows, 20, ResourceManager.AdditionSource.pickup);
+		Assert.Equal(10, Resources.GetResource(arrows));
+		Assert.True(Resources.GetResourceType(arrows).IsMaxed());
+		Assert.False(Resources.UseResource(arrows, 11));
+		Assert.False(Resources.UseResource(arrows, 0));
+		Assert.True(Resources.UseResource(arrows, 4));
+		Resources.SetResource(arrows, -3);
+		Assert.Equal(0, Resources.GetResource(arrows));
+
+		Resources.UnRegisterListener(listener, arrows);
+		Resources.AddResource(arrows, 1, ResourceManager.AdditionSource.pickup);
+		Assert.Equal(new float[] { 10, 6, 0 }, listener.seen);
+
+		Resources.AddResource(0, 5, ResourceManager.AdditionSource.extra);
+		Assert.Equal(0, Resources.GetResource(0));
+		NoExceptions();
+	}
+
+	// Map jobs
+
+	static Gem GemScene()
+	{
+		EconomyScene.Managers();
+		EconomyScene.World("m1", new Vector2(5, 5));
+		Gem gem = null;
+		Engine.Build(() => {
+			var go = new GameObject("Gem");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(12, 5));
+			gem = go.AddComponent<Gem>();
+			gem.gemZone = Engine.Prefab(() => new GameObject("GemZone").AddComponent<GemZone>().gameObject);
+			gem.replacement = Engine.Prefab(() => new GameObject("EmptyGemPlace"));
+		});
+		return gem;
+	}
+
+	static bool Shown(string text)
+	{
+		return Object.FindObjectsOfType<UILabel>().Any(l => l.text == text);
+	}
+
+	[Fact]
+	public void HiddenGemAreaIsFoundAndTheGemStaysCollected()
+	{
+		Gem gem = GemScene();
+		Engine.RunSeconds(1);
+		Assert.False(Shown("Found #gem Area"));
+		PlayerMover.GetPlayerHitable().transform.position = TileBase.LocalToWorld(new Vector2(10, 5));
+		for (int i = 0; i < 100 && !Shown("Found #gem Area"); i++) Engine.Step();
+		Assert.True(Shown("Found #gem Area"));
+
+		BroadcastedFunctions.OnDeath(gem.gameObject);
+		Assert.True(Gem.IsGemCollected("m1"));
+		NoExceptions();
+
+		EconomyScene.Restart();
+		gem = GemScene();
+		Engine.Run(2);
+		Assert.True(gem == null);
+		Assert.NotNull(GameObject.Find("EmptyGemPlace(Clone)"));
+		NoExceptions();
+	}
+
+	[Fact]
+	public void BoughtItemGoesToAHudSlotAndATapUsesItForATimedBuff()
+	{
+		Item potion = null;
+		EconomyScene.Managers(() => {
+			potion = EconomyScene.Item(EconomyScene.Category(0), "potion", 10);
+			potion.slot = Item.ItemSlot.Button;
+			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
+			buff.resource = "strength";
+			buff.amount = 5;
+			buff.timeout = 2;
+			buff.addBuffIcon = true;
+		}, EconomyScene.Type("strength"));
+		EconomyScene.World("m1", new Vector2(5, 5));
+		NGUIItemCaller slot = null;
+		UISprite icon = null;
+		Engine.Build(() => {
+			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
+			var slotGo = new GameObject("ItemSlot");
+			slotGo.transform.parent = hud.transform;
+			slotGo.AddComponent<BoxCollider>();
+			slot = slotGo.AddComponent<NGUIItemCaller>();
+			slot.assignable = true;
+			slot.oneTimeTutorialLevel = 0;
+			var spriteGo = new GameObject("Sprite");
+			spriteGo.transform.parent = slotGo.transform;
+			spriteGo.AddComponent<UISprite>();
+			slot.sprite = spriteGo.AddComponent<NGUIChangeableSprite>();
+			var countGo = new GameObject("Count");
+			countGo.transform.parent = slotGo.transform;
+			slot.countLabel = countGo.AddComponent<UILabel>();
+			var assign = hud.AddComponent<NGUIAssignableItemButtons>();
+			assign.itemsHolder = EconomyScene.Category(0);
+			assign.itemButtons = new System.Collections.Generic.List<Transform> { hud.transform };
+			assign.itemButtonPrefab = Engine.Prefab(() => {
+				var b = new GameObject("AssignButton");
+				b.AddComponent<UISprite>();
+				var ab = b.AddComponent<NGUIAssignableItemButton>();
+				ab.sprite = b.AddComponent<NGUIChangeableSprite>();
+				ab.countLabel = b.AddComponent<UILabel>();
+				b.AddComponent<NGUIButtonChecker>();
+				return b;
+			});
+			var buffs = hud.AddComponent<NGUIBuffIconManager>();
+			icon = new GameObject("BuffIcon").AddComponent<UISprite>();
+			icon.transform.parent = hud.transform;
+			buffs.icons = new System.Collections.Generic.List<UISprite> { icon };
+		});
+		Engine.Run(2);
+		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
+
+		potion.Buy();
+		Engine.Run(2);
+		Assert.Same(potion, slot.item);
+		Assert.Equal("1", slot.countLabel.text);
+
+		EconomyScene.Tap(slot);
+		Assert.Equal(5, Resources.GetResource("strength"));
+		Assert.Equal(0, potion.OwnedCount());
+		Assert.True(icon.enabled);
+		Assert.Equal("potion", icon.spriteName);
+		Engine.RunSeconds(2.5f);
+		Assert.Equal(0, Resources.GetResource("strength"));
+		Assert.False(icon.enabled);
+		Assert.Null(slot.item);
+		NoExceptions();
+	}
+
+	static GameObject Coin(string name, string type, GameObject switchTo = null)
+	{
+		return Engine.Prefab(() => {
+			var go = new GameObject(name);
+			var c = go.AddComponent<Collectable>();
+			c.type = type;
+			c.randomMin = c.randomMax = 1;
+			if (switchTo) go.AddComponent<CollectableReplace>().switchTo = switchTo;
+			return go;
+		});
+	}
+
+	static DropCollectable Crate(GameObject drop)
+	{
+		DropCollectable crate = null;
+		Engine.Build(() => {
+			var go = new GameObject("Crate");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(5.5f, 5));
+			crate = go.AddComponent<DropCollectable>();
+			crate.randomDropRadius = 0;
+			crate.drops = new System.Collections.Generic.List<DropCollectable.DropableData> { new DropCollectable.DropableData { collectable = drop, chance = 1.01f } };
+		});
+		return crate;
+	}
+
+	[Fact]
+	public void DropsAreCollectedByTheLooterAuraAndFarmedOnesAreReplaced()
+	{
+		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius"));
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
+		MapManager.lastUnlockedMap.value = 1;
+		GameObject key = Coin("Key", "keys", Coin("Stone", "stones"));
+		Engine.Run(2);
+
+		BroadcastedFunctions.OnDeath(Crate(key).gameObject);
+		Engine.RunSeconds(4);
+		Assert.Equal(1, Resources.GetResource("keys"));
+
+		BroadcastedFunctions.OnDeath(Crate(key).gameObject);
+		Engine.RunSeconds(4);
+		Assert.Equal(1, Resources.GetResource("keys"));
+		Assert.Equal(1, Resources.GetResource("stones"));
+		NoExceptions();
+	}
+}
