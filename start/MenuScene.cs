@@ -66,6 +66,10 @@ public static class MenuScene
 		managers.AddComponent<PlayerStatisticsManager>();
 		managers.AddComponent<AdManager>();
 		managers.AddComponent<AppRatingManager>();
+		managers.AddComponent<GlobalIAPManager>();
+		managers.AddComponent<GlobalInterstitialManager>();
+		managers.AddComponent<GlobalBannerManager>();
+		managers.AddComponent<ZalvovexFacebookManager>();
 
 		ResourceManager resources = managers.AddComponent<ResourceManager>();
 		resources.resourceTypes = new List<ResourceManager.ResourceType>

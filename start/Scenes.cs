@@ -26,10 +26,6 @@ public static class Scenes
 		Object.DontDestroyOnLoad(managers);
 		managers.AddComponent<GameVarManager>();
 		managers.AddComponent<ZalvovexAnalytics>().baseURL = server.Start();
-		managers.AddComponent<GlobalIAPManager>();
-		managers.AddComponent<GlobalInterstitialManager>();
-		managers.AddComponent<GlobalBannerManager>();
-		managers.AddComponent<ZalvovexFacebookManager>();
 
 		GameObject root = new GameObject("SplashRoot");
 		GameObject texture = new GameObject("SplashTexture");

@@ -71,7 +71,7 @@ public static class EconomyScene
 			var floating = go.AddComponent<NGUIFloatingTextManager>();
 			floating.floatingTextPrefab = Engine.Prefab(() => { var l = new GameObject("FloatingText"); l.AddComponent<UILabel>(); return l; });
 			ResourceManager.Instance.resourceTypes.AddRange(extra);
-			var database = new GameObject("ItemDatabase").AddComponent<MapDataBase>();
+			var database = MapDataBase.Instance;
 			foreach (var category in Menu(MenuManager.Menu.Store).GetComponentsInChildren<NGUIItemSelectArea>(true)[0].categories)
 				category.itemObject = Child(database.gameObject, category.itemObject.name);
 			if (fill != null) fill();
