@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static TheStart;
@@ -9,6 +12,16 @@ public class ServicesTests : IDisposable
 	public ServicesTests()
 	{
 		TheStart.Register("ServicesTests");
+		// A fresh install launched for the first time: the statistics' and ads' saved values read again, the launch's counters unset.
+		foreach (string name in new[] { "_firstRun", "_programStartTime", "_startupCount" })
+			typeof(PlayerStatisticsManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+		foreach (string name in new[] { "firstStartSent", "sessionStartSent" })
+			typeof(PlayerStatisticsManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		PlayerStatisticsManager.mapStartCount.Load();
+		PlayerStatisticsManager.totalGameTime.Load();
+		AdManager.removedAdsPermanently.Load();
+		((ZalvovexList<Dictionary<string, string>>)typeof(ZalvovexAnalytics).GetField("collectedData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		GA.events.Clear();
 	}
 
 	public void Dispose()
@@ -61,6 +74,42 @@ public class ServicesTests : IDisposable
 		Assert.Equal("Purchase unavailable", Text("PopupText"));
 		Assert.Equal(0, Gems());
 		Assert.Equal(0, GemPack().OwnedCount());
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void EventsOfTheMenusAndTheMapReachTheGameServerAndGameAnalytics()
+	{
+		Boot();
+		Touch("PlayButton");
+		Engine.RunSeconds(4);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Engine.RunSeconds(ZalvovexAnalytics.Instance.updateWaitTime + 1);
+		var session = Scenes.server.events.Single(e => e["action"] == "sessionStart");
+		Assert.Equal("1", session["startupCount"]);
+		Assert.Equal("menu", session["map"]);
+		Assert.Single(Scenes.server.events, e => e["action"] == "firstStart");
+		Assert.Equal("Map1", Scenes.server.events.Single(e => e["action"] == "mapStart")["map"]);
+		Assert.Contains(GA.events, e => e.eventName == "menu:MainMenu");
+		Assert.Contains(GA.events, e => e.eventName == "mapStart:Map1");
+		Assert.Equal(1, PlayerStatisticsManager.mapStartCount.value);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AnInterstitialAtGameStartFromTheThirdLaunchThenAdsAreCached()
+	{
+		PlayerPrefsEnc.Instance.SetInt("playerStatisticsManager/startupCount", 2);
+		PlayerStatisticsManager.totalGameTime.value = 600;
+		Boot();
+		Assert.Equal(new[] { "gamestart" }, GlobalInterstitialManager.Instance.shown);
+		Assert.True(GlobalBannerManager.Instance.bannerActive);
+		Engine.RunSeconds(7);
+		Assert.Equal(new[] { "mapstart", "death" }, GlobalInterstitialManager.Instance.cached);
+		AdManager.Instance.RemoveAdsPermanently();
+		Assert.False(GlobalBannerManager.Instance.bannerActive);
+		AdManager.Instance.CacheAll();
+		Assert.Equal(new[] { "mapstart", "death", "mapstart_noads", "death_noads" }, GlobalInterstitialManager.Instance.cached);
 		Assert.Empty(Engine.exceptions);
 	}
 }
