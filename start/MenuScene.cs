@@ -283,6 +283,7 @@ public static class MenuScene
 			select.categories.Add(new NGUIItemSelectArea.ShopCategory { button = tab, itemObject = UI(names[i] + "Items", items.transform) });
 		}
 		GemPack(select.categories[2].itemObject.transform, "10 gems", "gems10", 10);
+		Button("RestorePurchasesButton", store.transform, "RESTORE PURCHASES", new Vector3(300, -250), false, 0).gameObject.AddComponent<NGUIRestorePurchasesButton>();
 		return store;
 	}
 

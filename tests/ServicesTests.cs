@@ -20,6 +20,7 @@ public class ServicesTests : IDisposable
 		PlayerStatisticsManager.mapStartCount.Load();
 		PlayerStatisticsManager.totalGameTime.Load();
 		AdManager.removedAdsPermanently.Load();
+		((SavedValue.Int)typeof(AppRatingManager).GetField("rateEnableTime", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Load();
 		((ZalvovexList<Dictionary<string, string>>)typeof(ZalvovexAnalytics).GetField("collectedData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		GA.events.Clear();
 	}
@@ -110,6 +111,81 @@ public class ServicesTests : IDisposable
 		Assert.False(GlobalBannerManager.Instance.bannerActive);
 		AdManager.Instance.CacheAll();
 		Assert.Equal(new[] { "mapstart", "death", "mapstart_noads", "death_noads" }, GlobalInterstitialManager.Instance.cached);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// J30, J33 rules: a paid answer (only this test's own call makes the billing pay), restore, refused codes, no promo.
+
+	[Fact]
+	public void APaidPurchaseGrantsItsItemAndLeadsToTheRatingPrompt()
+	{
+		Boot();
+		GlobalIAPManager.Instance.paid = true;
+		Touch("StoreButton");
+		Touch("GemsTab");
+		Touch("BuyButton");
+		Assert.Equal(10, Gems());
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		Assert.Contains(GA.events, e => e.category == "business" && e.eventName == "itemBuy:gems10" && e.currency == "USD");
+		Assert.True(PlayerPrefsEnc.Instance.GetInt("AppRatingManager/rateEnableTime", -1) > 0);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void RestoringPurchasesAsksTheBilling()
+	{
+		Boot();
+		Touch("StoreButton");
+		Touch("RestorePurchasesButton");
+		Assert.Equal(1, GlobalIAPManager.Instance.restoreCount);
+		Assert.Equal("Restoring Purchases", Text("PopupTitle"));
+	}
+
+	[Fact]
+	public void ACodeTheServerDoesNotHoldGrantsNothing()
+	{
+		Scenes.server.promoCodes["FREEGEMS"] = "gems10";
+		Boot();
+		EnterPromoCode("GEMSPLZ");
+		Assert.Equal("Error", Text("PopupTitle"));
+		Assert.Equal("Invalid code", Text("PopupText"));
+		Assert.Equal(0, Gems());
+	}
+
+	[Fact]
+	public void WithoutAPromoOnTheServerThePromoButtonIsHidden()
+	{
+		Boot();
+		Assert.False(Find("PromoButton").activeSelf);
+	}
+
+	// J42: rating timing; Facebook is not supported, so its buttons remove themselves.
+
+	[Fact]
+	public void EnoughPlayTimeMakesItRatingTimeAndFacebookButtonsLeave()
+	{
+		PlayerStatisticsManager.totalGameTime.value = 60;
+		Boot();
+		Assert.True(PlayerPrefsEnc.Instance.GetInt("AppRatingManager/rateEnableTime", -1) > 0);
+		GameObject share = null, visit = null;
+		Engine.Build(() => {
+			Transform main = Find("MainMenu").transform;
+			share = new GameObject("FacebookShareButton");
+			share.transform.parent = main;
+			share.AddComponent<UILabel>();
+			share.AddComponent<NGUIButtonChecker>();
+			share.AddComponent<NGUIFacebookFreeGemButton>();
+			visit = new GameObject("FacebookVisitButton");
+			visit.transform.parent = main;
+			visit.AddComponent<NGUIButtonChecker>();
+			visit.AddComponent<NGUIFacebookVisitButton>();
+		});
+		Engine.Run(2);
+		Assert.False(share);
+		Assert.False(visit);
+		bool? shared = null;
+		ZalvovexFacebookManager.Instance.ShareGameAd(ok => shared = ok);
+		Assert.False(shared);
 		Assert.Empty(Engine.exceptions);
 	}
 }
