@@ -63,6 +63,13 @@ public static class MenuScene
 		managers.AddComponent<Vibrator>();
 		managers.AddComponent<VolumeManager>();
 		managers.AddComponent<RewardManager>();
+		managers.AddComponent<PlayerStatisticsManager>();
+		managers.AddComponent<AdManager>();
+		managers.AddComponent<AppRatingManager>();
+		managers.AddComponent<GlobalIAPManager>();
+		managers.AddComponent<GlobalInterstitialManager>();
+		managers.AddComponent<GlobalBannerManager>();
+		managers.AddComponent<ZalvovexFacebookManager>();
 
 		ResourceManager resources = managers.AddComponent<ResourceManager>();
 		resources.resourceTypes = new List<ResourceManager.ResourceType>
@@ -94,7 +101,7 @@ public static class MenuScene
 			new MapManager.MapInfo("Map1"),
 			new MapManager.MapInfo("Map2"),
 			new MapManager.MapInfo(null) { gateStarCount = 4, gateGemCount = 5 },
-			new MapManager.MapInfo("Map3"),
+			new MapManager.MapInfo("Map3") { comicName = "intro" },
 		};
 		maps.starsToGems = new List<MapManager.StarToGem>
 		{
@@ -172,7 +179,10 @@ public static class MenuScene
 		promo.AddComponent<NGUIPromoButton>().button = Button("PromoButton", promo.transform, "PROMO CODE", new Vector3(100, -250), true, 0);
 
 		GameObject motd = UI("MessageOfTheDay", main.transform);
-		motd.AddComponent<NGUIMOTD>().label = Label("MessageOfTheDayText", motd.transform, "", new Vector3(0, -180));
+		motd.AddComponent<GameVarName>();
+		NGUIMOTD motdText = motd.AddComponent<NGUIMOTD>();
+		motdText.label = Label("MessageOfTheDayText", motd.transform, "", new Vector3(0, -180));
+		motdText.text = ""; // a scene holds a serialized string as "", so a game variable can fill it
 		return main;
 	}
 
@@ -262,6 +272,8 @@ public static class MenuScene
 		select.categoryRightKey = ZalvovexInput.GenericKey.B1;
 		select.itemButton = Asset(ItemButton);
 		select.categories = new List<NGUIItemSelectArea.ShopCategory>();
+		GameObject items = new GameObject("Items");
+		items.AddComponent<MapDataBase>();
 		string[] names = { "ITEMS", "OUTFITS", "GEMS" };
 		for (int i = 0; i < names.Length; i++)
 		{
@@ -270,9 +282,29 @@ public static class MenuScene
 			selectable.atlas = atlas;
 			selectable.spriteName = "button";
 			selectable.selectedSpriteName = "button_green";
-			select.categories.Add(new NGUIItemSelectArea.ShopCategory { button = tab, itemObject = UI(names[i] + "Items", store.transform) });
+			select.categories.Add(new NGUIItemSelectArea.ShopCategory { button = tab, itemObject = UI(names[i] + "Items", items.transform) });
 		}
+		GemPack(select.categories[2].itemObject.transform, "10 gems", "gems10", 10);
+		Button("RestorePurchasesButton", store.transform, "RESTORE PURCHASES", new Vector3(300, -250), false, 0).gameObject.AddComponent<NGUIRestorePurchasesButton>();
 		return store;
+	}
+
+	// A pack of gems sold for USD through the billing plugin; its promo ID also lets a promo code grant it.
+	static void GemPack(Transform category, string name, string promoID, int gems)
+	{
+		GameObject go = UI(name, category);
+		go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = promoID;
+		Item item = go.AddComponent<Item>();
+		item.itemName = name;
+		item.itemLevels = new List<Item.ItemLevel>();
+		item.currency = Item.Currency.USD;
+		item.iapProduct = new GlobalIAPProduct { promoID = promoID, consumable = true, enabled = true, priceString = "$0.99" };
+		UISprite icon = go.AddComponent<UISprite>();
+		icon.atlas = atlas;
+		icon.spriteName = "gem";
+		AddResourceOnBuy add = go.AddComponent<AddResourceOnBuy>();
+		add.resource = ResourceManager.ResourceType.Gem;
+		add.amountToAdd = gems;
 	}
 
 	// The shop's item row (a prefab NGUIItemSelectArea copies once per item): name, count, icon, texts, buy/equip/upgrade.

@@ -1,100 +1,191 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static TheStart;
 
-[Collection("PlayerPrefs")]
+[Collection("Engine")]
 public class ServicesTests : IDisposable
 {
-	GameServer server = new GameServer();
-	ZalvovexAnalytics analytics;
-
 	public ServicesTests()
 	{
-		Engine.Reset();
-		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "ServicesTests-" + Path.GetRandomFileName() + ".json");
-		server.promoCodes["FREEGEMS"] = "gems10";
-		server.gameVars["AdManager/displayBanners"] = "false";
-		string url = server.Start(0);
-		Engine.Build(() => {
-			var menu = new GameObject("menu").AddComponent<MenuManager>();
-			menu.enabled = false;
-			menu.currentMenu = MenuManager.Menu.Promo;
-			analytics = new GameObject("analytics").AddComponent<ZalvovexAnalytics>();
-			analytics.baseURL = url;
-		});
+		TheStart.Register("ServicesTests");
+		// A fresh install launched for the first time: the statistics' and ads' saved values read again, the launch's counters unset.
+		foreach (string name in new[] { "_firstRun", "_programStartTime", "_startupCount" })
+			typeof(PlayerStatisticsManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+		foreach (string name in new[] { "firstStartSent", "sessionStartSent" })
+			typeof(PlayerStatisticsManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		PlayerStatisticsManager.mapStartCount.Load();
+		PlayerStatisticsManager.totalGameTime.Load();
+		AdManager.removedAdsPermanently.Load();
+		((SavedValue.Int)typeof(AppRatingManager).GetField("rateEnableTime", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Load();
+		((ZalvovexList<Dictionary<string, string>>)typeof(ZalvovexAnalytics).GetField("collectedData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		GA.events.Clear();
 	}
 
 	public void Dispose()
 	{
-		server.Stop();
-		Engine.Reset();
+		TheStart.Stop();
 	}
 
-	static void RunUntil(Func<bool> done)
+	static Item GemPack()
 	{
-		Stopwatch sw = Stopwatch.StartNew();
-		while (!done() && sw.Elapsed.TotalSeconds < 10) {
-			Engine.Step();
-			Thread.Sleep(1);
-		}
+		return GameObject.Find("10 gems").GetComponent<Item>();
 	}
 
-	ZalvovexAnalytics.PromoResult Submit(string code)
+	static float Gems()
 	{
-		RunUntil(() => analytics.hasPromo);
-		ZalvovexAnalytics.PromoResult? got = null;
-		analytics.SubmitPromoCode(code, r => got = r);
-		RunUntil(() => got.HasValue);
-		Assert.True(got.HasValue, string.Join("\n", Engine.exceptions));
-		return got.Value;
+		return ResourceManager.Instance.GetResource(ResourceManager.ResourceType.Gem);
 	}
 
-	[Fact]
-	public void PromoCodeHeldByTheServerAnswersItsItem()
+	static void EnterPromoCode(string code)
 	{
-		var result = Submit("FREEGEMS");
-		Assert.Equal(ZalvovexAnalytics.PromoResultCode.Success, result.code);
-		Assert.Equal("gems10", result.promoItemID);
+		Touch("PromoButton");
+		Assert.Equal(MenuManager.Menu.Promo, MenuManager.Instance.currentMenu);
+		Find("PromoCodeInput").GetComponent<UILabel>().text = code;
+		Touch("PromoOk");
+		RunUntil(() => Text("PopupText") != "Please wait...");
+		Engine.Run(3);
 	}
 
 	[Fact]
-	public void PromoCodeNotHeldIsRefused()
+	public void PromoCodeFromThePromoMenuGrantsTheServersItem()
 	{
-		var result = Submit("NOSUCHCODE");
-		Assert.Equal(ZalvovexAnalytics.PromoResultCode.InvalidCode, result.code);
-		Assert.Null(result.promoItemID);
+		Scenes.server.promoCodes["FREEGEMS"] = "gems10";
+		Boot();
+		Assert.True(Find("PromoButton").activeSelf);
+		EnterPromoCode("FREEGEMS");
+		Assert.Equal("Success", Text("PopupTitle"));
+		Assert.Equal("You received: 10 gems", Text("PopupText"));
+		Assert.Equal(10, Gems());
+		Assert.Equal(1, GemPack().OwnedCount());
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void GameVarsComeFromTheServer()
+	public void BuyingForDollarsIsRefusedByTheUnpaidBilling()
 	{
-		Dictionary<string, string> got = null;
-		analytics.StartCoroutine(analytics.DownloadGameVars(d => got = d));
-		RunUntil(() => got != null);
-		Assert.Equal("false", got["AdManager/displayBanners"]);
-		Assert.Single(got);
+		Boot();
+		Touch("StoreButton");
+		Touch("GemsTab");
+		Touch("BuyButton");
+		Assert.Equal("Error", Text("PopupTitle"));
+		Assert.Equal("Purchase unavailable", Text("PopupText"));
+		Assert.Equal(0, Gems());
+		Assert.Equal(0, GemPack().OwnedCount());
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void UnpaidBuyFailsAndGivesNothing()
+	public void EventsOfTheMenusAndTheMapReachTheGameServerAndGameAnalytics()
 	{
-		Item item = null;
-		GlobalIAPManager iap = null;
+		Boot();
+		Touch("PlayButton");
+		Engine.RunSeconds(4);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Engine.RunSeconds(ZalvovexAnalytics.Instance.updateWaitTime + 1);
+		var session = Scenes.server.events.Single(e => e["action"] == "sessionStart");
+		Assert.Equal("1", session["startupCount"]);
+		Assert.Equal("menu", session["map"]);
+		Assert.Single(Scenes.server.events, e => e["action"] == "firstStart");
+		Assert.Equal("Map1", Scenes.server.events.Single(e => e["action"] == "mapStart")["map"]);
+		Assert.Contains(GA.events, e => e.eventName == "menu:MainMenu");
+		Assert.Contains(GA.events, e => e.eventName == "mapStart:Map1");
+		Assert.Equal(1, PlayerStatisticsManager.mapStartCount.value);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AnInterstitialAtGameStartFromTheThirdLaunchThenAdsAreCached()
+	{
+		PlayerPrefsEnc.Instance.SetInt("playerStatisticsManager/startupCount", 2);
+		PlayerStatisticsManager.totalGameTime.value = 600;
+		Boot();
+		Assert.Equal(new[] { "gamestart" }, GlobalInterstitialManager.Instance.shown);
+		Assert.True(GlobalBannerManager.Instance.bannerActive);
+		Engine.RunSeconds(7);
+		Assert.Equal(new[] { "mapstart", "death" }, GlobalInterstitialManager.Instance.cached);
+		AdManager.Instance.RemoveAdsPermanently();
+		Assert.False(GlobalBannerManager.Instance.bannerActive);
+		AdManager.Instance.CacheAll();
+		Assert.Equal(new[] { "mapstart", "death", "mapstart_noads", "death_noads" }, GlobalInterstitialManager.Instance.cached);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// J30, J33 rules: a paid answer (only this test's own call makes the billing pay), restore, refused codes, no promo.
+
+	[Fact]
+	public void APaidPurchaseGrantsItsItemAndLeadsToTheRatingPrompt()
+	{
+		Boot();
+		GlobalIAPManager.Instance.paid = true;
+		Touch("StoreButton");
+		Touch("GemsTab");
+		Touch("BuyButton");
+		Assert.Equal(10, Gems());
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		Assert.Contains(GA.events, e => e.category == "business" && e.eventName == "itemBuy:gems10" && e.currency == "USD");
+		Assert.True(PlayerPrefsEnc.Instance.GetInt("AppRatingManager/rateEnableTime", -1) > 0);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void RestoringPurchasesAsksTheBilling()
+	{
+		Boot();
+		Touch("StoreButton");
+		Touch("RestorePurchasesButton");
+		Assert.Equal(1, GlobalIAPManager.Instance.restoreCount);
+		Assert.Equal("Restoring Purchases", Text("PopupTitle"));
+	}
+
+	[Fact]
+	public void ACodeTheServerDoesNotHoldGrantsNothing()
+	{
+		Scenes.server.promoCodes["FREEGEMS"] = "gems10";
+		Boot();
+		EnterPromoCode("GEMSPLZ");
+		Assert.Equal("Error", Text("PopupTitle"));
+		Assert.Equal("Invalid code", Text("PopupText"));
+		Assert.Equal(0, Gems());
+	}
+
+	[Fact]
+	public void WithoutAPromoOnTheServerThePromoButtonIsHidden()
+	{
+		Boot();
+		Assert.False(Find("PromoButton").activeSelf);
+	}
+
+	// J42: rating timing; Facebook is not supported, so its buttons remove themselves.
+
+	[Fact]
+	public void EnoughPlayTimeMakesItRatingTimeAndFacebookButtonsLeave()
+	{
+		PlayerStatisticsManager.totalGameTime.value = 60;
+		Boot();
+		Assert.True(PlayerPrefsEnc.Instance.GetInt("AppRatingManager/rateEnableTime", -1) > 0);
+		GameObject share = null, visit = null;
 		Engine.Build(() => {
-			var go = new GameObject("item");
-			go.AddComponent<ZalvovexGuid>();
-			item = go.AddComponent<Item>();
-			item.currency = Item.Currency.USD;
-			iap = new GameObject("iap").AddComponent<GlobalIAPManager>();
+			Transform main = Find("MainMenu").transform;
+			share = new GameObject("FacebookShareButton");
+			share.transform.parent = main;
+			share.AddComponent<UILabel>();
+			share.AddComponent<NGUIButtonChecker>();
+			share.AddComponent<NGUIFacebookFreeGemButton>();
+			visit = new GameObject("FacebookVisitButton");
+			visit.transform.parent = main;
+			visit.AddComponent<NGUIButtonChecker>();
+			visit.AddComponent<NGUIFacebookVisitButton>();
 		});
-		GlobalIAPInterface.BuyStatus? status = null;
-		GlobalIAPManager.Instance.Buy(s => status = s, item);
-		Assert.Equal(GlobalIAPInterface.BuyStatus.Failure, status);
-		Assert.Equal(0, item.OwnedCount());
-		Assert.Empty(iap.bought);
+		Engine.Run(2);
+		Assert.False(share);
+		Assert.False(visit);
+		bool? shared = null;
+		ZalvovexFacebookManager.Instance.ShareGameAd(ok => shared = ok);
+		Assert.False(shared);
+		Assert.Empty(Engine.exceptions);
 	}
 }
