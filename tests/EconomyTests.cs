@@ -478,4 +478,38 @@ public class EconomyTests
 		Assert.Equal(1, Resources.GetResource("stones"));
 		NoExceptions();
 	}
+
+	[Fact]
+	public void AChestOpensNearThePlayerAndThrowsItsGoldAndKeysAlongItsTrajectory()
+	{
+		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius", 5));
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
+		MapManager.lastUnlockedMap.value = 1;
+		Chest chest = null;
+		Animator lid = null;
+		Engine.Build(() => {
+			var go = new GameObject("Chest");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(9, 5));
+			chest = go.AddComponent<Chest>();
+			chest.gold = Coin("Gold", "gold");
+			chest.goldMinDrops = chest.goldMaxDrops = 3;
+			chest.key = Coin("Key", "keys", Coin("Stone", "stones"));
+			chest.keyDrops = 1;
+			chest.delayBetweenDrops = 0.1f;
+			go.AddComponent<LinearTrajectory>();
+			var open = go.AddComponent<OpenWhenPlayerClose>();
+			open.openAnimator = lid = EconomyScene.Child(go, "Lid").AddComponent<Animator>();
+			open.useLineOfSight = false;
+		});
+		Engine.RunSeconds(1);
+		Assert.False(lid.GetBool("open"));
+		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+		Engine.RunSeconds(1);
+		Assert.True(lid.GetBool("open"));
+		Engine.RunSeconds(10);
+		Assert.Equal(3, Resources.GetResource("gold"));
+		Assert.Equal(1, Resources.GetResource("keys"));
+		NoExceptions();
+	}
 }
