@@ -365,20 +365,9 @@ public class EconomyTests
 		NoExceptions();
 	}
 
-	[Fact]
-	public void BoughtItemGoesToAHudSlotAndATapUsesItForATimedBuff()
+	// The HUD's item slot, the assign buttons of the first shop category's items and the buff icon.
+	static NGUIItemCaller ItemSlotHud(out UISprite buffIcon)
 	{
-		Item potion = null;
-		EconomyScene.Managers(() => {
-			potion = EconomyScene.Item(EconomyScene.Category(0), "potion", 10);
-			potion.slot = Item.ItemSlot.Button;
-			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
-			buff.resource = "strength";
-			buff.amount = 5;
-			buff.timeout = 2;
-			buff.addBuffIcon = true;
-		}, EconomyScene.Type("strength"));
-		EconomyScene.World("m1", new Vector2(5, 5));
 		NGUIItemCaller slot = null;
 		UISprite icon = null;
 		Engine.Build(() => {
@@ -398,7 +387,7 @@ public class EconomyTests
 			slot.countLabel = countGo.AddComponent<UILabel>();
 			var assign = hud.AddComponent<NGUIAssignableItemButtons>();
 			assign.itemsHolder = EconomyScene.Category(0);
-			assign.itemButtons = new System.Collections.Generic.List<Transform> { hud.transform };
+			assign.itemButtons = Enumerable.Repeat(hud.transform, assign.items.Length).ToList();
 			assign.itemButtonPrefab = Engine.Prefab(() => {
 				var b = new GameObject("AssignButton");
 				b.AddComponent<UISprite>();
@@ -413,6 +402,26 @@ public class EconomyTests
 			icon.transform.parent = hud.transform;
 			buffs.icons = new System.Collections.Generic.List<UISprite> { icon };
 		});
+		buffIcon = icon;
+		return slot;
+	}
+
+	[Fact]
+	public void BoughtItemGoesToAHudSlotAndATapUsesItForATimedBuff()
+	{
+		Item potion = null;
+		EconomyScene.Managers(() => {
+			potion = EconomyScene.Item(EconomyScene.Category(0), "potion", 10);
+			potion.slot = Item.ItemSlot.Button;
+			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
+			buff.resource = "strength";
+			buff.amount = 5;
+			buff.timeout = 2;
+			buff.addBuffIcon = true;
+		}, EconomyScene.Type("strength"));
+		EconomyScene.World("m1", new Vector2(5, 5));
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
 		Engine.Run(2);
 		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
 
@@ -510,6 +519,58 @@ public class EconomyTests
 		Engine.RunSeconds(10);
 		Assert.Equal(3, Resources.GetResource("gold"));
 		Assert.Equal(1, Resources.GetResource("keys"));
+		NoExceptions();
+	}
+
+	static Item SlotItem(string name, params string[] levels)
+	{
+		var item = EconomyScene.Item(EconomyScene.Category(0), name, 10, Item.Currency.Gold, levels);
+		item.slot = Item.ItemSlot.Button;
+		return item;
+	}
+
+	[Fact]
+	public void HoldingASlotOffersTheOwnedItemsAndAPassiveItemAddsItsResourceWhileAssigned()
+	{
+		Item potion = null, ring = null;
+		EconomyScene.Managers(() => {
+			potion = SlotItem("potion");
+			ring = SlotItem("ring");
+			var passive = ring.gameObject.AddComponent<PassiveAddResource>();
+			passive.resource = "armor";
+			passive.amount = 10;
+			passive.increaseMax = true;
+		}, EconomyScene.Type("armor", 5, 20));
+		EconomyScene.World("m1", new Vector2(5, 5));
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
+		Engine.Run(2);
+		potion.Add(1);
+		ring.Add(1);
+		NGUIItemCaller.TryAssign(potion);
+		Engine.Run(2);
+		Assert.Same(potion, slot.item);
+
+		Input.SetMouse(Vector3.zero, 0, true);
+		slot.SendMessage("OnPress", true);
+		Engine.RunSeconds(0.5f);
+		slot.SendMessage("OnPress", false);
+		Input.SetMouse(Vector3.zero, 0, false);
+		Engine.Run(2);
+		var buttons = Object.FindObjectsOfType<NGUIAssignableItemButton>();
+		Assert.Equal(2, buttons.Length);
+		var ringButton = buttons.Single(b => b.sprite.spriteName == "ring");
+		Assert.Equal("1", ringButton.countLabel.text);
+		EconomyScene.Tap(ringButton);
+		Assert.Same(ring, slot.item);
+		Assert.Equal(15, Resources.GetResource("armor"));
+		Assert.Equal(30, Resources.GetResourceType("armor").max);
+		Engine.Run(2);
+		Assert.Empty(Object.FindObjectsOfType<NGUIAssignableItemButton>());
+
+		slot.Assign(potion);
+		Assert.Equal(5, Resources.GetResource("armor"));
+		Assert.Equal(20, Resources.GetResourceType("armor").max);
 		NoExceptions();
 	}
 }
