@@ -23,6 +23,7 @@ public static class EconomyScene
 					f.FieldType.GetMethod("Load").Invoke(f.GetValue(null), null);
 		((ZalvovexList<Item>)typeof(Item).GetField("_allItems", all).GetValue(null)).Clear();
 		Merchant.nearPlayer = false;
+		typeof(CollectableReplace).GetField("datas", all).SetValue(null, null);
 	}
 
 	// A restart of the game: everything goes, the saved file stays and is read again.

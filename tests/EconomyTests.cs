@@ -573,4 +573,68 @@ public class EconomyTests
 		Assert.Equal(20, Resources.GetResourceType("armor").max);
 		NoExceptions();
 	}
+
+	[Fact]
+	public void TheBombItemArmsThePlayersBombTargeterWithItsTutorialAndATimedBuffShowsItsAura()
+	{
+		Item bomb = null, potion = null;
+		EconomyScene.Managers(() => {
+			bomb = SlotItem("bomb");
+			var call = bomb.gameObject.AddComponent<CallPlayerFunction>();
+			call.functionName = "Bomb";
+			call.arg = 2;
+			bomb.gameObject.AddComponent<DisplayTutorialOnUse>().tutorialLevel = 7;
+			potion = SlotItem("potion");
+			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
+			buff.resource = "strength";
+			buff.timeout = 2;
+			buff.auraName = "rage";
+		}, EconomyScene.Type("strength"), EconomyScene.Type("tutorial"));
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
+		PlayerBombTargeter targeter = null;
+		GameObject bombText = null;
+		NGUIAuraManager auras = null;
+		Engine.Build(() => {
+			targeter = player.gameObject.AddComponent<PlayerBombTargeter>();
+			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
+			bombText = EconomyScene.Child(EconomyScene.Child(hud, "BombTutorial"), "Text");
+			bombText.transform.parent.gameObject.AddComponent<NGUIBombTutorialText>();
+			auras = EconomyScene.Child(hud, "Auras").AddComponent<NGUIAuraManager>();
+			auras.auraTemplate = Engine.Prefab(() => {
+				var a = new GameObject("Aura");
+				a.AddComponent<UISprite>().atlas = EconomyScene.atlas;
+				a.AddComponent<NGUIChangeableSprite>();
+				a.AddComponent<TweenAlpha>().duration = 0.5f;
+				return a;
+			});
+		});
+		EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = "rage", outer = new Rect(0, 0, 32, 32), inner = new Rect(0, 0, 32, 32) });
+		ShmInput.Instance.SetInput(ShmInput.InputMode.Touch);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		bomb.Add(1);
+		potion.Add(1);
+		slot.Assign(bomb);
+		Engine.Run(2);
+		Assert.False(bombText.activeSelf);
+
+		EconomyScene.Tap(slot);
+		Assert.True(PlayerBombTargeter.canBomb);
+		Assert.Equal(7, Resources.GetResource("tutorial"));
+		Assert.True(bombText.activeSelf);
+		Assert.False(potion.CanBeUsed());
+		targeter.ShotFired();
+		Engine.Run(2);
+		Assert.False(bombText.activeSelf);
+
+		slot.Assign(potion);
+		EconomyScene.Tap(slot);
+		var aura = auras.GetComponentInChildren<NGUIChangeableSprite>();
+		Assert.Equal("rage", aura.spriteName);
+		Assert.True(aura.gameObject.activeSelf);
+		Engine.RunSeconds(3);
+		Assert.False(aura.gameObject.activeInHierarchy && aura.transform.parent == auras.transform);
+		NoExceptions();
+	}
 }
