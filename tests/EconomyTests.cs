@@ -365,20 +365,9 @@ public class EconomyTests
 		NoExceptions();
 	}
 
-	[Fact]
-	public void BoughtItemGoesToAHudSlotAndATapUsesItForATimedBuff()
+	// The HUD's item slot, the assign buttons of the first shop category's items and the buff icon.
+	static NGUIItemCaller ItemSlotHud(out UISprite buffIcon)
 	{
-		Item potion = null;
-		EconomyScene.Managers(() => {
-			potion = EconomyScene.Item(EconomyScene.Category(0), "potion", 10);
-			potion.slot = Item.ItemSlot.Button;
-			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
-			buff.resource = "strength";
-			buff.amount = 5;
-			buff.timeout = 2;
-			buff.addBuffIcon = true;
-		}, EconomyScene.Type("strength"));
-		EconomyScene.World("m1", new Vector2(5, 5));
 		NGUIItemCaller slot = null;
 		UISprite icon = null;
 		Engine.Build(() => {
@@ -398,7 +387,7 @@ public class EconomyTests
 			slot.countLabel = countGo.AddComponent<UILabel>();
 			var assign = hud.AddComponent<NGUIAssignableItemButtons>();
 			assign.itemsHolder = EconomyScene.Category(0);
-			assign.itemButtons = new System.Collections.Generic.List<Transform> { hud.transform };
+			assign.itemButtons = Enumerable.Repeat(hud.transform, assign.items.Length).ToList();
 			assign.itemButtonPrefab = Engine.Prefab(() => {
 				var b = new GameObject("AssignButton");
 				b.AddComponent<UISprite>();
@@ -413,6 +402,26 @@ public class EconomyTests
 			icon.transform.parent = hud.transform;
 			buffs.icons = new System.Collections.Generic.List<UISprite> { icon };
 		});
+		buffIcon = icon;
+		return slot;
+	}
+
+	[Fact]
+	public void BoughtItemGoesToAHudSlotAndATapUsesItForATimedBuff()
+	{
+		Item potion = null;
+		EconomyScene.Managers(() => {
+			potion = EconomyScene.Item(EconomyScene.Category(0), "potion", 10);
+			potion.slot = Item.ItemSlot.Button;
+			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
+			buff.resource = "strength";
+			buff.amount = 5;
+			buff.timeout = 2;
+			buff.addBuffIcon = true;
+		}, EconomyScene.Type("strength"));
+		EconomyScene.World("m1", new Vector2(5, 5));
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
 		Engine.Run(2);
 		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
 
@@ -476,6 +485,156 @@ public class EconomyTests
 		Engine.RunSeconds(4);
 		Assert.Equal(1, Resources.GetResource("keys"));
 		Assert.Equal(1, Resources.GetResource("stones"));
+		NoExceptions();
+	}
+
+	[Fact]
+	public void AChestOpensNearThePlayerAndThrowsItsGoldAndKeysAlongItsTrajectory()
+	{
+		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius", 5));
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
+		MapManager.lastUnlockedMap.value = 1;
+		Chest chest = null;
+		Animator lid = null;
+		Engine.Build(() => {
+			var go = new GameObject("Chest");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(9, 5));
+			chest = go.AddComponent<Chest>();
+			chest.gold = Coin("Gold", "gold");
+			chest.goldMinDrops = chest.goldMaxDrops = 3;
+			chest.key = Coin("Key", "keys", Coin("Stone", "stones"));
+			chest.keyDrops = 1;
+			chest.delayBetweenDrops = 0.1f;
+			go.AddComponent<LinearTrajectory>();
+			var open = go.AddComponent<OpenWhenPlayerClose>();
+			open.openAnimator = lid = EconomyScene.Child(go, "Lid").AddComponent<Animator>();
+			open.useLineOfSight = false;
+		});
+		Engine.RunSeconds(1);
+		Assert.False(lid.GetBool("open"));
+		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+		Engine.RunSeconds(1);
+		Assert.True(lid.GetBool("open"));
+		Engine.RunSeconds(10);
+		Assert.Equal(3, Resources.GetResource("gold"));
+		Assert.Equal(1, Resources.GetResource("keys"));
+		NoExceptions();
+	}
+
+	static Item SlotItem(string name, params string[] levels)
+	{
+		var item = EconomyScene.Item(EconomyScene.Category(0), name, 10, Item.Currency.Gold, levels);
+		item.slot = Item.ItemSlot.Button;
+		return item;
+	}
+
+	[Fact]
+	public void HoldingASlotOffersTheOwnedItemsAndAPassiveItemAddsItsResourceWhileAssigned()
+	{
+		Item potion = null, ring = null;
+		EconomyScene.Managers(() => {
+			potion = SlotItem("potion");
+			ring = SlotItem("ring");
+			var passive = ring.gameObject.AddComponent<PassiveAddResource>();
+			passive.resource = "armor";
+			passive.amount = 10;
+			passive.increaseMax = true;
+		}, EconomyScene.Type("armor", 5, 20));
+		EconomyScene.World("m1", new Vector2(5, 5));
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
+		Engine.Run(2);
+		potion.Add(1);
+		ring.Add(1);
+		NGUIItemCaller.TryAssign(potion);
+		Engine.Run(2);
+		Assert.Same(potion, slot.item);
+
+		Input.SetMouse(Vector3.zero, 0, true);
+		slot.SendMessage("OnPress", true);
+		Engine.RunSeconds(0.5f);
+		slot.SendMessage("OnPress", false);
+		Input.SetMouse(Vector3.zero, 0, false);
+		Engine.Run(2);
+		var buttons = Object.FindObjectsOfType<NGUIAssignableItemButton>();
+		Assert.Equal(2, buttons.Length);
+		var ringButton = buttons.Single(b => b.sprite.spriteName == "ring");
+		Assert.Equal("1", ringButton.countLabel.text);
+		EconomyScene.Tap(ringButton);
+		Assert.Same(ring, slot.item);
+		Assert.Equal(15, Resources.GetResource("armor"));
+		Assert.Equal(30, Resources.GetResourceType("armor").max);
+		Engine.Run(2);
+		Assert.Empty(Object.FindObjectsOfType<NGUIAssignableItemButton>());
+
+		slot.Assign(potion);
+		Assert.Equal(5, Resources.GetResource("armor"));
+		Assert.Equal(20, Resources.GetResourceType("armor").max);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void TheBombItemArmsThePlayersBombTargeterWithItsTutorialAndATimedBuffShowsItsAura()
+	{
+		Item bomb = null, potion = null;
+		EconomyScene.Managers(() => {
+			bomb = SlotItem("bomb");
+			var call = bomb.gameObject.AddComponent<CallPlayerFunction>();
+			call.functionName = "Bomb";
+			call.arg = 2;
+			bomb.gameObject.AddComponent<DisplayTutorialOnUse>().tutorialLevel = 7;
+			potion = SlotItem("potion");
+			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
+			buff.resource = "strength";
+			buff.timeout = 2;
+			buff.auraName = "rage";
+		}, EconomyScene.Type("strength"), EconomyScene.Type("tutorial"));
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
+		PlayerBombTargeter targeter = null;
+		GameObject bombText = null;
+		NGUIAuraManager auras = null;
+		Engine.Build(() => {
+			targeter = player.gameObject.AddComponent<PlayerBombTargeter>();
+			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
+			bombText = EconomyScene.Child(EconomyScene.Child(hud, "BombTutorial"), "Text");
+			bombText.transform.parent.gameObject.AddComponent<NGUIBombTutorialText>();
+			auras = EconomyScene.Child(hud, "Auras").AddComponent<NGUIAuraManager>();
+			auras.auraTemplate = Engine.Prefab(() => {
+				var a = new GameObject("Aura");
+				a.AddComponent<UISprite>().atlas = EconomyScene.atlas;
+				a.AddComponent<NGUIChangeableSprite>();
+				a.AddComponent<TweenAlpha>().duration = 0.5f;
+				return a;
+			});
+		});
+		EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = "rage", outer = new Rect(0, 0, 32, 32), inner = new Rect(0, 0, 32, 32) });
+		ShmInput.Instance.SetInput(ShmInput.InputMode.Touch);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		bomb.Add(1);
+		potion.Add(1);
+		slot.Assign(bomb);
+		Engine.Run(2);
+		Assert.False(bombText.activeSelf);
+
+		EconomyScene.Tap(slot);
+		Assert.True(PlayerBombTargeter.canBomb);
+		Assert.Equal(7, Resources.GetResource("tutorial"));
+		Assert.True(bombText.activeSelf);
+		Assert.False(potion.CanBeUsed());
+		targeter.ShotFired();
+		Engine.Run(2);
+		Assert.False(bombText.activeSelf);
+
+		slot.Assign(potion);
+		EconomyScene.Tap(slot);
+		var aura = auras.GetComponentInChildren<NGUIChangeableSprite>();
+		Assert.Equal("rage", aura.spriteName);
+		Assert.True(aura.gameObject.activeSelf);
+		Engine.RunSeconds(3);
+		Assert.False(aura.gameObject.activeInHierarchy && aura.transform.parent == auras.transform);
 		NoExceptions();
 	}
 }
