@@ -22,34 +22,7 @@ public static class MapScene
 	public static void Build()
 	{
 		MenuScene.BuildGUI();
-		BuildMissingFromGUI();
 		BuildMap(Application.loadedLevelName);
-	}
-
-	// What the map reaches that MenuScene.BuildGUI() does not build yet; it belongs there (then this goes).
-	public static void BuildMissingFromGUI()
-	{
-		NTDSettings settings = Object.FindObjectOfType(typeof(NTDSettings)) as NTDSettings;
-		settings.towerSettings.trajectorySegmentsCount = 10;
-
-		GameObject managers = new GameObject("MoreManagers");
-		managers.AddComponent<MusicManager>();
-		managers.AddComponent<AdManager>();
-		managers.AddComponent<GlobalInterstitialManager>();
-		managers.AddComponent<GlobalBannerManager>();
-		managers.AddComponent<MapDataBase>();
-
-		GameObject gui = (Object.FindObjectOfType(typeof(UIPanel)) as UIPanel).gameObject;
-		settings.dynamicGUIElementsBack = Child("DynamicGUIBack", gui, Vector3.zero, GUILayer);
-		settings.dynamicGUIElementsFront = Child("DynamicGUIFront", gui, Vector3.zero, GUILayer);
-		GameObject floating = Child("FloatingTexts", gui, Vector3.zero, GUILayer);
-		floating.AddComponent<NGUIFloatingTextManager>().floatingTextPrefab = Engine.Prefab(() =>
-		{
-			GameObject label = new GameObject("FloatingText");
-			label.layer = GUILayer;
-			label.AddComponent<UILabel>();
-			return label;
-		});
 	}
 
 	public static void BuildMap(string saveName)

@@ -54,7 +54,7 @@ public static class MenuScene
 		s.buttonSoundVolume = 1;
 		s.bgMusicVolume = 1;
 		s.playerSettings = new NTDSettings.PlayerSettings { playerSpeed = 3, playerRadius = 0.3f, maxMovementSlope = 45, playerSlopeSlideSpeed = 1 };
-		s.towerSettings = new NTDSettings.TowerSettings();
+		s.towerSettings = new NTDSettings.TowerSettings { trajectorySegmentsCount = 10 };
 		s.seekerSettings = new NTDSettings.SeekerSettings();
 		s.exportSettings = new NTDSettings.ExportSettings();
 
@@ -64,6 +64,7 @@ public static class MenuScene
 		managers.AddComponent<VolumeManager>();
 		managers.AddComponent<RewardManager>();
 		managers.AddComponent<PlayerStatisticsManager>();
+		managers.AddComponent<MusicManager>();
 		managers.AddComponent<AdManager>();
 		managers.AddComponent<AppRatingManager>();
 		managers.AddComponent<GlobalIAPManager>();
@@ -136,6 +137,15 @@ public static class MenuScene
 		GameObject cam = UI("UICamera", root.transform);
 		cam.AddComponent<Camera>().orthographic = true;
 		cam.AddComponent<UICamera>();
+		NTDSettings settings = Object.FindObjectOfType(typeof(NTDSettings)) as NTDSettings;
+		settings.dynamicGUIElementsBack = UI("DynamicGUIBack", root.transform);
+		settings.dynamicGUIElementsFront = UI("DynamicGUIFront", root.transform);
+		UI("FloatingTexts", root.transform).AddComponent<NGUIFloatingTextManager>().floatingTextPrefab = Engine.Prefab(() =>
+		{
+			GameObject label = UI("FloatingText", null);
+			label.AddComponent<UILabel>().font = font;
+			return label;
+		});
 
 		Sprite("GrayGround", root.transform, "ground").gameObject.AddComponent<NGUIMenuGrayGround>();
 		Sprite("BlackGround", root.transform, "ground").gameObject.AddComponent<NGUIMenuGrayGround>().black = true;

@@ -67,10 +67,6 @@ public static class EconomyScene
 			var go = new GameObject("KeptManagers");
 			go.AddComponent<ZalvovexPool>();
 			go.AddComponent<ZalvovexAnalytics>().enabled = false;
-			go.AddComponent<GlobalIAPManager>();
-			go.AddComponent<AppRatingManager>();
-			var floating = go.AddComponent<NGUIFloatingTextManager>();
-			floating.floatingTextPrefab = Engine.Prefab(() => { var l = new GameObject("FloatingText"); l.AddComponent<UILabel>(); return l; });
 			ResourceManager.Instance.resourceTypes.AddRange(extra);
 			var database = MapDataBase.Instance;
 			foreach (var category in Menu(MenuManager.Menu.Store).GetComponentsInChildren<NGUIItemSelectArea>(true)[0].categories)
