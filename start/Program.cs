@@ -9,6 +9,9 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		Scenes.Register();
+		// what the game's server holds for this run: a message of the day and one promo code
+		Scenes.server.gameVars["MessageOfTheDay/NGUIMOTD/text"] = "Welcome to NTD!";
+		Scenes.server.promoCodes["NTDGEMS"] = "gems10";
 		Engine.LoadFirst("Splash");
 		Engine.RunSeconds(1);
 		string line;
@@ -48,6 +51,11 @@ public static class Program
 				GameObject go = GameObject.Find(rest);
 				if (go) UICamera.Touch(go); else Console.WriteLine("no active object named " + rest);
 				break;
+			case "type":
+				string[] typed = rest.Split(new[] { ' ' }, 2);
+				GameObject field = GameObject.Find(typed[0]);
+				if (field) field.GetComponent<UILabel>().text = typed.Length > 1 ? typed[1] : ""; else Console.WriteLine("no active object named " + typed[0]);
+				break;
 			case "click":
 				GUILayout.Click(rest);
 				break;
@@ -58,10 +66,10 @@ public static class Program
 				Application.Quit();
 				return;
 			default:
-				Console.WriteLine("words: wait <seconds>, press|hold|release <key>, axis <name> <value>, touch <object>, click <label>, look, quit");
+				Console.WriteLine("words: wait <seconds>, press|hold|release <key>, axis <name> <value>, touch <object>, type <object> <text>, click <label>, look, quit");
 				return;
 		}
-		Engine.Run(2);
+		Engine.RunSeconds(0.5f);
 	}
 
 	static KeyCode Key(string name)
