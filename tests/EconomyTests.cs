@@ -637,4 +637,126 @@ public class EconomyTests
 		Assert.False(aura.gameObject.activeInHierarchy && aura.transform.parent == auras.transform);
 		NoExceptions();
 	}
+
+	// Shop in the map: the merchant, the inventory item, single-item buy buttons
+
+	[Fact]
+	public void AMerchantOpensTheStoreOnceWhenThePlayerComesNearAndOnlyNearHimSlotItemsSell()
+	{
+		Item potion = null;
+		EconomyScene.Managers(() => potion = SlotItem("potion"));
+		Hitable player = EconomyScene.World("m1", new Vector2(2, 5));
+		Engine.Build(() => {
+			var go = new GameObject("Merchant");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(10, 5));
+			go.AddComponent<Merchant>();
+			NTDSettings.Instance.playerSettings.storeAlwaysAvailable = false;
+		});
+		Resources.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		Engine.RunSeconds(2);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+
+		EconomyScene.Open(MenuManager.Menu.Store);
+		var button = EconomyScene.ButtonFor(potion);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+		Assert.Equal(0, potion.OwnedCount());
+		EconomyScene.Open(MenuManager.Menu.HUD);
+
+		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+		Engine.RunSeconds(2);
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+		Assert.Equal(1, potion.OwnedCount());
+		Assert.Equal(40, Resources.GetResource("gold"));
+
+		MenuManager.Instance.Back();
+		Engine.RunSeconds(1);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		player.transform.position = TileBase.LocalToWorld(new Vector2(2, 5));
+		Engine.RunSeconds(2);
+		Assert.False(Merchant.CanBuyItems());
+		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+		Engine.RunSeconds(2);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Assert.True(Merchant.CanBuyItems());
+		NoExceptions();
+	}
+
+	[Fact]
+	public void TheInventoryItemOpensTheStoreFromTheHudAndClosesItAgain()
+	{
+		Item bag = null;
+		EconomyScene.Managers(() => {
+			bag = SlotItem("bag");
+			bag.permanentItem = true;
+			bag.usesResource = false;
+			bag.gameObject.AddComponent<ActiveOpenInventory>();
+		});
+		EconomyScene.World("m1", new Vector2(5, 5));
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		slot.Assign(bag);
+		Engine.Run(2);
+
+		EconomyScene.Tap(slot);
+		Engine.RunSeconds(1);
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		bag.Use();
+		Engine.RunSeconds(1);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		NoExceptions();
+	}
+
+	static NGUISingleItemBuyButton SingleBuyButton(Item item)
+	{
+		NGUISingleItemBuyButton single = null;
+		Engine.Build(() => {
+			var go = EconomyScene.Child(EconomyScene.Menu(MenuManager.Menu.HUD), "Buy " + item.itemName);
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<UIButton>();
+			single = go.AddComponent<NGUISingleItemBuyButton>();
+			single.button = go.AddComponent<NGUIButtonChecker>();
+			single.label = EconomyScene.Child(go, "Label").AddComponent<UILabel>();
+			single.item = item;
+		});
+		return single;
+	}
+
+	[Fact]
+	public void ASingleItemButtonBuysItsItemUntilMaxedAndTheNoAdsItemStopsTheAds()
+	{
+		Item noAds = null, fullGame = null;
+		EconomyScene.Managers(() => {
+			noAds = EconomyScene.Item(EconomyScene.Category(0), "noads", 20);
+			noAds.maxCount = 1;
+			noAds.inShopDescription = "No more ads";
+			noAds.gameObject.AddComponent<DisableAdsOnBuy>();
+			fullGame = EconomyScene.Item(EconomyScene.Category(0), "fullgame", 50);
+			fullGame.gameObject.AddComponent<UnlockFullGameOnBuy>();
+		});
+		var buy = SingleBuyButton(noAds);
+		var buyFull = SingleBuyButton(fullGame);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		GlobalBannerManager.Instance.ActivateBanner();
+		Resources.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
+		Assert.Equal("No more ads", buy.label.text);
+		Assert.True(buyFull == null);
+
+		EconomyScene.Tap(buy);
+		Assert.Equal(1, noAds.OwnedCount());
+		Assert.Equal(30, Resources.GetResource("gold"));
+		Assert.True((bool)AdManager.removedAdsPermanently);
+		Assert.False(GlobalBannerManager.Instance.bannerActive);
+		EconomyScene.Tap(buy);
+		Assert.Equal(30, Resources.GetResource("gold"));
+
+		EconomyScene.Open(MenuManager.Menu.Store);
+		Assert.NotNull(EconomyScene.ButtonFor(noAds));
+		Assert.Null(EconomyScene.ButtonFor(fullGame));
+		NoExceptions();
+	}
 }
