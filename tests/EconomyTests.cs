@@ -759,4 +759,76 @@ public class EconomyTests
 		Assert.Null(EconomyScene.ButtonFor(fullGame));
 		NoExceptions();
 	}
+
+	// Loot: the random chest, a placed collectable swapped at start, the pickup toast
+
+	static GameObject ToastCoin(string name, string type, GameObject switchTo = null)
+	{
+		GameObject coin = Coin(name, type, switchTo);
+		Engine.Prefab(() => {
+			var sprite = EconomyScene.Child(coin, "Icon").AddComponent<NGUIInGameSprite>();
+			sprite.spriteName = name;
+			coin.GetComponent<Collectable>().notifySprite = sprite;
+			return coin;
+		});
+		EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 16), inner = new Rect(0, 0, 32, 16) });
+		return coin;
+	}
+
+	static NGUIItemPickupDrawer Toast()
+	{
+		NGUIItemPickupDrawer toast = null;
+		Engine.Build(() => {
+			var go = EconomyScene.Child(EconomyScene.Menu(MenuManager.Menu.HUD), "PickupToast");
+			go.transform.localScale = new Vector3(40, 40, 1);
+			go.AddComponent<UISprite>().atlas = EconomyScene.atlas;
+			var tween = go.AddComponent<TweenAlpha>();
+			tween.duration = 1;
+			tween.eventReceiver = go;
+			tween.callWhenFinished = "TweenFinished";
+			toast = go.AddComponent<NGUIItemPickupDrawer>();
+			toast.label = EconomyScene.Child(go, "Amount").AddComponent<UILabel>();
+		});
+		return toast;
+	}
+
+	[Fact]
+	public void ARandomChestThrowsARolledPacketToItsMarkersAndThePickupsShowAToast()
+	{
+		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius"));
+		Hitable player = EconomyScene.World("m1", new Vector2(2, 5));
+		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
+		NGUIItemPickupDrawer toast = Toast();
+		GameObject key = ToastCoin("key", "keys"), stone = ToastCoin("stone", "stones");
+		RandomChest chest = null;
+		Engine.Build(() => {
+			var go = new GameObject("RandomChest");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(9, 5));
+			go.AddComponent<TargetMarker>().targets = new System.Collections.Generic.List<Vector2> { new Vector2(0, 2), new Vector2(0, 2.2f) };
+			go.AddComponent<LinearTrajectory>();
+			chest = go.AddComponent<RandomChest>();
+			chest.packets = new System.Collections.Generic.List<RandomChest.Packet> {
+				new RandomChest.Packet { obj = stone, count = 5, chance = 0 },
+				new RandomChest.Packet { obj = key, count = 2, chance = 1 } };
+		});
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		var sprite = toast.GetComponent<UISprite>();
+		Assert.False(sprite.enabled);
+
+		BroadcastedFunctions.OnDeath(chest.gameObject);
+		Engine.RunSeconds(2);
+		var thrown = Object.FindObjectsOfType<Collectable>();
+		Assert.Equal(2, thrown.Length);
+		Assert.All(thrown, c => Assert.InRange(Vector2.Distance(TileBase.WorldToLocal(c.transform.position), new Vector2(9, 7.1f)), 0, 0.15f));
+
+		player.transform.position = TileBase.LocalToWorld(new Vector2(9, 6.5f));
+		for (int i = 0; i < 200 && Resources.GetResource("keys") < 2; i++) Engine.Step();
+		Assert.Equal(2, Resources.GetResource("keys"));
+		Assert.True(sprite.enabled);
+		Assert.Equal("key", sprite.spriteName);
+		Assert.Equal("x 2", toast.label.text);
+		Engine.RunSeconds(2);
+		Assert.False(sprite.enabled);
+		NoExceptions();
+	}
 }

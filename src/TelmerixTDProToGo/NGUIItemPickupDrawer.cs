@@ -71,6 +71,7 @@ public class NGUIItemPickupDrawer : ShmUtils.Singleton<NGUIItemPickupDrawer> {
 					SetAmount((int)data.amount);
 				} else {
 					label.enabled = false;
+					SetAmount(1);
 				}
 				PickUpData.Put(data);
 			}
@@ -108,6 +109,7 @@ public class NGUIItemPickupDrawer : ShmUtils.Singleton<NGUIItemPickupDrawer> {
 					SetAmount((int)item.amount);
 				} else {
 					label.enabled = false;
+					SetAmount(1);
 				}
 				PickUpData.Put(item);
 			} else {
