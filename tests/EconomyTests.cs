@@ -811,6 +811,7 @@ public class EconomyTests
 				new RandomChest.Packet { obj = stone, count = 5, chance = 0 },
 				new RandomChest.Packet { obj = key, count = 2, chance = 1 } };
 		});
+		Engine.Build(() => Object.Instantiate(stone, TileBase.LocalToWorld(new Vector2(9, 7.3f)), Quaternion.identity));
 		EconomyScene.Open(MenuManager.Menu.HUD);
 		var sprite = toast.GetComponent<UISprite>();
 		Assert.False(sprite.enabled);
@@ -818,8 +819,8 @@ public class EconomyTests
 		BroadcastedFunctions.OnDeath(chest.gameObject);
 		Engine.RunSeconds(2);
 		var thrown = Object.FindObjectsOfType<Collectable>();
-		Assert.Equal(2, thrown.Length);
-		Assert.All(thrown, c => Assert.InRange(Vector2.Distance(TileBase.WorldToLocal(c.transform.position), new Vector2(9, 7.1f)), 0, 0.15f));
+		Assert.Equal(3, thrown.Length);
+		Assert.All(thrown.Where(c => c.type == "keys"), c => Assert.InRange(Vector2.Distance(TileBase.WorldToLocal(c.transform.position), new Vector2(9, 7.1f)), 0, 0.15f));
 
 		player.transform.position = TileBase.LocalToWorld(new Vector2(9, 6.5f));
 		for (int i = 0; i < 200 && Resources.GetResource("keys") < 2; i++) Engine.Step();
@@ -827,7 +828,13 @@ public class EconomyTests
 		Assert.True(sprite.enabled);
 		Assert.Equal("key", sprite.spriteName);
 		Assert.Equal("x 2", toast.label.text);
-		Engine.RunSeconds(2);
+		Assert.True(toast.label.enabled);
+		for (int i = 0; i < 200 && sprite.enabled && sprite.spriteName == "key"; i++) Engine.Step();
+		Assert.Equal(1, Resources.GetResource("stones"));
+		Assert.True(sprite.enabled);
+		Assert.Equal("stone", sprite.spriteName);
+		Assert.False(toast.label.enabled);
+		Engine.RunSeconds(1.2f);
 		Assert.False(sprite.enabled);
 		NoExceptions();
 	}
