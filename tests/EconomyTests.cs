@@ -838,4 +838,90 @@ public class EconomyTests
 		Assert.False(sprite.enabled);
 		NoExceptions();
 	}
+
+	[Fact]
+	public void APlacedCollectableIsSwappedAtStartOnlyWhenFarmedAndNotOnTheNewestMapsFirstPlays()
+	{
+		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"));
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LooterRadius");
+		GameObject key = Coin("Key", "keys", Coin("Stone", "stones"));
+		System.Func<string> placeAndCollect = () => {
+			Engine.Build(() => Object.Instantiate(key, TileBase.LocalToWorld(new Vector2(8, 5)), Quaternion.identity));
+			Engine.Run(2);
+			string placed = Object.FindObjectsOfType<Collectable>().Single().type;
+			player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+			Engine.RunSeconds(2);
+			player.transform.position = TileBase.LocalToWorld(new Vector2(5, 5));
+			Engine.Run(2);
+			return placed;
+		};
+		MapManager.lastUnlockedMap.value = 1;
+		Engine.Run(2);
+		Assert.Equal("keys", placeAndCollect());
+		MapManager.lastUnlockedMap.value = MapManager.Instance.currentMap;
+		Assert.Equal("keys", placeAndCollect());
+		MapManager.lastUnlockedMap.value = 1;
+		Assert.Equal("stones", placeAndCollect());
+		Assert.Equal(2, Resources.GetResource("keys"));
+		Assert.Equal(1, Resources.GetResource("stones"));
+		NoExceptions();
+	}
+
+	[Fact]
+	public void TheWhistleWorksOnlyWhileTheControlledOrcsAreNoMoreThanItsLevel()
+	{
+		OrcWhistleItem whistle = null;
+		EconomyScene.Managers(() => {
+			var go = EconomyScene.Child(EconomyScene.Category(0), "whistle");
+			go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "whistle";
+			var sprite = go.AddComponent<UISprite>();
+			sprite.atlas = EconomyScene.atlas;
+			sprite.spriteName = "whistle";
+			EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = "whistle", outer = new Rect(0, 0, 32, 32), inner = new Rect(0, 0, 32, 32) });
+			whistle = go.AddComponent<OrcWhistleItem>();
+			whistle.itemName = "whistle";
+			whistle.slot = Item.ItemSlot.Button;
+			whistle.itemLevels = new System.Collections.Generic.List<Item.ItemLevel>();
+			foreach (string level in new[] { "one", "two", "three" })
+			{
+				var call = EconomyScene.Child(go, level).AddComponent<CallPlayerFunction>();
+				call.functionName = "Orcontrol";
+				call.arg = 2;
+				whistle.itemLevels.Add(new Item.ItemLevel { levelObject = call.gameObject });
+			}
+		});
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		GameObject orc = Engine.Prefab(() => {
+			var go = new GameObject("Orc");
+			go.AddComponent<Hitable>();
+			go.AddComponent<SimpleHPHolder>().hp = 10;
+			go.AddComponent<TargetFollower>();
+			go.AddComponent<CombinedTargeter>().targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			go.AddComponent<Orcontrolable>();
+			return go;
+		});
+		Engine.Build(() => player.gameObject.AddComponent<Orcontroler>().orc = orc);
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		whistle.Add(3);
+		slot.Assign(whistle);
+		Engine.Run(2);
+
+		EconomyScene.Tap(slot);
+		Assert.Equal(2, Orcontroler.Instance.controledOrcs.Count);
+		EconomyScene.Tap(slot);
+		Assert.Equal(2, Orcontroler.Instance.controledOrcs.Count);
+		Assert.Equal(2, whistle.OwnedCount());
+
+		whistle.Upgrade(true);
+		Assert.False(whistle.CanBeUsed());
+		whistle.Upgrade(true);
+		EconomyScene.Tap(slot);
+		Assert.Equal(4, Orcontroler.Instance.controledOrcs.Count);
+		Assert.Equal(1, whistle.OwnedCount());
+		Assert.False(whistle.CanBeUsed());
+		NoExceptions();
+	}
 }
