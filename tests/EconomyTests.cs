@@ -637,4 +637,291 @@ public class EconomyTests
 		Assert.False(aura.gameObject.activeInHierarchy && aura.transform.parent == auras.transform);
 		NoExceptions();
 	}
+
+	// Shop in the map: the merchant, the inventory item, single-item buy buttons
+
+	[Fact]
+	public void AMerchantOpensTheStoreOnceWhenThePlayerComesNearAndOnlyNearHimSlotItemsSell()
+	{
+		Item potion = null;
+		EconomyScene.Managers(() => potion = SlotItem("potion"));
+		Hitable player = EconomyScene.World("m1", new Vector2(2, 5));
+		Engine.Build(() => {
+			var go = new GameObject("Merchant");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(10, 5));
+			go.AddComponent<Merchant>();
+			NTDSettings.Instance.playerSettings.storeAlwaysAvailable = false;
+		});
+		Resources.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		Engine.RunSeconds(2);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+
+		EconomyScene.Open(MenuManager.Menu.Store);
+		var button = EconomyScene.ButtonFor(potion);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+		Assert.Equal(0, potion.OwnedCount());
+		EconomyScene.Open(MenuManager.Menu.HUD);
+
+		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+		Engine.RunSeconds(2);
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		EconomyScene.Tap(button);
+		EconomyScene.Tap(button.buyButton);
+		Assert.Equal(1, potion.OwnedCount());
+		Assert.Equal(40, Resources.GetResource("gold"));
+
+		MenuManager.Instance.Back();
+		Engine.RunSeconds(1);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		player.transform.position = TileBase.LocalToWorld(new Vector2(2, 5));
+		Engine.RunSeconds(2);
+		Assert.False(Merchant.CanBuyItems());
+		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+		Engine.RunSeconds(2);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Assert.True(Merchant.CanBuyItems());
+		NoExceptions();
+	}
+
+	[Fact]
+	public void TheInventoryItemOpensTheStoreFromTheHudAndClosesItAgain()
+	{
+		Item bag = null;
+		EconomyScene.Managers(() => {
+			bag = SlotItem("bag");
+			bag.permanentItem = true;
+			bag.usesResource = false;
+			bag.gameObject.AddComponent<ActiveOpenInventory>();
+		});
+		EconomyScene.World("m1", new Vector2(5, 5));
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		slot.Assign(bag);
+		Engine.Run(2);
+
+		EconomyScene.Tap(slot);
+		Engine.RunSeconds(1);
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		bag.Use();
+		Engine.RunSeconds(1);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		NoExceptions();
+	}
+
+	static NGUISingleItemBuyButton SingleBuyButton(Item item)
+	{
+		NGUISingleItemBuyButton single = null;
+		Engine.Build(() => {
+			var go = EconomyScene.Child(EconomyScene.Menu(MenuManager.Menu.HUD), "Buy " + item.itemName);
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<UIButton>();
+			single = go.AddComponent<NGUISingleItemBuyButton>();
+			single.button = go.AddComponent<NGUIButtonChecker>();
+			single.label = EconomyScene.Child(go, "Label").AddComponent<UILabel>();
+			single.item = item;
+		});
+		return single;
+	}
+
+	[Fact]
+	public void ASingleItemButtonBuysItsItemUntilMaxedAndTheNoAdsItemStopsTheAds()
+	{
+		Item noAds = null, fullGame = null;
+		EconomyScene.Managers(() => {
+			noAds = EconomyScene.Item(EconomyScene.Category(0), "noads", 20);
+			noAds.maxCount = 1;
+			noAds.inShopDescription = "No more ads";
+			noAds.gameObject.AddComponent<DisableAdsOnBuy>();
+			fullGame = EconomyScene.Item(EconomyScene.Category(0), "fullgame", 50);
+			fullGame.gameObject.AddComponent<UnlockFullGameOnBuy>();
+		});
+		var buy = SingleBuyButton(noAds);
+		var buyFull = SingleBuyButton(fullGame);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		GlobalBannerManager.Instance.ActivateBanner();
+		Resources.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
+		Assert.Equal("No more ads", buy.label.text);
+		Assert.True(buyFull == null);
+
+		EconomyScene.Tap(buy);
+		Assert.Equal(1, noAds.OwnedCount());
+		Assert.Equal(30, Resources.GetResource("gold"));
+		Assert.True((bool)AdManager.removedAdsPermanently);
+		Assert.False(GlobalBannerManager.Instance.bannerActive);
+		EconomyScene.Tap(buy);
+		Assert.Equal(30, Resources.GetResource("gold"));
+
+		EconomyScene.Open(MenuManager.Menu.Store);
+		Assert.NotNull(EconomyScene.ButtonFor(noAds));
+		Assert.Null(EconomyScene.ButtonFor(fullGame));
+		NoExceptions();
+	}
+
+	// Loot: the random chest, a placed collectable swapped at start, the pickup toast
+
+	static GameObject ToastCoin(string name, string type, GameObject switchTo = null)
+	{
+		GameObject coin = Coin(name, type, switchTo);
+		Engine.Prefab(() => {
+			var sprite = EconomyScene.Child(coin, "Icon").AddComponent<NGUIInGameSprite>();
+			sprite.spriteName = name;
+			coin.GetComponent<Collectable>().notifySprite = sprite;
+			return coin;
+		});
+		EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 16), inner = new Rect(0, 0, 32, 16) });
+		return coin;
+	}
+
+	static NGUIItemPickupDrawer Toast()
+	{
+		NGUIItemPickupDrawer toast = null;
+		Engine.Build(() => {
+			var go = EconomyScene.Child(EconomyScene.Menu(MenuManager.Menu.HUD), "PickupToast");
+			go.transform.localScale = new Vector3(40, 40, 1);
+			go.AddComponent<UISprite>().atlas = EconomyScene.atlas;
+			var tween = go.AddComponent<TweenAlpha>();
+			tween.duration = 1;
+			tween.eventReceiver = go;
+			tween.callWhenFinished = "TweenFinished";
+			toast = go.AddComponent<NGUIItemPickupDrawer>();
+			toast.label = EconomyScene.Child(go, "Amount").AddComponent<UILabel>();
+		});
+		return toast;
+	}
+
+	[Fact]
+	public void ARandomChestThrowsARolledPacketToItsMarkersAndThePickupsShowAToast()
+	{
+		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius"));
+		Hitable player = EconomyScene.World("m1", new Vector2(2, 5));
+		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
+		NGUIItemPickupDrawer toast = Toast();
+		GameObject key = ToastCoin("key", "keys"), stone = ToastCoin("stone", "stones");
+		RandomChest chest = null;
+		Engine.Build(() => {
+			var go = new GameObject("RandomChest");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(9, 5));
+			go.AddComponent<TargetMarker>().targets = new System.Collections.Generic.List<Vector2> { new Vector2(0, 2), new Vector2(0, 2.2f) };
+			go.AddComponent<LinearTrajectory>();
+			chest = go.AddComponent<RandomChest>();
+			chest.packets = new System.Collections.Generic.List<RandomChest.Packet> {
+				new RandomChest.Packet { obj = stone, count = 5, chance = 0 },
+				new RandomChest.Packet { obj = key, count = 2, chance = 1 } };
+		});
+		Engine.Build(() => Object.Instantiate(stone, TileBase.LocalToWorld(new Vector2(9, 7.3f)), Quaternion.identity));
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		var sprite = toast.GetComponent<UISprite>();
+		Assert.False(sprite.enabled);
+
+		BroadcastedFunctions.OnDeath(chest.gameObject);
+		Engine.RunSeconds(2);
+		var thrown = Object.FindObjectsOfType<Collectable>();
+		Assert.Equal(3, thrown.Length);
+		Assert.All(thrown.Where(c => c.type == "keys"), c => Assert.InRange(Vector2.Distance(TileBase.WorldToLocal(c.transform.position), new Vector2(9, 7.1f)), 0, 0.15f));
+
+		player.transform.position = TileBase.LocalToWorld(new Vector2(9, 6.5f));
+		for (int i = 0; i < 200 && Resources.GetResource("keys") < 2; i++) Engine.Step();
+		Assert.Equal(2, Resources.GetResource("keys"));
+		Assert.True(sprite.enabled);
+		Assert.Equal("key", sprite.spriteName);
+		Assert.Equal("x 2", toast.label.text);
+		Assert.True(toast.label.enabled);
+		for (int i = 0; i < 200 && sprite.enabled && sprite.spriteName == "key"; i++) Engine.Step();
+		Assert.Equal(1, Resources.GetResource("stones"));
+		Assert.True(sprite.enabled);
+		Assert.Equal("stone", sprite.spriteName);
+		Assert.False(toast.label.enabled);
+		Engine.RunSeconds(1.2f);
+		Assert.False(sprite.enabled);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void APlacedCollectableIsSwappedAtStartOnlyWhenFarmedAndNotOnTheNewestMapsFirstPlays()
+	{
+		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"));
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LooterRadius");
+		GameObject key = Coin("Key", "keys", Coin("Stone", "stones"));
+		System.Func<string> placeAndCollect = () => {
+			Engine.Build(() => Object.Instantiate(key, TileBase.LocalToWorld(new Vector2(8, 5)), Quaternion.identity));
+			Engine.Run(2);
+			string placed = Object.FindObjectsOfType<Collectable>().Single().type;
+			player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+			Engine.RunSeconds(2);
+			player.transform.position = TileBase.LocalToWorld(new Vector2(5, 5));
+			Engine.Run(2);
+			return placed;
+		};
+		MapManager.lastUnlockedMap.value = 1;
+		Engine.Run(2);
+		Assert.Equal("keys", placeAndCollect());
+		MapManager.lastUnlockedMap.value = MapManager.Instance.currentMap;
+		Assert.Equal("keys", placeAndCollect());
+		MapManager.lastUnlockedMap.value = 1;
+		Assert.Equal("stones", placeAndCollect());
+		Assert.Equal(2, Resources.GetResource("keys"));
+		Assert.Equal(1, Resources.GetResource("stones"));
+		NoExceptions();
+	}
+
+	[Fact]
+	public void TheWhistleWorksOnlyWhileTheControlledOrcsAreNoMoreThanItsLevel()
+	{
+		OrcWhistleItem whistle = null;
+		EconomyScene.Managers(() => {
+			var go = EconomyScene.Child(EconomyScene.Category(0), "whistle");
+			go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "whistle";
+			var sprite = go.AddComponent<UISprite>();
+			sprite.atlas = EconomyScene.atlas;
+			sprite.spriteName = "whistle";
+			EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = "whistle", outer = new Rect(0, 0, 32, 32), inner = new Rect(0, 0, 32, 32) });
+			whistle = go.AddComponent<OrcWhistleItem>();
+			whistle.itemName = "whistle";
+			whistle.slot = Item.ItemSlot.Button;
+			whistle.itemLevels = new System.Collections.Generic.List<Item.ItemLevel>();
+			foreach (string level in new[] { "one", "two", "three" })
+			{
+				var call = EconomyScene.Child(go, level).AddComponent<CallPlayerFunction>();
+				call.functionName = "Orcontrol";
+				call.arg = 2;
+				whistle.itemLevels.Add(new Item.ItemLevel { levelObject = call.gameObject });
+			}
+		});
+		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
+		GameObject orc = Engine.Prefab(() => {
+			var go = new GameObject("Orc");
+			go.AddComponent<Hitable>();
+			go.AddComponent<SimpleHPHolder>().hp = 10;
+			go.AddComponent<TargetFollower>();
+			go.AddComponent<CombinedTargeter>().targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			go.AddComponent<Orcontrolable>();
+			return go;
+		});
+		Engine.Build(() => player.gameObject.AddComponent<Orcontroler>().orc = orc);
+		UISprite icon;
+		NGUIItemCaller slot = ItemSlotHud(out icon);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		whistle.Add(3);
+		slot.Assign(whistle);
+		Engine.Run(2);
+
+		EconomyScene.Tap(slot);
+		Assert.Equal(2, Orcontroler.Instance.controledOrcs.Count);
+		EconomyScene.Tap(slot);
+		Assert.Equal(2, Orcontroler.Instance.controledOrcs.Count);
+		Assert.Equal(2, whistle.OwnedCount());
+
+		whistle.Upgrade(true);
+		Assert.False(whistle.CanBeUsed());
+		whistle.Upgrade(true);
+		EconomyScene.Tap(slot);
+		Assert.Equal(4, Orcontroler.Instance.controledOrcs.Count);
+		Assert.Equal(1, whistle.OwnedCount());
+		Assert.False(whistle.CanBeUsed());
+		NoExceptions();
+	}
 }
