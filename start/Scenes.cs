@@ -25,7 +25,9 @@ public static class Scenes
 		GameObject managers = new GameObject("Managers");
 		Object.DontDestroyOnLoad(managers);
 		managers.AddComponent<GameVarManager>();
-		managers.AddComponent<ZalvovexAnalytics>().baseURL = server.Start();
+		ZalvovexAnalytics analytics = managers.AddComponent<ZalvovexAnalytics>();
+		analytics.baseURL = server.Start();
+		analytics.sendZalvovexAnalytics = true;
 
 		GameObject root = new GameObject("SplashRoot");
 		GameObject texture = new GameObject("SplashTexture");

@@ -94,11 +94,25 @@ public class ServicesTests : IDisposable
 		Assert.Contains(GA.events, e => e.eventName == "menu:MainMenu");
 		Assert.Contains(GA.events, e => e.eventName == "mapStart:Map1");
 		Assert.Equal(1, PlayerStatisticsManager.mapStartCount.value);
+
+		// a death pauses the game under the defeat popup; its report leaves with the next batch once the restarted map runs
+		PlayerMover.GetPlayerHitable().GotHit(new Damager(1000));
+		Engine.RunSeconds(5.1f);
+		Assert.Contains(GA.events, e => e.eventName == "death:Map1");
+		Assert.Equal("Defeat", Text("PopupTitle"));
+		Touch("PopupCancel");
+		Engine.RunSeconds(4);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		Engine.RunSeconds(ZalvovexAnalytics.Instance.updateWaitTime);
+		RunUntil(() => Scenes.server.events.Any(e => e["action"] == "deathRestart"));
+		Assert.Equal("0", Scenes.server.events.Single(e => e["action"] == "death")["lifeCount"]);
+		Assert.Equal(2, Scenes.server.events.Count(e => e["action"] == "mapStart"));
+		Assert.Equal(2, PlayerStatisticsManager.mapStartCount.value);
 		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void AnInterstitialAtGameStartFromTheThirdLaunchThenAdsAreCached()
+	public void AnInterstitialAtGameStartFromTheThirdLaunchThenAdsAreCachedAndShownAtMapStartAndDeath()
 	{
 		PlayerPrefsEnc.Instance.SetInt("playerStatisticsManager/startupCount", 2);
 		PlayerStatisticsManager.totalGameTime.value = 600;
@@ -111,6 +125,15 @@ public class ServicesTests : IDisposable
 		Assert.False(GlobalBannerManager.Instance.bannerActive);
 		AdManager.Instance.CacheAll();
 		Assert.Equal(new[] { "mapstart", "death", "mapstart_noads", "death_noads" }, GlobalInterstitialManager.Instance.cached);
+
+		// from the fourth map start an interstitial at map start and at death (the no-ads ones, ads being removed)
+		PlayerStatisticsManager.mapStartCount.value = 3;
+		Touch("PlayButton");
+		Engine.RunSeconds(4);
+		Assert.Equal(new[] { "mapstart_noads" }, GlobalInterstitialManager.Instance.shown);
+		PlayerMover.GetPlayerHitable().GotHit(new Damager(1000));
+		Engine.Step();
+		Assert.Equal(new[] { "mapstart_noads", "death_noads" }, GlobalInterstitialManager.Instance.shown);
 		Assert.Empty(Engine.exceptions);
 	}
 
