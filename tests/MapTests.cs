@@ -137,7 +137,7 @@ public class MapTests : IDisposable
 	}
 
 	[Fact]
-	public void ReachingTheEndOfTheMapGivesStarsUnlocksTheNextMapAndShowsThePopup()
+	public void J9_ReachingTheEndOfTheMapGivesStarsUnlocksTheNextMapAndShowsThePopupWithTimeAndStars()
 	{
 		Engine.RunSeconds(1);
 		float gems = ResourceManager.Instance.GetResource("gem");
@@ -151,5 +151,25 @@ public class MapTests : IDisposable
 		Assert.Equal(3, RewardManager.GetStarCount("Map1"));
 		Assert.Equal(gems + 1, ResourceManager.Instance.GetResource("gem"));
 		Assert.Equal(1, (int)MapManager.lastUnlockedMap);
+
+		// the popup counts the time up, then lights the stars one by one; Restart loads the map again
+		Engine.RunSeconds(3);
+		Assert.Equal(ZalvovexUtils.FormatTime(RewardManager.Instance.CurrentTime()), Label("EndTime"));
+		Assert.Equal("0:1:40", Label("EndRequiredTime"));
+		foreach (string star in new[] { "DeathStar", "TimeStar", "GemStar" })
+			Assert.Equal("star_on", GameObject.Find(star).GetComponent<UISprite>().spriteName);
+		TileBase finished = TileBase.Instance;
+		UICamera.Touch(GameObject.Find("EndRestartButton"));
+		Engine.RunSeconds(0.5f);
+		Assert.Equal("Loading 1/4", Label("PopupTitle"));
+		Engine.RunSeconds(3.5f);
+		Assert.False(finished);
+		Assert.Equal("Map1", TileBase.Instance.saveName);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+	}
+
+	static string Label(string name)
+	{
+		return GameObject.Find(name).GetComponent<UILabel>().text;
 	}
 }

@@ -158,7 +158,7 @@ public class MenuTests : IDisposable
 	}
 
 	[Fact]
-	public void J7_PlayShowsTheLoadingPopupWithATipThenLoadsTheMap()
+	public void J7_PlayRestartAndNextShowTheLoadingPopupWithATipThenLoadTheMap()
 	{
 		Boot();
 		Touch("PlayButton");
@@ -169,7 +169,36 @@ public class MenuTests : IDisposable
 		Assert.Equal("Splash", Application.loadedLevelName);
 		Engine.RunSeconds(1.5f);
 		Assert.Equal("Map1", Application.loadedLevelName);
+
+		// restart from the pause menu, then Next at the end of each map, up to a gate
+		TileBase first = TileBase.Instance;
+		Touch("PauseButton");
+		Touch("RestartButton");
+		Assert.Equal("Loading 1/4", Text("PopupTitle"));
+		Engine.RunSeconds(3.5f);
+		Assert.False(first);
+		Assert.Equal(MenuManager.Menu.HUD, Current);
+		WalkToTheEnd();
+		Touch("EndNextButton");
+		Assert.Equal("Loading 2/4", Text("PopupTitle"));
+		Engine.RunSeconds(3.5f);
+		Assert.Equal("Map2", Application.loadedLevelName);
+		WalkToTheEnd();
+		Touch("EndNextButton");
+		Assert.Equal("Gate", Text("PopupTitle"));
+		Touch("PopupOk");
+		Assert.Equal(MenuManager.Menu.Episodes, Current);
+		Assert.Equal("Map2", Application.loadedLevelName);
 		Assert.Empty(Engine.exceptions);
+	}
+
+	static void WalkToTheEnd()
+	{
+		Input.SetKey(KeyCode.UpArrow, true);
+		Engine.RunSeconds(8);
+		Input.SetKey(KeyCode.UpArrow, false);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(MenuManager.Menu.EndOfMap, Current);
 	}
 
 	[Fact]
