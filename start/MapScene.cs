@@ -19,10 +19,11 @@ public static class MapScene
 	public const float wallX = 10.5f;
 	public const int wallLength = 14;
 
-	public static void Build()
+	// The scene of the map saved under name.
+	public static void Build(string name)
 	{
 		MenuScene.BuildGUI();
-		BuildMap(Application.loadedLevelName);
+		BuildMap(name);
 	}
 
 	public static void BuildMap(string saveName)

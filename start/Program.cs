@@ -12,7 +12,7 @@ public static class Program
 		// what the game's server holds for this run: a message of the day and one promo code
 		Scenes.server.gameVars["MessageOfTheDay/NGUIMOTD/text"] = "Welcome to NTD!";
 		Scenes.server.promoCodes["NTDGEMS"] = "gems10";
-		Engine.LoadFirst("Splash");
+		Engine.LoadFirst(args.Length > 0 ? args[0] : "Splash");
 		Engine.RunSeconds(1);
 		string line;
 		while (!Engine.quit && (line = Console.ReadLine()) != null)

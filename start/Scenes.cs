@@ -1,4 +1,5 @@
 // The scenes, built in code as a Unity scene would hold them, registered by name.
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class Scenes
@@ -11,7 +12,8 @@ public static class Scenes
 		Comics.Add();
 		Engine.RegisterScene("Splash", Splash);
 		Engine.RegisterScene("Menu", MenuScene.Build);
-		foreach (string map in new[] { "Map1", "Map2", "Map3" }) Engine.RegisterScene(map, MapScene.Build);
+		foreach (string map in new[] { "Map1", "Map2", "Map3" }) Engine.RegisterScene(map, () => MapScene.Build(map));
+		Engine.RegisterScene("MapChooser", MapChooser);
 	}
 
 	public static void Stop()
@@ -19,16 +21,17 @@ public static class Scenes
 		server.Stop();
 	}
 
+	// The debug map list: a button per map, which loads that map.
+	static void MapChooser()
+	{
+		Managers();
+		new GameObject("MapChooser").AddComponent<MapChooser>().maps = new List<string> { "Map1", "Map2", "Map3" };
+	}
+
 	// The splash: LoadScene fades its texture in, loads the game variables, then the menus additively.
 	static void Splash()
 	{
-		GameObject managers = new GameObject("Managers");
-		Object.DontDestroyOnLoad(managers);
-		managers.AddComponent<GameVarManager>();
-		ZalvovexAnalytics analytics = managers.AddComponent<ZalvovexAnalytics>();
-		analytics.baseURL = server.Start();
-		analytics.sendZalvovexAnalytics = true;
-
+		Managers();
 		GameObject root = new GameObject("SplashRoot");
 		GameObject texture = new GameObject("SplashTexture");
 		texture.transform.parent = root.transform;
@@ -36,5 +39,16 @@ public static class Scenes
 		load.texture = texture.AddComponent<UITexture>();
 		load.root = root;
 		load.nextScene = "Menu";
+	}
+
+	// The managers the first scene holds and keeps: game variables and analytics against the server.
+	static void Managers()
+	{
+		GameObject managers = new GameObject("Managers");
+		Object.DontDestroyOnLoad(managers);
+		managers.AddComponent<GameVarManager>();
+		ZalvovexAnalytics analytics = managers.AddComponent<ZalvovexAnalytics>();
+		analytics.baseURL = server.Start();
+		analytics.sendZalvovexAnalytics = true;
 	}
 }

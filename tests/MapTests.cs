@@ -25,7 +25,7 @@ public class MapTests : IDisposable
 			UnityEngine.Object.DontDestroyOnLoad(managers);
 			managers.AddComponent<ZalvovexAnalytics>().baseURL = url;
 		});
-		Engine.RegisterScene("Map1", MapScene.Build);
+		Engine.RegisterScene("Map1", () => MapScene.Build("Map1"));
 		Engine.LoadFirst("Boot");
 		Application.LoadLevel("Map1");
 		Engine.Step();

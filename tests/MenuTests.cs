@@ -202,6 +202,20 @@ public class MenuTests : IDisposable
 	}
 
 	[Fact]
+	public void DebugMapListLoadsTheClickedMapOnceAndHidesItself()
+	{
+		Engine.LoadFirst("MapChooser");
+		Engine.Step();
+		GUILayout.Click("Map2");
+		Engine.RunSeconds(1);
+		Assert.Equal("Map2", TileBase.Instance.saveName);
+		Assert.NotNull(GameObject.Find("MapChooser"));
+		GUILayout.Click("Map3");
+		Engine.RunSeconds(1);
+		Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(TileBase)));
+	}
+
+	[Fact]
 	public void ContinueOnALockedGateOpensTheMapSelect()
 	{
 		Boot();

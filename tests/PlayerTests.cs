@@ -11,14 +11,14 @@ public class PlayerTests
 	{
 		World.Reset();
 		Checkpoint.Reset();
-		Engine.RegisterScene("Map1", Level);
-		Engine.RegisterScene("Map3", Level);
+		Engine.RegisterScene("Map1", () => Level("Map1"));
+		Engine.RegisterScene("Map3", () => Level("Map3"));
 	}
 
 	// A map scene as the start builds it, with the analytics the splash leaves behind.
-	static void Level()
+	static void Level(string name)
 	{
-		MapScene.Build();
+		MapScene.Build(name);
 		new GameObject("Analytics").AddComponent<ZalvovexAnalytics>();
 		GameObject.Find("Player").GetComponent<PlayerMover>().dodgeTime = 0.2f;
 	}

@@ -106,6 +106,7 @@ namespace UnityEngine {
 			Application.loadedLevel = -1;
 			Application.loadedLevelName = null;
 			Input.Clear();
+			GUILayout.clicks.Clear();
 			Resources.assets.Clear();
 		}
 

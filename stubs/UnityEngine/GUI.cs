@@ -19,7 +19,7 @@ namespace UnityEngine {
 	}
 
 	public static class GUILayout {
-		static List<string> clicks = new List<string>();
+		internal static List<string> clicks = new List<string>();
 		// Stand-in only: the next Button with this text returns true, once.
 		public static void Click(string label) { clicks.Add(label); }
 		public static bool Button(string text) { return clicks.Remove(text); }
