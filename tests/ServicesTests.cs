@@ -162,6 +162,8 @@ public class ServicesTests : IDisposable
 		Touch("RestorePurchasesButton");
 		Assert.Equal(1, GlobalIAPManager.Instance.restoreCount);
 		Assert.Equal("Restoring Purchases", Text("PopupTitle"));
+		Assert.Equal(0, Gems());
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]

@@ -59,9 +59,15 @@ public class GlobalIAPManager : ShmUtils.Singleton<GlobalIAPManager>
 		return true;
 	}
 
+	// The products are gathered as the plugin does (the GetIAPProduct message); the store restores the non-consumables it sold.
 	public void RestorePurchases()
 	{
 		restoreCount++;
+		var holders = new List<GlobalIAPInterface.IAPProductHolder>();
+		foreach (GameObject go in FindObjectsOfType(typeof(GameObject)))
+			go.SendMessage("GetIAPProduct", (GlobalIAPInterface.ProductCallback)holders.Add, SendMessageOptions.DontRequireReceiver);
+		foreach (var holder in holders)
+			if (bought.Contains(holder) && !holder.getProduct().consumable) holder.OnIAPProductPurchased(true);
 	}
 
 	public void OnCheatGUI()
