@@ -33,10 +33,18 @@ public static class MapScene
 		GameObject mapManagers = new GameObject("MapManagers");
 		mapManagers.AddComponent<ShmPool>();
 		mapManagers.AddComponent<MissionManager>();
-		mapManagers.AddComponent<NotificationManager>();
+		NotificationManager notes = mapManagers.AddComponent<NotificationManager>();
+		notes.panel = GameObject.Find("DynamicGUIFront");
+		notes.notificationBar = Engine.Prefab(() =>
+		{
+			GameObject bar = new GameObject("NotificationBar");
+			new GameObject("NotificationLabel") { transform = { parent = bar.transform } }.AddComponent<UILabel>();
+			return bar;
+		});
 		mapManagers.AddComponent<DeviceSpeedManager>();
 		mapManagers.AddComponent<DynamicLightMap>();
 		mapManagers.AddComponent<RVOSimulator>();
+		mapManagers.AddComponent<InGameTutorialManager>();
 
 		// the map: TileBase, its painted ground and its model planes
 		GameObject map = new GameObject("TileBase");

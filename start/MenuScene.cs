@@ -250,6 +250,15 @@ public static class MenuScene
 	{
 		GameObject hud = UI("HUD", root);
 		Changer("PauseButton", hud.transform, "II", new Vector3(400, 250), MenuManager.Menu.Pause, 0).GetComponent<NGUIButtonChecker>().key = ZalvovexInput.GenericKey.A2;
+		// the touch pad at the bottom left, which the input reads; the inverted controls swap it to the right
+		GameObject pad = UI("TouchPad", hud.transform);
+		pad.AddComponent<UIAnchor>().side = UIAnchor.Side.BottomLeft;
+		pad.AddComponent<BoxCollider>().size = new Vector3(300, 300, 1);
+		NGUITouchPad touchPad = pad.AddComponent<NGUITouchPad>();
+		touchPad.background = Sprite("TouchPadBg", pad.transform, "button").gameObject;
+		touchPad.marker = Sprite("TouchPadMarker", pad.transform, "button").gameObject;
+		(Object.FindObjectOfType(typeof(ZalvovexInput)) as ZalvovexInput).touchPad = touchPad;
+		hud.AddComponent<NGUIInvertedControls>();
 		return hud;
 	}
 

@@ -16,7 +16,7 @@ public class UICamera : MonoBehaviour {
 
 	// The camera of the first enabled UICamera.
 	public static Camera mainCamera {
-		get { return mList.Count > 0 ? mList[0].GetComponent<Camera>() : null; }
+		get { mList.RemoveAll(c => !c); return mList.Count > 0 ? mList[0].GetComponent<Camera>() : null; }
 	}
 
 	void OnEnable() {
@@ -45,6 +45,13 @@ public class UICamera : MonoBehaviour {
 			go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
 		}
 		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		EndTouch();
+	}
+
+	// A finger put down on go and held (down), or lifted from it (!down): OnPress only, so frames can run while it is held.
+	public static void Press(GameObject go, bool down) {
+		if (!BeginTouch(go)) return;
+		go.SendMessage("OnPress", down, SendMessageOptions.DontRequireReceiver);
 		EndTouch();
 	}
 

@@ -19,12 +19,13 @@ namespace UnityEngine {
 		static Dictionary<string, float> axes = new Dictionary<string, float>();
 		static Touch[] touchList = new Touch[0];
 		static bool[] buttons = new bool[3];
+		static string[] joysticks = new string[0];
 
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !lastKeys.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !keys.Contains(key) && lastKeys.Contains(key); }
 		public static float GetAxisRaw(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
-		public static string[] GetJoystickNames() { return new string[0]; }
+		public static string[] GetJoystickNames() { return joysticks; }
 
 		public static int touchCount { get { return touchList.Length; } }
 		public static Touch GetTouch(int index) { return touchList[index]; }
@@ -35,6 +36,7 @@ namespace UnityEngine {
 		// Stand-in only: the driver's hands. Down/Up show on the next frame after a change.
 		public static void SetKey(KeyCode key, bool down) { if (down) keys.Add(key); else keys.Remove(key); }
 		public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
+		public static void SetJoysticks(params string[] names) { joysticks = names; }
 		public static void SetTouches(params Touch[] touches) { touchList = touches; }
 		public static void SetMouse(Vector3 position, int button, bool down) { mousePosition = position; buttons[button] = down; }
 
@@ -44,6 +46,7 @@ namespace UnityEngine {
 		internal static void Clear() {
 			keys.Clear(); lastKeys.Clear(); axes.Clear();
 			touchList = new Touch[0];
+			joysticks = new string[0];
 			buttons = new bool[3];
 			mousePosition = Vector3.zero;
 		}
