@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -119,6 +120,171 @@ public class NearTests : IDisposable
 		from = X(player);
 		Engine.RunSeconds(0.5f);
 		Assert.InRange(X(player) - from, 1.35f, 1.55f);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static void Walk(KeyCode key, float seconds)
+	{
+		Input.SetKey(key, true);
+		Engine.RunSeconds(seconds);
+		Input.SetKey(key, false);
+		Engine.Run(1);
+	}
+
+	static List<string> Notifications()
+	{
+		var texts = new List<string>();
+		foreach (UILabel l in GameObject.Find("DynamicGUIFront").GetComponentsInChildren<UILabel>()) texts.Add(l.text);
+		return texts;
+	}
+
+	// A mission on the map: reach an area and dodge twice.
+	static Mission Mission()
+	{
+		Mission mission = null;
+		Engine.Build(() => {
+			mission = new GameObject("Scout") { transform = { parent = MissionManager.Instance.transform } }.AddComponent<Mission>();
+			mission.description = "Scout";
+			mission.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "mission-scout";
+			var reach = mission.gameObject.AddComponent<ReachAreaRequirement>();
+			reach.position = new Vector2(5.5f, 2.5f);
+			reach.orderString = "first";
+			reach.requirementGuid = "req-reach";
+			var dodges = mission.gameObject.AddComponent<EventCountRequirement>();
+			dodges.eventToHandle = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 2 };
+			dodges.requirementGuid = "req-dodges";
+		});
+		return mission;
+	}
+
+	[Fact]
+	public void J35_ReachingTheAreaCountsOnceAndIsKeptTillTheMissionIsDone()
+	{
+		Load();
+		Mission();
+		Walk(KeyCode.RightArrow, 0.5f);
+		Engine.RunSeconds(0.6f);
+		Assert.DoesNotContain("Completed: Reach the first designated area", Notifications());
+		Walk(KeyCode.RightArrow, 0.6f);
+		Engine.RunSeconds(0.6f);
+		Assert.Contains("Completed: Reach the first designated area", Notifications());
+
+		Engine.LoadFirst("Map1");	// the map again: the area stays reached, without a second notice
+		player = PlayerMover.Instance;
+		var mission = Mission();
+		Engine.RunSeconds(0.6f);
+		Assert.DoesNotContain("Completed: Reach the first designated area", Notifications());
+		player.Dodge();
+		Engine.RunSeconds(0.3f);
+		player.Dodge();
+		Engine.RunSeconds(0.6f);
+		Assert.False(mission);
+		Assert.Contains("Scout completed.", Notifications());
+		Assert.False(PlayerPrefsEnc.Instance.HasKey("req-reach"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static GameObject At(string name, Vector2 at)
+	{
+		var go = new GameObject(name);
+		go.transform.position = TileBase.LocalToWorld(at);
+		go.AddComponent<RareUpdateCaller>();
+		return go;
+	}
+
+	[Fact]
+	public void J36_AThingGoesWhenThePlayerIsCloseUnlessAWallIsBetween()
+	{
+		Load();
+		GameObject onPath = null, behindWall = null;
+		Engine.Build(() => {
+			onPath = At("Bush", new Vector2(4.5f, 2.5f));
+			onPath.AddComponent<DestroyWhenPlayerClose>();
+			behindWall = At("Crate", new Vector2(11.5f, 2.5f));
+			behindWall.AddComponent<DestroyWhenPlayerClose>().radius = 2;
+		});
+		Engine.Run(3);
+		Assert.True(onPath.activeSelf);
+		Walk(KeyCode.RightArrow, 0.8f);
+		Assert.False(onPath);	// not from a pool: destroyed
+		Walk(KeyCode.RightArrow, 2);
+		Assert.True(X(player) > 9.5f);
+		Assert.True(behindWall);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void J34_ComingCloseMovesTheTutorialOnOnlyFromItsStep()
+	{
+		Load();
+		ActivateTutorialWhenPlayerClose next = null, later = null;
+		Engine.Build(() => {
+			next = At("TutorialSpot", new Vector2(4.5f, 2.5f)).AddComponent<ActivateTutorialWhenPlayerClose>();
+			next.radius = 1;
+			later = At("LaterSpot", new Vector2(4.5f, 2.5f)).AddComponent<ActivateTutorialWhenPlayerClose>();
+			later.radius = 1;
+			later.startAt = 3;
+			later.setTo = 4;
+		});
+		ResourceManager.Instance.SetResource("tutorial", 1);
+		Engine.Run(3);
+		Assert.Equal(1, ResourceManager.Instance.GetResource("tutorial"));
+		Walk(KeyCode.RightArrow, 0.5f);
+		Assert.Equal(2, ResourceManager.Instance.GetResource("tutorial"));
+		Assert.False(next.enabled);
+		Assert.True(later.enabled);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static int Bubbles(string text)
+	{
+		int n = 0;
+		foreach (NGUISpeechBubble b in UnityEngine.Object.FindObjectsOfType(typeof(NGUISpeechBubble)))
+			if (b.gameObject.activeInHierarchy && b.text.text == text) n++;
+		return n;
+	}
+
+	// In-game tutorials on the map, with the tutorial bubble prefab the settings hold.
+	static InGameTutorial[] Tutorials()
+	{
+		var made = new InGameTutorial[3];
+		Engine.Build(() => {
+			NTDSettings.Instance.tutorialBubble = Engine.Prefab(() => {
+				var bubble = new GameObject("TutorialBubble");
+				bubble.AddComponent<NGUISpeechBubble>().text = bubble.AddComponent<UILabel>();
+				return bubble;
+			}).GetComponent<NGUISpeechBubble>();
+			string[] texts = { "Orcs follow you.", "Towers shoot orcs.", "Towers shoot orcs." };
+			Vector2[] places = { new Vector2(4.5f, 2.5f), new Vector2(7.5f, 8.5f), new Vector2(8.5f, 8.5f) };
+			for (int i = 0; i < 3; i++) {
+				var go = At("Tutorial" + i, places[i]);
+				made[i] = go.AddComponent<InGameTutorial>();
+				go.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "tut-" + Mathf.Min(i, 1);	// the last a copy of the second
+				made[i].tutorialText = texts[i];
+				made[i].detachedTutorialText = "";	// as Unity's serialization leaves it
+				made[i].noticeInRadius = 1;
+			}
+		});
+		return made;
+	}
+
+	[Fact]
+	public void J34_InGameTipsShowTillThePlayerComesCloseThenNeverAgainAndNearOnesMerge()
+	{
+		Load();
+		Tutorials();
+		Engine.Run(3);
+		Assert.Equal(1, Bubbles("Orcs follow you."));
+		Assert.Equal(1, Bubbles("Towers shoot orcs."));	// the copy within 3 of it keeps quiet
+		Walk(KeyCode.RightArrow, 0.5f);
+		Assert.Equal(0, Bubbles("Orcs follow you."));
+
+		Engine.LoadFirst("Map1");
+		Engine.Run(3);
+		Tutorials();
+		Engine.Run(3);
+		Assert.Equal(0, Bubbles("Orcs follow you."));
+		Assert.Equal(1, Bubbles("Towers shoot orcs."));
 		Assert.Empty(Engine.exceptions);
 	}
 }
