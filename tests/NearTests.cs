@@ -15,13 +15,13 @@ public class NearTests : IDisposable
 	{
 		World.Reset();
 		Checkpoint.Reset();
-		Engine.RegisterScene("Map1", Level);
+		Engine.RegisterScene("Map1", () => Level("Map1"));
 	}
 
 	// A map scene as the start builds it, with the analytics the splash leaves behind.
-	static void Level()
+	static void Level(string name)
 	{
-		MapScene.Build();
+		MapScene.Build(name);
 		new GameObject("Analytics").AddComponent<ZalvovexAnalytics>();
 	}
 
@@ -103,7 +103,7 @@ public class NearTests : IDisposable
 
 		World.Reset();
 		Checkpoint.Reset();
-		Engine.RegisterScene("Map1", Level);
+		Engine.RegisterScene("Map1", () => Level("Map1"));
 		GamepadCheckedAgain();
 		Input.SetJoysticks("Controller (XBOX 360 For Windows)");
 		Load();
