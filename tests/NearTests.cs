@@ -269,7 +269,7 @@ public class NearTests : IDisposable
 	}
 
 	[Fact]
-	public void J34_InGameTipsShowTillThePlayerComesCloseThenNeverAgainAndNearOnesMerge()
+	public void J34_InGameTipsShowTillThePlayerComesCloseThenUntilATutorialResetAndNearOnesMerge()
 	{
 		Load();
 		Tutorials();
@@ -285,6 +285,17 @@ public class NearTests : IDisposable
 		Engine.Run(3);
 		Assert.Equal(0, Bubbles("Orcs follow you."));
 		Assert.Equal(1, Bubbles("Towers shoot orcs."));
+
+		// the options' reset brings the seen tips back on the next load
+		MenuManager.Instance.ChangeMenu(MenuManager.Menu.Options);
+		Engine.RunSeconds(0.5f);
+		UICamera.Touch(GameObject.Find("ResetTutorialsButton"));
+		Engine.RunSeconds(0.5f);
+		Engine.LoadFirst("Map1");
+		Engine.Run(3);
+		Tutorials();
+		Engine.Run(3);
+		Assert.Equal(1, Bubbles("Orcs follow you."));
 		Assert.Empty(Engine.exceptions);
 	}
 }
