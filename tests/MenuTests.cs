@@ -132,11 +132,14 @@ public class MenuTests : IDisposable
 		Boot();
 		MapManager.lastUnlockedMap.value = 1;
 		RewardManager.ApplyStarCount("Map1", 2);
+		Gem.MarkGemCollected("Map1");
 
 		Touch("EpisodesButton");
 		Assert.Equal(MenuManager.Menu.Episodes, Current);
 		Assert.Equal("#star 2 / 6", Text("StarCounter"));
 		Assert.Equal(2, Enumerable.Range(1, 3).Count(s => GameObject.Find("MapStar1_" + s) != null));
+		Assert.NotNull(GameObject.Find("MapGem1"));
+		Assert.Null(GameObject.Find("MapGem2"));
 		Assert.True(GameObject.Find("MapButton2").GetComponent<UIButton>().isEnabled);
 		Assert.False(GameObject.Find("MapButton4").GetComponent<UIButton>().isEnabled);
 		Assert.NotNull(GameObject.Find("StarGate3"));
