@@ -352,6 +352,7 @@ public class EconomyTests
 		PlayerMover.GetPlayerHitable().transform.position = TileBase.LocalToWorld(new Vector2(10, 5));
 		for (int i = 0; i < 100 && !Shown("Found #gem Area"); i++) Engine.Step();
 		Assert.True(Shown("Found #gem Area"));
+		Assert.True(RewardManager.Instance.StarForGemZone());
 
 		BroadcastedFunctions.OnDeath(gem.gameObject);
 		Assert.True(Gem.IsGemCollected("m1"));
