@@ -125,7 +125,9 @@ public class PlayerTests
 		Assert.Equal(Color.red, checkpoint.renderer.material.color);
 		Assert.True(X(player) > 5.5f);
 
+		ResourceManager.Instance.SetResource("tutorial", 2);
 		Die();
+		Assert.Equal(0, ResourceManager.Instance.GetResource("tutorial"));	// the map's resource to reset on death
 		Engine.RunSeconds(5.1f);
 		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
 		Assert.Equal("Defeat", Popup.title.text);
