@@ -120,11 +120,13 @@ public class MapTests : IDisposable
 		Orc first = UnityEngine.Object.FindObjectOfType(typeof(Orc)) as Orc;
 		Assert.True(Vector2.Distance(TileBase.WorldToLocal(first.transform.position), MapScene.spawnerPos) < 4);
 
-		for (int i = 0; i < 55; i++)
+		int most = 0;
+		for (int i = 0; i < 55 * 50; i++)
 		{
-			Engine.RunSeconds(1);
-			Assert.True(OrcSpawner.orcCount <= TileBase.Instance.maxOrcCount);
+			Engine.Step();
+			most = Math.Max(most, UnityEngine.Object.FindObjectsOfType<Orc>().Count(o => !o.hitable.IsDead()));
 		}
+		Assert.Equal(TileBase.Instance.maxOrcCount, most);
 	}
 
 	[Fact]
