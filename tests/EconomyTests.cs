@@ -309,12 +309,13 @@ public class EconomyTests
 		Assert.False(Resources.UseResource(arrows, 11));
 		Assert.False(Resources.UseResource(arrows, 0));
 		Assert.True(Resources.UseResource(arrows, 4));
+		Assert.True(Resources.UseResource(arrows, 6));	// all that is left
 		Resources.SetResource(arrows, -3);
 		Assert.Equal(0, Resources.GetResource(arrows));
 
 		Resources.UnRegisterListener(listener, arrows);
 		Resources.AddResource(arrows, 1, ResourceManager.AdditionSource.pickup);
-		Assert.Equal(new float[] { 10, 6, 0 }, listener.seen);
+		Assert.Equal(new float[] { 10, 6, 0, 0 }, listener.seen);
 
 		Resources.AddResource(0, 5, ResourceManager.AdditionSource.extra);
 		Assert.Equal(0, Resources.GetResource(0));
