@@ -29,7 +29,7 @@ public class EconomyTests
 			add.amountToAdd = 5;
 		});
 		Engine.Run(2);
-		Resources.AddResource("gold", 100, ResourceManager.AdditionSource.extra);
+		Resources.AddResource("gold", 30, ResourceManager.AdditionSource.extra);	// just the price
 		EconomyScene.Open(MenuManager.Menu.Store);
 
 		var button = EconomyScene.ButtonFor(pack);
@@ -37,7 +37,7 @@ public class EconomyTests
 		EconomyScene.Tap(button.buyButton);
 
 		NoExceptions();
-		Assert.Equal(70, Resources.GetResource("gold"));
+		Assert.Equal(0, Resources.GetResource("gold"));
 		Assert.Equal(5, Resources.GetResource("gem"));
 		Assert.Equal(1, pack.OwnedCount());
 		Assert.Equal("x1", button.ownedLabel.text);
