@@ -219,6 +219,26 @@ public class MenuTests : IDisposable
 	}
 
 	[Fact]
+	public void J39_ResetProfileInTheOptionsClearsTheProgressAfterAsking()
+	{
+		Boot();
+		MapManager.lastUnlockedMap.value = 1;
+		RewardManager.ApplyStarCount("Map1", 3);
+		ResourceManager.Instance.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
+		ResourceManager.Instance.SaveGold();
+		Touch("OptionsButton");
+		Touch("ResetProfileButton");
+		Assert.StartsWith("If you continue you will permanently lose", Text("PopupText"));
+		Touch("PopupYes");
+		Assert.Equal(MenuManager.Menu.MainMenu, Current);
+		Assert.Equal(0, RewardManager.GetStarCount("Map1"));
+		Assert.Equal(0, (int)MapManager.lastUnlockedMap);
+		Assert.Equal(0, ResourceManager.Instance.GetResource("gold"));
+		Assert.Equal("Play!", Text("PlayButtonLabel"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void ContinueOnALockedGateOpensTheMapSelect()
 	{
 		Boot();
