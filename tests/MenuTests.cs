@@ -73,6 +73,14 @@ public class MenuTests : IDisposable
 		Assert.Equal(MenuManager.Menu.MainMenu, Current);
 		Assert.Equal("Play!", Text("PlayButtonLabel"));
 		Assert.Empty(Engine.exceptions);
+
+		// launched again soon after (no periodic download due yet): the splash itself loads the server's new variables
+		Scenes.Stop();
+		Engine.Reset();
+		Scenes.Register();
+		Scenes.server.gameVars["MessageOfTheDay/NGUIMOTD/text"] = "Relaunched";
+		Boot();
+		Assert.Equal("Relaunched", Text("MessageOfTheDayText"));
 	}
 
 	[Fact]
