@@ -402,6 +402,49 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void BurstCrawlerChargesRollsAtAnOrcAndIsStunnedWhenItRollsIntoAWall()
+	{
+		var crawler = World.Unit("Burst Crawler", Vector2.zero, 10, towerTeam: true);
+		BurstCrawler burst = null;
+		Engine.Build(() => {
+			var go = crawler.gameObject;
+			go.AddComponent<AudioController>().movementSound = new AudioClip();
+			var targeter = go.AddComponent<CombinedTargeter>();
+			targeter.targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			targeter.leadTarget = false;
+			burst = go.AddComponent<BurstCrawler>();
+			burst.animator = go.AddComponent<Animator>();
+			burst.burstSpeed = 4;
+			burst.burstCharge = 0.5f;
+			burst.burstTime = 0.5f;
+			burst.burstCooldown = 1;
+			burst.wallRadius = 0.3f;
+			go.AddComponent<TargetFollower>().enabled = false;
+		});
+		var orc = World.Unit("Orc", new Vector2(4, 0), 10);
+		Engine.RunSeconds(0.3f);
+		Assert.True(burst.animator.GetBool("rollstart"));
+		Assert.Equal(0, TileBase.WorldToLocal(crawler.transform.position).x, 2);
+		Engine.RunSeconds(0.5f);
+		Assert.True(burst.animator.GetBool("rolling"));
+		Engine.RunSeconds(0.4f);
+		float x = TileBase.WorldToLocal(crawler.transform.position).x;
+		Assert.InRange(x, 1.8f, 2.2f);
+		Assert.False(burst.animator.GetBool("rolling"));
+
+		Engine.Build(() => {
+			var wall = new GameObject("Wall");
+			wall.transform.position = TileBase.LocalToWorld(new Vector2(x + 0.8f, 0));
+			wall.AddComponent<BoxCollider>();
+		});
+		Engine.RunSeconds(1.5f);
+		Assert.True(burst.isStunned);
+		Assert.True(burst.animator.GetBool("stunned"));
+		Assert.InRange(TileBase.WorldToLocal(crawler.transform.position).x, x, x + 0.4f);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void FalloffDamageIsFullNearTheCentreAndFadesToTheEdge()
 	{
 		var centre = World.Unit("Centre", new Vector2(0.3f, 0), 20);
