@@ -82,7 +82,13 @@ public class MenuTests : IDisposable
 		Assert.Null(GameObject.Find("BackButton"));
 		Assert.Null(GameObject.Find("Options"));
 
-		Touch("OptionsButton");
+		// the change fades the screen out and holds the old menu till the fade is over, then the fade goes
+		UICamera.Touch(GameObject.Find("OptionsButton"));
+		Engine.Step();
+		Assert.NotNull(GameObject.Find("fade"));
+		Assert.NotNull(GameObject.Find("MainMenu"));
+		Engine.RunSeconds(0.5f);
+		Assert.Null(GameObject.Find("fade"));
 		Assert.Equal(MenuManager.Menu.Options, Current);
 		Assert.NotNull(GameObject.Find("BackButton"));
 		Assert.Null(GameObject.Find("MainMenu"));
