@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -527,6 +528,50 @@ public class CombatTests
 		Assert.Equal(new Vector2(-4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
 		Targeter.ResetTargeters(targeter.gameObject);
 		Assert.Equal(new Vector2(4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
+	}
+
+	[Fact]
+	public void J17_TowerFiresItsBurstThenReloadsWhileItsAimArrowPlaysAimAndReload()
+	{
+		var tower = World.Unit("Tower", Vector2.zero, 10, towerTeam: true);
+		var orc = World.Unit("Orc", new Vector2(3, 0), 100);
+		var shot = ShotPrefab(go => { var d = go.AddComponent<DamageInRadius>(); d.radius = 1; d.damager = new Damager(1); });
+		var arrow = Engine.Prefab(() => {
+			var go = new GameObject("Aim Arrow");
+			go.AddComponent<MeshFilter>();
+			go.AddComponent<MeshRenderer>();
+			go.AddComponent<NGUIInGameSprite>();
+			go.AddComponent<NGUIAnimatedSprite>().animations = new List<NGUIAnimatedSprite.SpriteAnimation> {
+				new NGUIAnimatedSprite.SpriteAnimation { name = "aim", frames = new List<string> { "aim0", "aim1", "aim2" } },
+				new NGUIAnimatedSprite.SpriteAnimation { name = "reload", frames = new List<string> { "reload0", "reload1", "reload2" } },
+			};
+			return go;
+		});
+		Engine.Build(() => {
+			var go = tower.gameObject;
+			go.AddComponent<TargetMarker>();
+			go.AddComponent<CombinedTargeter>().targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			go.AddComponent<LinearTrajectory>();
+			var t = go.AddComponent<Tower>();
+			t.shot = shot.GetComponent<Shot>();
+			t.aimArrowPrefab = arrow;
+			t.aimTime = 0.5f;
+			t.shots = 3;
+			t.reloadTime = 2;
+			t.targetRandomRadius = 0;
+		});
+		Engine.RunSeconds(0.3f);
+		var sprite = tower.GetComponentInChildren<NGUIInGameSprite>();
+		Assert.StartsWith("aim", sprite.spriteName);
+		Engine.RunSeconds(2.2f);
+		Assert.Equal(97, orc.hp);
+		Assert.StartsWith("reload", sprite.spriteName);
+		Engine.RunSeconds(1);
+		Assert.Equal(97, orc.hp);
+		Assert.Equal("reload2", sprite.spriteName);
+		Engine.RunSeconds(1.2f);
+		Assert.Equal(96, orc.hp);
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
