@@ -355,6 +355,30 @@ public class SoundTests
 		Assert.Empty(Engine.exceptions);
 	}
 
+	// A one-shot sound object (as spawned on a death) plays its clip once and goes back to the pool when it is over.
+	[Fact]
+	public void SoundAndDespawnPlaysItsClipOnceThenGoesBackToThePool()
+	{
+		var boom = new AudioClip();
+		typeof(AudioClip).GetProperty("length").SetValue(boom, 1f);
+		Engine.Build(() => MiscWorld.Settings().AddComponent<VolumeManager>());
+		var prefab = Engine.Prefab(() => {
+			var go = new GameObject("Boom");
+			go.AddComponent<SoundAndDespawn>().sound = boom;
+			return go;
+		});
+		GameObject sound = ShmPool.Spawn(prefab);
+		Engine.Run(3);
+		AudioSource speech = sound.transform.Find("Speech").GetComponent<AudioSource>();
+		Assert.Same(boom, speech.clip);
+		Assert.True(speech.isPlaying);
+		Engine.RunSeconds(0.8f);
+		Assert.True(sound.activeSelf);
+		Engine.RunSeconds(0.3f);
+		Assert.False(sound.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
 	[Fact]
 	public void LowVolumeMutesAndMusicOnUnmutes()
 	{
