@@ -579,6 +579,56 @@ public class TutorialTests
 		Assert.False(dodgeStep.gameObject.activeSelf);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	// A trigger listens only while the tutorial is inside its range and moves it on after its count of events;
+	// with the tutorial off, or past its range, it goes at once. A touch moves it on only after its first second.
+	[Fact]
+	public void TriggerEventsAndTouchesSetTheTutorialLevel()
+	{
+		TutorialTriggerEvent Trigger(float enableAt, float disableAt)
+		{
+			TutorialTriggerEvent t = null;
+			Engine.Build(() => {
+				t = new GameObject("Trigger").AddComponent<TutorialTriggerEvent>();
+				t.enableAt = enableAt;
+				t.disableAt = disableAt;
+				t.triggerEvent = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 2 };
+			});
+			Engine.Step();
+			return t;
+		}
+		void Dodge() { NTDEvent.ReportEvent(new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 }); Engine.Step(); }
+
+		Engine.Build(() => MiscWorld.Settings());
+		Assert.False(Trigger(0, 2));
+
+		ResourceManager.Instance.SetResource("tutorial", 3);
+		Assert.False(Trigger(1, 2));
+		var later = Trigger(4, 5);
+		var now = Trigger(2, 4);
+		Dodge();
+		Assert.Equal(3f, ResourceManager.Instance.GetResource("tutorial"));
+		Dodge();
+		Assert.Equal(4f, ResourceManager.Instance.GetResource("tutorial"));
+		Dodge();
+		Dodge();
+		Assert.True(later);
+		Assert.Equal(4f, ResourceManager.Instance.GetResource("tutorial"));
+
+		ContinueTutorialOnTouch touch = null;
+		Engine.Build(() => {
+			touch = new GameObject("Got it").AddComponent<ContinueTutorialOnTouch>();
+			touch.targetTutorialLevel = 6;
+		});
+		Engine.RunSeconds(0.5f);
+		UICamera.Touch(touch.gameObject);
+		Assert.Equal(4f, ResourceManager.Instance.GetResource("tutorial"));
+		Engine.RunSeconds(0.6f);
+		UICamera.Touch(touch.gameObject);
+		Assert.Equal(6f, ResourceManager.Instance.GetResource("tutorial"));
+		Assert.False(touch);
+		Assert.Empty(Engine.exceptions);
+	}
 }
 
 [Collection("Engine")]
