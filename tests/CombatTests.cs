@@ -78,6 +78,25 @@ public class CombatTests
 		Assert.Empty(Engine.exceptions);
 	}
 
+	// The resource-driven bar (the player's HP in the HUD): its material is cut off at the resource's share of its max.
+	[Fact]
+	public void HealthBarCutsItsMaterialAtTheResourcesShareOfItsMax()
+	{
+		Renderer bar = null;
+		Engine.Build(() => {
+			var go = new GameObject("Health Bar");
+			bar = go.AddComponent<MeshRenderer>();
+			bar.sharedMaterial = new Material(Shader.Find("Unlit/Transparent Cutout"));
+			go.AddComponent<HealthBar>().resource = "HP";
+		});
+		Engine.Run(2);
+		Assert.Equal(1f, bar.material.GetFloat("_AlphaCutoff"), 3);
+		ResourceManager.Instance.SetResource("HP", 25);
+		Engine.Step();
+		Assert.Equal(0.25f, bar.material.GetFloat("_AlphaCutoff"), 3);
+		Assert.Empty(Engine.exceptions);
+	}
+
 	static T Hazard<T>(Vector2 at, System.Action<T> setup) where T : Component
 	{
 		T comp = null;
