@@ -614,6 +614,7 @@ public class TutorialTests
 		Dodge();
 		Assert.True(later);
 		Assert.Equal(4f, ResourceManager.Instance.GetResource("tutorial"));
+		Object.Destroy(now.gameObject);	// as the level's end does: it stops listening (the event list is static)
 
 		ContinueTutorialOnTouch touch = null;
 		Engine.Build(() => {
