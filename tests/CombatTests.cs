@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -74,6 +75,25 @@ public class CombatTests
 		Assert.True(unit);
 		Engine.RunSeconds(1.1f);
 		Assert.False(unit);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// The resource-driven bar (the player's HP in the HUD): its material is cut off at the resource's share of its max.
+	[Fact]
+	public void HealthBarCutsItsMaterialAtTheResourcesShareOfItsMax()
+	{
+		Renderer bar = null;
+		Engine.Build(() => {
+			var go = new GameObject("Health Bar");
+			bar = go.AddComponent<MeshRenderer>();
+			bar.sharedMaterial = new Material(Shader.Find("Unlit/Transparent Cutout"));
+			go.AddComponent<HealthBar>().resource = "HP";
+		});
+		Engine.Run(2);
+		Assert.Equal(1f, bar.material.GetFloat("_AlphaCutoff"), 3);
+		ResourceManager.Instance.SetResource("HP", 25);
+		Engine.Step();
+		Assert.Equal(0.25f, bar.material.GetFloat("_AlphaCutoff"), 3);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -402,6 +422,49 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void BurstCrawlerChargesRollsAtAnOrcAndIsStunnedWhenItRollsIntoAWall()
+	{
+		var crawler = World.Unit("Burst Crawler", Vector2.zero, 10, towerTeam: true);
+		BurstCrawler burst = null;
+		Engine.Build(() => {
+			var go = crawler.gameObject;
+			go.AddComponent<AudioController>().movementSound = new AudioClip();
+			var targeter = go.AddComponent<CombinedTargeter>();
+			targeter.targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			targeter.leadTarget = false;
+			burst = go.AddComponent<BurstCrawler>();
+			burst.animator = go.AddComponent<Animator>();
+			burst.burstSpeed = 4;
+			burst.burstCharge = 0.5f;
+			burst.burstTime = 0.5f;
+			burst.burstCooldown = 1;
+			burst.wallRadius = 0.3f;
+			go.AddComponent<TargetFollower>().enabled = false;
+		});
+		var orc = World.Unit("Orc", new Vector2(4, 0), 10);
+		Engine.RunSeconds(0.3f);
+		Assert.True(burst.animator.GetBool("rollstart"));
+		Assert.Equal(0, TileBase.WorldToLocal(crawler.transform.position).x, 2);
+		Engine.RunSeconds(0.5f);
+		Assert.True(burst.animator.GetBool("rolling"));
+		Engine.RunSeconds(0.4f);
+		float x = TileBase.WorldToLocal(crawler.transform.position).x;
+		Assert.InRange(x, 1.8f, 2.2f);
+		Assert.False(burst.animator.GetBool("rolling"));
+
+		Engine.Build(() => {
+			var wall = new GameObject("Wall");
+			wall.transform.position = TileBase.LocalToWorld(new Vector2(x + 0.8f, 0));
+			wall.AddComponent<BoxCollider>();
+		});
+		Engine.RunSeconds(1.5f);
+		Assert.True(burst.isStunned);
+		Assert.True(burst.animator.GetBool("stunned"));
+		Assert.InRange(TileBase.WorldToLocal(crawler.transform.position).x, x, x + 0.4f);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void FalloffDamageIsFullNearTheCentreAndFadesToTheEdge()
 	{
 		var centre = World.Unit("Centre", new Vector2(0.3f, 0), 20);
@@ -484,6 +547,50 @@ public class CombatTests
 		Assert.Equal(new Vector2(-4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
 		Targeter.ResetTargeters(targeter.gameObject);
 		Assert.Equal(new Vector2(4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
+	}
+
+	[Fact]
+	public void J17_TowerFiresItsBurstThenReloadsWhileItsAimArrowPlaysAimAndReload()
+	{
+		var tower = World.Unit("Tower", Vector2.zero, 10, towerTeam: true);
+		var orc = World.Unit("Orc", new Vector2(3, 0), 100);
+		var shot = ShotPrefab(go => { var d = go.AddComponent<DamageInRadius>(); d.radius = 1; d.damager = new Damager(1); });
+		var arrow = Engine.Prefab(() => {
+			var go = new GameObject("Aim Arrow");
+			go.AddComponent<MeshFilter>();
+			go.AddComponent<MeshRenderer>();
+			go.AddComponent<NGUIInGameSprite>();
+			go.AddComponent<NGUIAnimatedSprite>().animations = new List<NGUIAnimatedSprite.SpriteAnimation> {
+				new NGUIAnimatedSprite.SpriteAnimation { name = "aim", frames = new List<string> { "aim0", "aim1", "aim2" } },
+				new NGUIAnimatedSprite.SpriteAnimation { name = "reload", frames = new List<string> { "reload0", "reload1", "reload2" } },
+			};
+			return go;
+		});
+		Engine.Build(() => {
+			var go = tower.gameObject;
+			go.AddComponent<TargetMarker>();
+			go.AddComponent<CombinedTargeter>().targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
+			go.AddComponent<LinearTrajectory>();
+			var t = go.AddComponent<Tower>();
+			t.shot = shot.GetComponent<Shot>();
+			t.aimArrowPrefab = arrow;
+			t.aimTime = 0.5f;
+			t.shots = 3;
+			t.reloadTime = 2;
+			t.targetRandomRadius = 0;
+		});
+		Engine.RunSeconds(0.3f);
+		var sprite = tower.GetComponentInChildren<NGUIInGameSprite>();
+		Assert.StartsWith("aim", sprite.spriteName);
+		Engine.RunSeconds(2.2f);
+		Assert.Equal(97, orc.hp);
+		Assert.StartsWith("reload", sprite.spriteName);
+		Engine.RunSeconds(1);
+		Assert.Equal(97, orc.hp);
+		Assert.Equal("reload2", sprite.spriteName);
+		Engine.RunSeconds(1.2f);
+		Assert.Equal(96, orc.hp);
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]

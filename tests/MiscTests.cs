@@ -355,6 +355,30 @@ public class SoundTests
 		Assert.Empty(Engine.exceptions);
 	}
 
+	// A one-shot sound object (as spawned on a death) plays its clip once and goes back to the pool when it is over.
+	[Fact]
+	public void SoundAndDespawnPlaysItsClipOnceThenGoesBackToThePool()
+	{
+		var boom = new AudioClip();
+		typeof(AudioClip).GetProperty("length").SetValue(boom, 1f);
+		Engine.Build(() => MiscWorld.Settings().AddComponent<VolumeManager>());
+		var prefab = Engine.Prefab(() => {
+			var go = new GameObject("Boom");
+			go.AddComponent<SoundAndDespawn>().sound = boom;
+			return go;
+		});
+		GameObject sound = ShmPool.Spawn(prefab);
+		Engine.Run(3);
+		AudioSource speech = sound.transform.Find("Speech").GetComponent<AudioSource>();
+		Assert.Same(boom, speech.clip);
+		Assert.True(speech.isPlaying);
+		Engine.RunSeconds(0.8f);
+		Assert.True(sound.activeSelf);
+		Engine.RunSeconds(0.3f);
+		Assert.False(sound.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
 	[Fact]
 	public void LowVolumeMutesAndMusicOnUnmutes()
 	{
@@ -553,6 +577,57 @@ public class TutorialTests
 		Engine.Step();
 		Assert.Equal(2f, ResourceManager.Instance.GetResource("tutorial"));
 		Assert.False(dodgeStep.gameObject.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// A trigger listens only while the tutorial is inside its range and moves it on after its count of events;
+	// with the tutorial off, or past its range, it goes at once. A touch moves it on only after its first second.
+	[Fact]
+	public void TriggerEventsAndTouchesSetTheTutorialLevel()
+	{
+		TutorialTriggerEvent Trigger(float enableAt, float disableAt)
+		{
+			TutorialTriggerEvent t = null;
+			Engine.Build(() => {
+				t = new GameObject("Trigger").AddComponent<TutorialTriggerEvent>();
+				t.enableAt = enableAt;
+				t.disableAt = disableAt;
+				t.triggerEvent = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 2 };
+			});
+			Engine.Step();
+			return t;
+		}
+		void Dodge() { NTDEvent.ReportEvent(new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 }); Engine.Step(); }
+
+		Engine.Build(() => MiscWorld.Settings());
+		Assert.False(Trigger(0, 2));
+
+		ResourceManager.Instance.SetResource("tutorial", 3);
+		Assert.False(Trigger(1, 2));
+		var later = Trigger(4, 5);
+		var now = Trigger(2, 4);
+		Dodge();
+		Assert.Equal(3f, ResourceManager.Instance.GetResource("tutorial"));
+		Dodge();
+		Assert.Equal(4f, ResourceManager.Instance.GetResource("tutorial"));
+		Dodge();
+		Dodge();
+		Assert.True(later);
+		Assert.Equal(4f, ResourceManager.Instance.GetResource("tutorial"));
+		Object.Destroy(now.gameObject);	// as the level's end does: it stops listening (the event list is static)
+
+		ContinueTutorialOnTouch touch = null;
+		Engine.Build(() => {
+			touch = new GameObject("Got it").AddComponent<ContinueTutorialOnTouch>();
+			touch.targetTutorialLevel = 6;
+		});
+		Engine.RunSeconds(0.5f);
+		UICamera.Touch(touch.gameObject);
+		Assert.Equal(4f, ResourceManager.Instance.GetResource("tutorial"));
+		Engine.RunSeconds(0.6f);
+		UICamera.Touch(touch.gameObject);
+		Assert.Equal(6f, ResourceManager.Instance.GetResource("tutorial"));
+		Assert.False(touch);
 		Assert.Empty(Engine.exceptions);
 	}
 }
