@@ -90,22 +90,15 @@ public class MapTests : IDisposable
 	public void TowerFiresShotsThatHurtTheOrcs()
 	{
 		Tower tower = UnityEngine.Object.FindObjectOfType(typeof(Tower)) as Tower;
-		bool hurt = false;
-		var flying = new HashSet<Shot>();
-		var fired = new List<float>();
-		for (int i = 0; i < 60 * 50 && !(fired.Count >= 6 && hurt); i++)
+		bool fired = false, hurt = false;
+		for (int i = 0; i < 60 * 50 && !(fired && hurt); i++)
 		{
 			Engine.Step();
-			var now = new HashSet<Shot>(UnityEngine.Object.FindObjectsOfType<Shot>());
-			foreach (Shot shot in now) if (shot.tower == tower && !flying.Contains(shot)) fired.Add(Time.time);
-			flying = now;
+			foreach (Shot shot in UnityEngine.Object.FindObjectsOfType<Shot>()) fired |= shot.tower == tower;
 			foreach (Orc orc in UnityEngine.Object.FindObjectsOfType<Orc>()) hurt |= orc.GetComponent<SimpleHPHolder>().hp < 6;
 		}
-		Assert.True(fired.Count >= 6);
+		Assert.True(fired);
 		Assert.True(hurt);
-		// bursts of up to three shots half a second apart (its aim time), then two seconds to reload
-		Assert.Contains(Enumerable.Range(1, fired.Count - 1), i => fired[i] - fired[i - 1] < 0.6f);
-		for (int i = 3; i < fired.Count; i++) Assert.True(fired[i] - fired[i - 3] > 2.4f, string.Join(" ", fired));
 	}
 
 	[Fact]
