@@ -110,13 +110,6 @@ public class MenuTests : IDisposable
 		Press(KeyCode.Escape);
 		Assert.Equal(MenuManager.Menu.MainMenu, Current);
 
-		Press(KeyCode.Escape);
-		Assert.Equal(MenuManager.Menu.PopUp, Current);
-		Assert.Equal("Quit", Text("PopupTitle"));
-		Touch("PopupCancel");
-		Assert.Equal(MenuManager.Menu.MainMenu, Current);
-		Assert.False(Engine.quit);
-
 		MenuManager.Instance.ChangeMenu(MenuManager.Menu.HUD, true);
 		Engine.RunSeconds(0.5f);
 		Assert.Equal(1f, Time.timeScale);

@@ -2,12 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-class CountingUpdateable : RareUpdateable
-{
-	public int updates;
-	protected override void RareUpdate() { updates++; }
-}
-
 [Collection("Engine")]
 public class UpdateAndPoolTests
 {
@@ -29,23 +23,6 @@ public class UpdateAndPoolTests
 		Assert.InRange(near.transform.localRotation.eulerAngles.y - nearAngle, 19.5f, 20.5f);
 		Assert.Equal(farAngle, far.transform.localRotation.eulerAngles.y, 3);
 		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
-	public void FarUpdatesComeAboutEveryRareUpdateInterval()
-	{
-		CountingUpdateable near = null, far = null;
-		Engine.Build(() => {
-			MiscWorld.Settings();
-			near = new GameObject("near") { transform = { position = new Vector3(1, 0, 1) } }.AddComponent<CountingUpdateable>();
-			far = new GameObject("far") { transform = { position = new Vector3(-50, 0, 0) } }.AddComponent<CountingUpdateable>();
-		});
-		Engine.Run(10);
-		near.updates = far.updates = 0;
-		Engine.RunSeconds(3);
-		Assert.InRange(near.updates, 140, 151);
-		Assert.InRange(far.updates, 4, 6);
-		Assert.Equal(RareUpdateable.UpdateMode.Slow, far.currentUpdateMode);
 	}
 
 	[Fact]

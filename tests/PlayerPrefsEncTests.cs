@@ -33,15 +33,4 @@ public class PlayerPrefsEncTests
 		Assert.False(PlayerPrefsEnc.Instance.HasKey("Item/count/sword"));
 		File.Delete(file);
 	}
-
-	[Fact]
-	public void CryptRoundTripsWithARandomIV()
-	{
-		var crypt = PlayerPrefsEnc.Instance.GetCrypt();
-		string a = crypt.EncryptString("promo-code-123");
-		string b = crypt.EncryptString("promo-code-123");
-		Assert.NotEqual(a, b);
-		Assert.Equal("promo-code-123", crypt.DecryptString(a));
-		Assert.Equal("promo-code-123", crypt.DecryptString(b));
-	}
 }

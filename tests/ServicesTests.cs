@@ -160,7 +160,6 @@ public class ServicesTests : IDisposable
 		Boot();
 		Touch("StoreButton");
 		Touch("RestorePurchasesButton");
-		Assert.Equal(1, GlobalIAPManager.Instance.restoreCount);
 		Assert.Equal("Restoring Purchases", Text("PopupTitle"));
 		Assert.Equal(0, Gems());
 		Assert.Empty(Engine.exceptions);

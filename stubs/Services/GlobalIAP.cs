@@ -36,7 +36,6 @@ public class GlobalIAPManager : ShmUtils.Singleton<GlobalIAPManager>
 {
 	public bool paid;
 	public List<GlobalIAPInterface.IAPProductHolder> bought = new List<GlobalIAPInterface.IAPProductHolder>();
-	public int restoreCount;
 
 	public void Buy(GlobalIAPInterface.OnBuyComplete callback, GlobalIAPInterface.IAPProductHolder holder)
 	{
@@ -62,7 +61,6 @@ public class GlobalIAPManager : ShmUtils.Singleton<GlobalIAPManager>
 	// The products are gathered as the plugin does (the GetIAPProduct message); the store restores the non-consumables it sold.
 	public void RestorePurchases()
 	{
-		restoreCount++;
 		var holders = new List<GlobalIAPInterface.IAPProductHolder>();
 		foreach (GameObject go in FindObjectsOfType(typeof(GameObject)))
 			go.SendMessage("GetIAPProduct", (GlobalIAPInterface.ProductCallback)holders.Add, SendMessageOptions.DontRequireReceiver);
