@@ -16,15 +16,13 @@ namespace UnityEngine {
 		public float maxDistance = 500f;
 		public float dopplerLevel = 1f;
 		public AudioRolloffMode rolloffMode;
-		public AudioClip lastOneShot { get; private set; }
 
 		public bool isPlaying { get { return playing && clip != null; } }
 		public void Play() { playing = true; }
 		public void Stop() { playing = false; }
 		public void Pause() { playing = false; }
-		// Stand-in: the last one-shot clip is kept in lastOneShot.
 		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; }
+		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 
 	public class AudioListener : Behaviour {
