@@ -123,14 +123,6 @@ public class NearTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
-	static void Walk(KeyCode key, float seconds)
-	{
-		Input.SetKey(key, true);
-		Engine.RunSeconds(seconds);
-		Input.SetKey(key, false);
-		Engine.Run(1);
-	}
-
 	static List<string> Notifications()
 	{
 		var texts = new List<string>();
@@ -162,10 +154,10 @@ public class NearTests : IDisposable
 	{
 		Load();
 		Mission();
-		Walk(KeyCode.RightArrow, 0.5f);
+		World.Walk(KeyCode.RightArrow, 0.5f);
 		Engine.RunSeconds(0.6f);
 		Assert.DoesNotContain("Completed: Reach the first designated area", Notifications());
-		Walk(KeyCode.RightArrow, 0.6f);
+		World.Walk(KeyCode.RightArrow, 0.6f);
 		Engine.RunSeconds(0.6f);
 		Assert.Contains("Completed: Reach the first designated area", Notifications());
 
@@ -205,9 +197,9 @@ public class NearTests : IDisposable
 		});
 		Engine.Run(3);
 		Assert.True(onPath.activeSelf);
-		Walk(KeyCode.RightArrow, 0.8f);
+		World.Walk(KeyCode.RightArrow, 0.8f);
 		Assert.False(onPath);	// not from a pool: destroyed
-		Walk(KeyCode.RightArrow, 2);
+		World.Walk(KeyCode.RightArrow, 2);
 		Assert.True(X(player) > 9.5f);
 		Assert.True(behindWall);
 		Assert.Empty(Engine.exceptions);
@@ -229,7 +221,7 @@ public class NearTests : IDisposable
 		ResourceManager.Instance.SetResource("tutorial", 1);
 		Engine.Run(3);
 		Assert.Equal(1, ResourceManager.Instance.GetResource("tutorial"));
-		Walk(KeyCode.RightArrow, 0.5f);
+		World.Walk(KeyCode.RightArrow, 0.5f);
 		Assert.Equal(2, ResourceManager.Instance.GetResource("tutorial"));
 		Assert.False(next.enabled);
 		Assert.True(later.enabled);
@@ -276,7 +268,7 @@ public class NearTests : IDisposable
 		Engine.Run(3);
 		Assert.Equal(1, Bubbles("Orcs follow you."));
 		Assert.Equal(1, Bubbles("Towers shoot orcs."));	// the copy within 3 of it keeps quiet
-		Walk(KeyCode.RightArrow, 0.5f);
+		World.Walk(KeyCode.RightArrow, 0.5f);
 		Assert.Equal(0, Bubbles("Orcs follow you."));
 
 		Engine.LoadFirst("Map1");

@@ -97,14 +97,6 @@ public class PlayerTests
 		return checkpoint;
 	}
 
-	static void Walk(KeyCode key, float seconds)
-	{
-		Input.SetKey(key, true);
-		Engine.RunSeconds(seconds);
-		Input.SetKey(key, false);
-		Engine.Run(1);
-	}
-
 	static NGUIPopupMenu Popup { get { return NGUIPopupMenu.Instance; } }
 
 	void Die()
@@ -120,7 +112,7 @@ public class PlayerTests
 		Load("Map1");
 		var checkpoint = CheckpointAt(new Vector2(4.5f, 2.5f), 1);
 		ResourceManager.Instance.SetResource("gold", 100);
-		Walk(KeyCode.RightArrow, 1.2f);
+		World.Walk(KeyCode.RightArrow, 1.2f);
 		Assert.Same(checkpoint, Checkpoint.lastTouchedCheckpoint);
 		Assert.Equal(Color.red, checkpoint.renderer.material.color);
 		Assert.True(X(player) > 5.5f);

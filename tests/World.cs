@@ -12,6 +12,15 @@ public static class World
 		Hitable.ResetHitableTree();
 	}
 
+	// The player's key held for some seconds of game time.
+	public static void Walk(KeyCode key, float seconds)
+	{
+		Input.SetKey(key, true);
+		Engine.RunSeconds(seconds);
+		Input.SetKey(key, false);
+		Engine.Run(1);
+	}
+
 	public static void Managers(params string[] resources)
 	{
 		Engine.Build(() => {
