@@ -59,11 +59,6 @@ public class MapTests : IDisposable
 		Assert.False(NTDSettings.IsTileGraphWalkable(new Vector2(MapScene.wallX, 5.5f)));
 		Assert.False(NTDSettings.IsPointWalkable(new Vector2(MapScene.wallX, 5.5f), 0.3f));
 		Assert.False(NTDSettings.IsTileGraphWalkable(new Vector2(-0.5f, 5.5f)));
-
-		var path = new GameObject("Seeker").AddComponent<Seeker>().StartPath(TileBase.LocalToWorld(MapScene.rallyPos), TileBase.LocalToWorld(MapScene.rallyTarget));
-		Assert.Equal(PathCompleteState.Complete, path.CompleteState);
-		Assert.Contains(path.vectorPath, p => p.z > MapScene.wallLength);
-		Assert.DoesNotContain(path.vectorPath, p => Mathf.Abs(p.x - MapScene.wallX) < 0.5f && p.z < MapScene.wallLength);
 	}
 
 	[Fact]

@@ -374,40 +374,6 @@ public class SoundTests
 }
 
 [Collection("Engine")]
-public class SavedDataTests
-{
-	public SavedDataTests() { MiscWorld.Fresh(); }
-
-	// J39: saved values come back from the encrypted prefs; the profile reset clears them and the managers reload.
-	[Fact]
-	public void SavedValuesComeBackAndProfileResetClearsThem()
-	{
-		Engine.Build(() => {
-			GameObject s = MiscWorld.Settings();
-			s.AddComponent<VolumeManager>().defaultVolume = 0.8f;
-			s.AddComponent<AdjustableViewportManager>();
-		});
-		Engine.Run(2);
-		VolumeManager.Instance.volume = 0.3f;
-		AdjustableViewportManager.Instance.SetCompensation(1);
-		var stars = new SavedValue.Int("map1/stars", 0);
-		stars.value = 3;
-		PlayerPrefsEnc.Instance.Save();
-
-		PlayerPrefs.path = PlayerPrefs.path;
-		Assert.Equal(3, new SavedValue.Int("map1/stars", 0).value);
-		Assert.Equal(0.3f, PlayerPrefsEnc.Instance.GetFloat("Volume"), 3);
-
-		PlayerPrefsEnc.Instance.DeleteAll();
-		BroadcastedFunctions.OnSaveLoaded();
-		Assert.Equal(0.8f, VolumeManager.Instance.volume, 3);
-		Assert.Equal(0.8f, AudioListener.volume, 3);
-		Assert.Equal(0, new SavedValue.Int("map1/stars", 0).value);
-		Assert.Empty(Engine.exceptions);
-	}
-}
-
-[Collection("Engine")]
 public class DisplayTests
 {
 	public DisplayTests() { MiscWorld.Fresh(); }

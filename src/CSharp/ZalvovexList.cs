@@ -131,7 +131,7 @@ public class ZalvovexList<T> : IList<T> {
 	}
 
 	public void Sort(Comparison<T> comparison) {
-		Array.Sort(items, 0, count, Comparer<T>.Create(comparison));
+		Array.Sort(items, 0, count, new ComparisonComparer(comparison));
 	}
 
 	public T[] ToArray() {
@@ -156,5 +156,17 @@ public class ZalvovexList<T> : IList<T> {
 
 	IEnumerator IEnumerable.GetEnumerator() {
 		return GetEnumerator();
+	}
+
+	class ComparisonComparer : IComparer<T> {
+		Comparison<T> comparison;
+
+		public ComparisonComparer(Comparison<T> comparison) {
+			this.comparison = comparison;
+		}
+
+		public int Compare(T x, T y) {
+			return comparison(x, y);
+		}
 	}
 }

@@ -24,14 +24,17 @@ public class PlayerPrefsEnc
 		byte[] key;
 
 		public Crypt(string password) {
-			key = SHA256.HashData(Encoding.UTF8.GetBytes(password));
+			using (SHA256 sha = SHA256.Create()) {
+				key = sha.ComputeHash(Encoding.UTF8.GetBytes(password));
+			}
 		}
 
 		public string EncryptString(string text) {
-			using (Aes aes = Aes.Create()) {
-				aes.Key = key;
+			using (RijndaelManaged aes = new RijndaelManaged()) {
+				aes.GenerateIV();
 				byte[] iv = aes.IV;
-				byte[] cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(text), iv);
+				byte[] plain = Encoding.UTF8.GetBytes(text);
+				byte[] cipher = aes.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
 				byte[] data = new byte[iv.Length + cipher.Length];
 				iv.CopyTo(data, 0);
 				cipher.CopyTo(data, iv.Length);
@@ -41,10 +44,11 @@ public class PlayerPrefsEnc
 
 		public string DecryptString(string text) {
 			byte[] data = Convert.FromBase64String(text);
-			using (Aes aes = Aes.Create()) {
-				aes.Key = key;
+			using (RijndaelManaged aes = new RijndaelManaged()) {
 				int ivLength = aes.BlockSize / 8;
-				return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(ivLength), data.AsSpan(0, ivLength)));
+				byte[] iv = new byte[ivLength];
+				Array.Copy(data, iv, ivLength);
+				return Encoding.UTF8.GetString(aes.CreateDecryptor(key, iv).TransformFinalBlock(data, ivLength, data.Length - ivLength));
 			}
 		}
 	}

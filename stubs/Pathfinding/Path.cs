@@ -11,7 +11,6 @@ namespace Pathfinding {
 		public int enabledTags = -1;
 		public PathState state;
 		public PathCompleteState CompleteState;
-		public string errorLog = "";
 		public List<GraphNode> path = new List<GraphNode>();
 		public List<Vector3> vectorPath = new List<Vector3>();
 		List<object> claimed = new List<object>();
@@ -42,7 +41,7 @@ namespace Pathfinding {
 			var start = AstarPath.active.GetNearest(startPoint, CanWalk).node;
 			var end = AstarPath.active.GetNearest(endPoint, CanWalk).node;
 			if (start == null || end == null) {
-				Error("No walkable node close to the start or the end");
+				CompleteState = PathCompleteState.Error;	// no walkable node close to the start or the end
 			}
 			else {
 				Search(start, end);
@@ -83,17 +82,12 @@ namespace Pathfinding {
 					}
 				}
 			}
-			Error("Searched the whole area but could not find the target");
+			CompleteState = PathCompleteState.Error;	// searched the whole area but could not find the target
 		}
 
 		static long Distance(GraphNode a, GraphNode b) {
 			double x = a.position.x - b.position.x, y = a.position.y - b.position.y, z = a.position.z - b.position.z;
 			return (long)Math.Round(Math.Sqrt(x * x + y * y + z * z));
-		}
-
-		void Error(string msg) {
-			CompleteState = PathCompleteState.Error;
-			errorLog = msg;
 		}
 	}
 }

@@ -67,11 +67,9 @@ public class GA
 	public class Settings
 	{
 		public string Build;
-		public string customArea;
 
 		public void SetCustomArea(string area)
 		{
-			customArea = area;
 		}
 	}
 

@@ -8,13 +8,11 @@ public enum BannerAdPlacement
 
 public class GlobalInterstitialManager : ShmUtils.Singleton<GlobalInterstitialManager>
 {
-	public bool enabledAds;
 	public List<string> cached = new List<string>();
 	public List<string> shown = new List<string>();
 
 	public void Enable()
 	{
-		enabledAds = true;
 	}
 
 	public void Cache(string name)

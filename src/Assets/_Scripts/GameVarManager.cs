@@ -224,14 +224,14 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 					}
 					else if (actualField is string)
 					{
-						this.field.SetValue (holdingObject, value.Replace("\\n", "\n"));
+						field.SetValue (holdingObject, value.Replace("\\n", "\n"));
 					}
 					else if (actualField is int)
 					{
 						int i;
 						if (int.TryParse(value, out i))
 						{
-							this.field.SetValue (holdingObject, i);
+							field.SetValue (holdingObject, i);
 						}
 						else
 						{
@@ -243,7 +243,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 						float f;
 						if (float.TryParse(value, out f))
 						{
-							this.field.SetValue (holdingObject, f);
+							field.SetValue (holdingObject, f);
 						}
 						else
 						{
@@ -255,7 +255,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 						object x = Enum.Parse(actualField.GetType(), value, true);
 						if (x != null)
 						{
-							this.field.SetValue (holdingObject, x);
+							field.SetValue (holdingObject, x);
 						}
 					}
 					else if (actualField is bool)
@@ -263,7 +263,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 						bool x;
 						if (bool.TryParse(value, out x))
 						{
-							this.field.SetValue (holdingObject, x);
+							field.SetValue (holdingObject, x);
 						}
 						else
 						{
@@ -271,7 +271,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 							if (int.TryParse(value, out y))
 							{
 								x = (y > 0);
-								this.field.SetValue (holdingObject, x);
+								field.SetValue (holdingObject, x);
 							}
 							else
 								Debug.LogError ("bool could not be parsed: " + value);

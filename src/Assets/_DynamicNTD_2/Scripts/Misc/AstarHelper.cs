@@ -1,4 +1,4 @@
-// The static optimisation of TileBase.CreateAstar(true): the current A* graph is scanned now and kept with the map, ready-made.
+// The static optimisation of TileBase.CreateAstar(true): the current A* graph is scanned now (nothing is written out with the map).
 public static class AstarHelper
 {
     public static void SerializeCurrent()
