@@ -246,7 +246,7 @@ public class MenuTests : IDisposable
 	}
 
 	[Fact]
-	public void ContinueOnALockedGateOpensTheMapSelect()
+	public void ContinueOnALockedGateOpensTheMapSelectAndTooFewGemsForTheGateTheStash()
 	{
 		Boot();
 		MapManager.lastUnlockedMap.value = 2;
@@ -255,5 +255,14 @@ public class MenuTests : IDisposable
 		Touch("PlayButton");
 		Assert.Equal(MenuManager.Menu.Episodes, Current);
 		Assert.Equal("Splash", Application.loadedLevelName);
+
+		Touch("GateButton3");
+		Touch("PopupYes");
+		Assert.Equal("Low on #gem", Text("PopupTitle"));
+		Touch("PopupOk");
+		Assert.Equal(MenuManager.Menu.Store, Current);
+		Assert.Equal("button_green", GameObject.Find("GemsTab").GetComponent<UISprite>().spriteName);
+		Assert.Equal("10 gems", NGUIItemSelectArea.Instance.activeItem.name);
+		Assert.Empty(Engine.exceptions);
 	}
 }

@@ -189,6 +189,10 @@ public class PlayerTests
 		Assert.Equal("Low on #gold", Popup.title.text);
 		Assert.Equal(60, ResourceManager.Instance.GetResource("gold"));
 		Assert.False(player.enabled);
+		UICamera.Touch(Popup.okButton.gameObject);
+		Engine.Run(2);
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		Assert.Equal("button_green", GameObject.Find("GemsTab").GetComponent<UISprite>().spriteName);
 		Assert.Empty(Engine.exceptions);
 	}
 
