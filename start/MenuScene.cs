@@ -258,7 +258,7 @@ public static class MenuScene
 		touchPad.background = Sprite("TouchPadBg", pad.transform, "button").gameObject;
 		touchPad.marker = Sprite("TouchPadMarker", pad.transform, "button").gameObject;
 		(Object.FindObjectOfType(typeof(ZalvovexInput)) as ZalvovexInput).touchPad = touchPad;
-		hud.AddComponent<NGUIInvertedControls>();
+		root.gameObject.AddComponent<NGUIInvertedControls>();	// on the root, always active: a profile reset reaches it
 		return hud;
 	}
 

@@ -234,6 +234,7 @@ public class MenuTests : IDisposable
 		ResourceManager.Instance.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
 		ResourceManager.Instance.SaveGold();
 		Touch("OptionsButton");
+		Touch("SwapControlsButton");
 		Touch("ResetProfileButton");
 		Assert.StartsWith("If you continue you will permanently lose", Text("PopupText"));
 		Touch("PopupYes");
@@ -242,6 +243,11 @@ public class MenuTests : IDisposable
 		Assert.Equal(0, (int)MapManager.lastUnlockedMap);
 		Assert.Equal(0, ResourceManager.Instance.GetResource("gold"));
 		Assert.Equal("Play!", Text("PlayButtonLabel"));
+		Touch("OptionsButton");
+		Assert.Equal("SWAP CONTROLS: OFF", Text("SwapControlsButtonLabel"));
+		MenuManager.Instance.ChangeMenu(MenuManager.Menu.HUD, true);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(UIAnchor.Side.BottomLeft, GameObject.Find("TouchPad").GetComponent<UIAnchor>().side);
 		Assert.Empty(Engine.exceptions);
 	}
 

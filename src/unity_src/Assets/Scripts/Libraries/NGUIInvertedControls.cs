@@ -4,6 +4,11 @@ public class NGUIInvertedControls : ZalvovexUtils.Singleton<NGUIInvertedControls
 {
     public static SavedValue.Bool invertedControls = new SavedValue.Bool( "NGUIInvertedControls/invertedControls", false );
 
+    public void OnSaveLoaded()
+    {
+        invertedControls.Load();
+    }
+
     bool currentlyInverted = false;
 
     void CheckInversion()
