@@ -21,6 +21,7 @@ public class ServicesTests : IDisposable
 		PlayerStatisticsManager.totalGameTime.Load();
 		AdManager.removedAdsPermanently.Load();
 		((SavedValue.Int)typeof(AppRatingManager).GetField("rateEnableTime", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Load();
+		((SavedValue.Bool)typeof(AppRatingManager).GetField("rateWindowDisplayed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Load();
 		((ZalvovexList<Dictionary<string, string>>)typeof(ZalvovexAnalytics).GetField("collectedData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		GA.events.Clear();
 	}
@@ -184,6 +185,35 @@ public class ServicesTests : IDisposable
 	}
 
 	// J42: rating timing; Facebook is not supported, so its buttons remove themselves.
+
+	// The same install launched again a minute later (the world clock moved on).
+	static void Relaunch()
+	{
+		Scenes.Stop();
+		Engine.Reset();
+		Scenes.Register();
+		FieldInfo start = typeof(ShmTime).GetField("_startTime", BindingFlags.NonPublic | BindingFlags.Static);
+		start.SetValue(null, (int)start.GetValue(null) + 60);
+		Boot();
+	}
+
+	[Fact]
+	public void J42_AfterEnoughPlayTimeTheNextLaunchAsksOnceForARatingAndYesOpensTheStorePage()
+	{
+		PlayerStatisticsManager.totalGameTime.value = 60;
+		Boot();
+		Assert.Equal(MenuManager.Menu.MainMenu, MenuManager.Instance.currentMenu);
+		Relaunch();
+		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
+		Assert.Equal("Rate us", Text("PopupTitle"));
+		AppRatingManager.Instance.androidMarketURL = "market://details?id=ntd";
+		Touch("PopupYes");
+		Assert.Equal("market://details?id=ntd", Application.openedURL);
+		Assert.Equal(MenuManager.Menu.MainMenu, MenuManager.Instance.currentMenu);
+		Relaunch();
+		Assert.Equal(MenuManager.Menu.MainMenu, MenuManager.Instance.currentMenu);
+		Assert.Empty(Engine.exceptions);
+	}
 
 	[Fact]
 	public void EnoughPlayTimeMakesItRatingTimeAndFacebookButtonsLeave()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application: scenes registered with Engine, platform, paths, quit and log callbacks.
+// Stand-in for UnityEngine.Application: scenes registered with Engine, platform, paths, quit, the last URL opened and log callbacks.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +27,8 @@ namespace UnityEngine {
 		public static bool CanStreamedLevelBeLoaded(string name) { return Engine.SceneIndex(name) >= 0; }
 
 		public static void Quit() { Engine.quit = true; }
-		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
+		public static string openedURL;
+		public static void OpenURL(string url) { openedURL = url; Console.WriteLine("OpenURL: " + url); }
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
 	}
 }

@@ -53,6 +53,17 @@ public class AppRatingManager : ZalvovexUtils.Singleton<AppRatingManager> {
 	}
 
 	public void DisplayRateWindow() {
+		rateWindowDisplayed.value = true;
+		NGUIPopupMenu.ShowPopup(new NGUIPopupMenu.PopUpDescriptor {
+			title = "Rate us",
+			mainText = "Enjoying the game? Please take a moment to rate it!",
+			cancelButton = "No",
+			yesButton = "Rate",
+			yesHandler = () => {
+				MenuManager.Instance.Back();
+				OpenRateURL();
+			}
+		});
 	}
 
 	public void OnIAP() {
@@ -62,6 +73,7 @@ public class AppRatingManager : ZalvovexUtils.Singleton<AppRatingManager> {
 	}
 
 	public void OpenRateURL() {
+		Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? itunesURL : androidMarketURL);
 	}
 
 	public void DisplayCheatMenu() {
