@@ -234,6 +234,7 @@ public class MenuTests : IDisposable
 		ResourceManager.Instance.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
 		ResourceManager.Instance.SaveGold();
 		Touch("OptionsButton");
+		Touch("SwapControlsButton");
 		Touch("ResetProfileButton");
 		Assert.StartsWith("If you continue you will permanently lose", Text("PopupText"));
 		Touch("PopupYes");
@@ -242,11 +243,16 @@ public class MenuTests : IDisposable
 		Assert.Equal(0, (int)MapManager.lastUnlockedMap);
 		Assert.Equal(0, ResourceManager.Instance.GetResource("gold"));
 		Assert.Equal("Play!", Text("PlayButtonLabel"));
+		Touch("OptionsButton");
+		Assert.Equal("SWAP CONTROLS: OFF", Text("SwapControlsButtonLabel"));
+		MenuManager.Instance.ChangeMenu(MenuManager.Menu.HUD, true);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(UIAnchor.Side.BottomLeft, GameObject.Find("TouchPad").GetComponent<UIAnchor>().side);
 		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void ContinueOnALockedGateOpensTheMapSelect()
+	public void ContinueOnALockedGateOpensTheMapSelectAndTooFewGemsForTheGateTheStash()
 	{
 		Boot();
 		MapManager.lastUnlockedMap.value = 2;
@@ -255,5 +261,14 @@ public class MenuTests : IDisposable
 		Touch("PlayButton");
 		Assert.Equal(MenuManager.Menu.Episodes, Current);
 		Assert.Equal("Splash", Application.loadedLevelName);
+
+		Touch("GateButton3");
+		Touch("PopupYes");
+		Assert.Equal("Low on #gem", Text("PopupTitle"));
+		Touch("PopupOk");
+		Assert.Equal(MenuManager.Menu.Store, Current);
+		Assert.Equal("button_green", GameObject.Find("GemsTab").GetComponent<UISprite>().spriteName);
+		Assert.Equal("10 gems", NGUIItemSelectArea.Instance.activeItem.name);
+		Assert.Empty(Engine.exceptions);
 	}
 }
