@@ -130,7 +130,6 @@ public static class MapScene
 		model.AddComponent<MeshFilter>();
 		model.AddComponent<MeshRenderer>().sharedMaterial = Mat(Color.green);
 		model.AddComponent<OutfitRenderer>();
-		player.AddComponent<Outfits>().defaultOutfitMaterial = Mat(Color.green);
 		PlayerMover mover = player.AddComponent<PlayerMover>();
 		mover.playerAnim = model.AddComponent<Animator>();
 		mover.sprintTrail = Child("SprintTrail", player, Vector3.zero, HitableLayer).AddComponent<TrailRenderer>();
@@ -146,10 +145,15 @@ public static class MapScene
 		player.AddComponent<PlayerDeathReporter>();
 		player.AddComponent<Blinkable>();
 		player.AddComponent<ColorCanChange>();
+		// what the whistle and the bomb items call on the player: orcs that follow it, a bomb thrown where it aims
+		player.AddComponent<Orcontroler>().orc = OrcPrefab(true);
+		player.AddComponent<PlayerBombTargeter>();
+		player.AddComponent<LinearTrajectory>();
+		player.AddComponent<Tower>().shot = BombPrefab();
 		return player;
 	}
 
-	static GameObject OrcPrefab()
+	static GameObject OrcPrefab(bool whistled = false)
 	{
 		return Engine.Prefab(() =>
 		{
@@ -182,8 +186,25 @@ public static class MapScene
 			o.damagePerAttack = new Damager(2);
 			o.startDelay = 1;
 			orc.AddComponent<AudioController>();
+			if (whistled) orc.AddComponent<Orcontrolable>();
 			return orc;
 		});
+	}
+
+	static Shot BombPrefab()
+	{
+		GameObject crosshair = Engine.Prefab(() => new GameObject("Crosshair"));
+		return Engine.Prefab(() =>
+		{
+			GameObject s = new GameObject("BombShot");
+			Shot shot = s.AddComponent<Shot>();
+			shot.speed = 8;
+			shot.crosshair = crosshair;
+			DamageInRadius damage = s.AddComponent<DamageInRadius>();
+			damage.radius = 1;
+			damage.damager = new Damager(10);
+			return s;
+		}).GetComponent<Shot>();
 	}
 
 	static GameObject SpawnerPrefab(GameObject orc)

@@ -8,6 +8,8 @@ public static class MenuScene
 
 	static UIAtlas atlas;
 	static UIFont font;
+	static Transform[] shelves;	// the store's categories' items: ITEMS, OUTFITS, GEMS
+	static Item rush, noAds;
 
 	// The menus scene ("Menu", loaded after the splash): the GUI and managers, and a main camera; no map.
 	public static void Build()
@@ -71,6 +73,7 @@ public static class MenuScene
 		managers.AddComponent<GlobalInterstitialManager>();
 		managers.AddComponent<GlobalBannerManager>();
 		managers.AddComponent<ZalvovexFacebookManager>();
+		managers.AddComponent<Outfits>().defaultOutfitMaterial = new Material(Shader.Find("Diffuse")) { color = Color.green };
 
 		ResourceManager resources = managers.AddComponent<ResourceManager>();
 		resources.resourceTypes = new List<ResourceManager.ResourceType>
@@ -151,6 +154,7 @@ public static class MenuScene
 		Sprite("BlackGround", root.transform, "ground").gameObject.AddComponent<NGUIMenuGrayGround>().black = true;
 		Button("BackButton", root.transform, "BACK", new Vector3(-400, 250), false, 0).gameObject.AddComponent<NGUIMenuBackButton>();
 
+		Items();
 		MenuManager menu = new GameObject("MenuManager").AddComponent<MenuManager>();
 		menu.menus = new List<MenuManager.MenuType>
 		{
@@ -184,6 +188,11 @@ public static class MenuScene
 		Button("AboutButton", main.transform, "ABOUT", new Vector3(-300, -250), true, 2).gameObject.AddComponent<NGUIDisplayAboutOrHelp>();
 		Button("HelpButton", main.transform, "HELP", new Vector3(-100, -250), true, 1).gameObject.AddComponent<NGUIDisplayAboutOrHelp>().about = false;
 		Button("QuitButton", main.transform, "QUIT", new Vector3(300, -250), true, 0).gameObject.AddComponent<NGUIQuitButton>();
+
+		NGUISingleItemBuyButton single = Button("NoAdsButton", main.transform, "", new Vector3(300, -180), false, 0).gameObject.AddComponent<NGUISingleItemBuyButton>();
+		single.button = single.GetComponent<NGUIButtonChecker>();
+		single.label = single.GetComponentInChildren<UILabel>();
+		single.item = noAds;
 
 		GameObject promo = UI("Promo", main.transform);
 		promo.AddComponent<NGUIPromoButton>().button = Button("PromoButton", promo.transform, "PROMO CODE", new Vector3(100, -250), true, 0);
@@ -259,7 +268,64 @@ public static class MenuScene
 		touchPad.marker = Sprite("TouchPadMarker", pad.transform, "button").gameObject;
 		(Object.FindObjectOfType(typeof(ZalvovexInput)) as ZalvovexInput).touchPad = touchPad;
 		hud.AddComponent<NGUIInvertedControls>();
+
+		// the item slot (C): a tap uses its item, a hold chooses another (from the buttons on a touch screen, else with the arrows)
+		NGUIItemCaller slot = Caller("ItemSlot", hud.transform, new Vector3(400, -200), ZalvovexInput.GenericKey.B2);
+		slot.assignable = true;
+		slot.oneTimeTutorialLevel = 0;
+		slot.countLabel = Label("ItemSlotCount", slot.transform, "", new Vector3(40, -40));
+		slot.consoleAssignText = Label("ItemSlotHint", slot.transform, "Choose with the arrows, let go to equip", new Vector3(0, 80)).gameObject;
+		NGUIAssignableItemButtons assign = UI("AssignableItems", hud.transform).AddComponent<NGUIAssignableItemButtons>();
+		assign.itemsHolder = shelves[0].gameObject;
+		assign.itemButtons = new List<Transform>();
+		foreach (Item item in shelves[0].GetComponentsInChildren<Item>())
+		{
+			GameObject place = UI("Assign" + item.itemName, assign.transform);
+			place.transform.localPosition = new Vector3(400, -80 + 110 * assign.itemButtons.Count);
+			assign.itemButtons.Add(place.transform);
+		}
+		assign.hint = Label("AssignHint", assign.transform, "Tap an item to put it in the slot", new Vector3(0, -100)).gameObject;
+		assign.itemButtonPrefab = Engine.Prefab(() =>
+		{
+			NGUIButtonChecker b = Button("AssignButton", null, "", Vector3.zero, false, 0);
+			NGUIAssignableItemButton button = b.gameObject.AddComponent<NGUIAssignableItemButton>();
+			button.sprite = b.transform.Find("AssignButtonBg").gameObject.AddComponent<NGUIChangeableSprite>();
+			button.countLabel = b.GetComponentInChildren<UILabel>();
+			return b.gameObject;
+		});
+		hud.AddComponent<NGUIBuffIconManager>().icons = new List<UISprite> { Sprite("BuffIcon", hud.transform, "button") };
+		UI("Auras", hud.transform).AddComponent<NGUIAuraManager>().auraTemplate = Engine.Prefab(() =>
+		{
+			UISprite aura = Sprite("Aura", null, "button");
+			aura.gameObject.AddComponent<NGUIChangeableSprite>();
+			aura.gameObject.AddComponent<TweenAlpha>().duration = 0.5f;
+			return aura.gameObject;
+		});
+		Label("BombHint", UI("BombTutorial", hud.transform).AddComponent<NGUIBombTutorialText>().transform, "Aim with the arrows, X throws the bomb", new Vector3(0, 150));
+		// the rush button (X): sprints while held, dodges on a tap, both for stamina
+		Caller("RushButton", hud.transform, new Vector3(250, -200), ZalvovexInput.GenericKey.B1).item = rush;
+		ResourceLabel("StaminaLabel", hud.transform, "stamina", new Vector3(250, -120));
 		return hud;
+	}
+
+	static void ResourceLabel(string name, Transform parent, string resource, Vector3 position)
+	{
+		NGUIGoldLabel label = Label(name, parent, "", position).gameObject.AddComponent<NGUIGoldLabel>();
+		label.resource = resource;
+		label.prefix = resource + " ";
+	}
+
+	// A HUD button calling an item (NGUIItemCaller) from a touch or its key, showing the item's icon.
+	static NGUIItemCaller Caller(string name, Transform parent, Vector3 position, ZalvovexInput.GenericKey key)
+	{
+		GameObject go = UI(name, parent);
+		go.transform.localPosition = position;
+		go.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
+		go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = name;
+		NGUIItemCaller caller = go.AddComponent<NGUIItemCaller>();
+		caller.callerKey = key;
+		caller.sprite = Sprite(name + "Icon", go.transform, "button").gameObject.AddComponent<NGUIChangeableSprite>();
+		return caller;
 	}
 
 	static GameObject Pause(Transform root)
@@ -280,6 +346,8 @@ public static class MenuScene
 	{
 		GameObject store = UI("Store", root);
 		Label("StoreTitle", store.transform, "STASH", new Vector3(0, 250));
+		ResourceLabel("GoldLabel", store.transform, "gold", new Vector3(250, 250));
+		ResourceLabel("GemLabel", store.transform, "gem", new Vector3(400, 250));
 		GameObject area = UI("ItemSelectArea", store.transform);
 		area.AddComponent<BoxCollider>().size = new Vector3(600, 400, 1);
 		NGUIItemSelectArea select = area.AddComponent<NGUIItemSelectArea>();
@@ -291,8 +359,6 @@ public static class MenuScene
 		select.categoryRightKey = ZalvovexInput.GenericKey.B1;
 		select.itemButton = Asset(ItemButton);
 		select.categories = new List<NGUIItemSelectArea.ShopCategory>();
-		GameObject items = new GameObject("Items");
-		items.AddComponent<MapDataBase>();
 		string[] names = { "ITEMS", "OUTFITS", "GEMS" };
 		for (int i = 0; i < names.Length; i++)
 		{
@@ -301,29 +367,122 @@ public static class MenuScene
 			selectable.atlas = atlas;
 			selectable.spriteName = "button";
 			selectable.selectedSpriteName = "button_green";
-			select.categories.Add(new NGUIItemSelectArea.ShopCategory { button = tab, itemObject = UI(names[i] + "Items", items.transform) });
+			select.categories.Add(new NGUIItemSelectArea.ShopCategory { button = tab, itemObject = shelves[i].gameObject });
 		}
-		GemPack(select.categories[2].itemObject.transform, "10 gems", "gems10", 10);
 		Button("RestorePurchasesButton", store.transform, "RESTORE PURCHASES", new Vector3(300, -250), false, 0).gameObject.AddComponent<NGUIRestorePurchasesButton>();
 		return store;
 	}
 
-	// A pack of gems sold for USD through the billing plugin; its promo ID also lets a promo code grant it.
-	static void GemPack(Transform category, string name, string promoID, int gems)
+	// The items (MapDataBase): one of each kind the shop sells, in its three categories, and the rush the HUD calls.
+	static void Items()
 	{
-		GameObject go = UI(name, category);
-		go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = promoID;
-		Item item = go.AddComponent<Item>();
+		GameObject items = new GameObject("Items");
+		items.AddComponent<MapDataBase>();
+		shelves = new[] { new GameObject("ITEMSItems").transform, new GameObject("OUTFITSItems").transform, new GameObject("GEMSItems").transform };
+		foreach (Transform shelf in shelves) shelf.parent = items.transform;
+
+		Item potion = ShopItem<Item>(shelves[0], "Potion", 10, Item.Currency.Gold, "+20 resistance for 10 s", "+40 resistance for 10 s");
+		potion.slot = Item.ItemSlot.Button;
+		for (int i = 0; i < potion.itemLevels.Count; i++)
+		{
+			ActiveAddResource buff = potion.itemLevels[i].levelObject.AddComponent<ActiveAddResource>();
+			buff.resource = ResourceManager.ResourceType.GenericResistance;
+			buff.amount = 20 * (i + 1);
+			buff.timeout = 10;
+			buff.addBuffIcon = true;
+			buff.auraName = "Potion";
+		}
+		Item whistle = ShopItem<OrcWhistleItem>(shelves[0], "Whistle", 20, Item.Currency.Gold, "2 orcs follow you", "2 more when 1 follows", "2 more when 2 follow");
+		whistle.slot = Item.ItemSlot.Button;
+		foreach (Item.ItemLevel level in whistle.itemLevels) PlayerCall(level.levelObject, "Orcontrol", 2);
+		Item bomb = ShopItem<Item>(shelves[0], "Bomb", 15, Item.Currency.Gold);
+		bomb.slot = Item.ItemSlot.Button;
+		PlayerCall(bomb.gameObject, "Bomb", 2);
+		bomb.gameObject.AddComponent<DisplayTutorialOnUse>().tutorialLevel = 41;
+		Item ring = ShopItem<Item>(shelves[0], "Ring", 30, Item.Currency.Gold);
+		ring.slot = Item.ItemSlot.Button;
+		PassiveAddResource passive = ring.gameObject.AddComponent<PassiveAddResource>();
+		passive.resource = "stamina";
+		passive.amount = 50;
+		passive.increaseMax = true;
+		// the bag: always had, not sold; from the slot it opens the store and closes it again
+		Item bag = ShopItem<Item>(shelves[0], "Bag", 0, Item.Currency.Gold);
+		bag.slot = Item.ItemSlot.Button;
+		bag.permanentItem = true;
+		bag.usesResource = false;
+		bag.displayInShop = false;
+		bag.gameObject.AddComponent<ActiveOpenInventory>();
+
+		Outfit("Hat", 10, Outfits.Slot.Head, Color.red);
+		Outfit("Helmet", 20, Outfits.Slot.Head, new Color(0.5f, 0.5f, 0.5f));
+		Outfit("Boots", 10, Outfits.Slot.Greaves, new Color(0.4f, 0.2f, 0.1f));
+
+		// a pack of gems sold for USD through the billing plugin; its promo ID also lets a promo code grant it
+		Item gems = Pack("10 gems", 0, Item.Currency.USD, ResourceManager.ResourceType.Gem, 10);
+		gems.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "gems10";
+		gems.iapProduct = new GlobalIAPProduct { promoID = "gems10", consumable = true, enabled = true, priceString = "$0.99" };
+		Pack("Gold pack", 2, Item.Currency.Gem, ResourceManager.ResourceType.Gold, 100);
+		Item doubler = ShopItem<Item>(shelves[2], "Gold doubler", 5, Item.Currency.Gem);
+		doubler.maxCount = 1;
+		doubler.gameObject.AddComponent<GoldDoublerOnBuy>();
+		ShopItem<Item>(shelves[2], "Gem reset", 1, Item.Currency.Gem).gameObject.AddComponent<GemResetOnBuy>();
+		noAds = ShopItem<Item>(shelves[2], "No ads", 20, Item.Currency.Gold);
+		noAds.maxCount = 1;
+		noAds.inShopDescription = "No more ads";
+		noAds.gameObject.AddComponent<DisableAdsOnBuy>();
+		// the full game: hidden from the shop (UnlockFullGameOnBuy); the full version stays a build setting
+		Item full = ShopItem<Item>(shelves[2], "Full game", 0, Item.Currency.USD);
+		full.iapProduct = new GlobalIAPProduct { enabled = true, priceString = "$4.99" };
+		full.gameObject.AddComponent<UnlockFullGameOnBuy>();
+
+		rush = ShopItem<Item>(items.transform, "Rush", 0, Item.Currency.Gold);
+		rush.permanentItem = true;
+		rush.usesResource = false;
+		rush.gameObject.AddComponent<SprintOnHold>().resource = "stamina";
+	}
+
+	// An item as the store holds it: a guid, its price and icon, its levels (upgrades) as child objects; shown in the order made.
+	static T ShopItem<T>(Transform shelf, string name, int price, Item.Currency currency, params string[] levels) where T : Item
+	{
+		GameObject go = UI(name, shelf);
+		go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = name;
+		T item = go.AddComponent<T>();
 		item.itemName = name;
+		item.price = price;
+		item.currency = currency;
+		item.shopOrder = shelf.childCount;
 		item.itemLevels = new List<Item.ItemLevel>();
-		item.currency = Item.Currency.USD;
-		item.iapProduct = new GlobalIAPProduct { promoID = promoID, consumable = true, enabled = true, priceString = "$0.99" };
+		foreach (string level in levels) item.itemLevels.Add(new Item.ItemLevel { description = level, levelObject = UI(level, go.transform) });
 		UISprite icon = go.AddComponent<UISprite>();
 		icon.atlas = atlas;
-		icon.spriteName = "gem";
-		AddResourceOnBuy add = go.AddComponent<AddResourceOnBuy>();
-		add.resource = ResourceManager.ResourceType.Gem;
-		add.amountToAdd = gems;
+		icon.spriteName = name;
+		atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 60, 60), inner = new Rect(0, 0, 60, 60) });
+		return item;
+	}
+
+	static void PlayerCall(GameObject on, string function, float arg)
+	{
+		CallPlayerFunction call = on.AddComponent<CallPlayerFunction>();
+		call.functionName = function;
+		call.arg = arg;
+	}
+
+	static void Outfit(string name, int price, Outfits.Slot slot, Color color)
+	{
+		Item outfit = ShopItem<Item>(shelves[1], name, price, Item.Currency.Gold);
+		outfit.slot = Item.ItemSlot.Outfit;
+		outfit.outfitSlot = slot;
+		outfit.outfitMaterial = new Material(Shader.Find("Diffuse")) { color = color };
+	}
+
+	// A pack of a resource (AddResourceOnBuy) in the GEMS category.
+	static Item Pack(string name, int price, Item.Currency currency, string resource, int amount)
+	{
+		Item pack = ShopItem<Item>(shelves[2], name, price, currency);
+		AddResourceOnBuy add = pack.gameObject.AddComponent<AddResourceOnBuy>();
+		add.resource = resource;
+		add.amountToAdd = amount;
+		return pack;
 	}
 
 	// The shop's item row (a prefab NGUIItemSelectArea copies once per item): name, count, icon, texts, buy/equip/upgrade.

@@ -33,15 +33,16 @@ public static class Program
 				Engine.RunSeconds(float.Parse(rest, CultureInfo.InvariantCulture));
 				return;
 			case "press":
-				Input.SetKey(Key(rest), true);
-				Engine.Step();
-				Input.SetKey(Key(rest), false);
+				// a tap: down for a few frames, as a finger or a key is
+				Hold(rest, true);
+				Engine.Run(3);
+				Hold(rest, false);
 				break;
 			case "hold":
-				Input.SetKey(Key(rest), true);
+				Hold(rest, true);
 				break;
 			case "release":
-				Input.SetKey(Key(rest), false);
+				Hold(rest, false);
 				break;
 			case "axis":
 				string[] axis = rest.Split(' ');
@@ -66,15 +67,20 @@ public static class Program
 				Application.Quit();
 				return;
 			default:
-				Console.WriteLine("words: wait <seconds>, press|hold|release <key>, axis <name> <value>, touch <object>, type <object> <text>, click <label>, look, quit");
+				Console.WriteLine("words: wait <seconds>, press|hold|release <key|object>, axis <name> <value>, touch <object>, type <object> <text>, click <label>, look, quit");
 				return;
 		}
 		Engine.RunSeconds(0.5f);
 	}
 
-	static KeyCode Key(string name)
+	// A key held down or let go, or a finger put down on an object or lifted from it.
+	static void Hold(string name, bool down)
 	{
-		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+		KeyCode key;
+		GameObject go;
+		if (Enum.TryParse(name, true, out key)) Input.SetKey(key, down);
+		else if (go = GameObject.Find(name)) UICamera.Press(go, down);
+		else Console.WriteLine("no key or active object named " + name);
 	}
 
 	static void Look()

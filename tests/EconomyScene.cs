@@ -1,4 +1,4 @@
-// Test helper: the start's menus scene GUI (MenuScene.BuildGUI) with the items, managers and map objects the economy jobs reach.
+// Test helper: the start's menus scene GUI (MenuScene.BuildGUI) or map scene, with the managers and map objects the economy jobs reach.
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -42,14 +42,6 @@ public static class EconomyScene
 		return go;
 	}
 
-	static UISprite Sprite(GameObject go, string name)
-	{
-		var sprite = go.AddComponent<UISprite>();
-		sprite.atlas = atlas;
-		sprite.spriteName = name;
-		return sprite;
-	}
-
 	public static ResourceManager.ResourceType Type(string name, float start = 0, float max = 0, bool save = false)
 	{
 		return new ResourceManager.ResourceType { name = name, startAmount = start, max = max, saveValue = save };
@@ -57,8 +49,8 @@ public static class EconomyScene
 
 	public static UIAtlas atlas;
 
-	// The start's GUI and managers (MenuScene.BuildGUI), the managers the splash keeps beside them, and the extra
-	// resource types; fill adds the scene's items and objects in the same load, before their Awake.
+	// The start's GUI, store and managers (MenuScene.BuildGUI), the managers the splash keeps beside them, and the extra
+	// resource types; fill adds the scene's objects in the same load, before their Awake.
 	public static void Managers(System.Action fill = null, params ResourceManager.ResourceType[] extra)
 	{
 		Engine.Build(() => {
@@ -68,17 +60,30 @@ public static class EconomyScene
 			go.AddComponent<ZalvovexPool>();
 			go.AddComponent<ZalvovexAnalytics>().enabled = false;
 			ResourceManager.Instance.resourceTypes.AddRange(extra);
-			var database = MapDataBase.Instance;
-			foreach (var category in Menu(MenuManager.Menu.Store).GetComponentsInChildren<NGUIItemSelectArea>(true)[0].categories)
-				category.itemObject = Child(database.gameObject, category.itemObject.name);
 			if (fill != null) fill();
 		});
 	}
 
-	// A shop category's item holder: 0 items, 1 outfits, 2 gems.
-	public static GameObject Category(int i)
+	// The start's map scene: the GUI, store and HUD of the menus, the map and its player; with the splash's analytics.
+	public static void Map()
 	{
-		return Menu(MenuManager.Menu.Store).GetComponentsInChildren<NGUIItemSelectArea>(true)[0].categories[i].itemObject;
+		Engine.RegisterScene("Map1", () => {
+			MapScene.Build("Map1");
+			new GameObject("KeptManagers").AddComponent<ZalvovexAnalytics>().enabled = false;
+		});
+		Engine.LoadFirst("Map1");
+		Engine.Run(3);
+	}
+
+	// One of the start's items, by name.
+	public static Item Find(string name)
+	{
+		return Item.allItems.Find(i => i.itemName == name);
+	}
+
+	public static T HUD<T>(string name) where T : Component
+	{
+		return Menu(MenuManager.Menu.HUD).transform.Find(name).GetComponent<T>();
 	}
 
 	public static MapManager.MapInfo Gate(int stars, int gems, bool fullVersion = false)
@@ -89,26 +94,6 @@ public static class EconomyScene
 	public static GameObject Menu(MenuManager.Menu menu)
 	{
 		return MenuManager.Instance.menus.Find(m => m.menu == menu).GUIObject;
-	}
-
-	// An item as the store holds it: a guid, the item, its icon and the given effect components; levels as child objects.
-	public static Item Item(GameObject category, string name, int price, Item.Currency currency = global::Item.Currency.Gold, params string[] levels)
-	{
-		Item item = null;
-		Engine.Build(() => {
-			var go = Child(category, name);
-			go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = name;
-			item = go.AddComponent<Item>();
-			item.itemName = name;
-			item.price = price;
-			item.currency = currency;
-			item.itemLevels = new List<Item.ItemLevel>();
-			foreach (string level in levels)
-				item.itemLevels.Add(new Item.ItemLevel { description = level, levelObject = Child(go, level) });
-			Sprite(go, name);
-			atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 32), inner = new Rect(0, 0, 32, 32) });
-		});
-		return item;
 	}
 
 	// The item button the store shows for an item.

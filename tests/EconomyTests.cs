@@ -18,29 +18,49 @@ public class EconomyTests
 		Assert.True(Engine.exceptions.Count == 0, string.Join("\n", Engine.exceptions));
 	}
 
-	[Fact]
-	public void ShopBuysAnItemWithGoldAndItsEffectIsApplied()
+	static Item Find(string name) { return EconomyScene.Find(name); }
+
+	static NGUIItemCaller Slot { get { return EconomyScene.HUD<NGUIItemCaller>("ItemSlot"); } }
+
+	static NGUIItemSelectButton Select(Item item)
 	{
-		Item pack = null;
-		EconomyScene.Managers(() => {
-			pack = EconomyScene.Item(EconomyScene.Category(0), "gempack", 30);
-			var add = pack.gameObject.AddComponent<AddResourceOnBuy>();
-			add.resource = "gem";
-			add.amountToAdd = 5;
-		});
-		Engine.Run(2);
-		Resources.AddResource("gold", 30, ResourceManager.AdditionSource.extra);	// just the price
-		EconomyScene.Open(MenuManager.Menu.Store);
-
-		var button = EconomyScene.ButtonFor(pack);
+		var button = EconomyScene.ButtonFor(item);
 		EconomyScene.Tap(button);
-		EconomyScene.Tap(button.buyButton);
+		return button;
+	}
 
-		NoExceptions();
-		Assert.Equal(0, Resources.GetResource("gold"));
-		Assert.Equal(5, Resources.GetResource("gem"));
-		Assert.Equal(1, pack.OwnedCount());
+	[Fact]
+	public void J29_AnItemIsBoughtWithGoldUpgradedEquippedToTheSlotAndUsedForATimedBuff()
+	{
+		EconomyScene.Map();
+		Resources.AddResource("gold", 30, ResourceManager.AdditionSource.extra);
+		Item potion = Find("Potion");
+		EconomyScene.Open(MenuManager.Menu.Store);
+		var button = Select(potion);
+		EconomyScene.Tap(button.buyButton);
 		Assert.Equal("x1", button.ownedLabel.text);
+		Assert.Equal("Upgrade: 10#gold", button.upgradeButton.GetLabel().text);
+		EconomyScene.Tap(button.upgradeButton);
+		Assert.Equal(10, Resources.GetResource("gold"));
+		Assert.Equal(1, potion.GetUseLevel());
+
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		Assert.Same(potion, Slot.item);
+		Assert.Equal("1", Slot.countLabel.text);
+		EconomyScene.Tap(Slot);
+		Assert.Equal(40, Resources.GetResource("GenericResistance"));
+		Assert.Equal(0, potion.OwnedCount());
+		var icon = NGUIBuffIconManager.Instance.icons[0];
+		Assert.True(icon.enabled);
+		Assert.Equal("Potion", icon.spriteName);
+		var aura = NGUIAuraManager.Instance.GetComponentInChildren<NGUIChangeableSprite>();
+		Assert.Equal("Potion", aura.spriteName);
+		Engine.RunSeconds(10.5f);
+		Assert.Equal(0, Resources.GetResource("GenericResistance"));
+		Assert.False(icon.enabled);
+		Assert.False(aura.gameObject.activeInHierarchy && aura.transform.parent == NGUIAuraManager.Instance.transform);
+		Assert.Null(Slot.item);
+		NoExceptions();
 	}
 
 	[Fact]
@@ -74,60 +94,41 @@ public class EconomyTests
 		NoExceptions();
 	}
 
-	static Material hatMaterial = new Material(Shader.Find("Diffuse"));
-
-	static Renderer OutfitScene(out Item hat, out Item boots)
-	{
-		Item h = null, b = null;
-		Renderer body = null;
-		EconomyScene.Managers(() => {
-			var cat = EconomyScene.Category(1);
-			h = EconomyScene.Item(cat, "hat", 10);
-			h.slot = Item.ItemSlot.Outfit;
-			h.outfitSlot = Outfits.Slot.Head;
-			h.outfitMaterial = hatMaterial;
-			b = EconomyScene.Item(cat, "boots", 10);
-			b.slot = Item.ItemSlot.Outfit;
-			b.outfitSlot = Outfits.Slot.Greaves;
-			var outfits = new GameObject("Outfits").AddComponent<Outfits>();
-			outfits.defaultOutfitMaterial = new Material(Shader.Find("Diffuse"));
-			var player = new GameObject("Player");
-			body = player.AddComponent<MeshRenderer>();
-			player.AddComponent<OutfitRenderer>();
-		});
-		Engine.Run(2);
-		hat = h;
-		boots = b;
-		return body;
-	}
-
 	[Fact]
-	public void OutfitsAreEquippedPerSlotSavedAndShownOnThePlayer()
+	public void J32_OutfitsAreEquippedPerSlotShownOnThePlayerAndStillWornAfterARelaunch()
 	{
-		Item hat, boots;
-		Renderer body = OutfitScene(out hat, out boots);
-		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
+		EconomyScene.Map();
+		Resources.AddResource("gold", 45, ResourceManager.AdditionSource.extra);
+		Item hat = Find("Hat"), helmet = Find("Helmet");
+		Renderer body = GameObject.Find("PlayerModel").GetComponent<Renderer>();
 		EconomyScene.Open(MenuManager.Menu.Store);
 		EconomyScene.Tap(NGUIItemSelectArea.Instance.categories[1].button);
-		var button = EconomyScene.ButtonFor(hat);
-		EconomyScene.Tap(button);
+		var button = Select(hat);
 		EconomyScene.Tap(button.buyButton);
 		Assert.True(hat.assigned);
-		Assert.Same(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		Assert.Same(hat.outfitMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
 		Assert.Equal("Unequip", button.assignButton.GetLabel().text);
-
 		EconomyScene.Tap(button.assignButton);
 		Assert.False(hat.assigned);
-		Assert.NotSame(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
-		EconomyScene.Tap(button.assignButton);
+		Assert.NotSame(hat.outfitMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+
+		button = Select(helmet);
+		EconomyScene.Tap(button.buyButton);
+		Assert.Same(helmet.outfitMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		button = Select(hat);
+		EconomyScene.Tap(button.assignButton);	// the hat takes the head from the helmet
+		Assert.False(helmet.assigned);
+		Assert.Same(hat.outfitMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
 		NoExceptions();
 
 		EconomyScene.Restart();
-		body = OutfitScene(out hat, out boots);
+		EconomyScene.Map();
+		body = GameObject.Find("PlayerModel").GetComponent<Renderer>();
 		Assert.Equal(15, Resources.GetResource("gold"));
-		Assert.True(hat.assigned);
-		Assert.False(boots.assigned);
-		Assert.Same(hatMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
+		Assert.True(Find("Hat").assigned);
+		Assert.False(Find("Helmet").assigned);
+		Assert.False(Find("Boots").assigned);
+		Assert.Same(Find("Hat").outfitMaterial, body.sharedMaterials[(int)Outfits.Slot.Head]);
 		NoExceptions();
 	}
 
@@ -193,83 +194,65 @@ public class EconomyTests
 	// Shop rules
 
 	[Fact]
-	public void BuyingWithoutEnoughGoldBuysNothingAndLeadsToTheGoldPacks()
+	public void BuyingWithoutEnoughGoldBuysNothingAndLeadsToTheGoldPackBoughtWithGems()
 	{
-		Item sword = null, small = null, big = null;
-		EconomyScene.Managers(() => {
-			sword = EconomyScene.Item(EconomyScene.Category(0), "sword", 50);
-			small = EconomyScene.Item(EconomyScene.Category(2), "smallgold", 1, Item.Currency.Gem);
-			big = EconomyScene.Item(EconomyScene.Category(2), "biggold", 3, Item.Currency.Gem);
-			big.shopOrder = 1;
-			var add = small.gameObject.AddComponent<AddResourceOnBuy>();
-			add.resource = "gold";
-			add.amountToAdd = 20;
-			add = big.gameObject.AddComponent<AddResourceOnBuy>();
-			add.resource = "gold";
-			add.amountToAdd = 100;
-		});
-		Resources.AddResource("gold", 30, ResourceManager.AdditionSource.extra);
+		EconomyScene.Managers();
+		Item whistle = Find("Whistle"), pack = Find("Gold pack");
+		Resources.AddResource("gold", 5, ResourceManager.AdditionSource.extra);
+		Resources.AddResource("gem", 3, ResourceManager.AdditionSource.extra);
 		EconomyScene.Open(MenuManager.Menu.Store);
 
-		var button = EconomyScene.ButtonFor(sword);
-		EconomyScene.Tap(button);
-		EconomyScene.Tap(button.buyButton);
+		EconomyScene.Tap(Select(whistle).buyButton);
 		Assert.Equal("Low on #gold", NGUIPopupMenu.Instance.title.text);
-		Assert.Equal(0, sword.OwnedCount());
-		Assert.Equal(30, Resources.GetResource("gold"));
+		Assert.Equal(0, whistle.OwnedCount());
+		Assert.Equal(5, Resources.GetResource("gold"));
 
 		EconomyScene.Tap(NGUIPopupMenu.Instance.okButton);
 		Engine.Run(2);
 		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
-		Assert.Same(big, NGUIItemSelectArea.Instance.activeItem);
+		Assert.Same(pack, NGUIItemSelectArea.Instance.activeItem);
+		EconomyScene.Tap(EconomyScene.ButtonFor(pack).buyButton);
+		Assert.Equal(105, Resources.GetResource("gold"));
+		Assert.Equal(1, Resources.GetResource("gem"));
 		NoExceptions();
 	}
 
 	[Fact]
 	public void UpgradesDoubleInCostStopAtTheLastLevelAndUnlockOtherItems()
 	{
-		Item bomb = null, nuke = null;
-		EconomyScene.Managers(() => {
-			bomb = EconomyScene.Item(EconomyScene.Category(0), "bomb", 10, Item.Currency.Gold, "small", "medium", "large");
-			nuke = EconomyScene.Item(EconomyScene.Category(0), "nuke", 5);
-			nuke.upgradesToUnlock = 2;
-		});
+		EconomyScene.Managers();
+		Item whistle = Find("Whistle"), bomb = Find("Bomb");
+		bomb.upgradesToUnlock = 2;
 		Resources.AddResource("gold", 100, ResourceManager.AdditionSource.extra);
 		EconomyScene.Open(MenuManager.Menu.Store);
-		Assert.False(nuke.CanBuy());
+		Assert.False(bomb.CanBuy());
 
-		var button = EconomyScene.ButtonFor(bomb);
-		EconomyScene.Tap(button);
-		Assert.Equal("Upgrade: 10#gold", button.upgradeButton.GetLabel().text);
-		EconomyScene.Tap(button.upgradeButton);
+		var button = Select(whistle);
 		Assert.Equal("Upgrade: 20#gold", button.upgradeButton.GetLabel().text);
 		EconomyScene.Tap(button.upgradeButton);
-		Assert.Equal(70, Resources.GetResource("gold"));
-		Assert.Equal(2, bomb.GetUseLevel());
-		Assert.Equal("large", bomb.GetBroadcastObject().name);
-		Assert.False(bomb.CanBeUpgraded());
+		Assert.Equal("Upgrade: 40#gold", button.upgradeButton.GetLabel().text);
+		EconomyScene.Tap(button.upgradeButton);
+		Assert.Equal(40, Resources.GetResource("gold"));
+		Assert.Equal(2, whistle.GetUseLevel());
+		Assert.Same(whistle.itemLevels[2].levelObject, whistle.GetBroadcastObject());
+		Assert.False(whistle.CanBeUpgraded());
 		Assert.False(button.upgradeButton.gameObject.activeSelf);
-		Assert.True(nuke.CanBuy());
+		Assert.True(bomb.CanBuy());
 
-		bomb.Upgrade();
-		Assert.Equal(70, Resources.GetResource("gold"));
+		whistle.Upgrade();
+		Assert.Equal(40, Resources.GetResource("gold"));
 		NoExceptions();
 
 		EconomyScene.Restart();
-		EconomyScene.Managers(() => bomb = EconomyScene.Item(EconomyScene.Category(0), "bomb", 10, Item.Currency.Gold, "small", "medium", "large"));
-		Assert.Equal(2, bomb.GetUseLevel());
+		EconomyScene.Managers();
+		Assert.Equal(2, Find("Whistle").GetUseLevel());
 	}
 
 	[Fact]
 	public void BuyEffectsDoubleGoldPickupsAndResetGems()
 	{
-		Item doubler = null, reset = null;
-		EconomyScene.Managers(() => {
-			doubler = EconomyScene.Item(EconomyScene.Category(2), "doubler", 5, Item.Currency.Gem);
-			reset = EconomyScene.Item(EconomyScene.Category(2), "gemreset", 1, Item.Currency.Gem);
-			doubler.gameObject.AddComponent<GoldDoublerOnBuy>();
-			reset.gameObject.AddComponent<GemResetOnBuy>();
-		});
+		EconomyScene.Managers();
+		Item doubler = Find("Gold doubler"), reset = Find("Gem reset");
 		Engine.Run(2);
 		Resources.AddResource("gem", 10, ResourceManager.AdditionSource.extra);
 		Gem.MarkGemCollected("m1");
@@ -367,83 +350,6 @@ public class EconomyTests
 		NoExceptions();
 	}
 
-	// The HUD's item slot, the assign buttons of the first shop category's items and the buff icon.
-	static NGUIItemCaller ItemSlotHud(out UISprite buffIcon)
-	{
-		NGUIItemCaller slot = null;
-		UISprite icon = null;
-		Engine.Build(() => {
-			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
-			var slotGo = new GameObject("ItemSlot");
-			slotGo.transform.parent = hud.transform;
-			slotGo.AddComponent<BoxCollider>();
-			slot = slotGo.AddComponent<NGUIItemCaller>();
-			slot.assignable = true;
-			slot.oneTimeTutorialLevel = 0;
-			var spriteGo = new GameObject("Sprite");
-			spriteGo.transform.parent = slotGo.transform;
-			spriteGo.AddComponent<UISprite>();
-			slot.sprite = spriteGo.AddComponent<NGUIChangeableSprite>();
-			var countGo = new GameObject("Count");
-			countGo.transform.parent = slotGo.transform;
-			slot.countLabel = countGo.AddComponent<UILabel>();
-			var assign = hud.AddComponent<NGUIAssignableItemButtons>();
-			assign.itemsHolder = EconomyScene.Category(0);
-			assign.itemButtons = Enumerable.Repeat(hud.transform, assign.items.Length).ToList();
-			assign.itemButtonPrefab = Engine.Prefab(() => {
-				var b = new GameObject("AssignButton");
-				b.AddComponent<UISprite>();
-				var ab = b.AddComponent<NGUIAssignableItemButton>();
-				ab.sprite = b.AddComponent<NGUIChangeableSprite>();
-				ab.countLabel = b.AddComponent<UILabel>();
-				b.AddComponent<NGUIButtonChecker>();
-				return b;
-			});
-			var buffs = hud.AddComponent<NGUIBuffIconManager>();
-			icon = new GameObject("BuffIcon").AddComponent<UISprite>();
-			icon.transform.parent = hud.transform;
-			buffs.icons = new System.Collections.Generic.List<UISprite> { icon };
-		});
-		buffIcon = icon;
-		return slot;
-	}
-
-	[Fact]
-	public void BoughtItemGoesToAHudSlotAndATapUsesItForATimedBuff()
-	{
-		Item potion = null;
-		EconomyScene.Managers(() => {
-			potion = EconomyScene.Item(EconomyScene.Category(0), "potion", 10);
-			potion.slot = Item.ItemSlot.Button;
-			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
-			buff.resource = "strength";
-			buff.amount = 5;
-			buff.timeout = 2;
-			buff.addBuffIcon = true;
-		}, EconomyScene.Type("strength"));
-		EconomyScene.World("m1", new Vector2(5, 5));
-		UISprite icon;
-		NGUIItemCaller slot = ItemSlotHud(out icon);
-		Engine.Run(2);
-		Resources.AddResource("gold", 25, ResourceManager.AdditionSource.extra);
-
-		potion.Buy();
-		Engine.Run(2);
-		Assert.Same(potion, slot.item);
-		Assert.Equal("1", slot.countLabel.text);
-
-		EconomyScene.Tap(slot);
-		Assert.Equal(5, Resources.GetResource("strength"));
-		Assert.Equal(0, potion.OwnedCount());
-		Assert.True(icon.enabled);
-		Assert.Equal("potion", icon.spriteName);
-		Engine.RunSeconds(2.5f);
-		Assert.Equal(0, Resources.GetResource("strength"));
-		Assert.False(icon.enabled);
-		Assert.Null(slot.item);
-		NoExceptions();
-	}
-
 	static GameObject Coin(string name, string type, GameObject switchTo = null)
 	{
 		return Engine.Prefab(() => {
@@ -524,119 +430,70 @@ public class EconomyTests
 		NoExceptions();
 	}
 
-	static Item SlotItem(string name, params string[] levels)
-	{
-		var item = EconomyScene.Item(EconomyScene.Category(0), name, 10, Item.Currency.Gold, levels);
-		item.slot = Item.ItemSlot.Button;
-		return item;
-	}
-
 	[Fact]
 	public void HoldingASlotOffersTheOwnedItemsAndAPassiveItemAddsItsResourceWhileAssigned()
 	{
-		Item potion = null, ring = null;
-		EconomyScene.Managers(() => {
-			potion = SlotItem("potion");
-			ring = SlotItem("ring");
-			var passive = ring.gameObject.AddComponent<PassiveAddResource>();
-			passive.resource = "armor";
-			passive.amount = 10;
-			passive.increaseMax = true;
-		}, EconomyScene.Type("armor", 5, 20));
-		EconomyScene.World("m1", new Vector2(5, 5));
-		UISprite icon;
-		NGUIItemCaller slot = ItemSlotHud(out icon);
-		Engine.Run(2);
+		EconomyScene.Map();
+		Item potion = Find("Potion"), ring = Find("Ring");
 		potion.Add(1);
 		ring.Add(1);
 		NGUIItemCaller.TryAssign(potion);
-		Engine.Run(2);
-		Assert.Same(potion, slot.item);
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		Assert.Same(potion, Slot.item);
 
 		Input.SetMouse(Vector3.zero, 0, true);
-		slot.SendMessage("OnPress", true);
+		UICamera.Press(Slot.gameObject, true);
 		Engine.RunSeconds(0.5f);
-		slot.SendMessage("OnPress", false);
+		UICamera.Press(Slot.gameObject, false);
 		Input.SetMouse(Vector3.zero, 0, false);
 		Engine.Run(2);
+		Assert.True(EconomyScene.HUD<Transform>("AssignableItems/AssignHint").gameObject.activeSelf);
 		var buttons = Object.FindObjectsOfType<NGUIAssignableItemButton>();
-		Assert.Equal(2, buttons.Length);
-		var ringButton = buttons.Single(b => b.sprite.spriteName == "ring");
+		Assert.Equal(3, buttons.Length);	// the potion, the ring and the bag
+		var ringButton = buttons.Single(b => b.sprite.spriteName == "Ring");
 		Assert.Equal("1", ringButton.countLabel.text);
 		EconomyScene.Tap(ringButton);
-		Assert.Same(ring, slot.item);
-		Assert.Equal(15, Resources.GetResource("armor"));
-		Assert.Equal(30, Resources.GetResourceType("armor").max);
+		Assert.Same(ring, Slot.item);
+		Assert.Equal(150, Resources.GetResource("stamina"));
+		Assert.Equal(150, Resources.GetResourceType("stamina").max);
 		Engine.Run(2);
 		Assert.Empty(Object.FindObjectsOfType<NGUIAssignableItemButton>());
 
-		slot.Assign(potion);
-		Assert.Equal(5, Resources.GetResource("armor"));
-		Assert.Equal(20, Resources.GetResourceType("armor").max);
+		Slot.Assign(potion);
+		Assert.Equal(100, Resources.GetResource("stamina"));
+		Assert.Equal(100, Resources.GetResourceType("stamina").max);
 		NoExceptions();
 	}
 
 	[Fact]
-	public void TheBombItemArmsThePlayersBombTargeterWithItsTutorialAndATimedBuffShowsItsAura()
+	public void TheBombItemArmsThePlayersBombTargeterWithItsTutorialAndThrowsTheBomb()
 	{
-		Item bomb = null, potion = null;
-		EconomyScene.Managers(() => {
-			bomb = SlotItem("bomb");
-			var call = bomb.gameObject.AddComponent<CallPlayerFunction>();
-			call.functionName = "Bomb";
-			call.arg = 2;
-			bomb.gameObject.AddComponent<DisplayTutorialOnUse>().tutorialLevel = 7;
-			potion = SlotItem("potion");
-			var buff = potion.gameObject.AddComponent<ActiveAddResource>();
-			buff.resource = "strength";
-			buff.timeout = 2;
-			buff.auraName = "rage";
-		}, EconomyScene.Type("strength"), EconomyScene.Type("tutorial"));
-		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
-		UISprite icon;
-		NGUIItemCaller slot = ItemSlotHud(out icon);
-		PlayerBombTargeter targeter = null;
-		GameObject bombText = null;
-		NGUIAuraManager auras = null;
-		Engine.Build(() => {
-			targeter = player.gameObject.AddComponent<PlayerBombTargeter>();
-			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
-			bombText = EconomyScene.Child(EconomyScene.Child(hud, "BombTutorial"), "Text");
-			bombText.transform.parent.gameObject.AddComponent<NGUIBombTutorialText>();
-			auras = EconomyScene.Child(hud, "Auras").AddComponent<NGUIAuraManager>();
-			auras.auraTemplate = Engine.Prefab(() => {
-				var a = new GameObject("Aura");
-				a.AddComponent<UISprite>().atlas = EconomyScene.atlas;
-				a.AddComponent<NGUIChangeableSprite>();
-				a.AddComponent<TweenAlpha>().duration = 0.5f;
-				return a;
-			});
-		});
-		EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = "rage", outer = new Rect(0, 0, 32, 32), inner = new Rect(0, 0, 32, 32) });
-		ShmInput.Instance.SetInput(ShmInput.InputMode.Touch);
+		EconomyScene.Map();
+		Item bomb = Find("Bomb"), potion = Find("Potion");
+		var bombText = EconomyScene.HUD<Transform>("BombTutorial/BombHint").gameObject;
 		EconomyScene.Open(MenuManager.Menu.HUD);
 		bomb.Add(1);
 		potion.Add(1);
-		slot.Assign(bomb);
+		Slot.Assign(bomb);
 		Engine.Run(2);
 		Assert.False(bombText.activeSelf);
 
-		EconomyScene.Tap(slot);
+		EconomyScene.Tap(Slot);
 		Assert.True(PlayerBombTargeter.canBomb);
-		Assert.Equal(7, Resources.GetResource("tutorial"));
+		Assert.Equal(41, Resources.GetResource("tutorial"));
 		Assert.True(bombText.activeSelf);
 		Assert.False(potion.CanBeUsed());
-		targeter.ShotFired();
+		Assert.NotNull(GameObject.Find("Crosshair(Clone)"));
+
+		Input.SetKey(KeyCode.X, true);
+		Engine.Run(1);
+		Input.SetKey(KeyCode.X, false);
+		for (int i = 0; i < 100 && PlayerBombTargeter.canBomb; i++) Engine.Step();
+		Assert.False(PlayerBombTargeter.canBomb);
+		Assert.NotNull(GameObject.Find("BombShot(Clone)"));
 		Engine.Run(2);
 		Assert.False(bombText.activeSelf);
-
-		slot.Assign(potion);
-		EconomyScene.Tap(slot);
-		var aura = auras.GetComponentInChildren<NGUIChangeableSprite>();
-		Assert.Equal("rage", aura.spriteName);
-		Assert.True(aura.gameObject.activeSelf);
-		Engine.RunSeconds(3);
-		Assert.False(aura.gameObject.activeInHierarchy && aura.transform.parent == auras.transform);
+		Assert.True(potion.CanBeUsed());
 		NoExceptions();
 	}
 
@@ -646,7 +503,7 @@ public class EconomyTests
 	public void AMerchantOpensTheStoreOnceWhenThePlayerComesNearAndOnlyNearHimSlotItemsSell()
 	{
 		Item potion = null;
-		EconomyScene.Managers(() => potion = SlotItem("potion"));
+		EconomyScene.Managers(() => potion = Find("Potion"));
 		Hitable player = EconomyScene.World("m1", new Vector2(2, 5));
 		Engine.Build(() => {
 			var go = new GameObject("Merchant");
@@ -690,63 +547,32 @@ public class EconomyTests
 	[Fact]
 	public void TheInventoryItemOpensTheStoreFromTheHudAndClosesItAgain()
 	{
-		Item bag = null;
-		EconomyScene.Managers(() => {
-			bag = SlotItem("bag");
-			bag.permanentItem = true;
-			bag.usesResource = false;
-			bag.gameObject.AddComponent<ActiveOpenInventory>();
-		});
-		EconomyScene.World("m1", new Vector2(5, 5));
-		UISprite icon;
-		NGUIItemCaller slot = ItemSlotHud(out icon);
+		EconomyScene.Map();
+		Item bag = Find("Bag");
 		EconomyScene.Open(MenuManager.Menu.HUD);
-		slot.Assign(bag);
+		Slot.Assign(bag);
 		Engine.Run(2);
 
-		EconomyScene.Tap(slot);
+		EconomyScene.Tap(Slot);
 		Engine.RunSeconds(1);
 		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+		Assert.Null(EconomyScene.ButtonFor(bag));
 		bag.Use();
 		Engine.RunSeconds(1);
 		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
 		NoExceptions();
 	}
 
-	static NGUISingleItemBuyButton SingleBuyButton(Item item)
-	{
-		NGUISingleItemBuyButton single = null;
-		Engine.Build(() => {
-			var go = EconomyScene.Child(EconomyScene.Menu(MenuManager.Menu.HUD), "Buy " + item.itemName);
-			go.AddComponent<BoxCollider>();
-			go.AddComponent<UIButton>();
-			single = go.AddComponent<NGUISingleItemBuyButton>();
-			single.button = go.AddComponent<NGUIButtonChecker>();
-			single.label = EconomyScene.Child(go, "Label").AddComponent<UILabel>();
-			single.item = item;
-		});
-		return single;
-	}
-
 	[Fact]
 	public void ASingleItemButtonBuysItsItemUntilMaxedAndTheNoAdsItemStopsTheAds()
 	{
-		Item noAds = null, fullGame = null;
-		EconomyScene.Managers(() => {
-			noAds = EconomyScene.Item(EconomyScene.Category(0), "noads", 20);
-			noAds.maxCount = 1;
-			noAds.inShopDescription = "No more ads";
-			noAds.gameObject.AddComponent<DisableAdsOnBuy>();
-			fullGame = EconomyScene.Item(EconomyScene.Category(0), "fullgame", 50);
-			fullGame.gameObject.AddComponent<UnlockFullGameOnBuy>();
-		});
-		var buy = SingleBuyButton(noAds);
-		var buyFull = SingleBuyButton(fullGame);
-		EconomyScene.Open(MenuManager.Menu.HUD);
+		EconomyScene.Managers();
+		Item noAds = Find("No ads"), fullGame = Find("Full game");
+		EconomyScene.Open(MenuManager.Menu.MainMenu);
+		var buy = EconomyScene.Menu(MenuManager.Menu.MainMenu).GetComponentInChildren<NGUISingleItemBuyButton>();
 		GlobalBannerManager.Instance.ActivateBanner();
 		Resources.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
 		Assert.Equal("No more ads", buy.label.text);
-		Assert.True(buyFull == null);
 
 		EconomyScene.Tap(buy);
 		Assert.Equal(1, noAds.OwnedCount());
@@ -757,8 +583,10 @@ public class EconomyTests
 		Assert.Equal(30, Resources.GetResource("gold"));
 
 		EconomyScene.Open(MenuManager.Menu.Store);
+		EconomyScene.Tap(NGUIItemSelectArea.Instance.categories[2].button);
 		Assert.NotNull(EconomyScene.ButtonFor(noAds));
 		Assert.Null(EconomyScene.ButtonFor(fullGame));
+		Assert.False(NTDSettings.fullGameUnlocked);
 		NoExceptions();
 	}
 
@@ -873,54 +701,23 @@ public class EconomyTests
 	[Fact]
 	public void TheWhistleWorksOnlyWhileTheControlledOrcsAreNoMoreThanItsLevel()
 	{
-		OrcWhistleItem whistle = null;
-		EconomyScene.Managers(() => {
-			var go = EconomyScene.Child(EconomyScene.Category(0), "whistle");
-			go.AddComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "whistle";
-			var sprite = go.AddComponent<UISprite>();
-			sprite.atlas = EconomyScene.atlas;
-			sprite.spriteName = "whistle";
-			EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = "whistle", outer = new Rect(0, 0, 32, 32), inner = new Rect(0, 0, 32, 32) });
-			whistle = go.AddComponent<OrcWhistleItem>();
-			whistle.itemName = "whistle";
-			whistle.slot = Item.ItemSlot.Button;
-			whistle.itemLevels = new System.Collections.Generic.List<Item.ItemLevel>();
-			foreach (string level in new[] { "one", "two", "three" })
-			{
-				var call = EconomyScene.Child(go, level).AddComponent<CallPlayerFunction>();
-				call.functionName = "Orcontrol";
-				call.arg = 2;
-				whistle.itemLevels.Add(new Item.ItemLevel { levelObject = call.gameObject });
-			}
-		});
-		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
-		GameObject orc = Engine.Prefab(() => {
-			var go = new GameObject("Orc");
-			go.AddComponent<Hitable>();
-			go.AddComponent<SimpleHPHolder>().hp = 10;
-			go.AddComponent<TargetFollower>();
-			go.AddComponent<CombinedTargeter>().targetingMode = CombinedTargeter.TargetingMode.HitableOnly;
-			go.AddComponent<Orcontrolable>();
-			return go;
-		});
-		Engine.Build(() => player.gameObject.AddComponent<Orcontroler>().orc = orc);
-		UISprite icon;
-		NGUIItemCaller slot = ItemSlotHud(out icon);
+		EconomyScene.Map();
+		var whistle = (OrcWhistleItem)Find("Whistle");
 		EconomyScene.Open(MenuManager.Menu.HUD);
 		whistle.Add(3);
-		slot.Assign(whistle);
+		Slot.Assign(whistle);
 		Engine.Run(2);
 
-		EconomyScene.Tap(slot);
+		EconomyScene.Tap(Slot);
 		Assert.Equal(2, Orcontroler.Instance.controledOrcs.Count);
-		EconomyScene.Tap(slot);
+		EconomyScene.Tap(Slot);
 		Assert.Equal(2, Orcontroler.Instance.controledOrcs.Count);
 		Assert.Equal(2, whistle.OwnedCount());
 
 		whistle.Upgrade(true);
 		Assert.False(whistle.CanBeUsed());
 		whistle.Upgrade(true);
-		EconomyScene.Tap(slot);
+		EconomyScene.Tap(Slot);
 		Assert.Equal(4, Orcontroler.Instance.controledOrcs.Count);
 		Assert.Equal(1, whistle.OwnedCount());
 		Assert.False(whistle.CanBeUsed());

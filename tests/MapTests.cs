@@ -89,7 +89,7 @@ public class MapTests : IDisposable
 	[Fact]
 	public void TowerFiresShotsThatHurtTheOrcs()
 	{
-		Tower tower = UnityEngine.Object.FindObjectOfType(typeof(Tower)) as Tower;
+		Tower tower = GameObject.Find("Tower(Clone)").GetComponent<Tower>();	// not the player's bomb thrower
 		bool fired = false, hurt = false;
 		for (int i = 0; i < 60 * 50 && !(fired && hurt); i++)
 		{

@@ -30,37 +30,12 @@ public class PlayerTests
 		Engine.Run(3);
 	}
 
-	// The rush item with its sprint script and the HUD button calling it from the X key.
-	static NGUIItemCaller RushButton()
-	{
-		NGUIItemCaller caller = null;
-		Engine.Build(() => {
-			var assign = new GameObject("Assignable Items").AddComponent<NGUIAssignableItemButtons>();
-			assign.itemsHolder = new GameObject("Items");
-			assign.itemButtons = new List<Transform>();
-			var item = new GameObject("Rush").AddComponent<Item>();
-			item.itemName = "Rush";
-			item.permanentItem = true;
-			item.itemLevels = new List<Item.ItemLevel>();
-			var sprint = item.gameObject.AddComponent<SprintOnHold>();
-			sprint.resource = "stamina";
-			var button = new GameObject("Rush Button");
-			caller = button.AddComponent<NGUIItemCaller>();
-			caller.item = item;
-			caller.callerKey = ShmInput.GenericKey.B1;
-		});
-		return caller;
-	}
-
 	static float X(Component c) { return TileBase.WorldToLocal(c.transform.position).x; }
 
 	[Fact]
 	public void J15_HoldingTheRushKeySprintsAndUsesStaminaATapDodges()
 	{
-		Load("Map1");
-		RushButton();
-		ResourceManager.Instance.SetResource("stamina", 100);
-		Engine.Run(3);
+		Load("Map1");	// the HUD's rush button answers the X key
 		Input.SetKey(KeyCode.RightArrow, true);
 		Engine.RunSeconds(0.25f);
 		float walked = X(player) - MapScene.playerStart.x;
