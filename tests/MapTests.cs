@@ -140,6 +140,26 @@ public class MapTests : IDisposable
 	}
 
 	[Fact]
+	public void OrcsWithLocalAvoidanceEndTheirRadiiApartAtTheRallyPointsTarget()
+	{
+		// the orc prefab's avoidance on, and never dropped for a while (when held up or at a wall); no tower to shoot or draw them
+		TargetFollower follower = GameObject.Find("OrcSpawner(Clone)").GetComponent<OrcSpawner>().orcToSpawn.GetComponent<TargetFollower>();
+		follower.localAvoidance = true;
+		follower.avoidanceTimeout = 0;
+		UnityEngine.Object.Destroy(GameObject.Find("Tower(Clone)"));
+		// once the spawner has sent them, the player stands where the whole map is near enough for avoidance to run
+		Engine.RunSeconds(16);
+		GameObject.Find("Player").transform.position = TileBase.LocalToWorld(new Vector2(3.5f, 12.5f));
+		Engine.RunSeconds(30);
+		var orcs = UnityEngine.Object.FindObjectsOfType<Orc>().Select(o => TileBase.WorldToLocal(o.transform.position)).ToList();
+		Assert.True(orcs.Count(p => Vector2.Distance(p, MapScene.rallyTarget) < 6) >= 3, string.Join(" ", orcs));
+		float radius = NTDSettings.Instance.seekerSettings.localAvoidanceRadius;
+		for (int i = 0; i < orcs.Count; i++)
+			for (int j = i + 1; j < orcs.Count; j++)
+				Assert.True(Vector2.Distance(orcs[i], orcs[j]) > 2 * radius - 0.001f, orcs[i] + " " + orcs[j]);
+	}
+
+	[Fact]
 	public void J9_ReachingTheEndOfTheMapGivesStarsUnlocksTheNextMapAndShowsThePopupWithTimeAndStars()
 	{
 		Engine.RunSeconds(1);

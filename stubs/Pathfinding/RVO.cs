@@ -1,4 +1,5 @@
-// Stand-in for the A* Pathfinding Project's local avoidance (3.x: RVOSimulator, Simulator, IAgent, ObstacleVertex): plain, each agent moves at the velocity it asks for.
+// Stand-in for the A* Pathfinding Project's local avoidance (3.x: RVOSimulator, Simulator, IAgent, ObstacleVertex): plain, each
+// agent moves at the velocity it asks for, less what would take it closer than their radii to a neighbour (on the ground plane).
 using System.Collections.Generic;
 using UnityEngine;
 using Pathfinding.RVO;
@@ -54,12 +55,48 @@ namespace Pathfinding.RVO {
 			agents.Remove(agent);
 		}
 
+		// A neighbour is one whose edge is within the agent's NeighbourDist. Each of a pair may close half the gap between
+		// their edges in a step, so two apart stay apart, and two too close are pushed apart (at most at MaxSpeed).
 		public void Update(float deltaTime) {
-			foreach (var agent in agents) {
-				if (!agent.Locked) {
-					agent.Position += agent.DesiredVelocity * deltaTime;
+			if (deltaTime <= 0) {
+				return;
+			}
+			var velocities = new List<Vector3>();
+			for (int i = 0; i < agents.Count; i++) {
+				Vector3 v = agents[i].DesiredVelocity;
+				for (int j = 0; j < agents.Count; j++) {
+					v -= Excess(i, j, v, deltaTime);
+				}
+				// what was taken out for one neighbour may take it too close to another: then it stands
+				for (int j = 0; j < agents.Count; j++) {
+					if (Excess(i, j, v, deltaTime) != Vector3.zero && Excess(i, j, Vector3.zero, deltaTime) == Vector3.zero) {
+						v = Vector3.zero;
+					}
+				}
+				if (v.magnitude > agents[i].MaxSpeed) {
+					v = v.normalized * agents[i].MaxSpeed;
+				}
+				velocities.Add(v);
+			}
+			for (int i = 0; i < agents.Count; i++) {
+				if (!agents[i].Locked) {
+					agents[i].Position += velocities[i] * deltaTime;
 				}
 			}
+		}
+
+		// The part of agent i's velocity v that takes it towards neighbour j faster than its half of their gap allows.
+		Vector3 Excess(int i, int j, Vector3 v, float deltaTime) {
+			Vector3 d = agents[j].Position - agents[i].Position;
+			d.y = 0;
+			float gap = d.magnitude - agents[i].Radius - agents[j].Radius;
+			if (j == i || gap > agents[i].NeighbourDist) {
+				return Vector3.zero;
+			}
+			// two on one spot part along x
+			Vector3 toOther = d.magnitude > 0 ? d / d.magnitude : (j > i ? Vector3.right : -Vector3.right);
+			float closing = Vector3.Dot(v, toOther) - gap / 2 / deltaTime;
+			return closing > 0 ? toOther * closing : Vector3.zero;
 		}
 
 		class Agent : IAgent {
