@@ -5,6 +5,7 @@ using UnityEngine;
 public static class Scenes
 {
 	public static GameServer server;
+	static GameObject listSettings;
 
 	public static void Register()
 	{
@@ -12,7 +13,12 @@ public static class Scenes
 		Comics.Add();
 		Engine.RegisterScene("Splash", Splash);
 		Engine.RegisterScene("Menu", MenuScene.Build);
-		foreach (string map in new[] { "Map1", "Map2", "Map3" }) Engine.RegisterScene(map, () => MapScene.Build(map));
+		foreach (string map in new[] { "Map1", "Map2", "Map3" }) Engine.RegisterScene(map, () =>
+		{
+			// a map loaded over the debug list holds its own settings: the list's give way
+			Object.DestroyImmediate(listSettings);
+			MapScene.Build(map);
+		});
 		Engine.RegisterScene("MapChooser", MapChooser);
 	}
 
@@ -25,6 +31,13 @@ public static class Scenes
 	static void MapChooser()
 	{
 		Managers();
+		// the settings and volume that the managers a map leaves behind (its music) read
+		listSettings = new GameObject("ListSettings");
+		NTDSettings s = listSettings.AddComponent<NTDSettings>();
+		s.persistentObj = Engine.Prefab(() => new GameObject("Persistence").AddComponent<Persistence>().gameObject).GetComponent<Persistence>();
+		s.playerSettings = new NTDSettings.PlayerSettings();
+		s.seekerSettings = new NTDSettings.SeekerSettings();
+		listSettings.AddComponent<VolumeManager>();
 		new GameObject("MapChooser").AddComponent<MapChooser>().maps = new List<string> { "Map1", "Map2", "Map3" };
 	}
 

@@ -212,7 +212,7 @@ public class MenuTests : IDisposable
 	}
 
 	[Fact]
-	public void DebugMapListLoadsTheClickedMapOnceAndHidesItself()
+	public void J7_DebugMapListLoadsTheClickedMapOnceAndEscapeReloadsTheList()
 	{
 		Engine.LoadFirst("MapChooser");
 		Engine.Step();
@@ -223,6 +223,14 @@ public class MenuTests : IDisposable
 		GUILayout.Click("Map3");
 		Engine.RunSeconds(1);
 		Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(TileBase)));
+
+		// Escape reloads the list, with the music manager the map left behind: the click the hidden list missed loads Map3
+		TileBase map2 = TileBase.Instance;
+		Press(KeyCode.Escape);
+		Engine.RunSeconds(1);
+		Assert.False(map2);
+		Assert.Equal("Map3", TileBase.Instance.saveName);
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
