@@ -11,10 +11,12 @@ public static class MapScene
 	public static readonly Vector2 playerStart = new Vector2(2.5f, 2.5f);
 	public static readonly Vector2 spawnerPos = new Vector2(2.5f, 2.5f);
 	public static readonly Vector2 rallyPos = new Vector2(6.5f, 2.5f);
-	public static readonly Vector2 rallyTarget = new Vector2(15.5f, 9.5f);
+	public static readonly Vector2 rallyTarget = new Vector2(15.5f, 13.5f);	// within the orcs' reach of the tower
 	public static readonly Vector2 towerPos = new Vector2(17.5f, 13.5f);
 	public static readonly Vector2 gemPos = new Vector2(4.5f, 8.5f);
-	public static readonly Vector2 chestPos = new Vector2(7.5f, 6.5f);
+	public static readonly Vector2 chestPos = new Vector2(4.5f, 12.5f);
+	public static readonly Vector2 sergeantPos = new Vector2(6.5f, 5.5f);
+	public static readonly Vector2 merchantPos = new Vector2(7.5f, 16.5f);
 	public static readonly Vector2 endPos = new Vector2(17.5f, 17.5f);
 	public const float wallX = 10.5f;
 	public const int wallLength = 14;
@@ -58,6 +60,14 @@ public static class MapScene
 		tileBase.enabled = false;
 
 		tileBase.AddTerrainPlane();
+		map.GetComponent<OrcSpeechData>().speech = new List<string> { "Hey, you! Come here!", "Orcs follow you: lead them past the towers.", "Now go!" };
+		// the speech bubble the sergeant's and the units' words show in
+		(Object.FindObjectOfType(typeof(NTDSettings)) as NTDSettings).speechBubble = Engine.Prefab(() =>
+		{
+			GameObject bubble = new GameObject("SpeechBubble");
+			bubble.AddComponent<NGUISpeechBubble>().text = bubble.AddComponent<UILabel>();
+			return bubble;
+		}).GetComponent<NGUISpeechBubble>();
 
 		GameObject groundGo = Child("Ground", map, Vector3.zero, 0);
 		PaintablePlane paint = groundGo.AddComponent<PaintablePlane>();
@@ -96,6 +106,8 @@ public static class MapScene
 		objects.models.Add(gemPos, Model(GemPrefab()));
 		objects.models.Add(chestPos, Model(ChestPrefab()));
 		objects.models.Add(endPos, Model(EndPrefab()));
+		objects.models.Add(sergeantPos, Model(SergeantPrefab()));
+		objects.models.Add(merchantPos, Model(MerchantPrefab()));
 
 		GameObject start = new GameObject("PlayerStart");
 		start.transform.position = TileBase.LocalToWorld(playerStart);
@@ -264,6 +276,11 @@ public static class MapScene
 			gem.AddComponent<MeshFilter>();
 			gem.AddComponent<MeshRenderer>().sharedMaterial = Mat(new Color(0, 1, 1));
 			gem.AddComponent<Gem>().gemZone = zone;
+			// picked up as a collectable: its death marks the map's gem collected
+			Collectable c = gem.AddComponent<Collectable>();
+			c.type = "gem";
+			c.randomMin = c.randomMax = 1;
+			gem.AddComponent<SoundOnDeath>().sound = new AudioClip { name = "gem" };
 			return gem;
 		});
 	}
@@ -286,16 +303,45 @@ public static class MapScene
 			chest.layer = HitableLayer;
 			Hitable hitable = chest.AddComponent<Hitable>();
 			hitable.targetableByTowerTeam = false;
+			hitable.targetableByPlayerTeam = true;
 			hitable.staticPosition = true;
 			chest.AddComponent<RareUpdateCaller>();
 			chest.AddComponent<SimpleHPHolder>().hp = 1;
+			chest.AddComponent<OpenWhenPlayerClose>().openAnimator = chest.AddComponent<Animator>();
 			chest.AddComponent<MeshFilter>();
 			chest.AddComponent<MeshRenderer>().sharedMaterial = Mat(new Color(0.5f, 0.3f, 0.1f));
-			chest.AddComponent<TargetMarker>();
+			// the gold falls on the chest's left, where the player comes from
+			chest.AddComponent<TargetMarker>().targets = new List<Vector2> { new Vector2(-1, 0), new Vector2(-1, 0.5f), new Vector2(-1, -0.5f) };
 			chest.AddComponent<LinearTrajectory>();
 			RandomChest c = chest.AddComponent<RandomChest>();
 			c.packets = new List<RandomChest.Packet> { new RandomChest.Packet { obj = gold, count = 3, chance = 1 } };
 			return chest;
+		});
+	}
+
+	static GameObject SergeantPrefab()
+	{
+		return Engine.Prefab(() =>
+		{
+			GameObject sarge = new GameObject("OrcSargeant");
+			sarge.AddComponent<MeshFilter>();
+			sarge.AddComponent<MeshRenderer>().sharedMaterial = Mat(new Color(0.3f, 0.4f, 0.1f));
+			sarge.AddComponent<AudioController>();
+			sarge.AddComponent<SpeechBubble>().target = Vector3.up;
+			sarge.AddComponent<OrcSargeant>().sounds = new[] { new AudioClip { name = "sgt1" }, new AudioClip { name = "sgt2" } };
+			return sarge;
+		});
+	}
+
+	static GameObject MerchantPrefab()
+	{
+		return Engine.Prefab(() =>
+		{
+			GameObject merchant = new GameObject("Merchant");
+			merchant.AddComponent<MeshFilter>();
+			merchant.AddComponent<MeshRenderer>().sharedMaterial = Mat(Color.blue);
+			merchant.AddComponent<Merchant>();
+			return merchant;
 		});
 	}
 

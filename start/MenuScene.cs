@@ -32,7 +32,7 @@ public static class MenuScene
 	{
 		UIAtlas a = new GameObject("MenuAtlas").AddComponent<UIAtlas>();
 		foreach (string name in new[] { "button", "button_green", "star_on", "star_off", "gem", "gate_star", "gate_gem",
-			"gate_open", "connector", "ground", "slider", "toggle_on", "toggle_off", "orc_head", "sergeant_head" })
+			"gate_open", "connector", "ground", "slider", "toggle_on", "toggle_off", "orc_head", "sgt dialog" })
 		{
 			a.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 200, 60), inner = new Rect(0, 0, 200, 60) });
 		}

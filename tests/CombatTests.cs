@@ -302,7 +302,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void J24_OrcHitsTheTowerInReachEveryInterval()
+	public void AnOrcHitsOnlyTheTowersSideInReachEveryInterval()
 	{
 		var tower = World.Unit("Tower", new Vector2(1.5f, 0), 10, towerTeam: true);
 		var friend = World.Unit("Friend", new Vector2(1.5f, 0), 10);

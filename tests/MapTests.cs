@@ -171,6 +171,50 @@ public class MapTests : IDisposable
 		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
 	}
 
+	[Fact]
+	public void J10_TheHiddenGemsAreaIsFoundThenTheGemIsCollectedNearThePlayer()
+	{
+		Engine.RunSeconds(1);
+		World.Walk(KeyCode.UpArrow, 2);
+		World.Walk(KeyCode.RightArrow, 0.5f);
+		Engine.RunSeconds(1);
+		Assert.True(RewardManager.Instance.StarForGemZone());
+		Assert.True(Gem.IsGemCollected("Map1"));
+		Assert.Equal(1, ResourceManager.Instance.GetResource("gem"));
+		Assert.Null(GameObject.Find("Gem(Clone)"));
+	}
+
+	[Fact]
+	public void J28_TheChestOpensNearThePlayerWhoCollectsItsGold()
+	{
+		Engine.RunSeconds(1);
+		World.Walk(KeyCode.UpArrow, 10 / 3f);
+		Assert.Equal(0, ResourceManager.Instance.GetResource("gold"));
+		World.Walk(KeyCode.RightArrow, 0.5f);
+		Engine.RunSeconds(3);
+		Assert.True(GameObject.Find("Chest(Clone)").GetComponent<Animator>().GetBool("open"));
+		Assert.Equal(15, ResourceManager.Instance.GetResource("gold"));
+	}
+
+	[Fact]
+	public void J29_TheMerchantOpensTheStoreWhenThePlayerComesNear()
+	{
+		Engine.RunSeconds(1);
+		World.Walk(KeyCode.UpArrow, 14 / 3f);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		World.Walk(KeyCode.RightArrow, 1);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
+	}
+
+	[Fact]
+	public void J24_OrcsAtTheRallyTargetHitTheTower()
+	{
+		SimpleHPHolder tower = (UnityEngine.Object.FindObjectOfType(typeof(Tower)) as Tower).GetComponent<SimpleHPHolder>();
+		for (int i = 0; i < 60 * 50 && tower.hp == 30; i++) Engine.Step();
+		Assert.Equal(28, tower.hp);	// one orc's blow
+	}
+
 	static string Label(string name)
 	{
 		return GameObject.Find(name).GetComponent<UILabel>().text;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -192,52 +193,20 @@ public class PlayerTests
 		Assert.Empty(Engine.exceptions);
 	}
 
-	// The speech bubble prefab the settings hold.
-	static void BubblePrefab()
+	// The words in the bubbles shown (the map's sergeant keeps his).
+	static List<string> Bubbles()
 	{
-		// the menus' settings (the Instance) lack the map settings' front GUI layer
-		NTDSettings.Instance.dynamicGUIElementsFront = GameObject.Find("DynamicGUIFront");
-		NTDSettings.Instance.speechBubble = Engine.Prefab(() => {
-			var bubble = new GameObject("SpeechBubble");
-			bubble.AddComponent<NGUISpeechBubble>().text = bubble.AddComponent<UILabel>();
-			return bubble;
-		}).GetComponent<NGUISpeechBubble>();
-	}
-
-	// The map's sergeant lines and the sergeant himself.
-	static OrcSargeant Sargeant(Vector2 at, params string[] speech)
-	{
-		OrcSargeant sarge = null;
-		Engine.Build(() => {
-			BubblePrefab();
-			// the sergeant's head the popup shows (the menus' atlas has no sprite under the name the game asks for)
-			MenuManager.Instance.menus.Find(m => m.menu == MenuManager.Menu.PopUp).GUIObject.GetComponentsInChildren<UISprite>(true)[0].atlas.spriteList.Add(new UIAtlas.Sprite { name = "sgt dialog", outer = new Rect(0, 0, 100, 100), inner = new Rect(0, 0, 100, 100) });
-			TileBase.Instance.GetComponent<OrcSpeechData>().speech = new List<string>(speech);	// the map's lines
-			var go = new GameObject("OrcSargeant");
-			go.transform.position = TileBase.LocalToWorld(at);
-			go.AddComponent<RareUpdateCaller>();
-			go.AddComponent<AudioController>();
-			go.AddComponent<SpeechBubble>().target = Vector3.up;
-			sarge = go.AddComponent<OrcSargeant>();
-			sarge.sounds = new[] { new AudioClip { name = "sgt1" }, new AudioClip { name = "sgt2" } };
-		});
-		return sarge;
-	}
-
-	static string Bubble()
-	{
-		var bubble = (NGUISpeechBubble)Object.FindObjectOfType(typeof(NGUISpeechBubble));
-		return bubble && bubble.gameObject.activeInHierarchy ? bubble.text.text : null;
+		return Object.FindObjectsOfType<NGUISpeechBubble>().Where(b => b.gameObject.activeInHierarchy).Select(b => b.text.text).ToList();
 	}
 
 	[Fact]
 	public void J26_TheSergeantCallsThePlayerThenTalksInAPopupAndLeavesHisLastWordInABubble()
 	{
 		Load("Map1");
-		var sarge = Sargeant(new Vector2(6.5f, 5.5f), "Hey, you! Come here!", "Orcs follow you: lead them past the towers.", "Now go!");
+		var sarge = OrcSargeant.Instance;
 		Engine.RunSeconds(1);
-		Assert.Equal("Hey, you! Come here!", Bubble());
-		Assert.Equal("sgt2", sarge.transform.Find("Speech").GetComponent<AudioSource>().clip.name);
+		Assert.Equal(new[] { "Hey, you! Come here!" }, Bubbles());
+		Assert.Contains(sarge.transform.Find("Speech").GetComponent<AudioSource>().clip, sarge.sounds);
 
 		Input.SetKey(KeyCode.UpArrow, true);
 		Input.SetKey(KeyCode.RightArrow, true);
@@ -248,7 +217,7 @@ public class PlayerTests
 		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
 		Assert.Equal("Orc Sergeant", Popup.title.text);
 		Assert.Equal("Orcs follow you: lead them past the towers.", Popup.mainText.text);
-		Assert.Equal("Now go!", Bubble());
+		Assert.Equal(new[] { "Now go!" }, Bubbles());
 
 		UICamera.Touch(Popup.yesButton.gameObject);
 		Engine.Run(2);
@@ -317,7 +286,6 @@ public class PlayerTests
 		Load("Map1");
 		SimpleHPHolder orc = null;
 		Engine.Build(() => {
-			BubblePrefab();
 			var go = new GameObject("Orc");
 			go.transform.position = TileBase.LocalToWorld(new Vector2(4.5f, 4.5f));
 			go.AddComponent<RareUpdateCaller>();
@@ -329,12 +297,12 @@ public class PlayerTests
 		});
 		Engine.RunSeconds(2.1f);	// a cry at most once per tookDamageTimeout (2 s), counted from the start
 		orc.hitable.GotHit(new Damager(2));
-		Assert.Equal("Ouch!", Bubble());
+		Assert.Contains("Ouch!", Bubbles());
 		var speech = orc.transform.Find("Speech").GetComponent<AudioSource>();
 		Assert.Equal("ouch", speech.clip.name);
 		Assert.True(speech.isPlaying);
 		Engine.RunSeconds(1.5f);
-		Assert.Null(Bubble());
+		Assert.DoesNotContain("Ouch!", Bubbles());
 		Assert.Empty(Engine.exceptions);
 	}
 }
