@@ -225,7 +225,7 @@ public class MapTests : IDisposable
 	[Fact]
 	public void J24_OrcsAtTheRallyTargetHitTheTower()
 	{
-		SimpleHPHolder tower = (UnityEngine.Object.FindObjectOfType(typeof(Tower)) as Tower).GetComponent<SimpleHPHolder>();
+		SimpleHPHolder tower = GameObject.Find("Tower(Clone)").GetComponent<SimpleHPHolder>();
 		for (int i = 0; i < 60 * 50 && tower.hp == 30; i++) Engine.Step();
 		Assert.Equal(28, tower.hp);	// one orc's blow
 	}
