@@ -291,12 +291,15 @@ public static class MapScene
 			z.AddComponent<GemZone>().radius = 3;
 			return z;
 		});
+		GameObject empty = Engine.Prefab(() => new GameObject("EmptyGemPlace"));	// what stands there once the gem is collected
 		return Engine.Prefab(() =>
 		{
 			GameObject gem = new GameObject("Gem");
 			gem.AddComponent<MeshFilter>();
 			gem.AddComponent<MeshRenderer>().sharedMaterial = Mat(new Color(0, 1, 1));
-			gem.AddComponent<Gem>().gemZone = zone;
+			Gem g = gem.AddComponent<Gem>();
+			g.gemZone = zone;
+			g.replacement = empty;
 			// picked up as a collectable: its death marks the map's gem collected
 			Collectable c = gem.AddComponent<Collectable>();
 			c.type = "gem";

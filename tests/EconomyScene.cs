@@ -1,5 +1,4 @@
 // Test helper: the start's menus scene GUI (MenuScene.BuildGUI) or map scene, with the managers and map objects the economy jobs reach.
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -47,15 +46,12 @@ public static class EconomyScene
 		return new ResourceManager.ResourceType { name = name, startAmount = start, max = max, saveValue = save };
 	}
 
-	public static UIAtlas atlas;
-
 	// The start's GUI, store and managers (MenuScene.BuildGUI), the managers the splash keeps beside them, and the extra
 	// resource types; fill adds the scene's objects in the same load, before their Awake.
 	public static void Managers(System.Action fill = null, params ResourceManager.ResourceType[] extra)
 	{
 		Engine.Build(() => {
 			MenuScene.BuildGUI();
-			atlas = new GameObject("ItemAtlas").AddComponent<UIAtlas>();
 			var go = new GameObject("KeptManagers");
 			go.AddComponent<ZalvovexPool>();
 			go.AddComponent<ZalvovexAnalytics>().enabled = false;
@@ -65,11 +61,12 @@ public static class EconomyScene
 	}
 
 	// The start's map scene: the GUI, store and HUD of the menus, the map and its player; with the splash's analytics.
-	public static void Map()
+	public static void Map(params ResourceManager.ResourceType[] extra)
 	{
 		Engine.RegisterScene("Map1", () => {
 			MapScene.Build("Map1");
 			new GameObject("KeptManagers").AddComponent<ZalvovexAnalytics>().enabled = false;
+			ResourceManager.Instance.resourceTypes.AddRange(extra);
 		});
 		Engine.LoadFirst("Map1");
 		Engine.Run(3);
@@ -84,11 +81,6 @@ public static class EconomyScene
 	public static T HUD<T>(string name) where T : Component
 	{
 		return Menu(MenuManager.Menu.HUD).transform.Find(name).GetComponent<T>();
-	}
-
-	public static MapManager.MapInfo Gate(int stars, int gems, bool fullVersion = false)
-	{
-		return new MapManager.MapInfo(null) { gateStarCount = stars, gateGemCount = gems, unlocksWithFullVersion = fullVersion };
 	}
 
 	public static GameObject Menu(MenuManager.Menu menu)
@@ -115,31 +107,5 @@ public static class EconomyScene
 		Engine.Step();
 		MenuManager.Instance.ChangeMenu(menu, true);
 		Engine.Run(2);
-	}
-
-	// A map scene: the map base with its save name, the map list holding it, and the player at a position.
-	public static Hitable World(string map, Vector2 playerAt)
-	{
-		Hitable player = null;
-		Engine.Build(() => {
-			new GameObject("Map").AddComponent<TileBase>().saveName = map;
-			MapManager.Instance.maps = new List<MapManager.MapInfo> { new MapManager.MapInfo(map) };
-			var ads = new GameObject("Ads");
-			ads.AddComponent<AdManager>();
-			ads.AddComponent<GlobalInterstitialManager>();
-			ads.AddComponent<GlobalBannerManager>();
-			ads.AddComponent<VolumeManager>();
-			var go = new GameObject("Player");
-			go.transform.position = TileBase.LocalToWorld(playerAt);
-			player = go.AddComponent<Hitable>();
-			go.AddComponent<AudioController>().movementSound = new AudioClip();
-			var mover = go.AddComponent<PlayerMover>();
-			mover.sprintTrail = Child(go, "Trail").AddComponent<TrailRenderer>();
-			mover.playerAnim = Child(go, "Model").AddComponent<Animator>();
-			mover.moveEvent = new NTDEvent();
-			mover.rushEvent = new NTDEvent();
-			mover.dodgeEvent = new NTDEvent();
-		});
-		return player;
 	}
 }

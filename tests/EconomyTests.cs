@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -63,34 +62,38 @@ public class EconomyTests
 		NoExceptions();
 	}
 
+	// The start's gate (map slot 3): 4 stars, or 5 gems.
+	static void TapGate()
+	{
+		MapManager.lastUnlockedMap.value = 2;
+		EconomyScene.Open(MenuManager.Menu.Episodes);
+		EconomyScene.Tap(NGUIMapButtons.Instance.buttons[2].gateButton);
+	}
+
 	[Fact]
 	public void GatesUnlockByStarsOrByGemsAndDemoGatesStayLocked()
 	{
-		EconomyScene.Managers(() => MapManager.Instance.maps = new System.Collections.Generic.List<MapManager.MapInfo> {
-			new MapManager.MapInfo("m1"), EconomyScene.Gate(3, 0), EconomyScene.Gate(6, 5), EconomyScene.Gate(1, 0, true), new MapManager.MapInfo("m2") });
+		EconomyScene.Managers();
 		Engine.Run(2);
-		RewardManager.ApplyStarCount("m1", 3);
-		MapManager.lastUnlockedMap.value = 1;
-		EconomyScene.Open(MenuManager.Menu.Episodes);
-		var buttons = NGUIMapButtons.Instance.buttons;
-
-		EconomyScene.Tap(buttons[1].gateButton);
-		Assert.Equal(2, (int)MapManager.lastUnlockedMap);
-
+		RewardManager.ApplyStarCount("Map1", 3);
 		Resources.AddResource("gem", 12, ResourceManager.AdditionSource.extra);
 		float gems = Resources.GetResource("gem");
-		EconomyScene.Open(MenuManager.Menu.Episodes);
-		EconomyScene.Tap(buttons[2].gateButton);
+		TapGate();
 		Assert.Equal("Unlock Gate", NGUIPopupMenu.Instance.title.text);
 		EconomyScene.Tap(NGUIPopupMenu.Instance.yesButton);
 		Assert.Equal(3, (int)MapManager.lastUnlockedMap);
 		Assert.Equal(gems - 5, Resources.GetResource("gem"));
 		Assert.Equal(MenuManager.Menu.Episodes, MenuManager.Instance.currentMenu);
 
-		EconomyScene.Open(MenuManager.Menu.Episodes);
-		EconomyScene.Tap(buttons[3].gateButton);
-		Assert.Equal("End of demo", NGUIPopupMenu.Instance.title.text);
+		RewardManager.ApplyStarCount("Map2", 1);
+		TapGate();
 		Assert.Equal(3, (int)MapManager.lastUnlockedMap);
+		Assert.Equal(gems - 5, Resources.GetResource("gem"));
+
+		MapManager.Instance.maps[2].unlocksWithFullVersion = true;
+		TapGate();
+		Assert.Equal("End of demo", NGUIPopupMenu.Instance.title.text);
+		Assert.Equal(2, (int)MapManager.lastUnlockedMap);
 		NoExceptions();
 	}
 
@@ -132,45 +135,35 @@ public class EconomyTests
 		NoExceptions();
 	}
 
-	static void ResourceHud(out UILabel gold, out UILabel gems, out UISlider hp)
+	// The start's GUI with what its HUD lacks: a gem display, an HP bar, and mana turning into gold.
+	static void ResourceHud(out UILabel gems, out UISlider hp)
 	{
-		UILabel g = null, d = null;
+		UILabel d = null;
 		UISlider h = null;
 		EconomyScene.Managers(() => {
 			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
-			var goldGo = new GameObject("GoldLabel");
-			goldGo.transform.parent = hud.transform;
-			g = goldGo.AddComponent<UILabel>();
-			var label = goldGo.AddComponent<NGUIGoldLabel>();
-			label.resource = "gold";
-			label.prefix = "Gold: ";
-			var gemGo = new GameObject("GemDisplay");
-			gemGo.transform.parent = hud.transform;
-			var display = gemGo.AddComponent<ResourceDisplay>();
+			var display = EconomyScene.Child(hud, "GemDisplay").AddComponent<ResourceDisplay>();
 			display.resource = "gem";
-			display.label = d = gemGo.AddComponent<UILabel>();
-			var hpGo = new GameObject("HPBar");
-			hpGo.transform.parent = hud.transform;
-			h = hpGo.AddComponent<UISlider>();
-			hpGo.AddComponent<NGUIPlayerResourceProgressBar>().resource = "HP";
+			display.label = d = display.gameObject.AddComponent<UILabel>();
+			h = EconomyScene.Child(hud, "HPBar").AddComponent<UISlider>();
+			h.gameObject.AddComponent<NGUIPlayerResourceProgressBar>().resource = "HP";
 			var transform = hud.AddComponent<AutomaticResourceTransform>();
 			transform.useType = "mana";
 			transform.awardedType = "gold";
 			transform.speed = 5;
 		}, EconomyScene.Type("mana", 10));
-		gold = g; gems = d; hp = h;
+		gems = d; hp = h;
 		EconomyScene.Open(MenuManager.Menu.HUD);
 	}
 
 	[Fact]
 	public void ResourcesAreShownChangedAndSaved()
 	{
-		UILabel gold, gems;
+		UILabel gems;
 		UISlider hp;
-		ResourceHud(out gold, out gems, out hp);
+		ResourceHud(out gems, out hp);
 		Engine.RunSeconds(1);
 		Assert.InRange(Resources.GetResource("gold"), 4.5f, 5.5f);
-		Assert.Equal("Gold: " + Mathf.FloorToInt(Resources.GetResource("gold")), gold.text);
 
 		Resources.AddResource("gem", 3, ResourceManager.AdditionSource.pickup);
 		Assert.True(Resources.UseResource("HP", 40));
@@ -182,9 +175,11 @@ public class EconomyTests
 		Assert.Equal(0.6f, hp.sliderValue, 3);
 
 		Engine.RunSeconds(5);
+		EconomyScene.Open(MenuManager.Menu.Store);
+		Assert.Equal("gold " + Mathf.FloorToInt(Resources.GetResource("gold")), TheStart.Text("GoldLabel"));
 		NoExceptions();
 		EconomyScene.Restart();
-		ResourceHud(out gold, out gems, out hp);
+		ResourceHud(out gems, out hp);
 		Engine.Run(2);
 		Assert.InRange(Resources.GetResource("gold"), goldNow, goldNow + 1);
 		Assert.Equal(3, Resources.GetResource("gem"));
@@ -305,47 +300,26 @@ public class EconomyTests
 		NoExceptions();
 	}
 
-	// Map jobs
-
-	static Gem GemScene()
-	{
-		EconomyScene.Managers();
-		EconomyScene.World("m1", new Vector2(5, 5));
-		Gem gem = null;
-		Engine.Build(() => {
-			var go = new GameObject("Gem");
-			go.transform.position = TileBase.LocalToWorld(new Vector2(12, 5));
-			gem = go.AddComponent<Gem>();
-			gem.gemZone = Engine.Prefab(() => new GameObject("GemZone").AddComponent<GemZone>().gameObject);
-			gem.replacement = Engine.Prefab(() => new GameObject("EmptyGemPlace"));
-		});
-		return gem;
-	}
-
-	static bool Shown(string text)
-	{
-		return Object.FindObjectsOfType<UILabel>().Any(l => l.text == text);
-	}
+	// Map jobs: the start's gem and merchant; loot the start's map lacks, beside its player
 
 	[Fact]
-	public void HiddenGemAreaIsFoundAndTheGemStaysCollected()
+	public void J10_TheHiddenGemsAreaIsFoundThenTheGemIsCollectedNearThePlayerAndStaysCollected()
 	{
-		Gem gem = GemScene();
+		EconomyScene.Map();
 		Engine.RunSeconds(1);
-		Assert.False(Shown("Found #gem Area"));
-		PlayerMover.GetPlayerHitable().transform.position = TileBase.LocalToWorld(new Vector2(10, 5));
-		for (int i = 0; i < 100 && !Shown("Found #gem Area"); i++) Engine.Step();
-		Assert.True(Shown("Found #gem Area"));
+		Assert.False(RewardManager.Instance.StarForGemZone());
+		World.Walk(KeyCode.UpArrow, 2);
+		World.Walk(KeyCode.RightArrow, 0.5f);
+		Engine.RunSeconds(1);
 		Assert.True(RewardManager.Instance.StarForGemZone());
-
-		BroadcastedFunctions.OnDeath(gem.gameObject);
-		Assert.True(Gem.IsGemCollected("m1"));
+		Assert.True(Gem.IsGemCollected("Map1"));
+		Assert.Equal(1, Resources.GetResource("gem"));
+		Assert.Null(GameObject.Find("Gem(Clone)"));
 		NoExceptions();
 
 		EconomyScene.Restart();
-		gem = GemScene();
-		Engine.Run(2);
-		Assert.True(gem == null);
+		EconomyScene.Map();
+		Assert.Null(GameObject.Find("Gem(Clone)"));
 		Assert.NotNull(GameObject.Find("EmptyGemPlace(Clone)"));
 		NoExceptions();
 	}
@@ -362,12 +336,17 @@ public class EconomyTests
 		});
 	}
 
+	// A point beside where the start's player stands; the player itself.
+	static Vector2 Near(float dx, float dy = 0) { return MapScene.playerStart + new Vector2(dx, dy); }
+
+	static Transform Player { get { return PlayerMover.GetPlayerHitable().transform; } }
+
 	static DropCollectable Crate(GameObject drop)
 	{
 		DropCollectable crate = null;
 		Engine.Build(() => {
 			var go = new GameObject("Crate");
-			go.transform.position = TileBase.LocalToWorld(new Vector2(5.5f, 5));
+			go.transform.position = TileBase.LocalToWorld(Near(0.8f));
 			crate = go.AddComponent<DropCollectable>();
 			crate.randomDropRadius = 0;
 			crate.drops = new System.Collections.Generic.List<DropCollectable.DropableData> { new DropCollectable.DropableData { collectable = drop, chance = 1.01f } };
@@ -378,12 +357,9 @@ public class EconomyTests
 	[Fact]
 	public void DropsAreCollectedByTheLooterAuraAndFarmedOnesAreReplaced()
 	{
-		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius"));
-		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
-		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
+		EconomyScene.Map(EconomyScene.Type("keys"), EconomyScene.Type("stones"));
 		MapManager.lastUnlockedMap.value = 1;
 		GameObject key = Coin("Key", "keys", Coin("Stone", "stones"));
-		Engine.Run(2);
 
 		BroadcastedFunctions.OnDeath(Crate(key).gameObject);
 		Engine.RunSeconds(4);
@@ -397,34 +373,25 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void AChestOpensNearThePlayerAndThrowsItsGoldAndKeysAlongItsTrajectory()
+	public void AChestThrowsItsGoldAndKeysAlongItsTrajectory()
 	{
-		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius", 5));
-		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
-		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
-		MapManager.lastUnlockedMap.value = 1;
+		EconomyScene.Map(EconomyScene.Type("keys"));
+		Resources.AddResource("LooterRadius", 5, ResourceManager.AdditionSource.extra);
 		Chest chest = null;
-		Animator lid = null;
 		Engine.Build(() => {
 			var go = new GameObject("Chest");
-			go.transform.position = TileBase.LocalToWorld(new Vector2(9, 5));
+			go.transform.position = TileBase.LocalToWorld(Near(1));
 			chest = go.AddComponent<Chest>();
 			chest.gold = Coin("Gold", "gold");
 			chest.goldMinDrops = chest.goldMaxDrops = 3;
-			chest.key = Coin("Key", "keys", Coin("Stone", "stones"));
+			chest.key = Coin("Key", "keys");
 			chest.keyDrops = 1;
 			chest.delayBetweenDrops = 0.1f;
 			go.AddComponent<LinearTrajectory>();
-			var open = go.AddComponent<OpenWhenPlayerClose>();
-			open.openAnimator = lid = EconomyScene.Child(go, "Lid").AddComponent<Animator>();
-			open.useLineOfSight = false;
 		});
-		Engine.RunSeconds(1);
-		Assert.False(lid.GetBool("open"));
-		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
-		Engine.RunSeconds(1);
-		Assert.True(lid.GetBool("open"));
-		Engine.RunSeconds(10);
+		Engine.Run(2);
+		BroadcastedFunctions.OnDeath(chest.gameObject);
+		Engine.RunSeconds(12);
 		Assert.Equal(3, Resources.GetResource("gold"));
 		Assert.Equal(1, Resources.GetResource("keys"));
 		NoExceptions();
@@ -500,31 +467,22 @@ public class EconomyTests
 	// Shop in the map: the merchant, the inventory item, single-item buy buttons
 
 	[Fact]
-	public void AMerchantOpensTheStoreOnceWhenThePlayerComesNearAndOnlyNearHimSlotItemsSell()
+	public void J29_TheMerchantOpensTheStoreOnceWhenThePlayerComesNearAndOnlyNearHimSlotItemsSell()
 	{
-		Item potion = null;
-		EconomyScene.Managers(() => potion = Find("Potion"));
-		Hitable player = EconomyScene.World("m1", new Vector2(2, 5));
-		Engine.Build(() => {
-			var go = new GameObject("Merchant");
-			go.transform.position = TileBase.LocalToWorld(new Vector2(10, 5));
-			go.AddComponent<Merchant>();
-			NTDSettings.Instance.playerSettings.storeAlwaysAvailable = false;
-		});
+		EconomyScene.Map();
+		NTDSettings.Instance.playerSettings.storeAlwaysAvailable = false;
+		Item potion = Find("Potion");
 		Resources.AddResource("gold", 50, ResourceManager.AdditionSource.extra);
-		EconomyScene.Open(MenuManager.Menu.HUD);
-		Engine.RunSeconds(2);
-		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
-
 		EconomyScene.Open(MenuManager.Menu.Store);
-		var button = EconomyScene.ButtonFor(potion);
-		EconomyScene.Tap(button);
+		var button = Select(potion);
 		EconomyScene.Tap(button.buyButton);
 		Assert.Equal(0, potion.OwnedCount());
 		EconomyScene.Open(MenuManager.Menu.HUD);
 
-		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
-		Engine.RunSeconds(2);
+		World.Walk(KeyCode.UpArrow, 14 / 3f);
+		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		World.Walk(KeyCode.RightArrow, 1);
+		Engine.RunSeconds(0.5f);
 		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
 		EconomyScene.Tap(button);
 		EconomyScene.Tap(button.buyButton);
@@ -533,12 +491,9 @@ public class EconomyTests
 
 		MenuManager.Instance.Back();
 		Engine.RunSeconds(1);
-		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
-		player.transform.position = TileBase.LocalToWorld(new Vector2(2, 5));
-		Engine.RunSeconds(2);
+		World.Walk(KeyCode.LeftArrow, 1);
 		Assert.False(Merchant.CanBuyItems());
-		player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
-		Engine.RunSeconds(2);
+		World.Walk(KeyCode.RightArrow, 1);
 		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
 		Assert.True(Merchant.CanBuyItems());
 		NoExceptions();
@@ -590,18 +545,18 @@ public class EconomyTests
 		NoExceptions();
 	}
 
-	// Loot: the random chest, a placed collectable swapped at start, the pickup toast
+	// Loot: the map's random chest, the pickup toast, a placed collectable swapped at start
 
-	static GameObject ToastCoin(string name, string type, GameObject switchTo = null)
+	static GameObject ToastCoin(UIAtlas atlas, string name, string type)
 	{
-		GameObject coin = Coin(name, type, switchTo);
+		GameObject coin = Coin(name, type);
 		Engine.Prefab(() => {
 			var sprite = EconomyScene.Child(coin, "Icon").AddComponent<NGUIInGameSprite>();
 			sprite.spriteName = name;
 			coin.GetComponent<Collectable>().notifySprite = sprite;
 			return coin;
 		});
-		EconomyScene.atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 16), inner = new Rect(0, 0, 32, 16) });
+		atlas.spriteList.Add(new UIAtlas.Sprite { name = name, outer = new Rect(0, 0, 32, 16), inner = new Rect(0, 0, 32, 16) });
 		return coin;
 	}
 
@@ -611,7 +566,7 @@ public class EconomyTests
 		Engine.Build(() => {
 			var go = EconomyScene.Child(EconomyScene.Menu(MenuManager.Menu.HUD), "PickupToast");
 			go.transform.localScale = new Vector3(40, 40, 1);
-			go.AddComponent<UISprite>().atlas = EconomyScene.atlas;
+			go.AddComponent<UISprite>().atlas = go.AddComponent<UIAtlas>();
 			var tween = go.AddComponent<TweenAlpha>();
 			tween.duration = 1;
 			tween.eventReceiver = go;
@@ -623,42 +578,33 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void ARandomChestThrowsARolledPacketToItsMarkersAndThePickupsShowAToast()
+	public void TheMapsRandomChestThrowsARolledPacketToItsMarkersAndThePickupsShowAToast()
 	{
-		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"), EconomyScene.Type("LootRadius"));
-		Hitable player = EconomyScene.World("m1", new Vector2(2, 5));
-		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LootRadius");
+		EconomyScene.Map(EconomyScene.Type("keys"), EconomyScene.Type("stones"));
 		NGUIItemPickupDrawer toast = Toast();
-		GameObject key = ToastCoin("key", "keys"), stone = ToastCoin("stone", "stones");
-		RandomChest chest = null;
-		Engine.Build(() => {
-			var go = new GameObject("RandomChest");
-			go.transform.position = TileBase.LocalToWorld(new Vector2(9, 5));
-			go.AddComponent<TargetMarker>().targets = new System.Collections.Generic.List<Vector2> { new Vector2(0, 2), new Vector2(0, 2.2f) };
-			go.AddComponent<LinearTrajectory>();
-			chest = go.AddComponent<RandomChest>();
-			chest.packets = new System.Collections.Generic.List<RandomChest.Packet> {
-				new RandomChest.Packet { obj = stone, count = 5, chance = 0 },
-				new RandomChest.Packet { obj = key, count = 2, chance = 1 } };
-		});
-		Engine.Build(() => Object.Instantiate(stone, TileBase.LocalToWorld(new Vector2(9, 7.3f)), Quaternion.identity));
-		EconomyScene.Open(MenuManager.Menu.HUD);
 		var sprite = toast.GetComponent<UISprite>();
+		GameObject key = ToastCoin(sprite.atlas, "key", "keys"), stone = ToastCoin(sprite.atlas, "stone", "stones");
+		var chest = GameObject.Find("Chest(Clone)").GetComponent<RandomChest>();
+		chest.packets = new System.Collections.Generic.List<RandomChest.Packet> {	// the same total chance as its gold
+			new RandomChest.Packet { obj = stone, count = 5, chance = 0 },
+			new RandomChest.Packet { obj = key, count = 2, chance = 1 } };
+		EconomyScene.Open(MenuManager.Menu.HUD);
 		Assert.False(sprite.enabled);
 
 		BroadcastedFunctions.OnDeath(chest.gameObject);
 		Engine.RunSeconds(2);
-		var thrown = Object.FindObjectsOfType<Collectable>();
-		Assert.Equal(3, thrown.Length);
-		Assert.All(thrown.Where(c => c.type == "keys"), c => Assert.InRange(Vector2.Distance(TileBase.WorldToLocal(c.transform.position), new Vector2(9, 7.1f)), 0, 0.15f));
+		var thrown = Object.FindObjectsOfType<Collectable>().Where(c => c.type != "gem").ToList();
+		Assert.Equal(2, thrown.Count);
+		Assert.All(thrown, c => Assert.Equal(MapScene.chestPos.x - 1, TileBase.WorldToLocal(c.transform.position).x, 2));
 
-		player.transform.position = TileBase.LocalToWorld(new Vector2(9, 6.5f));
+		Player.position = TileBase.LocalToWorld(MapScene.chestPos - new Vector2(1.8f, 0));
 		for (int i = 0; i < 200 && Resources.GetResource("keys") < 2; i++) Engine.Step();
 		Assert.Equal(2, Resources.GetResource("keys"));
 		Assert.True(sprite.enabled);
 		Assert.Equal("key", sprite.spriteName);
 		Assert.Equal("x 2", toast.label.text);
 		Assert.True(toast.label.enabled);
+		Engine.Build(() => Object.Instantiate(stone, Player.position, Quaternion.identity));
 		for (int i = 0; i < 200 && sprite.enabled && sprite.spriteName == "key"; i++) Engine.Step();
 		Assert.Equal(1, Resources.GetResource("stones"));
 		Assert.True(sprite.enabled);
@@ -672,22 +618,19 @@ public class EconomyTests
 	[Fact]
 	public void APlacedCollectableIsSwappedAtStartOnlyWhenFarmedAndNotOnTheNewestMapsFirstPlays()
 	{
-		EconomyScene.Managers(null, EconomyScene.Type("keys"), EconomyScene.Type("stones"));
-		Hitable player = EconomyScene.World("m1", new Vector2(5, 5));
-		Engine.Build(() => player.gameObject.AddComponent<LooterAura>().radiusResource = "LooterRadius");
+		EconomyScene.Map(EconomyScene.Type("keys"), EconomyScene.Type("stones"));
 		GameObject key = Coin("Key", "keys", Coin("Stone", "stones"));
 		System.Func<string> placeAndCollect = () => {
-			Engine.Build(() => Object.Instantiate(key, TileBase.LocalToWorld(new Vector2(8, 5)), Quaternion.identity));
+			Engine.Build(() => Object.Instantiate(key, TileBase.LocalToWorld(Near(3)), Quaternion.identity));
 			Engine.Run(2);
-			string placed = Object.FindObjectsOfType<Collectable>().Single().type;
-			player.transform.position = TileBase.LocalToWorld(new Vector2(8, 5));
+			string placed = Object.FindObjectsOfType<Collectable>().Single(c => c.type != "gem").type;
+			Player.position = TileBase.LocalToWorld(Near(3));
 			Engine.RunSeconds(2);
-			player.transform.position = TileBase.LocalToWorld(new Vector2(5, 5));
+			Player.position = TileBase.LocalToWorld(Near(0));
 			Engine.Run(2);
 			return placed;
 		};
 		MapManager.lastUnlockedMap.value = 1;
-		Engine.Run(2);
 		Assert.Equal("keys", placeAndCollect());
 		MapManager.lastUnlockedMap.value = MapManager.Instance.currentMap;
 		Assert.Equal("keys", placeAndCollect());

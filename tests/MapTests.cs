@@ -187,39 +187,17 @@ public class MapTests : IDisposable
 	}
 
 	[Fact]
-	public void J10_TheHiddenGemsAreaIsFoundThenTheGemIsCollectedNearThePlayer()
-	{
-		Engine.RunSeconds(1);
-		World.Walk(KeyCode.UpArrow, 2);
-		World.Walk(KeyCode.RightArrow, 0.5f);
-		Engine.RunSeconds(1);
-		Assert.True(RewardManager.Instance.StarForGemZone());
-		Assert.True(Gem.IsGemCollected("Map1"));
-		Assert.Equal(1, ResourceManager.Instance.GetResource("gem"));
-		Assert.Null(GameObject.Find("Gem(Clone)"));
-	}
-
-	[Fact]
 	public void J28_TheChestOpensNearThePlayerWhoCollectsItsGold()
 	{
 		Engine.RunSeconds(1);
+		Animator lid = GameObject.Find("Chest(Clone)").GetComponent<Animator>();
 		World.Walk(KeyCode.UpArrow, 10 / 3f);
+		Assert.False(lid.GetBool("open"));
 		Assert.Equal(0, ResourceManager.Instance.GetResource("gold"));
 		World.Walk(KeyCode.RightArrow, 0.5f);
 		Engine.RunSeconds(3);
-		Assert.True(GameObject.Find("Chest(Clone)").GetComponent<Animator>().GetBool("open"));
+		Assert.True(lid.GetBool("open"));
 		Assert.Equal(15, ResourceManager.Instance.GetResource("gold"));
-	}
-
-	[Fact]
-	public void J29_TheMerchantOpensTheStoreWhenThePlayerComesNear()
-	{
-		Engine.RunSeconds(1);
-		World.Walk(KeyCode.UpArrow, 14 / 3f);
-		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
-		World.Walk(KeyCode.RightArrow, 1);
-		Engine.RunSeconds(0.5f);
-		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
 	}
 
 	[Fact]
