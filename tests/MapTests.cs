@@ -142,12 +142,13 @@ public class MapTests : IDisposable
 		follower.localAvoidance = true;
 		follower.avoidanceTimeout = 0;
 		UnityEngine.Object.Destroy(GameObject.Find("Tower(Clone)"));
-		// once the spawner has sent them, the player stands where the whole map is near enough for avoidance to run
+		// once the spawner has sent them, the player stands where the whole map is near enough for avoidance to run;
+		// they queue 2 radii apart on the way in
 		Engine.RunSeconds(16);
 		GameObject.Find("Player").transform.position = TileBase.LocalToWorld(new Vector2(3.5f, 12.5f));
-		Engine.RunSeconds(30);
+		Engine.RunSeconds(45);
 		var orcs = UnityEngine.Object.FindObjectsOfType<Orc>().Select(o => TileBase.WorldToLocal(o.transform.position)).ToList();
-		Assert.True(orcs.Count(p => Vector2.Distance(p, MapScene.rallyTarget) < 6) >= 3, string.Join(" ", orcs));
+		Assert.True(orcs.Count(p => Vector2.Distance(p, MapScene.rallyTarget) < 10) >= 3, string.Join(" ", orcs));
 		float radius = NTDSettings.Instance.seekerSettings.localAvoidanceRadius;
 		for (int i = 0; i < orcs.Count; i++)
 			for (int j = i + 1; j < orcs.Count; j++)

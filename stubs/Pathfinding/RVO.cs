@@ -67,9 +67,9 @@ namespace Pathfinding.RVO {
 				for (int j = 0; j < agents.Count; j++) {
 					v -= Excess(i, j, v, deltaTime);
 				}
-				// what was taken out for one neighbour may take it too close to another: then it stands
+				// what was taken out for one neighbour may take it closer to another than standing would: then it stands
 				for (int j = 0; j < agents.Count; j++) {
-					if (Excess(i, j, v, deltaTime) != Vector3.zero && Excess(i, j, Vector3.zero, deltaTime) == Vector3.zero) {
+					if (Excess(i, j, v, deltaTime).sqrMagnitude > Excess(i, j, Vector3.zero, deltaTime).sqrMagnitude) {
 						v = Vector3.zero;
 					}
 				}
