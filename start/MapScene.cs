@@ -394,7 +394,7 @@ public static class MapScene
 		return go;
 	}
 
-	static Material Mat(Color color)
+	public static Material Mat(Color color)
 	{
 		return new Material(Shader.Find("Diffuse")) { color = color };
 	}

@@ -73,7 +73,7 @@ public static class MenuScene
 		managers.AddComponent<GlobalInterstitialManager>();
 		managers.AddComponent<GlobalBannerManager>();
 		managers.AddComponent<ZalvovexFacebookManager>();
-		managers.AddComponent<Outfits>().defaultOutfitMaterial = new Material(Shader.Find("Diffuse")) { color = Color.green };
+		managers.AddComponent<Outfits>().defaultOutfitMaterial = MapScene.Mat(Color.green);
 
 		ResourceManager resources = managers.AddComponent<ResourceManager>();
 		resources.resourceTypes = new List<ResourceManager.ResourceType>
@@ -472,7 +472,7 @@ public static class MenuScene
 		Item outfit = ShopItem<Item>(shelves[1], name, price, Item.Currency.Gold);
 		outfit.slot = Item.ItemSlot.Outfit;
 		outfit.outfitSlot = slot;
-		outfit.outfitMaterial = new Material(Shader.Find("Diffuse")) { color = color };
+		outfit.outfitMaterial = MapScene.Mat(color);
 	}
 
 	// A pack of a resource (AddResourceOnBuy) in the GEMS category.
