@@ -209,6 +209,8 @@ public class EconomyTests
 		EconomyScene.Tap(EconomyScene.ButtonFor(pack).buyButton);
 		Assert.Equal(105, Resources.GetResource("gold"));
 		Assert.Equal(1, Resources.GetResource("gem"));
+		MenuManager.Instance.Back();
+		Assert.Equal(MenuManager.Menu.MainMenu, MenuManager.Instance.currentMenu);	// one BACK leaves the store
 		NoExceptions();
 	}
 

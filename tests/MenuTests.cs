@@ -277,6 +277,8 @@ public class MenuTests : IDisposable
 		Assert.Equal(MenuManager.Menu.Store, Current);
 		Assert.Equal("button_green", GameObject.Find("GemsTab").GetComponent<UISprite>().spriteName);
 		Assert.Equal("10 gems", NGUIItemSelectArea.Instance.activeItem.name);
+		Touch("BackButton");
+		Assert.Equal(MenuManager.Menu.Episodes, Current);
 		Assert.Empty(Engine.exceptions);
 	}
 }

@@ -40,7 +40,7 @@ public class NGUIItemSelectArea : ZalvovexUtils.Singleton<NGUIItemSelectArea>
         popup.yesHandler = delegate
         {
             MenuManager.Instance.Back();
-            MenuManager.Instance.ChangeMenu(MenuManager.Menu.Store, true);
+            MenuManager.Instance.ChangeMenu(MenuManager.Menu.Store, true, MenuManager.Instance.currentMenu != MenuManager.Menu.Store);
             Instance.SetCategory(2);
             for (int i = 0; i < Instance.items.Length; i++)
             {
