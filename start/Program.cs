@@ -19,6 +19,7 @@ public static class Program
 		{
 			Command(line.Trim());
 		}
+		if (!Engine.quit) Command("quit");
 		Scenes.Stop();
 	}
 
@@ -65,6 +66,7 @@ public static class Program
 				return;
 			case "quit":
 				Application.Quit();
+				Engine.Step();
 				return;
 			default:
 				Console.WriteLine("words: wait <seconds>, press|hold|release <key|object>, axis <name> <value>, touch <object>, type <object> <text>, click <label>, look, quit");

@@ -109,6 +109,14 @@ public class ServicesTests : IDisposable
 		Assert.Equal("0", Scenes.server.events.Single(e => e["action"] == "death")["lifeCount"]);
 		Assert.Equal(2, Scenes.server.events.Count(e => e["action"] == "mapStart"));
 		Assert.Equal(2, PlayerStatisticsManager.mapStartCount.value);
+
+		// quitting keeps the play time of the scene it quits in
+		int played = PlayerStatisticsManager.totalGameTime.value;
+		Engine.RunSeconds(10);
+		Application.Quit();
+		Engine.Step();
+		PlayerStatisticsManager.totalGameTime.Load();
+		Assert.True(PlayerStatisticsManager.totalGameTime.value >= played + 10);
 		Assert.Empty(Engine.exceptions);
 	}
 

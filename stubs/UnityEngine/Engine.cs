@@ -77,6 +77,11 @@ namespace UnityEngine {
 				toDestroy.RemoveAt(i--);
 				DestroyNow(d);
 			}
+			// quitting, as Unity does at the end of the frame it was asked in: every object disabled, then destroyed
+			if (quit) {
+				foreach (GameObject g in objects.ToArray()) if (g.transform.parentT == null) DestroyNow(g);
+				loads.Clear();
+			}
 			while (loads.Count > 0) {
 				var l = loads[0];
 				loads.RemoveAt(0);
