@@ -191,6 +191,7 @@ public static class MapScene
 			targeter.leadTarget = false;
 			TargetFollower follower = orc.AddComponent<TargetFollower>();
 			follower.speed = 2;
+			follower.localAvoidance = true;
 			follower.objectToRotate = model.transform;
 			follower.walkAnimator = anim;
 			Orc o = orc.AddComponent<Orc>();

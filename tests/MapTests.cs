@@ -135,24 +135,42 @@ public class MapTests : IDisposable
 	}
 
 	[Fact]
-	public void OrcsWithLocalAvoidanceEndTheirRadiiApartAtTheRallyPointsTarget()
+	public void OrcsKeepLocalAvoidanceWhileWalkingAndTheirRadiiApartWhileItIsInForce()
 	{
-		// the orc prefab's avoidance on, and never dropped for a while (when held up or at a wall); no tower to shoot or draw them
-		TargetFollower follower = GameObject.Find("OrcSpawner(Clone)").GetComponent<OrcSpawner>().orcToSpawn.GetComponent<TargetFollower>();
-		follower.localAvoidance = true;
-		follower.avoidanceTimeout = 0;
-		UnityEngine.Object.Destroy(GameObject.Find("Tower(Clone)"));
-		// once the spawner has sent them, the player stands where the whole map is near enough for avoidance to run;
-		// they queue 2 radii apart on the way in
-		Engine.RunSeconds(16);
+		// avoidance runs only near the player: it stands where the whole map is near enough
+		Engine.RunSeconds(1);
 		GameObject.Find("Player").transform.position = TileBase.LocalToWorld(new Vector2(3.5f, 12.5f));
-		Engine.RunSeconds(45);
-		var orcs = UnityEngine.Object.FindObjectsOfType<Orc>().Select(o => TileBase.WorldToLocal(o.transform.position)).ToList();
-		Assert.True(orcs.Count(p => Vector2.Distance(p, MapScene.rallyTarget) < 10) >= 3, string.Join(" ", orcs));
 		float radius = NTDSettings.Instance.seekerSettings.localAvoidanceRadius;
-		for (int i = 0; i < orcs.Count; i++)
-			for (int j = i + 1; j < orcs.Count; j++)
-				Assert.True(Vector2.Distance(orcs[i], orcs[j]) > 2 * radius - 0.001f, orcs[i] + " " + orcs[j]);
+		TargetFollower first = null;
+		Vector3 last = Vector3.zero;
+		int stretch = 0, longest = 0, checks = 0;
+		var apart = new List<(TargetFollower, TargetFollower)>();
+		for (int i = 0; i < 40 * 50; i++)
+		{
+			Engine.Step();
+			var orcs = UnityEngine.Object.FindObjectsOfType<Orc>().Select(o => o.GetComponent<TargetFollower>()).ToList();
+			// the first orc, alone ahead of the others: the longest stretch it walks at full speed with avoidance in force
+			if (first && (first.transform.position - last).magnitude / Time.deltaTime > first.speed - 0.01f && first.IsLocalAvoidanceActive()) longest = Math.Max(longest, ++stretch);
+			else stretch = 0;
+			if (!first && orcs.Count > 0) first = orcs[0];
+			if (first) last = first.transform.position;
+			// two in force and apart stay apart, away from the tower (an orc attacking it keeps only attackableTargetAvoidanceRadius)
+			var now = new List<(TargetFollower, TargetFollower)>();
+			foreach (TargetFollower a in orcs.Where(o => o.IsLocalAvoidanceActive() && Vector2.Distance(TileBase.WorldToLocal(o.transform.position), MapScene.towerPos) > 3))
+				foreach (TargetFollower b in orcs.Where(o => o != a && o.IsLocalAvoidanceActive() && Vector2.Distance(TileBase.WorldToLocal(o.transform.position), MapScene.towerPos) > 3))
+				{
+					float d = Vector3.Distance(a.transform.position, b.transform.position);
+					if (apart.Contains((a, b)))
+					{
+						checks++;
+						Assert.True(d > 2 * radius - 0.001f, a.transform.position + " " + b.transform.position);
+					}
+					if (d > 2 * radius - 0.001f) now.Add((a, b));
+				}
+			apart = now;
+		}
+		Assert.True(longest * Time.deltaTime > 2, longest.ToString());
+		Assert.True(checks > 0);
 	}
 
 	[Fact]

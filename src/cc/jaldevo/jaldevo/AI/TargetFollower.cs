@@ -538,7 +538,7 @@ public class TargetFollower : RareUpdateable
                 {
                     float rvoMoveDist = Vector2.Distance(newPos, prevPos);
                     float norm_dist = dir.magnitude / deltaTime;
-                    if ((rvoMoveDist < norm_dist) && (rvoMoveDist < Singleton<NTDSettings>.Instance.seekerSettings.disableLocalAvoidanceAtVelocity))
+                    if ((rvoMoveDist < norm_dist) && (rvoMoveDist / deltaTime < Singleton<NTDSettings>.Instance.seekerSettings.disableLocalAvoidanceAtVelocity))
                     {
                         localAvoidanceAtVelocityDisableStartTime = ShmTime.time;
                     }
