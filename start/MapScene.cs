@@ -149,6 +149,7 @@ public static class MapScene
 		mover.moveEvent = new NTDEvent { name = NTDEvent.Event.PlayerMove, count = 1 };
 		mover.rushEvent = new NTDEvent { name = NTDEvent.Event.PlayerRush, count = 1 };
 		mover.dodgeEvent = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 };
+		mover.dodgeTime = 0.2f;
 		LooterAura looter = player.AddComponent<LooterAura>();
 		looter.radiusResource = "LooterRadius";
 		PlayerDeathHandler death = player.AddComponent<PlayerDeathHandler>();

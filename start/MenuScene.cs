@@ -9,7 +9,7 @@ public static class MenuScene
 	static UIAtlas atlas;
 	static UIFont font;
 	static Transform[] shelves;	// the store's categories' items: ITEMS, OUTFITS, GEMS
-	static Item rush, noAds;
+	static Item rush, noAds, bag;
 
 	// The menus scene ("Menu", loaded after the splash): the GUI and managers, and a main camera; no map.
 	public static void Build()
@@ -68,7 +68,9 @@ public static class MenuScene
 		managers.AddComponent<PlayerStatisticsManager>();
 		managers.AddComponent<MusicManager>();
 		managers.AddComponent<AdManager>();
-		managers.AddComponent<AppRatingManager>();
+		AppRatingManager rating = managers.AddComponent<AppRatingManager>();
+		rating.androidMarketURL = "market://details?id=ntd";
+		rating.itunesURL = "itms-apps://itunes.apple.com/app/ntd";
 		managers.AddComponent<GlobalIAPManager>();
 		managers.AddComponent<GlobalInterstitialManager>();
 		managers.AddComponent<GlobalBannerManager>();
@@ -92,7 +94,7 @@ public static class MenuScene
 			Resource(ResourceManager.ResourceType.IceResistance, 0, 100, false),
 			Resource(ResourceManager.ResourceType.GasResistance, 0, 100, false),
 			Resource("LooterRadius", 0, 0, false),
-			Resource("stamina", 100, 100, false),
+			new ResourceManager.ResourceType { name = "stamina", startAmount = 100, max = 100, regenRate = 2, regenIfNotMaxed = true },
 		};
 		resources.resourceTypes[1].prettyName = "#hp";
 		resources.resourceTypes[2].prettyName = "#gold";
@@ -170,6 +172,8 @@ public static class MenuScene
 			Menu(MenuManager.Menu.Options, Options(root.transform)),
 		};
 		foreach (MenuManager.MenuType m in menu.menus) m.GUIObject.SetActive(false);
+		// the bag's own button (B), on the root so that the store shows it too: on a map it opens the store and closes it
+		Caller("BagButton", root.transform, new Vector3(400, -80), ZalvovexInput.GenericKey.B4).item = bag;
 	}
 
 	static MenuManager.MenuType Menu(MenuManager.Menu menu, GameObject gui)
@@ -275,7 +279,8 @@ public static class MenuScene
 		slot.oneTimeTutorialLevel = 0;
 		slot.countLabel = Label("ItemSlotCount", slot.transform, "", new Vector3(40, -40));
 		slot.consoleAssignText = Label("ItemSlotHint", slot.transform, "Choose with the arrows, let go to equip", new Vector3(0, 80)).gameObject;
-		NGUIAssignableItemButtons assign = UI("AssignableItems", hud.transform).AddComponent<NGUIAssignableItemButtons>();
+		// the slot's choice, hidden until it is used; on the root, as every item caller (the bag's too) reaches it when it starts
+		NGUIAssignableItemButtons assign = UI("AssignableItems", root).AddComponent<NGUIAssignableItemButtons>();
 		assign.itemsHolder = shelves[0].gameObject;
 		assign.itemButtons = new List<Transform>();
 		foreach (Item item in shelves[0].GetComponentsInChildren<Item>())
@@ -405,8 +410,8 @@ public static class MenuScene
 		passive.resource = "stamina";
 		passive.amount = 50;
 		passive.increaseMax = true;
-		// the bag: always had, not sold; from the slot it opens the store and closes it again
-		Item bag = ShopItem<Item>(shelves[0], "Bag", 0, Item.Currency.Gold);
+		// the bag: always had, not sold; from its button or the slot it opens the store and closes it again
+		bag = ShopItem<Item>(shelves[0], "Bag", 0, Item.Currency.Gold);
 		bag.slot = Item.ItemSlot.Button;
 		bag.permanentItem = true;
 		bag.usesResource = false;

@@ -416,7 +416,7 @@ public class EconomyTests
 		UICamera.Press(Slot.gameObject, false);
 		Input.SetMouse(Vector3.zero, 0, false);
 		Engine.Run(2);
-		Assert.True(EconomyScene.HUD<Transform>("AssignableItems/AssignHint").gameObject.activeSelf);
+		Assert.True(TheStart.Find("AssignHint").activeSelf);
 		var buttons = Object.FindObjectsOfType<NGUIAssignableItemButton>();
 		Assert.Equal(3, buttons.Length);	// the potion, the ring and the bag
 		var ringButton = buttons.Single(b => b.sprite.spriteName == "Ring");
@@ -507,14 +507,12 @@ public class EconomyTests
 		EconomyScene.Map();
 		Item bag = Find("Bag");
 		EconomyScene.Open(MenuManager.Menu.HUD);
-		Slot.Assign(bag);
-		Engine.Run(2);
 
-		EconomyScene.Tap(Slot);
+		TheStart.Press(KeyCode.B);	// the bag's own button
 		Engine.RunSeconds(1);
 		Assert.Equal(MenuManager.Menu.Store, MenuManager.Instance.currentMenu);
 		Assert.Null(EconomyScene.ButtonFor(bag));
-		bag.Use();
+		TheStart.Press(KeyCode.B);
 		Engine.RunSeconds(1);
 		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
 		NoExceptions();

@@ -21,7 +21,6 @@ public class PlayerTests
 	{
 		MapScene.Build(name);
 		new GameObject("Analytics").AddComponent<ZalvovexAnalytics>();
-		GameObject.Find("Player").GetComponent<PlayerMover>().dodgeTime = 0.2f;
 	}
 
 	void Load(string map)
@@ -56,7 +55,12 @@ public class PlayerTests
 		Input.SetKey(KeyCode.X, false);
 		Engine.Run(1);
 		Assert.True(player.dodging);
-		Assert.Equal(stamina - 40, ResourceManager.Instance.GetResource("stamina"), 1);
+		Assert.InRange(ResourceManager.Instance.GetResource("stamina"), stamina - 40, stamina - 39.5f);	// less what came back meanwhile
+		Engine.RunSeconds(0.5f);
+		Assert.False(player.dodging);
+		stamina = ResourceManager.Instance.GetResource("stamina");
+		Engine.RunSeconds(3);
+		Assert.True(ResourceManager.Instance.GetResource("stamina") > stamina + 5);	// it comes back
 		Assert.Empty(Engine.exceptions);
 	}
 

@@ -214,7 +214,6 @@ public class ServicesTests : IDisposable
 		Relaunch();
 		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
 		Assert.Equal("Rate us", Text("PopupTitle"));
-		AppRatingManager.Instance.androidMarketURL = "market://details?id=ntd";
 		Touch("PopupYes");
 		Assert.Equal("market://details?id=ntd", Application.openedURL);
 		Assert.Equal(MenuManager.Menu.MainMenu, MenuManager.Instance.currentMenu);
