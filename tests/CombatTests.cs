@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Engine")]
 public class CombatTests
 {
-	public CombatTests() { World.Reset(); World.Managers(); }
+	public CombatTests() { World.Reset(); World.Managers(); PlayerMover.cachedPlayerLastPosLL = new Vector2(-16, -16); }
 
 	static GameObject ShotPrefab(System.Action<GameObject> add)
 	{
