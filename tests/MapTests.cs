@@ -156,8 +156,9 @@ public class MapTests : IDisposable
 			if (first) last = first.transform.position;
 			// two in force and apart stay apart, away from the tower (an orc attacking it keeps only attackableTargetAvoidanceRadius)
 			var now = new List<(TargetFollower, TargetFollower)>();
-			foreach (TargetFollower a in orcs.Where(o => o.IsLocalAvoidanceActive() && Vector2.Distance(TileBase.WorldToLocal(o.transform.position), MapScene.towerPos) > 3))
-				foreach (TargetFollower b in orcs.Where(o => o != a && o.IsLocalAvoidanceActive() && Vector2.Distance(TileBase.WorldToLocal(o.transform.position), MapScene.towerPos) > 3))
+			var inForce = orcs.Where(o => o.IsLocalAvoidanceActive() && Vector2.Distance(TileBase.WorldToLocal(o.transform.position), MapScene.towerPos) > 3).ToList();
+			foreach (TargetFollower a in inForce)
+				foreach (TargetFollower b in inForce.Where(o => o != a))
 				{
 					float d = Vector3.Distance(a.transform.position, b.transform.position);
 					if (apart.Contains((a, b)))
