@@ -173,6 +173,15 @@ public class EconomyTests
 		Assert.True(Resources.GetResource("mana") < 0.1f);
 		Assert.Equal("gem: 3", gems.text);
 		Assert.Equal(0.6f, hp.sliderValue, 3);
+		Assert.True(Resources.UseResource("gem", 2));	// spent, then gained back less: the display follows both
+		Resources.AddResource("gem", 1, ResourceManager.AdditionSource.pickup);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal("gem: 2", gems.text);
+		EconomyScene.Open(MenuManager.Menu.Pause);	// and still after the HUD is hidden and shown again
+		EconomyScene.Open(MenuManager.Menu.HUD);
+		Resources.AddResource("gem", 1, ResourceManager.AdditionSource.pickup);
+		Engine.RunSeconds(0.5f);
+		Assert.Equal("gem: 3", gems.text);
 
 		Engine.RunSeconds(5);
 		EconomyScene.Open(MenuManager.Menu.Store);

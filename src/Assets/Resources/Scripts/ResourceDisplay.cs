@@ -21,6 +21,7 @@ public class ResourceDisplay : MonoBehaviour, ResourceManager.Listener
 	float currentAmount;
 	float targetAmount;
 	int resCode;
+	bool started;
 
 	void Start()
 	{
@@ -29,6 +30,17 @@ public class ResourceDisplay : MonoBehaviour, ResourceManager.Listener
 		ZalvovexUtils.Singleton<ResourceManager>.Instance.RegisterListener(this, resCode);
 
 		StartCoroutine(SetupValues());
+		started = true;
+	}
+
+	void OnEnable()
+	{
+		if (started)
+		{
+			ZalvovexUtils.Singleton<ResourceManager>.Instance.RegisterListener(this, resCode);
+
+			StartCoroutine(SetupValues());
+		}
 	}
 
 	void OnDisable()
@@ -52,9 +64,10 @@ public class ResourceDisplay : MonoBehaviour, ResourceManager.Listener
 
 	public void OnPlayerResourceChange(int name, float delta, float newAmount)
 	{
-		if (name == resCode && delta > 0.0f)
+		if (name == resCode)
 		{
 			targetAmount = newAmount;
+			currentAmount = Mathf.Min(currentAmount, newAmount);
 		}
 	}
 
