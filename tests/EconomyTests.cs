@@ -224,6 +224,20 @@ public class EconomyTests
 	}
 
 	[Fact]
+	public void TappingTheOpenTabAgainSelectsItsFirstItem()
+	{
+		EconomyScene.Managers();
+		Item potion = Find("Potion"), whistle = Find("Whistle");
+		EconomyScene.Open(MenuManager.Menu.Store);
+		var whistleButton = Select(whistle);
+		EconomyScene.Tap(NGUIItemSelectArea.Instance.categories[0].button);
+		Assert.Same(potion, NGUIItemSelectArea.Instance.activeItem);
+		Assert.True(EconomyScene.ButtonFor(potion).buyButton.gameObject.activeSelf);
+		Assert.False(whistleButton.buyButton.gameObject.activeSelf);
+		NoExceptions();
+	}
+
+	[Fact]
 	public void UpgradesDoubleInCostStopAtTheLastLevelAndUnlockOtherItems()
 	{
 		EconomyScene.Managers();

@@ -376,7 +376,7 @@ public class NGUIItemSelectArea : ZalvovexUtils.Singleton<NGUIItemSelectArea>
         {
             if (categories[i].button.PressedOnce())
             {
-                selectedItem = 0;
+                SetItem(0);
                 SetCategory(i);
             }
         }
