@@ -37,7 +37,9 @@ public class OneTimeTrajectory : RareUpdateable {
 				transform.localScale = Vector3.one * ratio;
 			} else {
 				transform.localScale = Vector3.one;
-				transform.position = trajectory[trajectory.Count - 1];
+				if (trajectory != null && trajectory.Count > 0) {
+					transform.position = trajectory[trajectory.Count - 1];
+				}
 				GameObject.DestroyImmediate(this);
 			}
 		}

@@ -416,9 +416,18 @@ public class EconomyTests
 		});
 		Engine.Run(2);
 		BroadcastedFunctions.OnDeath(chest.gameObject);
+		GameObject thrownAlone = null;	// one given no trajectory lands where it is
+		Engine.Build(() => {
+			thrownAlone = new GameObject("Key");
+			thrownAlone.transform.position = TileBase.LocalToWorld(Near(5, 10));
+			thrownAlone.AddComponent<Collectable>().type = "keys";
+			thrownAlone.AddComponent<OneTimeTrajectory>();
+		});
 		Engine.RunSeconds(12);
 		Assert.Equal(3, Resources.GetResource("gold"));
 		Assert.Equal(1, Resources.GetResource("keys"));
+		Assert.Null(thrownAlone.GetComponent<OneTimeTrajectory>());
+		Assert.Equal(Vector3.one, thrownAlone.transform.localScale);
 		NoExceptions();
 	}
 
