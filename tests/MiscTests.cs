@@ -549,6 +549,9 @@ public class TutorialTests
 		Assert.False(Trigger(1, 2));
 		var later = Trigger(4, 5);
 		var now = Trigger(2, 4);
+		now.gameObject.SetActive(false);	// hidden and shown again by a menu, it listens again
+		Engine.Step();
+		now.gameObject.SetActive(true);
 		Dodge();
 		Assert.Equal(3f, ResourceManager.Instance.GetResource("tutorial"));
 		Dodge();

@@ -12,6 +12,7 @@ public class TutorialTriggerEvent : MonoBehaviour, NTDEvent.Listener
     public NTDEvent triggerEvent;
 
     bool set = false;
+    bool wasSet = false;
     float eventCount = 0;
 
     void Awake()
@@ -66,8 +67,17 @@ public class TutorialTriggerEvent : MonoBehaviour, NTDEvent.Listener
         }
     }
 
+    void OnEnable()
+    {
+        if (wasSet)
+        {
+            Enable();
+        }
+    }
+
     void OnDisable()
     {
+        wasSet = set;
         Disable();
     }
 
