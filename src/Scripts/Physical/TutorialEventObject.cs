@@ -253,6 +253,10 @@ public class TutorialEventObject : MonoBehaviour, ResourceManager.Listener, NTDE
         if (Application.isPlaying)
         { // Ugly way of not executing this while changing scenes
             Disable();
+            if (ShmUtils.Singleton<ResourceManager>.Instance)
+            {
+                ShmUtils.Singleton<ResourceManager>.Instance.UnRegisterListener(this, tutorialCode);
+            }
         }
     }
 
