@@ -77,9 +77,9 @@ public class CollectableReplace : RareUpdateable {
                 pickupTimes[currentIndex] = thisTime;
                 pickups[currentIndex] = 0;
                 doSave = true;
-                _avgPickups = -1;
             }
             pickups[currentIndex] += amount;
+            _avgPickups = -1;
             if (doSave && saveAtAll)
                 Save();
         }
