@@ -72,7 +72,9 @@ public class NGUIAssignableItemButtons : ZalvovexUtils.Singleton<NGUIAssignableI
 
     IEnumerator DisableHint(float time) {
         yield return new WaitForSeconds(time);
-        hint.gameObject.SetActive(false);
+        if(hint) {
+            hint.gameObject.SetActive(false);
+        }
     }
 
     public void StopAssign() {
