@@ -267,6 +267,7 @@ public class Item : MonoBehaviour, GlobalIAPInterface.IAPProductHolder
     {
         if (CanBeUpgraded())
         {
+            int cost = UpgradeCost();
             if (ignoreMoney || ZalvovexUtils.Singleton<ResourceManager>.Instance.UseResource(this.GetCurrencyResource(), UpgradeCost()))
             {
                 if (assigned)
@@ -285,7 +286,7 @@ public class Item : MonoBehaviour, GlobalIAPInterface.IAPProductHolder
                 {
                     ZalvovexAnalytics.GABusinessAction("itemUpgrade:" + analyticsName, "USD", price * 100);
                 }
-                ZalvovexUtils.Singleton<ZalvovexAnalytics>.Instance.Action("itemUpgrade", "item", analyticsName, "price", UpgradeCost(), "currency", currency);
+                ZalvovexUtils.Singleton<ZalvovexAnalytics>.Instance.Action("itemUpgrade", "item", analyticsName, "price", cost, "currency", currency);
                 ZalvovexUtils.Singleton<ResourceManager>.Instance.SaveValues();
             }
         }
