@@ -273,7 +273,7 @@ public class ResourceManager : ZalvovexUtils.Singleton<ResourceManager>, QuadTre
             if (type == goldType)
             {
                 if (amount > 0)
-                    obtainedGold += amount;
+                    obtainedGold += (bool)hasGoldDoubler && source == AdditionSource.pickup ? amount * 2 : amount;
                 else
                     spentGold -= amount;
             }
@@ -406,7 +406,7 @@ public class ResourceManager : ZalvovexUtils.Singleton<ResourceManager>, QuadTre
                 && type.floatingTextDisplayDiffTime + type.floatingTextLastDisplayTime < ZalvovexTime.time
                 && ZalvovexUtils.Singleton<NGUIFloatingTextManager>.Instance )
             {
-                int count = Mathf.FloorToInt(type.floatingTextCounter);
+                int count = (int)type.floatingTextCounter;
                 if( count > 0 )
                     ZalvovexUtils.Singleton<NGUIFloatingTextManager>.Instance.CreateFloatingText("+ "+count+" "+type.prettyName);
                 else
