@@ -206,6 +206,25 @@ public class NearTests : IDisposable
 	}
 
 	[Fact]
+	public void J36_AThingHiddenAndShownAgainStillGoesWhenThePlayerIsClose()
+	{
+		Load();
+		GameObject bush = null;
+		Engine.Build(() => {
+			bush = At("Bush", new Vector2(4.5f, 2.5f));
+			bush.AddComponent<DestroyWhenPlayerClose>();
+		});
+		Engine.Run(3);
+		bush.SetActive(false);
+		Engine.Run(3);
+		bush.SetActive(true);
+		Engine.Run(3);
+		World.Walk(KeyCode.RightArrow, 0.8f);
+		Assert.False(bush);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void J34_ComingCloseMovesTheTutorialOnOnlyFromItsStep()
 	{
 		Load();

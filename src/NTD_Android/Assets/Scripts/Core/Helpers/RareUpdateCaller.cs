@@ -227,8 +227,6 @@ public class RareUpdateCaller : MonoBehaviour
         rareFixedUpdateRunning = false;
         
 		StopAllCoroutines();
-
-        started = false;
     }
 
     void OnDisable()
