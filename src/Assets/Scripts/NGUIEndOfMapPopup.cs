@@ -26,6 +26,10 @@ public class NGUIEndOfMapPopup : ZalvovexUtils.Singleton <NGUIEndOfMapPopup> {
 	IEnumerator _ShowPopup () {
 		var pt = new PreciseTimer (this, true);
 		
+		deathStar.SetSelected (false);
+		timeStar.SetSelected (false);
+		gemStar.SetSelected (false);
+		
 		requiredTime.text = ZalvovexUtils.FormatTime (ZalvovexUtils.Singleton <TileBase>.Instance.timeForStar);
 		currentTime.text = ZalvovexUtils.FormatTime (0f);
 		
