@@ -66,7 +66,7 @@ public class MapManager : Singleton<MapManager>
 			return collectedGems;
 		} }
 
-	public int collectableStarCount { get { return maps.Count * 3; } }
+	public int collectableStarCount { get { return maps.FindAll((MapInfo o) => o.isMap).Count * 3; } }
 
 	public int collectedStarCount { get {
 			int collectedStars = 0;
@@ -143,7 +143,7 @@ public class MapManager : Singleton<MapManager>
 					}
 					if (_currentMap < 0)
 					{
-						Debug.LogError("couldn't find next map for " + TileBase.Instance.saveName);
+						Debug.LogError("couldn't find next map for " + (TileBase.Instance ? TileBase.Instance.saveName : null));
 					}
 				}
 				return _currentMap;
