@@ -19,7 +19,7 @@ public class Gem: MonoBehaviour {
 		string saveKey = SaveKeyForMap(mapName);
 		if(PlayerPrefsEnc.Instance.HasKey(saveKey)) {
 			int value = PlayerPrefsEnc.Instance.GetInt(saveKey, 0);
-			if(value == 1) { // legacy migration
+			if(value == 1 && lastGemResetTime == 0) { // legacy migration
 				PlayerPrefsEnc.Instance.SetInt(saveKey, ShmTime.realWorldUtcTime);
 				PlayerPrefsEnc.Instance.Save();
 				return true;
