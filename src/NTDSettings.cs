@@ -188,8 +188,10 @@ public class NTDSettings : Singleton<NTDSettings> {
 		start.y = Mathf.Floor(start.y) + 0.5f;
 		stack.Push(start);
 		var startUnitList = new ZalvovexList<MonoBehaviour>();
-		startUnitList.AddRange(GameObject.FindObjectsOfType(typeof(TargetFollower)) as TargetFollower[]);
-		startUnitList.AddRange(GameObject.FindObjectsOfType(typeof(OrcSpawner)) as OrcSpawner[]);
+		if (findTargetFollowers) {
+			startUnitList.AddRange(GameObject.FindObjectsOfType(typeof(TargetFollower)) as TargetFollower[]);
+			startUnitList.AddRange(GameObject.FindObjectsOfType(typeof(OrcSpawner)) as OrcSpawner[]);
+		}
 		foreach (var tf in startUnitList) {
 			Vector2 local = TileBase.WorldToLocal(tf.transform.position);
 			local.x = Mathf.Floor(local.x) + 0.5f;
