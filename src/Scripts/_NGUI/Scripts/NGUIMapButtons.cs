@@ -82,11 +82,11 @@ public class NGUIMapButtons : ZalvovexUtils.Singleton<NGUIMapButtons>
 
 				int origButton = currentButton;			
 				
-				if(move.x > 0 && move.x > move.y)
+				if(move.x > 0 && move.x > Mathf.Abs(move.y))
 				{
 					currentButton++;
 				}
-				else if(move.x < 0 && move.x < move.y)
+				else if(move.x < 0 && -move.x > Mathf.Abs(move.y))
 				{
 					currentButton--;
 				}
