@@ -212,6 +212,12 @@ public class Gate : RareUpdateable
 				yield return null;
 			}
 
+			float end = reverse ? 0 : 1;
+			if (rendererToHide)
+				hideMaterial.color = new Color(hideMaterial.color.r, hideMaterial.color.g, hideMaterial.color.b, end);
+			if (moveObject)
+				moveObject.transform.position = TileBase.WorldToWorld(moveObject.transform.position, Mathf.Lerp(moveObjectStartY, moveObjectStartY - moveObjectHeight, 1-end));
+
 			if (reverse)
 			{
 				if (rendererToHide)
