@@ -66,6 +66,11 @@ public class NearTests : IDisposable
 		Engine.RunSeconds(0.5f);
 		Assert.InRange(X(player) - from, 0.7f, 0.8f);	// half of 3 a second
 		Assert.Equal(OnScreen(pad).x + 48, OnScreen(GameObject.Find("TouchPadMarker")).x, 1);
+		Input.SetTouches(new Touch { position = OnScreen(pad) + new Vector2(72, 0), phase = TouchPhase.Moved });	// past half the pad: full speed
+		Engine.Run(1);
+		from = X(player);
+		Engine.RunSeconds(0.5f);
+		Assert.InRange(X(player) - from, 1.35f, 1.55f);
 		UICamera.Press(pad, false);
 		Input.SetTouches();
 		Engine.Run(2);

@@ -103,12 +103,12 @@ public class NGUITouchPad : MonoBehaviour
 				float step = 180/directions;
 				angle = Mathf.Round(angle/step)*step;
 
-				dragDiffUnits = ShmMath.VectorFromAngle(angle*Mathf.Deg2Rad)*dif.magnitude;
+				dif = ShmMath.VectorFromAngle(angle*Mathf.Deg2Rad)*dif.magnitude;
 			}
 
 			dragDiffUnits = Vector2.ClampMagnitude(dif/targetSizePixels, 1);
 
-			if(dragDiffUnits.sqrMagnitude > ShmMath.Sqr(maxedAt*targetSizePixels)){
+			if(dragDiffUnits.sqrMagnitude > ShmMath.Sqr(maxedAt)){
 				dragDiffUnits.Normalize();
 			}
 			
