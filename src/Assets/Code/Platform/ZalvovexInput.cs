@@ -163,28 +163,28 @@ public class ZalvovexInput : ZalvovexUtils.Singleton<ZalvovexInput>
         string name = null;
         KeyValuePair<KeyCode, string> val;
 
-        if (inputMode == InputMode.Keyboard)
+        if (input == InputMode.Keyboard)
         {
             if (KeyboardGenerics.TryGetValue(key, out val))
             {
                 name = val.Value;
             }
         }
-        else if (inputMode == InputMode.X360)
+        else if (input == InputMode.X360)
         {
             if (X360Generics.TryGetValue(key, out val))
             {
                 name = val.Value;
             }
         }
-        else if (inputMode == InputMode.OUYA)
+        else if (input == InputMode.OUYA)
         {
             if (OUYAGenerics.TryGetValue(key, out val))
             {
                 name = val.Value;
             }
         }
-        else if (inputMode == InputMode.FireTVGamepad)
+        else if (input == InputMode.FireTVGamepad)
         {
             if (FireTVGamepadGenerics.TryGetValue(key, out val))
             {
@@ -601,7 +601,7 @@ public class ZalvovexInput : ZalvovexUtils.Singleton<ZalvovexInput>
 
     public int GetTouchCount()
     {
-        if (enabled == false)
+        if (enabled == false || IsEnabled() == false)
         {
             return 0;
         }
@@ -634,6 +634,10 @@ public class ZalvovexInput : ZalvovexUtils.Singleton<ZalvovexInput>
         }
         else
         {
+            if (Input.touchCount <= index)
+            {
+                return Vector2.zero;
+            }
             pos = Input.GetTouch(index).position;
         }
 
@@ -646,7 +650,7 @@ public class ZalvovexInput : ZalvovexUtils.Singleton<ZalvovexInput>
     /// <returns></returns>
     public Vector2 GetTouch(int index = 0)
     {
-        if (enabled == false)
+        if (enabled == false || IsEnabled() == false)
         {
             return Vector2.zero;
         }
