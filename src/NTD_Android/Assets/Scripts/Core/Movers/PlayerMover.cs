@@ -317,7 +317,7 @@ public class PlayerMover : Singleton<PlayerMover>
     {
         movement = Vector2.up;
         lastDirection = Vector2.up;
-        dodgeStartTime = 0;
+        dodgeStartTime = float.NegativeInfinity;
 
          playerAnim.SetFloat("velocity", 0f);
          playerAnim.SetBool("dodging", false);
