@@ -23,5 +23,9 @@ public class NGUIResizeOnTouch : MonoBehaviour
 		{
 			transform.localScale = ZalvovexUtils.Singleton<ZalvovexInput>.Instance.GetInputMode() == ZalvovexInput.InputMode.Touch ? touchScale : origScale;
 		}
+		else
+		{
+			transform.localScale = origScale;
+		}
 	}
 }
