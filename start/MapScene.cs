@@ -87,13 +87,13 @@ public static class MapScene
 			return w;
 		});
 		// a border round the map's bounds, and a wall across it that the orcs must go round
-		for (int i = 0; i < 20; i++)
+		for (int i = 0; i < 22; i++)
 		{
 			walls.models.Add(new Vector2(i - 0.5f, -0.5f), Model(wall));
-			walls.models.Add(new Vector2(i - 0.5f, 18.5f), Model(wall));
-			if (i == 0 || i == 19) continue;
+			walls.models.Add(new Vector2(i - 0.5f, 20.5f), Model(wall));
+			if (i == 0 || i == 21) continue;
 			walls.models.Add(new Vector2(-0.5f, i - 0.5f), Model(wall));
-			walls.models.Add(new Vector2(18.5f, i - 0.5f), Model(wall));
+			walls.models.Add(new Vector2(20.5f, i - 0.5f), Model(wall));
 		}
 		for (int i = 0; i < wallLength; i++) walls.models.Add(new Vector2(wallX, i + 0.5f), Model(wall));
 
