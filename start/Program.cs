@@ -31,7 +31,8 @@ public static class Program
 		switch (words[0])
 		{
 			case "wait":
-				Engine.RunSeconds(float.Parse(rest, CultureInfo.InvariantCulture));
+				float seconds;
+				if (float.TryParse(rest, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out seconds)) Engine.RunSeconds(seconds); else Console.WriteLine("no number of seconds: " + rest);
 				return;
 			case "press":
 				// a tap: down for a few frames, as a finger or a key is
@@ -47,7 +48,8 @@ public static class Program
 				break;
 			case "axis":
 				string[] axis = rest.Split(' ');
-				Input.SetAxis(axis[0], float.Parse(axis[1], CultureInfo.InvariantCulture));
+				float value;
+				if (axis.Length > 1 && float.TryParse(axis[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value)) Input.SetAxis(axis[0], value); else Console.WriteLine("no axis and value: " + rest);
 				break;
 			case "touch":
 				GameObject go = GameObject.Find(rest);
@@ -56,7 +58,7 @@ public static class Program
 			case "type":
 				string[] typed = rest.Split(new[] { ' ' }, 2);
 				GameObject field = GameObject.Find(typed[0]);
-				if (field) field.GetComponent<UILabel>().text = typed.Length > 1 ? typed[1] : ""; else Console.WriteLine("no active object named " + typed[0]);
+				if (field && field.GetComponent<UILabel>()) field.GetComponent<UILabel>().text = typed.Length > 1 ? typed[1] : ""; else Console.WriteLine("no active field named " + typed[0]);
 				break;
 			case "click":
 				GUILayout.Click(rest);

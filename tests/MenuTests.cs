@@ -233,6 +233,20 @@ public class MenuTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
+	// The start's typed words: a line with a missing or mistyped number is passed over and the next one runs.
+	[Fact]
+	public void TheStartPassesOverAWordWithoutItsNumberAndGoesOn()
+	{
+		Boot();
+		Program.Command("wait");
+		Program.Command("wait 1,5s");
+		Program.Command("axis Horizontal");
+		Program.Command("type PlayButton hello");
+		Program.Command("touch StoreButton");
+		Assert.Equal(MenuManager.Menu.Store, Current);
+		Assert.Empty(Engine.exceptions);
+	}
+
 	[Fact]
 	public void J39_ResetProfileInTheOptionsClearsTheProgressAfterAsking()
 	{
