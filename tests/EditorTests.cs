@@ -195,7 +195,8 @@ public class ModelPlacingTests
 		Assert.Equal(180f, models.FindLiveObjectAtPosition(new Vector2(0.5f, 0.5f)).transform.rotation.eulerAngles.y, 2);
 	}
 
-	// The layout turns a quarter round a centre (models turn with it, flips kept), mirrors across it, and four turns bring it back.
+	// The layout turns a quarter round a centre (models turn with it, flips kept), mirrors across it (each model its mirror image),
+	// and four turns bring it back.
 	[Fact]
 	public void RotateAndMirrorMoveModelsAroundACentre()
 	{
@@ -214,9 +215,16 @@ public class ModelPlacingTests
 		Assert.Equal(-1f, live.transform.localScale.x);
 		Assert.Equal(2, models.liveObjects.Count);
 
+		Vector3 corner = new Vector3(0.3f, 0, 0.1f);
+		Vector3 rockCorner = models.FindLiveObjectAtPosition(new Vector2(0.5f, 0.5f)).transform.TransformPoint(corner);
+		Vector3 treeCorner = live.transform.TransformPoint(corner);
 		models.RotateAndMirror(new Vector2(2, 0), 0, true);
 		Assert.Same(rock, models.GetModelAtPosition(new Vector2(4.5f, 0.5f)));
 		Assert.Same(tree, models.GetModelAtPosition(new Vector2(4.5f, -1.5f)));
+		Vector3 mirrored = models.FindLiveObjectAtPosition(new Vector2(4.5f, 0.5f)).transform.TransformPoint(corner);
+		Assert.Equal(new Vector3(5 - rockCorner.x, 0, rockCorner.z), mirrored);
+		mirrored = models.FindLiveObjectAtPosition(new Vector2(4.5f, -1.5f)).transform.TransformPoint(corner);
+		Assert.Equal(new Vector3(5 - treeCorner.x, 0, treeCorner.z), mirrored);
 
 		for (int i = 0; i < 4; i++) models.RotateAndMirror(new Vector2(1, 1), 1, false);
 		Assert.Same(rock, models.GetModelAtPosition(new Vector2(4.5f, 0.5f)));

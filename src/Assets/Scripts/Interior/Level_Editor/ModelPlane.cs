@@ -141,8 +141,10 @@ public class ModelPlane : TileBase.TileBasePlane
 			key += center;
 			ModelMap.ModelInstance ins = new ModelMap.ModelInstance(i.Value.obj, i.Value.serializedData);
 			ins.rotation = (byte)((i.Value.rotation + rotation) % 4);
+			if(horizMirror)
+				ins.rotation = (byte)((4 - ins.rotation) % 4);
 			ins.flipVert = i.Value.flipVert;
-			ins.flipHoriz = i.Value.flipHoriz;
+			ins.flipHoriz = i.Value.flipHoriz != horizMirror;
 			newModels.Add(key, ins);
 		}
 		models = newModels;
