@@ -228,6 +228,23 @@ public class NearTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
+	// The hitables in a square on the map are those standing in it: the player in one round him, no one in one
+	// over a corner of the map's lookup where no one stands.
+	[Fact]
+	public void TheHitablesInASquareAreOnlyThoseStandingInIt()
+	{
+		Load();
+		Hitable me = PlayerMover.GetPlayerHitable();
+		var found = new ZalvovexList<QuadTree.QuadTreeElement>();
+		Hitable.hitableTree.CollectIntersectors(me.GetPosition() - Vector2.one * 0.5f, 1, found);
+		Assert.Equal(new QuadTree.QuadTreeElement[] { me }, found);
+		found.Clear();
+		Hitable.hitableTree.CollectIntersectors(new Vector2(9.5f, 9.5f), 1, found);
+		Assert.Empty(found);
+		Assert.False(Hitable.hitableTree.CheckIntersectors(new Vector2(9.5f, 9.5f), 1, null));
+		Assert.Empty(Engine.exceptions);
+	}
+
 	static int Bubbles(string text)
 	{
 		int n = 0;

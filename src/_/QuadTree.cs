@@ -143,7 +143,7 @@ public class QuadTree
       for(int i = 0; i < elements.Count; i++){
         QuadTreeElement e = elements[i];
 
-        if(intersect || ZalvovexMath.SquareContainsPoint(squareLL, squareSize, e.GetPosition())){
+        if(ZalvovexMath.SquareContainsPoint(squareLL, squareSize, e.GetPosition())){
           if(selector == null || selector.Select(e)){
             collector.Collect(e);
           }
@@ -171,7 +171,7 @@ public class QuadTree
       for(int i = 0; i < elements.Count; i++){
         QuadTreeElement e = elements[i];
 
-        if(intersect || ZalvovexMath.SquareContainsPoint(squareLL, squareSize, e.GetPosition())){
+        if(ZalvovexMath.SquareContainsPoint(squareLL, squareSize, e.GetPosition())){
           if(selector == null || selector.Select(e)){
             return true;
           }
@@ -519,13 +519,13 @@ public class QuadTree
     if(element == null){
       return;
     }
-    if(root == null){
-      root = Node.NodePool.Get(element.GetPosition(), startSize, UnitsPerLeaf);
-    }
-
     float tmp = element.GetPosition().magnitude;
     if(float.IsInfinity(tmp) || float.IsNaN(tmp)){
       throw new System.Exception("Invalid element position!");
+    }
+
+    if(root == null){
+      root = Node.NodePool.Get(element.GetPosition(), startSize, UnitsPerLeaf);
     }
 
     while(!root.AddElement(element)){
