@@ -61,6 +61,19 @@ public class MapTests : IDisposable
 		Assert.False(NTDSettings.IsTileGraphWalkable(new Vector2(-0.5f, 5.5f)));
 	}
 
+	// Filled cells given as a map go into rectangles, the largest first: a one-cell-wide row of 8 stays whole,
+	// and the 2x2 block standing on it is the second.
+	[Fact]
+	public void FilledCellsGoIntoRectanglesTheLargestFirst()
+	{
+		var cells = new System.Collections.BitArray(8 * 3);
+		for (int x = 0; x < 8; x++) cells[x] = true;
+		for (int y = 1; y < 3; y++) cells[y * 8 + 3] = cells[y * 8 + 4] = true;
+		var r = new Rectangulator(8, 3, cells);
+		r.RectangulateFindMaximum();
+		Assert.Equal(new[] { new Rect(0, 0, 7, 0), new Rect(3, 1, 1, 1) }, r.GetRectangles());
+	}
+
 	[Fact]
 	public void PlayerMovesWhileAKeyIsHeldAndStopsAtAWall()
 	{

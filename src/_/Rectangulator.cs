@@ -23,11 +23,14 @@ public class Rectangulator
     this.height = height;
     total = width * height;
     miniMap = filledMap;
+    foreach(bool b in miniMap){
+      if(b) set++;
+    }
   }
 
   public List<Rect> GetRectangles(){ return rectangles; }
 
-  public void MarkPosition(int x, int y){ miniMap[y * width + x] = true; set++; }
+  public void MarkPosition(int x, int y){ if(!miniMap[y * width + x]) set++; miniMap[y * width + x] = true; }
 
   // x2 and y2 are INCLUSIVE
   public Rect FindRectangleFrom(int startX, int startY){
@@ -198,8 +201,8 @@ public class Rectangulator
           int startX = j % width, startY = j / width;
 
           Rect r = FindRectangleFrom(startX, startY);
-          if(r.width * r.height > maxArea){
-            maxArea = r.width * r.height;
+          if((r.width + 1) * (r.height + 1) > maxArea){
+            maxArea = (r.width + 1) * (r.height + 1);
             bestRect = r;
           }
         }
