@@ -106,10 +106,12 @@ public class Brush : MonoBehaviour {
 
     public void UpdateBrush(PaintablePlane plane)
     {
+        DestroyImmediate(GetComponent<MeshFilter>().sharedMesh);
         GetComponent<MeshFilter>().sharedMesh = UpdateBrushes(plane);
         for (int i = 0; i < transform.childCount; i++)
         {
             GameObject go = transform.GetChild(i).gameObject;
+            DestroyImmediate(go.GetComponent<MeshFilter>().sharedMesh);
             go.GetComponent<MeshFilter>().sharedMesh = UpdateBrushes(plane);
         }
     }
@@ -123,7 +125,7 @@ public class Brush : MonoBehaviour {
     {
         if (Application.isPlaying)
             Destroy();
-        if (plane == null || !plane.inEditMode)
+        else if (plane == null || !plane.inEditMode)
             Destroy();
     }
 }

@@ -26,7 +26,8 @@ public class PaintableModulePlane : TileBase.TileBasePlane
 			ret += i;
 		}
 		
-		ret /= tiles.Count;
+		if(tiles.Count > 0)
+			ret /= tiles.Count;
 		ret.x = Mathf.Floor(ret.x);
 		ret.y = Mathf.Floor(ret.y);
 		
