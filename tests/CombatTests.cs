@@ -547,6 +547,13 @@ public class CombatTests
 		Assert.Equal(new Vector2(-4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
 		Targeter.ResetTargeters(targeter.gameObject);
 		Assert.Equal(new Vector2(4, 4), Targeter.GetBestTargetPosition(targeter.gameObject, 10).position);
+
+		// units within its detection radius but none within its aim radius: the markers are followed
+		targeter.targetingMode = CombinedTargeter.TargetingMode.HitableOverridesMarker;
+		targeter.aimRadius = 0.5f;
+		info = Targeter.GetBestTargetPosition(targeter.gameObject, 10);
+		Assert.Equal(new Vector2(4, 4), info.position);
+		Assert.False(info.attackableTarget);
 	}
 
 	[Fact]

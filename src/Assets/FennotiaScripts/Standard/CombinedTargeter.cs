@@ -195,6 +195,8 @@ public class CombinedTargeter : Targeter {
             }
 
             Hitable.AddListToPool(hitables);
+            if (float.IsPositiveInfinity(closestDist))
+                return null;
             info = TargetInfo.Get();
             info.position = bestTargetPosition;
             info.canFire = (bestTargetPosition - newPos).sqrMagnitude < ZalvovexMath.Sqr(hitRadius);
