@@ -322,7 +322,10 @@ public class CombatTests
 	{
 		var orcPrefab = Engine.Prefab(() => {
 			var go = OrcAt(Vector2.zero).gameObject;
-			go.AddComponent<Orcontrolable>().priority = 2;
+			go.GetComponent<TargetFollower>().localAvoidance = true;
+			var control = go.AddComponent<Orcontrolable>();
+			control.priority = 2;
+			control.disableLocalAvoidance = true;	// while it follows the player
 			return go;
 		});
 		GameObject player = null, whistle = null;
@@ -351,9 +354,41 @@ public class CombatTests
 		Engine.RunSeconds(4);
 		Assert.All(called, o => Assert.InRange(Vector3.Distance(o.transform.position, player.transform.position), 0, 2));
 
+		Assert.All(called, o => Assert.False(o.GetComponent<TargetFollower>().localAvoidance));
+
 		called[0].GetComponent<SimpleHPHolder>().Die();
 		Engine.Run(2);
 		Assert.Single(Orcontroler.Instance.controledOrcs);
+		Assert.True(called[0].GetComponent<TargetFollower>().localAvoidance);	// its own again
+		Assert.False(called[1].GetComponent<TargetFollower>().localAvoidance);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AUnitSwitchedOffAndOnAgainIsHitAgainAndItsInvulnerabilityHoldsOffHits()
+	{
+		var unit = World.Unit("Goblin", Vector2.zero, 10);
+		SimpleHPHolder still = null;
+		Engine.Build(() => {
+			still = World.Unit("Statue", new Vector2(0.5f, 0), 10);
+			still.GetComponent<Hitable>().blinkOnHit = false;
+		});
+		Engine.Run(2);
+		unit.gameObject.SetActive(false);
+		Engine.Run(2);
+		unit.gameObject.SetActive(true);
+		Engine.Run(2);
+		Hitable.GlobalHit(Vector2.zero, 1, new Damager(1), Hitable.PlayerTeam);
+		Assert.Equal(9, unit.hp);
+		Assert.Equal(9, still.hp);
+
+		unit.hitable.SetInvulnerabilitySeconds(1);
+		still.hitable.SetInvulnerabilitySeconds(1);
+		Hitable.GlobalHit(Vector2.zero, 1, new Damager(1), Hitable.PlayerTeam);
+		Assert.Equal(new float[] { 9, 9 }, new[] { unit.hp, still.hp });
+		Engine.RunSeconds(1.1f);
+		Hitable.GlobalHit(Vector2.zero, 1, new Damager(1), Hitable.PlayerTeam);
+		Assert.Equal(new float[] { 8, 8 }, new[] { unit.hp, still.hp });
 		Assert.Empty(Engine.exceptions);
 	}
 

@@ -158,6 +158,7 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 	void OnEnable() {
 		base.OnEnable();
 		Enable();
+		isDead = false;
 	}
 
 	void Awake() {
@@ -491,7 +492,8 @@ public class Hitable: RareUpdateable, QuadTree.QuadTreeElement {
 		Blinkable.BlinkData data = ShmObjectPool<Blinkable.BlinkData>.Get();
 		data.time = sec;
 		data.good = true;
-		blinkable.Blink(data);
+		if(blinkable)
+			blinkable.Blink(data);
 		ShmObjectPool<Blinkable.BlinkData>.Put(data);
 	}
 #endregion

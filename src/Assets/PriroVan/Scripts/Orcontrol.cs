@@ -50,10 +50,11 @@ public class Orcontrolable : Targeter
             orControlTime = time;
         
 
+            originalLocalAvoidance = tf.localAvoidance;
+
             if (disableLocalAvoidance)
                 tf.localAvoidance = false;
 
-            originalLocalAvoidance = tf.localAvoidance;
             originalXYAdd = mainTargeter.aimAdd;
 
             Orcontroler.Instance.controledOrcs.Add(this);
