@@ -288,4 +288,35 @@ public class PlayerTests
 		Assert.DoesNotContain("Ouch!", Bubbles());
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void AUnitsBubbleHiddenWhileItIsFarFromThePlayerComesBackAndStillGoesAtItsTime()
+	{
+		Load("Map1");
+		SimpleHPHolder orc = null;
+		Engine.Build(() => {
+			var go = new GameObject("Orc");
+			go.transform.position = TileBase.LocalToWorld(new Vector2(4.5f, 4.5f));
+			go.AddComponent<RareUpdateCaller>();
+			go.AddComponent<Hitable>().targetableByTowerTeam = true;
+			orc = go.AddComponent<SimpleHPHolder>();
+			orc.hp = 10;
+			var bubble = go.AddComponent<SpeechBubble>();
+			bubble.damagedText = "Ouch!";
+			bubble.damagedTime = 5;
+		});
+		Engine.Run(3);
+		orc.hitable.GotHit(new Damager(2));
+		Assert.Contains("Ouch!", Bubbles());
+		Vector3 at = orc.transform.position;
+		orc.transform.position = at + new Vector3(40, 0, 0);	// beyond the player's update radius
+		Engine.RunSeconds(2);
+		Assert.DoesNotContain("Ouch!", Bubbles());
+		orc.transform.position = at;
+		Engine.RunSeconds(1.5f);
+		Assert.Contains("Ouch!", Bubbles());
+		Engine.RunSeconds(2);
+		Assert.DoesNotContain("Ouch!", Bubbles());
+		Assert.Empty(Engine.exceptions);
+	}
 }

@@ -151,7 +151,9 @@ public class SpeechBubble : RareUpdateable
 
 			if (lastText != null && !mySpeechBubble)
 			{
+				float removeTime = bubbleRemoveTime;
 				SetText(lastText);
+				bubbleRemoveTime = removeTime;
 			}
 
 			if (mySpeechBubble)
