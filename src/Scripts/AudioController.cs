@@ -32,7 +32,7 @@ public class AudioController : RareUpdateable {
 	public float tookDamageTimeout = 2;
 
 	private void OnDetectEnemy() {
-		if (lastBubbleType != SpeechBubble.BubbleType.None) {
+		if (lastBubbleType != SpeechBubble.BubbleType.EnemyDetect) {
 			lastBubbleType = SpeechBubble.BubbleType.EnemyDetect;
 			PlaySpeech(enemyDetectSound);
 		}
