@@ -83,7 +83,7 @@ public class BurstCrawler : RareUpdateable
                 animator.SetBool(AnimatorStunned, false);
                 bool chargeReady = (burstChargeStart + burstCharge) < time;
                 bool readyToRoll = (burstChargeStart + burstCharge + burstTime) < time;
-                bool cooldown = (burstChargeStart + burstCharge + burstCooldown) < time;
+                bool cooldown = (burstChargeStart + burstCharge + burstTime + burstCooldown) < time;
 
                 Vector2 mypos = TileBase.WorldToLocal(transform.position);
 
