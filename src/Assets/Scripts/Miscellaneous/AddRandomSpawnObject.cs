@@ -15,7 +15,8 @@ public class AddRandomSpawnObject : MonoBehaviour {
 			var list = Hitable.FindHitables(tm.targets[i], tm.targetRadius, 15, null);
 			if (list != null) {
 				for (int j = 0; j < list.Count; j++) {
-					temp.Add(list[j].gameObject);
+					if (!temp.Contains(list[j].gameObject))
+						temp.Add(list[j].gameObject);
 				}
 			}
 			Hitable.AddListToPool(list);
