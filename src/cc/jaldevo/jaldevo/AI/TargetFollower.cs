@@ -139,6 +139,8 @@ public class TargetFollower : RareUpdateable
                 if (sim == null)
                 {
                     Debug.LogError("No RVOSimulator component found in the scene. Please add one.");
+                    localAvoidance = false;
+                    return;
                 }
                 else
                 {
@@ -384,7 +386,7 @@ public class TargetFollower : RareUpdateable
             walkAnimator.SetFloat(AnimationVelocity, vel);
         }
 
-        if (objectToRotate && (vel > ShmMath.Sqr(minRotateVelocity)))
+        if (objectToRotate && (vel > minRotateVelocity))
         {
             Vector2 movement = nextPos - prevPos;
             if (movement.sqrMagnitude > 0.0f)
@@ -508,9 +510,10 @@ public class TargetFollower : RareUpdateable
                         Vector3 p = obstacles[i].position;
                         Vector3 p2 = obstacles[i].next.position;
 
-                        Vector3 v = worldPos - Pathfinding.AstarMath.NearestPointStrict(p, p2, worldPos);
+                        Vector3 nearest = Pathfinding.AstarMath.NearestPointStrict(p, p2, worldPos);
+                        Vector3 v = worldPos - nearest;
 
-                        if (v == p || v == p2)
+                        if (nearest == p || nearest == p2 || v == Vector3.zero)
                         {
                             continue;
                         }
