@@ -21,6 +21,8 @@ public class GameVarFormsHolder : MonoBehaviour
 	public int namedExport = 6;
 	public Damager damager = new Damager();
 	public float notAGameVar = 7;
+	[GameVar]
+	public DetatchedSerialization.DetachableFloat detachable = 8;
 }
 
 [Collection("PlayerPrefs")]
@@ -65,6 +67,7 @@ public class GameVarTests
 			{ "Filled/GameVarFormsHolder/textOnly", "from server" },
 			{ "Filled/GameVarFormsHolder/described", "true" },
 			{ "Filled/GameVarFormsHolder/noDefault", "9.5" },
+			{ "Filled/GameVarFormsHolder/detachable", "0.25" },
 		};
 		PlayerPrefsEnc.Instance.SetString("DownloadedGameVars", ZalvovexUtils.DictToXML(saved, "GameVars"));
 		PlayerPrefsEnc.Instance.SetInt("DownloadedGameVarVersion", NTDSettings.gameVersion);
@@ -72,11 +75,16 @@ public class GameVarTests
 
 		var go = new GameObject("Filled");
 		var holder = go.AddComponent<GameVarFormsHolder>();
-		GameVarManager.LoadGameVars(go);
+		// the server's values use a dot whatever the device's locale
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try { GameVarManager.LoadGameVars(go); }
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 
 		Assert.Equal("from server", holder.textOnly);
 		Assert.True(holder.described);
 		Assert.Equal(9.5f, holder.noDefault);
+		Assert.Equal(0.25f, (float)holder.detachable);
 		Assert.Equal(1, holder.plain);
 		File.Delete(file);
 	}

@@ -241,7 +241,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 					else if (actualField is float)
 					{
 						float f;
-						if (float.TryParse(value, out f))
+						if (float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f))
 						{
 							field.SetValue (holdingObject, f);
 						}

@@ -273,7 +273,7 @@ public class DetatchedSerialization {
         public override void SetDefaultValue(string value)
         {
             float f;
-            if (float.TryParse(value, out f))
+            if (float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f))
             {
                 data = f;
             }
