@@ -86,7 +86,10 @@ public class ServicesTests : IDisposable
 		Touch("PlayButton");
 		Engine.RunSeconds(4);
 		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
+		World.Walk(KeyCode.UpArrow, 2);
+		World.Walk(KeyCode.RightArrow, 0.5f);
 		Engine.RunSeconds(ZalvovexAnalytics.Instance.updateWaitTime + 1);
+		Assert.Equal("1", Scenes.server.events.Single(e => e["action"] == "collectablePickupBundle" && e["type"] == "gem")["amount"]);
 		var session = Scenes.server.events.Single(e => e["action"] == "sessionStart");
 		Assert.Equal("1", session["startupCount"]);
 		Assert.Equal("menu", session["map"]);
@@ -109,6 +112,7 @@ public class ServicesTests : IDisposable
 		Assert.Equal("0", Scenes.server.events.Single(e => e["action"] == "death")["lifeCount"]);
 		Assert.Equal(2, Scenes.server.events.Count(e => e["action"] == "mapStart"));
 		Assert.Equal(2, PlayerStatisticsManager.mapStartCount.value);
+		Assert.Single(Scenes.server.events, e => e["action"] == "collectablePickupBundle");	// the gem's pickup is sent once
 
 		// quitting keeps the play time of the scene it quits in
 		int played = PlayerStatisticsManager.totalGameTime.value;
@@ -117,6 +121,24 @@ public class ServicesTests : IDisposable
 		Engine.Step();
 		PlayerStatisticsManager.totalGameTime.Load();
 		Assert.True(PlayerStatisticsManager.totalGameTime.value >= played + 10);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// On a map whose player is gone, events with a value and plain ones still go out, without the player's place.
+	[Fact]
+	public void EventsOnAMapWithoutItsPlayerStillGoOut()
+	{
+		Boot();
+		Touch("PlayButton");
+		Engine.RunSeconds(4);
+		UnityEngine.Object.Destroy(PlayerMover.Instance.gameObject);
+		Engine.Step();
+		ResourceManager.Instance.AddResource(ResourceManager.ResourceType.Gem, 1, ResourceManager.AdditionSource.pickup);
+		ZalvovexAnalytics.Instance.Action("breadCrumb");
+		Assert.Contains(GA.events, e => e.eventName == "obtainGem" && e.value == 1 && e.position == null);
+		Engine.RunSeconds(ZalvovexAnalytics.Instance.updateWaitTime);
+		RunUntil(() => Scenes.server.events.Any(e => e["action"] == "breadCrumb"));
+		Assert.Equal("Map1", Scenes.server.events.First(e => e["action"] == "breadCrumb")["map"]);
 		Assert.Empty(Engine.exceptions);
 	}
 

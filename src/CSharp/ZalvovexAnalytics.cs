@@ -72,7 +72,9 @@ public class ZalvovexAnalytics : ZalvovexUtils.Singleton<ZalvovexAnalytics> {
 	}
 
 	public static void GAAction(string action, float val) {
-		if(ZalvovexUtils.Singleton<TileBase>.Instance) {
+		if(ZalvovexUtils.Singleton<TileBase>.Instance
+				&& PlayerMover.GetPlayerHitable()
+				&& PlayerMover.GetPlayerHitable().cachedTransform) {
 			GA.API.Design.NewEvent(action, val, PlayerMover.GetPlayerHitable().cachedTransform.position);
 		} else {
 			GA.API.Design.NewEvent(action, val);
@@ -139,7 +141,7 @@ public class ZalvovexAnalytics : ZalvovexUtils.Singleton<ZalvovexAnalytics> {
 		data.Add("session", PlayerStatisticsManager.startupCount.ToString());
 		data.Add("version", NTDSettings.gameVersion.ToString());
 		
-		if(ZalvovexUtils.Singleton<TileBase>.Instance) {
+		if(ZalvovexUtils.Singleton<TileBase>.Instance && PlayerMover.GetPlayerHitable()) {
 			Vector2 playerPos = PlayerMover.GetPlayerHitable().lastPos;
 			data.Add("posX", Mathf.FloorToInt(playerPos.x).ToString());
 			data.Add("posY", Mathf.FloorToInt(playerPos.y).ToString());
@@ -193,6 +195,7 @@ public class ZalvovexAnalytics : ZalvovexUtils.Singleton<ZalvovexAnalytics> {
 					pickups.Add(collectablePickups[i].Key, collectablePickups[i].Value);
 				}
 			}
+			collectablePickups.Clear();
 
 			foreach(var kvp in pickups) {
 				Action("collectablePickupBundle", "type", kvp.Key, "amount", kvp.Value);
