@@ -224,6 +224,7 @@ public class ServicesTests : IDisposable
 		Scenes.Register();
 		FieldInfo start = typeof(ShmTime).GetField("_startTime", BindingFlags.NonPublic | BindingFlags.Static);
 		start.SetValue(null, (int)start.GetValue(null) + 60);
+		typeof(PlayerStatisticsManager).GetField("_programStartTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);	// a new program
 		Boot();
 	}
 
@@ -234,6 +235,7 @@ public class ServicesTests : IDisposable
 		Boot();
 		Assert.Equal(MenuManager.Menu.MainMenu, MenuManager.Instance.currentMenu);
 		Relaunch();
+		Assert.True(PlayerStatisticsManager.timeSinceInstall >= 60);
 		Assert.Equal(MenuManager.Menu.PopUp, MenuManager.Instance.currentMenu);
 		Assert.Equal("Rate us", Text("PopupTitle"));
 		Touch("PopupYes");

@@ -55,7 +55,7 @@ public class PlayerStatisticsManager : Singleton<PlayerStatisticsManager>
     {
         get
         {
-            return ZalvovexTime.realWorldUtcTime - programStartTime;
+            return ZalvovexTime.realWorldUtcTime - firstRun;
         }
     }
 
