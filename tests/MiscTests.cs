@@ -429,12 +429,14 @@ public class CosmeticTests
 {
 	public CosmeticTests() { MiscWorld.Fresh(); PlayerMover.cachedPlayerLastPosLL = new Vector2(-16, -16); }
 
-	// J44: a torch that blinks, faces the camera, turns, lights and shadows, with its name from the strings table.
+	// J44: a torch that blinks, faces the camera, turns, lights and shadows, with its name from the strings table
+	// and a sign drawn from an atlas sprite twice as wide as high.
 	[Fact]
 	public void CosmeticComponentsRun()
 	{
 		Blinkable torch = null;
 		Camera cam = null;
+		NGUIInGameSprite sign = null;
 		Engine.Build(() => {
 			GameObject s = MiscWorld.Settings();
 			s.GetComponent<NTDSettings>().shadow = Engine.Prefab(() => new GameObject("Shadow"));
@@ -451,6 +453,12 @@ public class CosmeticTests
 			go.AddComponent<Light>();
 			go.AddComponent<RandomLight>();
 			var bb = new GameObject("Sign") { transform = { parent = go.transform } }.AddComponent<SimpleBillboard>();
+			var atlas = new GameObject("Atlas").AddComponent<UIAtlas>();
+			atlas.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored")) { mainTexture = new Texture2D(64, 64) };
+			atlas.spriteList.Add(new UIAtlas.Sprite { name = "sign", outer = new Rect(0, 0, 32, 16), inner = new Rect(0, 0, 32, 16) });
+			sign = bb.gameObject.AddComponent<NGUIInGameSprite>();
+			sign.atlas = atlas;
+			sign.spriteName = "sign";
 			var anim = new GameObject("Flame") { transform = { parent = go.transform } }.AddComponent<Animator>();
 			anim.gameObject.AddComponent<AnimatorEqualWeights>().animatorToUse = anim;
 			anim.gameObject.AddComponent<AnimatorIgnoreTimeScale>();
@@ -464,6 +472,9 @@ public class CosmeticTests
 		Assert.True(torch.GetComponent<ParticleSystem>().isPlaying);
 		Assert.InRange(torch.GetComponent<Light>().range, 1f, 10f);
 		Assert.Equal("Burning\ntorch", (string)(StringManager.String)"torch");
+		Bounds quad = new Bounds(Vector3.zero, Vector3.zero);
+		foreach (Vector3 v in sign.GetComponent<MeshFilter>().sharedMesh.vertices) quad.Encapsulate(v);
+		Assert.Equal(new Vector3(2, 1, 0), quad.size);
 		Assert.Empty(Engine.exceptions);
 	}
 }

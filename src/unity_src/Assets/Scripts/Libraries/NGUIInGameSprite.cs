@@ -257,9 +257,8 @@ public class NGUIInGameSprite : RareUpdateable
                 max -= pivotOffset;
 
                 // convert from pixel to NGUI coordinates
-                float aspectRatio = inner.width / inner.height;
                 float normalizeScale = 1f / inner.height; // normalize height to 1
-                Vector2 toNGUIVec = new Vector2( normalizeScale * aspectRatio, normalizeScale );
+                Vector2 toNGUIVec = new Vector2( normalizeScale, normalizeScale );
 
                 float left = ( min.x + paddingLeft ) * toNGUIVec.x;
                 float right = ( max.x - paddingRight ) * toNGUIVec.x;
