@@ -621,4 +621,12 @@ public class LevelEditorTests
 		Assert.Equal(45f, (float)rotor.rotationSpeed);
 		Assert.Equal(10f, (float)fan.GetComponent<AutoRotate>().rotationSpeed);
 	}
+
+	// The scripts of a kind, as an editor lists them: those implementing an interface and those inheriting a class.
+	[Fact]
+	public void ScriptsAreFoundByTheirInterfaceAndTheirBaseClass()
+	{
+		Assert.Contains(typeof(InGameTutorial), ZalvovexAssets.GetScriptsOfType<QuadTree.QuadTreeElement>());
+		Assert.Contains(typeof(InGameTutorial), ZalvovexAssets.GetScriptsOfType<RareUpdateable>());
+	}
 }

@@ -118,6 +118,10 @@ public class ZalvovexAssets {
 
 		List<Type> ret = new List<Type>();
 		foreach(Type type in types) {
+			if(looking.IsInterface && type != looking && looking.IsAssignableFrom(type)) {
+				ret.Add(type);
+			}
+
 			Type curr = type.BaseType;
 			while(curr != null) {
 				if(curr == looking) {
