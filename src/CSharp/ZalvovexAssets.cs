@@ -34,7 +34,7 @@ public class ZalvovexAssets {
 			string extensionHint=null) {
 		List<T> ret = new List<T>();
 
-		T[] currResources = GetAtPath<T>(path, absolute, null);
+		T[] currResources = GetAtPath<T>(path, absolute, extensionHint);
 		ret.InsertRange(0, currResources);
 		
 		if(!absolute) {
