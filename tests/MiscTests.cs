@@ -396,11 +396,11 @@ public class DisplayTests
 		Assert.Equal(new Rect(0, 0, 1, 1), cam.rect);
 		UICamera.Touch(buttons[2].gameObject);
 		Engine.Run(2);
-		Assert.Equal(0.2f, cam.rect.x, 3);
-		Assert.Equal(0.6f, cam.rect.width, 3);
+		Assert.Equal(0.1f, cam.rect.x, 3);
+		Assert.Equal(0.8f, cam.rect.width, 3);
 		UICamera.Touch(buttons[1].gameObject);
 		Engine.Run(2);
-		Assert.Equal(0.1f, cam.rect.y, 3);
+		Assert.Equal(0.05f, cam.rect.y, 3);
 		Assert.Equal(0.5f, new SavedValue.Float("AdjustableViewportManager/overscanComp", 0).value, 3);
 		Assert.Empty(Engine.exceptions);
 	}

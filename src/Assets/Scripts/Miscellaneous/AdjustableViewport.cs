@@ -16,7 +16,7 @@ public class AdjustableViewport : MonoBehaviour {
 			var vsx = 1f - lastSize.x;
 			var vsy = 1f - lastSize.y;
 
-			cam.rect = new Rect(vsx, vsy, 1f - vsx * 2f, 1f - vsy * 2f);
+			cam.rect = new Rect(vsx / 2f, vsy / 2f, 1f - vsx, 1f - vsy);
 		}
 	}
 }
