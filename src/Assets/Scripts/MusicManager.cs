@@ -27,6 +27,7 @@ public class MusicManager : MonoBehaviour {
     private bool changingMusic;
     private float lastUpdate;
     private bool fadingVolume;
+    private AudioClip nextMusic;
 
     private int _stopped = -1;
     public bool stopped {
@@ -129,6 +130,7 @@ public class MusicManager : MonoBehaviour {
         fadingVolume = false;
     }
     IEnumerator ChangeMusic(AudioClip music) {
+        nextMusic = music;
         if(changingMusic) {
             yield break;
         }
@@ -137,7 +139,7 @@ public class MusicManager : MonoBehaviour {
         while(source.volume > 0f) {
             yield return null;
         }
-        source.clip = music;
+        source.clip = nextMusic;
         targetVolume = 1f;
         changingMusic = false;
     }
