@@ -193,7 +193,7 @@ public class MapTests : IDisposable
 		// the popup counts the time up, then lights the stars one by one; Restart loads the map again
 		Engine.RunSeconds(3);
 		Assert.Equal(ZalvovexUtils.FormatTime(RewardManager.Instance.CurrentTime()), Label("EndTime"));
-		Assert.Equal("0:1:40", Label("EndRequiredTime"));
+		Assert.Equal("1:40", Label("EndRequiredTime"));
 		foreach (string star in new[] { "DeathStar", "TimeStar", "GemStar" })
 			Assert.Equal("star_on", GameObject.Find(star).GetComponent<UISprite>().spriteName);
 		TileBase finished = TileBase.Instance;

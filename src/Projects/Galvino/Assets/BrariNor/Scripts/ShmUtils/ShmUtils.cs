@@ -108,9 +108,9 @@ public class ShmUtils
 	
 	public static Mesh CloneMesh( Mesh mesh )
 	{
-		Mesh result = new Mesh();
 		if ( !mesh.isReadable )
 			throw new Exception("Mesh not readable!! " + mesh.name);
+		Mesh result = new Mesh();
 
 		result.vertices = mesh.vertices;
 		result.triangles = mesh.triangles;
@@ -329,6 +329,7 @@ public class ShmUtils
 	{
 		MethodInfo m = currentType.GetMethod(methodName, 
 			BindingFlags.Instance
+            | BindingFlags.Public
             | BindingFlags.NonPublic);
 
 		if (m == null)
@@ -417,7 +418,7 @@ public class ShmUtils
 			{
 				timeString = days.ToString() + "d " + hour.ToString().PadLeft(2, '0') + "h";
 			}
-			else
+			else if (hour > 0)
 			{
 				timeString = hour.ToString() + ":" + timeString;
 			}
