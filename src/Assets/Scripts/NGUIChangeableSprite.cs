@@ -45,9 +45,9 @@ public class NGUIChangeableSprite : MonoBehaviour {
 				(atlasSprite.inner.height + atlasSprite.paddingBottom + atlasSprite.paddingTop) / 
 					(float) (atlasSprite.inner.width + atlasSprite.paddingLeft + atlasSprite.paddingRight);
 			if (matchToWidth) {
-				transform.localScale = new Vector3 (transform.localScale.x, Mathf.Abs (aspectRatio * transform.localScale.x));
+				transform.localScale = new Vector3 (transform.localScale.x, Mathf.Abs (aspectRatio * transform.localScale.x), transform.localScale.z);
 			} else {
-				transform.localScale = new Vector3 (transform.localScale.y / aspectRatio, transform.localScale.y);
+				transform.localScale = new Vector3 (transform.localScale.y / aspectRatio, transform.localScale.y, transform.localScale.z);
 			}
 		}
 	}
