@@ -114,7 +114,9 @@ public class CheatGUIManager : MonoBehaviour {
 
 				if (GUILayout.Button("Hide HUD")) {
 					GameObject hud = GameObject.FindGameObjectWithTag("HUD");
-					hud.SetActive(false);
+					if (hud) {
+						hud.SetActive(false);
+					}
 				}
 			} else if (cheatMode == CheatMode.items) {
 				Item.DrawCheatGUI();
