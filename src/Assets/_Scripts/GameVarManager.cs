@@ -252,7 +252,15 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 					}
 					else if (actualField.GetType().IsEnum)
 					{
-						object x = Enum.Parse(actualField.GetType(), value, true);
+						object x = null;
+						try
+						{
+							x = Enum.Parse(actualField.GetType(), value, true);
+						}
+						catch (ArgumentException)
+						{
+							Debug.LogError ("enum could not be parsed: " + value);
+						}
 						if (x != null)
 						{
 							field.SetValue (holdingObject, x);
