@@ -61,7 +61,7 @@ public class NGUIButtonGroupManager : MonoBehaviour {
 				
 				NGUIButtonChecker closestButton = null;
 				for (int i = 0; i < possibilities.Count; i++) {
-					if (closestButton == null || Vector2.Distance (curPos, possibilities [i].transform.position) < Vector2.Distance (curPos, closestButton.transform.position)) {
+					if (closestButton == null || Vector2.Distance (curPos, NGUIMath.CalculateAbsoluteWidgetBounds (possibilities [i].transform).center) < Vector2.Distance (curPos, NGUIMath.CalculateAbsoluteWidgetBounds (closestButton.transform).center)) {
 						closestButton = possibilities [i];
 					}
 				}
