@@ -34,7 +34,7 @@ public class ZalvovexAssets {
 			string extensionHint=null) {
 		List<T> ret = new List<T>();
 
-		T[] currResources = GetAtPath<T>(path, absolute, null);
+		T[] currResources = GetAtPath<T>(path, absolute, extensionHint);
 		ret.InsertRange(0, currResources);
 		
 		if(!absolute) {
@@ -118,6 +118,10 @@ public class ZalvovexAssets {
 
 		List<Type> ret = new List<Type>();
 		foreach(Type type in types) {
+			if(looking.IsInterface && type != looking && looking.IsAssignableFrom(type)) {
+				ret.Add(type);
+			}
+
 			Type curr = type.BaseType;
 			while(curr != null) {
 				if(curr == looking) {

@@ -241,7 +241,7 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 					else if (actualField is float)
 					{
 						float f;
-						if (float.TryParse(value, out f))
+						if (float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f))
 						{
 							field.SetValue (holdingObject, f);
 						}
@@ -252,7 +252,15 @@ public class GameVarManager : ZalvovexUtils.Singleton<GameVarManager>
 					}
 					else if (actualField.GetType().IsEnum)
 					{
-						object x = Enum.Parse(actualField.GetType(), value, true);
+						object x = null;
+						try
+						{
+							x = Enum.Parse(actualField.GetType(), value, true);
+						}
+						catch (ArgumentException)
+						{
+							Debug.LogError ("enum could not be parsed: " + value);
+						}
 						if (x != null)
 						{
 							field.SetValue (holdingObject, x);
