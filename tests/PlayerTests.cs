@@ -263,10 +263,9 @@ public class PlayerTests
 		Assert.Empty(Engine.exceptions);
 	}
 
-	[Fact]
-	public void AHurtUnitSaysSoInABubbleForItsTimeAndCriesOut()
+	// An orc near the player that says "Ouch!" when hit.
+	static SimpleHPHolder HurtableOrc(System.Action<GameObject> more)
 	{
-		Load("Map1");
 		SimpleHPHolder orc = null;
 		Engine.Build(() => {
 			var go = new GameObject("Orc");
@@ -276,8 +275,16 @@ public class PlayerTests
 			orc = go.AddComponent<SimpleHPHolder>();
 			orc.hp = 10;
 			go.AddComponent<SpeechBubble>().damagedText = "Ouch!";
-			go.AddComponent<AudioController>().tookDamageSound = new AudioClip { name = "ouch" };
+			more(go);
 		});
+		return orc;
+	}
+
+	[Fact]
+	public void AHurtUnitSaysSoInABubbleForItsTimeAndCriesOut()
+	{
+		Load("Map1");
+		SimpleHPHolder orc = HurtableOrc(go => go.AddComponent<AudioController>().tookDamageSound = new AudioClip { name = "ouch" });
 		Engine.RunSeconds(2.1f);	// a cry at most once per tookDamageTimeout (2 s), counted from the start
 		orc.hitable.GotHit(new Damager(2));
 		Assert.Contains("Ouch!", Bubbles());
@@ -293,18 +300,7 @@ public class PlayerTests
 	public void AUnitsBubbleHiddenWhileItIsFarFromThePlayerComesBackAndStillGoesAtItsTime()
 	{
 		Load("Map1");
-		SimpleHPHolder orc = null;
-		Engine.Build(() => {
-			var go = new GameObject("Orc");
-			go.transform.position = TileBase.LocalToWorld(new Vector2(4.5f, 4.5f));
-			go.AddComponent<RareUpdateCaller>();
-			go.AddComponent<Hitable>().targetableByTowerTeam = true;
-			orc = go.AddComponent<SimpleHPHolder>();
-			orc.hp = 10;
-			var bubble = go.AddComponent<SpeechBubble>();
-			bubble.damagedText = "Ouch!";
-			bubble.damagedTime = 5;
-		});
+		SimpleHPHolder orc = HurtableOrc(go => go.GetComponent<SpeechBubble>().damagedTime = 5);
 		Engine.Run(3);
 		orc.hitable.GotHit(new Damager(2));
 		Assert.Contains("Ouch!", Bubbles());
