@@ -17,7 +17,7 @@ public static class MapScene
 	public static readonly Vector2 chestPos = new Vector2(4.5f, 12.5f);
 	public static readonly Vector2 sergeantPos = new Vector2(6.5f, 5.5f);
 	public static readonly Vector2 merchantPos = new Vector2(7.5f, 16.5f);
-	public static readonly Vector2 endPos = new Vector2(17.5f, 17.5f);
+	public static readonly Vector2 endPos = new Vector2(17.5f, 19.5f);	// the top row, so a player walking up stops in it
 	public const float wallX = 10.5f;
 	public const int wallLength = 14;
 

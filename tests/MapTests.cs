@@ -219,6 +219,20 @@ public class MapTests : IDisposable
 		Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.currentMenu);
 	}
 
+	// The end line is checked every 0.6 s, so it lies where a player walking up stops: the map ends even if the walk crosses it between two checks.
+	[Fact]
+	public void APlayerWalkingUpStopsOnTheEndLine()
+	{
+		Engine.RunSeconds(1);
+		EndOfMap end = (EndOfMap)UnityEngine.Object.FindObjectOfType(typeof(EndOfMap));
+		end.enabled = false;
+		Input.SetKey(KeyCode.UpArrow, true);
+		Engine.RunSeconds(8);
+		end.enabled = true;
+		Engine.RunSeconds(1);
+		Assert.Equal(MenuManager.Menu.EndOfMap, MenuManager.Instance.currentMenu);
+	}
+
 	[Fact]
 	public void J28_TheChestOpensNearThePlayerWhoCollectsItsGold()
 	{
