@@ -332,7 +332,7 @@ public class CombatTests
 		Engine.Build(() => {
 			player = new GameObject("Player");
 			player.AddComponent<Hitable>();
-			// the player's own movement (J14) and sounds (J37) are held still; the test moves the player
+			// the player's own movement and sounds are held still; the test moves the player
 			player.AddComponent<AudioController>().enabled = false;
 			var mover = player.AddComponent<PlayerMover>();
 			mover.sprintTrail = player.AddComponent<TrailRenderer>();

@@ -86,7 +86,7 @@ public class DialogTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
-	// J3 rules: key/pad focus, the single OK button, handlers, the talker head and the input field.
+	// Popup rules: key/pad focus, the single OK button, handlers, the talker head and the input field.
 
 	[Fact]
 	public void KeysMoveTheFocusBetweenPopupButtonsAndPressTheFocusedOne()
@@ -149,7 +149,7 @@ public class DialogTests : IDisposable
 		Assert.Equal("Grub", typed);
 	}
 
-	// J4 rules: no message hides its line; tips follow the input mode.
+	// Message of the day and tip rules: no message hides its line; tips follow the input mode.
 
 	[Fact]
 	public void WithoutAMessageTheLineIsHiddenAndTipsFollowTheInputMode()

@@ -42,7 +42,7 @@ public class EditorTests
 {
 	public EditorTests() { MiscWorld.Fresh(); }
 
-	// J12: the editor paints ground with a 2x1 brush, places, turns and removes models, and lays a flat terrain.
+	// The editor paints ground with a 2x1 brush, places, turns and removes models, and lays a flat terrain.
 	[Fact]
 	public void EditorPaintsGroundPlacesModelsAndLaysFlatTerrain()
 	{

@@ -7,7 +7,7 @@ public class UpdateAndPoolTests
 {
 	public UpdateAndPoolTests() { MiscWorld.Fresh(); PlayerMover.cachedPlayerLastPosLL = new Vector2(-16, -16); }
 
-	// J13: the player stands at (0, 0); what is within its square turns every frame, what is far does not.
+	// The player stands at (0, 0); what is within its square turns every frame, what is far does not.
 	[Fact]
 	public void NearComponentsUpdateEveryFrameFarOnesSlowly()
 	{
@@ -71,7 +71,7 @@ public class EventAndLifetimeTests
 {
 	public EventAndLifetimeTests() { MiscWorld.Fresh(); }
 
-	// J36: a door goes when the player has dodged more than twice; a spark goes by its timeout.
+	// A door goes when the player has dodged more than twice; a spark goes by its timeout.
 	[Fact]
 	public void ObjectsGoOnEventAndOnTimeout()
 	{
@@ -139,7 +139,7 @@ public class DebugOverlayTests
 {
 	public DebugOverlayTests() { MiscWorld.Fresh(); }
 
-	// J43: the scene holds the cheat menu and both FPS watchers; drawUI is off so they remove themselves.
+	// The scene holds the cheat menu and both FPS watchers; drawUI is off so they remove themselves.
 	[Fact]
 	public void DebugOverlaysRemoveThemselves()
 	{
@@ -213,7 +213,7 @@ public class MissionTests
 
 	static void Dodge() { NTDEvent.ReportEvent(new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 1 }); }
 
-	// J35: collecting gold completes the first mission, which is saved and opens the chained one.
+	// Collecting gold completes the first mission, which is saved and opens the chained one.
 	[Fact]
 	public void CollectingGoldCompletesMissionAndOpensTheNext()
 	{
@@ -302,7 +302,7 @@ public class SoundTests
 		});
 	}
 
-	// J37: the slider sets and saves the volume; the music comes in and the toggle fades it out, saved.
+	// The slider sets and saves the volume; the music comes in and the toggle fades it out, saved.
 	[Fact]
 	public void VolumeSliderAndMusicToggle()
 	{
@@ -378,7 +378,7 @@ public class DisplayTests
 {
 	public DisplayTests() { MiscWorld.Fresh(); }
 
-	// J38: the overscan buttons shrink the camera's viewport, kept for the next start.
+	// The overscan buttons shrink the camera's viewport, kept for the next start.
 	[Fact]
 	public void OverscanButtonsShrinkTheViewport()
 	{
@@ -429,7 +429,7 @@ public class CosmeticTests
 {
 	public CosmeticTests() { MiscWorld.Fresh(); PlayerMover.cachedPlayerLastPosLL = new Vector2(-16, -16); }
 
-	// J44: a torch that blinks, faces the camera, turns, lights and shadows, with its name from the strings table
+	// A torch that blinks, faces the camera, turns, lights and shadows, with its name from the strings table
 	// and a sign drawn from an atlas sprite twice as wide as high.
 	[Fact]
 	public void CosmeticComponentsRun()
@@ -494,7 +494,7 @@ public class TutorialTests
 		return t;
 	}
 
-	// J34: step one blinks an arrow and blocks input until the shop button is touched; step two goes on a dodge.
+	// Step one blinks an arrow and blocks input until the shop button is touched; step two goes on a dodge.
 	[Fact]
 	public void TutorialStepsAdvanceOnTouchAndOnEvent()
 	{
@@ -594,7 +594,7 @@ public class LevelEditorTests
 {
 	public LevelEditorTests() { MiscWorld.Fresh(); }
 
-	// J12: a model placed on the plane keeps its own value: saved from the live object, given back when rebuilt.
+	// A model placed on the plane keeps its own value: saved from the live object, given back when rebuilt.
 	[Fact]
 	public void PerInstanceValuesAreSavedAndLoadedBack()
 	{

@@ -168,7 +168,7 @@ public class ServicesTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
-	// J30, J33 rules: a paid answer (only this test's own call makes the billing pay), restore, refused codes, no promo.
+	// Billing and promo rules: a paid answer (only this test's own call makes the billing pay), restore, refused codes, no promo.
 
 	[Fact]
 	public void APaidPurchaseGrantsItsItemAndLeadsToTheRatingPrompt()
@@ -214,7 +214,7 @@ public class ServicesTests : IDisposable
 		Assert.False(Find("PromoButton").activeSelf);
 	}
 
-	// J42: rating timing; Facebook is not supported, so its buttons remove themselves.
+	// Rating timing; Facebook is not supported, so its buttons remove themselves.
 
 	// The same install launched again a minute later (the world clock moved on).
 	static void Relaunch()
