@@ -138,21 +138,21 @@ public class EconomyTests
 	// The start's GUI with what its HUD lacks: a gem display, an HP bar, and mana turning into gold.
 	static void ResourceHud(out UILabel gems, out UISlider hp)
 	{
-		UILabel d = null;
-		UISlider h = null;
+		UILabel gemLabel = null;
+		UISlider hpBar = null;
 		EconomyScene.Managers(() => {
 			var hud = EconomyScene.Menu(MenuManager.Menu.HUD);
 			var display = EconomyScene.Child(hud, "GemDisplay").AddComponent<ResourceDisplay>();
 			display.resource = "gem";
-			display.label = d = display.gameObject.AddComponent<UILabel>();
-			h = EconomyScene.Child(hud, "HPBar").AddComponent<UISlider>();
-			h.gameObject.AddComponent<NGUIPlayerResourceProgressBar>().resource = "HP";
+			display.label = gemLabel = display.gameObject.AddComponent<UILabel>();
+			hpBar = EconomyScene.Child(hud, "HPBar").AddComponent<UISlider>();
+			hpBar.gameObject.AddComponent<NGUIPlayerResourceProgressBar>().resource = "HP";
 			var transform = hud.AddComponent<AutomaticResourceTransform>();
 			transform.useType = "mana";
 			transform.awardedType = "gold";
 			transform.speed = 5;
 		}, EconomyScene.Type("mana", 10));
-		gems = d; hp = h;
+		gems = gemLabel; hp = hpBar;
 		EconomyScene.Open(MenuManager.Menu.HUD);
 	}
 

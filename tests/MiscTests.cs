@@ -168,7 +168,7 @@ public class MissionTests
 
 	static List<UILabel> bars = new List<UILabel>();
 
-	static Mission a, b;
+	static Mission goldMission, dodgeMission;
 
 	static void BuildMissions(out Mission gold, out Mission dodge)
 	{
@@ -184,24 +184,24 @@ public class MissionTests
 			nm.notificationBar = bar;
 			var manager = new GameObject("Missions").AddComponent<MissionManager>();
 
-			a = new GameObject("Gold digger") { transform = { parent = manager.transform } }.AddComponent<Mission>();
-			a.description = "Gold digger";
-			a.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "mission-gold";
-			var collect = a.gameObject.AddComponent<CollectResourceRequirement>();
+			goldMission = new GameObject("Gold digger") { transform = { parent = manager.transform } }.AddComponent<Mission>();
+			goldMission.description = "Gold digger";
+			goldMission.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "mission-gold";
+			var collect = goldMission.gameObject.AddComponent<CollectResourceRequirement>();
 			collect.resourceType = "gold";
 			collect.amount = 10;
 			collect.requirementGuid = "req-gold";
 
-			b = new GameObject("Dodger") { transform = { parent = manager.transform } }.AddComponent<Mission>();
-			b.description = "Dodger";
-			b.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "mission-dodge";
-			b.activateAfter.Add(a);
-			var count = b.gameObject.AddComponent<EventCountRequirement>();
+			dodgeMission = new GameObject("Dodger") { transform = { parent = manager.transform } }.AddComponent<Mission>();
+			dodgeMission.description = "Dodger";
+			dodgeMission.GetComponent<ZalvovexGuid>().zalvovexGUID.zalvovexGUID = "mission-dodge";
+			dodgeMission.activateAfter.Add(goldMission);
+			var count = dodgeMission.gameObject.AddComponent<EventCountRequirement>();
 			count.eventToHandle = new NTDEvent { name = NTDEvent.Event.PlayerDodge, count = 2 };
 			count.requirementGuid = "req-dodge";
 		});
 		Engine.LoadFirst("missions");
-		gold = a; dodge = b;
+		gold = goldMission; dodge = dodgeMission;
 	}
 
 	static List<string> Notifications()
@@ -245,7 +245,7 @@ public class MissionTests
 		ResourceManager.Instance.AddResource("gold", 4, ResourceManager.AdditionSource.none);
 		Engine.RunSeconds(0.6f);
 		Engine.LoadFirst("missions");
-		gold = a; dodge = b;
+		gold = goldMission; dodge = dodgeMission;
 		Engine.Run(2);
 		ResourceManager.Instance.AddResource("gold", 6, ResourceManager.AdditionSource.none);
 		Engine.RunSeconds(0.6f);
@@ -254,8 +254,8 @@ public class MissionTests
 
 		Engine.LoadFirst("missions");
 		Engine.Run(2);
-		Assert.False(a);
-		Assert.True(b.gameObject.activeSelf);
+		Assert.False(goldMission);
+		Assert.True(dodgeMission.gameObject.activeSelf);
 		ResourceManager.Instance.AddResource("gold", 10, ResourceManager.AdditionSource.none);
 		Engine.RunSeconds(0.6f);
 		Assert.DoesNotContain("Gold digger completed.", Notifications());
