@@ -173,7 +173,7 @@ public class CombatTests
 	{
 		var tower = World.Unit("Tower", new Vector2(0.2f, 0), 10, towerTeam: true);
 		var anim = Engine.Prefab(() => new GameObject("Anim")).AddComponent<Animator>();
-		var spikes = Hazard<DamageOnHit>(Vector2.zero, d => { d.damager = new Damager(1); d.damageOpenRadius = 2; d.openAnimator = anim; });
+		Hazard<DamageOnHit>(Vector2.zero, d => { d.damager = new Damager(1); d.damageOpenRadius = 2; d.openAnimator = anim; });
 		Engine.Run(5);
 		Assert.Equal(10, tower.hp);
 		Assert.Equal(0, anim.GetFloat("open"));

@@ -166,8 +166,6 @@ public class MissionTests
 {
 	public MissionTests() { MiscWorld.Fresh(); }
 
-	static List<UILabel> bars = new List<UILabel>();
-
 	static Mission goldMission, dodgeMission;
 
 	static void BuildMissions(out Mission gold, out Mission dodge)
@@ -207,7 +205,7 @@ public class MissionTests
 	static List<string> Notifications()
 	{
 		var texts = new List<string>();
-		foreach (UILabel l in Object.FindObjectsOfType(typeof(UILabel)) as UILabel[]) if (l.transform.parent.name.StartsWith("Notification bar")) texts.Add(l.text);
+		foreach (UILabel l in Object.FindObjectsOfType(typeof(UILabel))) if (l.transform.parent.name.StartsWith("Notification bar")) texts.Add(l.text);
 		return texts;
 	}
 
@@ -411,7 +409,7 @@ public class DisplayTests
 		Screen.SetResolution(1024, 768, true);
 		Transform ui = null, button = null;
 		Engine.Build(() => {
-			GameObject s = MiscWorld.Settings();
+			MiscWorld.Settings();
 			ui = new GameObject("UI Root").AddComponent<NGUIMaximizeResolution>().transform;
 			var r = new GameObject("Big button").AddComponent<NGUIResizeOnTouch>();
 			r.touchScale = new Vector3(1.5f, 1.5f, 1);
@@ -435,14 +433,13 @@ public class CosmeticTests
 	public void CosmeticComponentsRun()
 	{
 		Blinkable torch = null;
-		Camera cam = null;
 		NGUIInGameSprite sign = null;
 		Engine.Build(() => {
 			GameObject s = MiscWorld.Settings();
 			s.GetComponent<NTDSettings>().shadow = Engine.Prefab(() => new GameObject("Shadow"));
 			var strings = s.AddComponent<StringManager>();
 			strings.stringDatas = new List<StringManager.StringData> { new StringManager.StringData { name = "torch", text = "Burning\\ntorch" } };
-			cam = new GameObject("Main Camera") { tag = "MainCamera", transform = { position = new Vector3(0, 10, -10) } }.AddComponent<Camera>();
+			new GameObject("Main Camera") { tag = "MainCamera", transform = { position = new Vector3(0, 10, -10) } }.AddComponent<Camera>();
 			var go = new GameObject("Torch") { transform = { position = new Vector3(2, 0, 2) } };
 			go.AddComponent<MeshRenderer>();
 			torch = go.AddComponent<Blinkable>();
