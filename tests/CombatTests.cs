@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Engine")]
 public class CombatTests
 {
-	public CombatTests() { World.Reset(); World.Managers(); PlayerMover.cachedPlayerLastPosLL = new Vector2(-16, -16); }
+	public CombatTests() { World.Reset(); World.Managers(); PlayerMover.cachedPlayerLastPosLL = -Vector2.one * PlayerMover.PlayerDistanceTriggerRadius; }
 
 	static GameObject ShotPrefab(System.Action<GameObject> add)
 	{

@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Engine")]
 public class UpdateAndPoolTests
 {
-	public UpdateAndPoolTests() { MiscWorld.Fresh(); PlayerMover.cachedPlayerLastPosLL = new Vector2(-16, -16); }
+	public UpdateAndPoolTests() { MiscWorld.Fresh(); PlayerMover.cachedPlayerLastPosLL = -Vector2.one * PlayerMover.PlayerDistanceTriggerRadius; }
 
 	// The player stands at (0, 0); what is within its square turns every frame, what is far does not.
 	[Fact]
@@ -425,7 +425,7 @@ public class DisplayTests
 [Collection("Engine")]
 public class CosmeticTests
 {
-	public CosmeticTests() { MiscWorld.Fresh(); PlayerMover.cachedPlayerLastPosLL = new Vector2(-16, -16); }
+	public CosmeticTests() { MiscWorld.Fresh(); PlayerMover.cachedPlayerLastPosLL = -Vector2.one * PlayerMover.PlayerDistanceTriggerRadius; }
 
 	// A torch that blinks, faces the camera, turns, lights and shadows, with its name from the strings table
 	// and a sign drawn from an atlas sprite twice as wide as high.
