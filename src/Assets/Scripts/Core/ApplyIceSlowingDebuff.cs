@@ -42,6 +42,6 @@ public class ApplyIceSlowingDebuff : OnDeathBase, QuadTree.Collector
 		Hitable.ApplyCollector(
 			TileBase.WorldToLocal(transform.position),
 			this.radius * (scaleWithImpactRadius ? this.GetComponent<Shot>().impactRadius : 1f),
-			8, this, GetComponent<Hitable>());
+			Hitable.AOETeam, this, GetComponent<Hitable>());
 	}
 }

@@ -10,6 +10,6 @@ public class DamageInRadius : OnDeathBase
 
 	private void OnDeath()
 	{
-		Hitable.GlobalHit(TileBase.WorldToLocal(transform.position), this.radius * (scaleWithImpactRadius ? this.GetComponent<Shot>().impactRadius : 1f), this.damager, 15, GetComponent<Hitable>());
+		Hitable.GlobalHit(TileBase.WorldToLocal(transform.position), this.radius * (scaleWithImpactRadius ? this.GetComponent<Shot>().impactRadius : 1f), this.damager, Hitable.AllTeams, GetComponent<Hitable>());
 	}
 }

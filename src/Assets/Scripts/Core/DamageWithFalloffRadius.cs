@@ -24,7 +24,7 @@ public class DamageWithFalloffRadius : OnDeathBase, QuadTree.Collector
     {
         this.pos = TileBase.WorldToLocal(transform.position);
 
-        Hitable.ApplyCollector(this.pos, this.totalRadius, 15, this, GetComponent<Hitable>());
+        Hitable.ApplyCollector(this.pos, this.totalRadius, Hitable.AllTeams, this, GetComponent<Hitable>());
 	}
 	
 	public void Collect(QuadTree.QuadTreeElement element)

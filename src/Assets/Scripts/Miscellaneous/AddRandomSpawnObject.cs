@@ -12,7 +12,7 @@ public class AddRandomSpawnObject : MonoBehaviour {
 		var tm = GetComponent<TargetMarker>();
 		var temp = ZalvovexObjectPool<ZalvovexList<GameObject>>.Get();
 		for (int i = 0; i < tm.targets.Count; i++) {
-			var list = Hitable.FindHitables(tm.targets[i], tm.targetRadius, 15, null);
+			var list = Hitable.FindHitables(tm.targets[i], tm.targetRadius, Hitable.AllTeams, null);
 			if (list != null) {
 				for (int j = 0; j < list.Count; j++) {
 					if (!temp.Contains(list[j].gameObject))
