@@ -247,13 +247,13 @@ public class NGUIItemSelectButton : MonoBehaviour
         else
         {
             gameObject.SetActive(true);
-            UISprite siqae = currentItem.GetComponent<UISprite>();
+            UISprite itemSprite = currentItem.GetComponent<UISprite>();
 
         
             nameLabel.text = currentItem.itemName;
 
-            icon.atlas = siqae.atlas;
-            icon.spriteName = siqae.spriteName;
+            icon.atlas = itemSprite.atlas;
+            icon.spriteName = itemSprite.spriteName;
             icon.MakePixelPerfect();
 
             Refresh();
