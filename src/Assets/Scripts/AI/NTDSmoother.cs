@@ -6,9 +6,9 @@ public class NTDSmoother {
 		if (path.Count < 2)
 			return;
 
-		bool YouCanDance;
+		bool nothingRemoved;
 		do {
-			YouCanDance = true;
+			nothingRemoved = true;
 
 			// first and last one should always be preserved, only check for middle points
 			for (var i = 1; i < path.Count - 1; i++) {
@@ -16,11 +16,11 @@ public class NTDSmoother {
 				var next = path[i + 1];
 				if (NTDSettings.IsPointWalkable(prev, 0.01f, false) && NTDSettings.IsInLineOfSightNoCollider(prev, next, false, false)) {
 					path.RemoveAt(i);
-					YouCanDance = false;
+					nothingRemoved = false;
 					break; // we changed the list, restart the loop!
 				}
 			}
-		} while (!YouCanDance);	// we can smooth all points!
+		} while (!nothingRemoved);	// we can smooth all points!
 
 		float colliderSizeX = ZalvovexUtils.Singleton<NTDSettings>.Instance.seekerSettings.randomWallOffset;
 
