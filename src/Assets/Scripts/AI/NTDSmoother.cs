@@ -24,7 +24,7 @@ public class NTDSmoother {
 
 		float colliderSizeX = ZalvovexUtils.Singleton<NTDSettings>.Instance.seekerSettings.randomWallOffset;
 
-		float lastHitDistance = ZalvovexUtils.Singleton<NTDSettings>.Instance.seekerSettings.addWallOffset;
+		float addWallOffset = ZalvovexUtils.Singleton<NTDSettings>.Instance.seekerSettings.addWallOffset;
 
 		for (int i = 1; i < path.Count - 1; i++) {
 			var center = path[i];
@@ -38,7 +38,7 @@ public class NTDSmoother {
 				// the offset vector (dir)  is equal with the plane normal line between {prev - next}, that touch the {center}
 				var normalLine = (Vector2)ZalvovexMath.NearestPoint(prev, next, center);
 				var dir = (center - normalLine).normalized;
-				center = center + dir * (colliderSizeX * Random.value + lastHitDistance);
+				center = center + dir * (colliderSizeX * Random.value + addWallOffset);
 				if (NTDSettings.IsPointWalkable(center, colliderSizeX, false)) {
 					path[i] = center;
 				}
