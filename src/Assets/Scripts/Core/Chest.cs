@@ -129,7 +129,7 @@ public class Chest : OnDeathBase
 				}
 				else 
 				{
-					GameObject go = (GameObject)ShmPool.Spawn(toSpawn, position, Quaternion.identity);
+					GameObject go = ShmPool.Spawn(toSpawn, position, Quaternion.identity);
 					OneTimeTrajectory ott = go.AddComponent<OneTimeTrajectory>();
 					ott.trajectory = GetComponent<Trajectory>().GetTrajectoryPositions(target);
 				}

@@ -43,7 +43,7 @@ public class DropCollectable : OnDeathBase
 					toSpawn = replace.switchTo;
 				}
 				
-				GameObject spawned = (GameObject) ShmPool.Spawn(toSpawn, 
+				GameObject spawned = ShmPool.Spawn(toSpawn, 
                                                                 TileBase.LocalToWorldHeightMapped(dropPos, 0, false), 
                                                                 Quaternion.identity);
 

@@ -107,7 +107,7 @@ public class RandomChest : OnDeathBase
 			}
 			else 
 			{
-                GameObject go = (GameObject)ShmPool.Spawn(toSpawn, localPos, Quaternion.identity);
+                GameObject go = ShmPool.Spawn(toSpawn, localPos, Quaternion.identity);
 				OneTimeTrajectory ott = go.AddComponent<OneTimeTrajectory>();
 				ott.trajectory = GetComponent<Trajectory>().GetTrajectoryPositions(target);
 			}
