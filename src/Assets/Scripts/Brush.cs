@@ -54,7 +54,7 @@ public class Brush : MonoBehaviour {
         List<Vector2> uv = new List<Vector2>();
         List<int> triangles = new List<int>();
 
-        float textureSize = 1f / (float)plane.tileCount;
+        float textureSize = 1f / plane.tileCount;
         int iVert = 0;
         for (int iy = 0; iy < Mathf.Abs(plane.selectionSize.y) + 1; iy++)
         {

@@ -43,7 +43,7 @@ public class NGUIChangeableSprite : MonoBehaviour {
 			var atlasSprite = sprite.GetAtlasSprite ();
 			float aspectRatio = 
 				(atlasSprite.inner.height + atlasSprite.paddingBottom + atlasSprite.paddingTop) / 
-					(float) (atlasSprite.inner.width + atlasSprite.paddingLeft + atlasSprite.paddingRight);
+					(atlasSprite.inner.width + atlasSprite.paddingLeft + atlasSprite.paddingRight);
 			if (matchToWidth) {
 				transform.localScale = new Vector3 (transform.localScale.x, Mathf.Abs (aspectRatio * transform.localScale.x), transform.localScale.z);
 			} else {

@@ -57,7 +57,7 @@ public class PaintablePlane : TileBase.TileBasePlane
 			
 			Vector3 area = new Vector3(tileBase.dimensions.x+overDraw*2, tileBase.dimensions.y+overDraw*2, 0);
 			ZalvovexGizmos.DrawAARect(
-				Vector3.zero - new Vector3((float)overDraw, (float)overDraw, 0f) + area*0.5f,
+				Vector3.zero - new Vector3(overDraw, overDraw, 0f) + area*0.5f,
 				area
 			);
 			
