@@ -11,8 +11,7 @@ public class Gem: MonoBehaviour {
 	}
 
 	public static string SaveKeyForMap(string mapName) {
-		string saveKey = "Gem+" + mapName;
-		return saveKey;
+		return "Gem+" + mapName;
 	}
 
 	public static bool IsGemCollected(string mapName) {

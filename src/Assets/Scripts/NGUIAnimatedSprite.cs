@@ -23,12 +23,11 @@ public class NGUIAnimatedSprite : RareUpdateable {
     private NGUIInGameSprite inGameSprite;
 
     public SpriteAnimation GetAnimation(string name) {
-        SpriteAnimation anim = animations.Find(
+        return animations.Find(
             delegate(SpriteAnimation o) {
                 return o.name.Equals(name);
             }
         );
-        return anim;
     }
 
     void Awake() {

@@ -29,8 +29,7 @@ public class NGUIGoldLabel : MonoBehaviour {
 		if (label) {
 			int cur = Mathf.FloorToInt (ZalvovexUtils.Singleton <ResourceManager>.Instance.GetResource (resCode));
 			if (cur != last) {
-				string str = prefix + cur;
-				label.text = str;
+				label.text = prefix + cur;
 				last = cur;
 			}
 		}

@@ -91,8 +91,7 @@ public class TilePaintGenerator : GridGraph {
 			return NTDSettings.IsHeightDiffWalkable(n1p, n2p, false, true);
 		}
 		else {
-			var s = NTDSettings.IsHeightDiffWalkable(n1p, n2p, false, false);
-			return s;
+			return NTDSettings.IsHeightDiffWalkable(n1p, n2p, false, false);
 		}
 	}
 }

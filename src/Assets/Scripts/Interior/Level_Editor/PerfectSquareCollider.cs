@@ -15,7 +15,6 @@ public class PerfectSquareCollider : MonoBehaviour
 
 	public static float GetHeightAt(Vector2 position)
 	{
-		float retHeight = float.NegativeInfinity;
-		return retHeight;
+		return float.NegativeInfinity;
 	}
 }
