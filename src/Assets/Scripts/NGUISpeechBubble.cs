@@ -54,8 +54,8 @@ public class NGUISpeechBubble : MonoBehaviour
 	public static void Position(GameObject bubble, Vector3 root){
 		NGUISpeechBubble ngui = bubble.GetComponent<NGUISpeechBubble>();
 		
-		Vector3 rootScript = Camera.main.WorldToScreenPoint(root);
-		Vector3 uiPos = UICamera.mainCamera.ScreenToWorldPoint(rootScript);
+		Vector3 rootScreenPos = Camera.main.WorldToScreenPoint(root);
+		Vector3 uiPos = UICamera.mainCamera.ScreenToWorldPoint(rootScreenPos);
 		
 		GameObject prefabObject = ngui.prefabObject;
 		
