@@ -20,13 +20,13 @@ public class IceArea: RareUpdateable, QuadTree.Collector {
 
 	public void Collect(QuadTree.QuadTreeElement element) {
 		Hitable hitable = element as Hitable;
-		IceDebuff fd = hitable.iceDebuff;
-		if(fd == null) {
-			fd = hitable.gameObject.AddComponent<IceDebuff>();
-			hitable.iceDebuff = fd;
+		IceDebuff debuff = hitable.iceDebuff;
+		if(debuff == null) {
+			debuff = hitable.gameObject.AddComponent<IceDebuff>();
+			hitable.iceDebuff = debuff;
 		}
-		fd.descriptor = descriptor;
-		fd.Reset();
+		debuff.descriptor = descriptor;
+		debuff.Reset();
 	}
 
 	void OnDrawGizmosSelected() {
