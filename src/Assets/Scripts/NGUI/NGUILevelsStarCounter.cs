@@ -17,7 +17,7 @@ public class NGUILevelsStarCounter : MonoBehaviour
             {
                 if (MapManager.Instance.maps[i].isMap)
                 {
-                    total += 3;
+                    total += RewardManager.MaxStarCount;
                 }
             }
         }

@@ -64,7 +64,7 @@ public class NGUIMapButton : MonoBehaviour
             gem.gameObject.SetActive(Gem.IsGemCollected(info.mapName));
             int count = RewardManager.GetStarCount(info.mapName);
 
-            if (stars.Count != 3)
+            if (stars.Count != RewardManager.MaxStarCount)
             {
                 Debug.LogError("starcount mismatch");
             }
