@@ -6,9 +6,9 @@ public class NTDSmoother {
 		if (path.Count < 2)
 			return;
 
-		bool YouCanDance;
+		bool nothingRemoved;
 		do {
-			YouCanDance = true;
+			nothingRemoved = true;
 
 			// first and last one should always be preserved, only check for middle points
 			for (var i = 1; i < path.Count - 1; i++) {
@@ -16,15 +16,15 @@ public class NTDSmoother {
 				var next = path[i + 1];
 				if (NTDSettings.IsPointWalkable(prev, 0.01f, false) && NTDSettings.IsInLineOfSightNoCollider(prev, next, false, false)) {
 					path.RemoveAt(i);
-					YouCanDance = false;
+					nothingRemoved = false;
 					break; // we changed the list, restart the loop!
 				}
 			}
-		} while (!YouCanDance);	// we can smooth all points!
+		} while (!nothingRemoved);	// we can smooth all points!
 
 		float colliderSizeX = ZalvovexUtils.Singleton<NTDSettings>.Instance.seekerSettings.randomWallOffset;
 
-		float lastHitDistance = ZalvovexUtils.Singleton<NTDSettings>.Instance.seekerSettings.addWallOffset;
+		float addWallOffset = ZalvovexUtils.Singleton<NTDSettings>.Instance.seekerSettings.addWallOffset;
 
 		for (int i = 1; i < path.Count - 1; i++) {
 			var center = path[i];
@@ -38,7 +38,7 @@ public class NTDSmoother {
 				// the offset vector (dir)  is equal with the plane normal line between {prev - next}, that touch the {center}
 				var normalLine = (Vector2)ZalvovexMath.NearestPoint(prev, next, center);
 				var dir = (center - normalLine).normalized;
-				center = center + dir * (colliderSizeX * Random.value + lastHitDistance);
+				center = center + dir * (colliderSizeX * Random.value + addWallOffset);
 				if (NTDSettings.IsPointWalkable(center, colliderSizeX, false)) {
 					path[i] = center;
 				}
