@@ -30,19 +30,19 @@ public class FillData : MonoBehaviour {
 
         public DataType GetNeighbor(int x, int y)
         {
-            return neighbors[x + y * 3];
+            return neighbors[x + y * fillDataSize];
         }
         public void SetNeighbor(int x, int y, DataType t)
         {
-            neighbors[x + y * 3] = t;
+            neighbors[x + y * fillDataSize] = t;
         }
         public FillMap CloneRotate90()
         {
             var clone = new FillData.FillMap();
             clone.objects = objects;
-            for (int y = 0; y < 3; y++)
+            for (int y = 0; y < fillDataSize; y++)
             {
-                for (int x = 0; x < 3; x++)
+                for (int x = 0; x < fillDataSize; x++)
                 {
                     clone.SetNeighbor(y, (2 - x), GetNeighbor(x, y));
                 }
@@ -53,11 +53,11 @@ public class FillData : MonoBehaviour {
         {
             var clone = new FillData.FillMap();
             clone.objects = objects;
-            for (int y = 0; y < 3; y++)
+            for (int y = 0; y < fillDataSize; y++)
             {
-                for (int x = 0; x < 3; x++)
+                for (int x = 0; x < fillDataSize; x++)
                 {
-                    clone.SetNeighbor(x, y, GetNeighbor(x, 3 - y - 1));
+                    clone.SetNeighbor(x, y, GetNeighbor(x, fillDataSize - y - 1));
                 }
             }
             return clone;
@@ -66,11 +66,11 @@ public class FillData : MonoBehaviour {
         {
             var clone = new FillData.FillMap();
             clone.objects = objects;
-            for (int y = 0; y < 3; y++)
+            for (int y = 0; y < fillDataSize; y++)
             {
-                for (int x = 0; x < 3; x++)
+                for (int x = 0; x < fillDataSize; x++)
                 {
-                    clone.SetNeighbor(x, y, GetNeighbor(3 - x - 1, y));
+                    clone.SetNeighbor(x, y, GetNeighbor(fillDataSize - x - 1, y));
                 }
             }
             return clone;

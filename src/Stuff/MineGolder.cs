@@ -20,7 +20,7 @@ public class MineGolder : MonoBehaviour {
 	{
 		Vector2 mypos = TileBase.WorldToLocal (transform.position);
 		var myHitable = GetComponent<Hitable> ();
-		var hitable = Hitable.FindHitablesInLineOfSight (mypos, radius, 16, myHitable, mypos);
+		var hitable = Hitable.FindHitablesInLineOfSight (mypos, radius, Hitable.MineGoldableTeam, myHitable, mypos);
 		
 		for (int i = 0; i < Mathf.Min (hitable.Count, enemyCount); ++i)
 		{

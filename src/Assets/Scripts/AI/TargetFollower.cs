@@ -339,7 +339,7 @@ public class TargetFollower : RareUpdateable
         if (periodicDestinationUpdate && !recalculatePath)
         {
             recalculatePath = (ShmTime.time > (lastUpdate + pathUpdateSpeed));
-            if (recalculatePath && (currentUpdateMode == default(UpdateMode)))
+            if (recalculatePath && (currentUpdateMode == UpdateMode.Slow))
             {
                 recalculatePath = (ShmTime.time > (lastUpdate + pathUpdateSpeedWhenNotVisible));
             }
