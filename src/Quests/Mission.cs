@@ -44,7 +44,7 @@ public class Mission : MonoBehaviour
 				requirements.Insert(Algorithms.FindLastIndexWhere<Requirement>(requirements, (Requirement o) => o.order < req.order) + 1, req);
 			}
 			
-			string thisGUID = (string)GetComponent<ZalvovexGuid>().zalvovexGUID;
+			string thisGUID = GetComponent<ZalvovexGuid>().zalvovexGUID;
 			if (save && PlayerPrefsEnc.Instance.HasKey(thisGUID))
 			{
 				// if we load an SAVE with a completed mission, remove this mission
@@ -124,7 +124,7 @@ public class Mission : MonoBehaviour
 
 			if (save)
 			{
-				string thisGUID = (string)GetComponent<ZalvovexGuid>().zalvovexGUID;
+				string thisGUID = GetComponent<ZalvovexGuid>().zalvovexGUID;
 				PlayerPrefsEnc.Instance.SetInt(thisGUID, 1);
 			}
 			
@@ -164,12 +164,11 @@ public class Mission : MonoBehaviour
 	
 	public void ResetSaveStatus()
 	{
-		string thisGUID = (string)GetComponent<ZalvovexGuid>().zalvovexGUID;
+		string thisGUID = GetComponent<ZalvovexGuid>().zalvovexGUID;
 		PlayerPrefsEnc.Instance.DeleteKey (thisGUID);
 		foreach(Requirement req in GetComponents<Requirement>())
 		{
-			string thisGUID2 = req.requirementGuid;
-			PlayerPrefsEnc.Instance.DeleteKey (thisGUID2);
+			PlayerPrefsEnc.Instance.DeleteKey (req.requirementGuid);
 		}
 		PlayerPrefsEnc.Instance.Save(false);
 	}

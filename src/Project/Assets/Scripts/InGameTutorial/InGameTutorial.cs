@@ -31,7 +31,7 @@ public class InGameTutorial : RareUpdateable, QuadTree.QuadTreeElement
         {
             if (string.IsNullOrEmpty(_guid))
             {
-                _guid = (string)GetComponent<ZalvovexGuid>().zalvovexGUID;
+                _guid = GetComponent<ZalvovexGuid>().zalvovexGUID;
                 if (!string.IsNullOrEmpty(detachedTutorialText))
                 {
                     _guid += "/" + ZalvovexUtils.Singleton<TileBase>.Instance.saveName;
