@@ -237,8 +237,7 @@ public class QuadTree
       if(children != null){
         for(int i = 0; i < 4; i++){
           Node n = children[i];
-          var val = n.CheckInRadius(center, radius, selector);
-          if(val){
+          if(n.CheckInRadius(center, radius, selector)){
             return true;
           }
         }

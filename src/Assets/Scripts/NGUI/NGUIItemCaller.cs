@@ -101,8 +101,7 @@ public class NGUIItemCaller : MonoBehaviour {
 			return (int)_oneTimeTutorialCompleted > InGameTutorialManager.lastTutorialReset;
 		}
 		set {
-			var newValue = value ? ShmTime.realWorldUtcTime : 0;
-			_oneTimeTutorialCompleted.value = newValue;
+			_oneTimeTutorialCompleted.value = value ? ShmTime.realWorldUtcTime : 0;
 		}
 	}
 

@@ -186,9 +186,7 @@ public class PlayerMover : Singleton<PlayerMover>
 
     public static bool IsInPlayerRadius(Vector2 pos)
     {
-        bool isInPlayerRadius = ZalvovexMath.SquareContainsPoint(cachedPlayerLastPosLL, PlayerDistanceTriggerRadius * 2f, pos);
-
-        return isInPlayerRadius;
+        return ZalvovexMath.SquareContainsPoint(cachedPlayerLastPosLL, PlayerDistanceTriggerRadius * 2f, pos);
     }
 
     public static Vector2 cachedPlayerLastPos;

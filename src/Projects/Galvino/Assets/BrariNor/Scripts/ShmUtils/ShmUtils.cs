@@ -192,7 +192,7 @@ public class ShmUtils
 		StringBuilder sb = new StringBuilder();
 		JsonWriter jw = new JsonWriter(sb);
 		
-		jw.WriteArrayStart();;
+		jw.WriteArrayStart();
 
 		for (int i=0; i<list.Count; i++)
 			jw.Write(list[i]);
