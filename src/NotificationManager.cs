@@ -13,25 +13,25 @@ public class NotificationManager : Singleton<NotificationManager> {
 	private List<Notification> notifications = new List<Notification>();
 
 	public void DisplayNotification(string text) {
-		var brr = ZalvovexPool.Spawn(notificationBar.gameObject);
-		brr.layer = panel.layer;
-		brr.transform.parent = panel.transform;
-		brr.transform.localPosition = Vector3.zero;
-		brr.transform.localRotation = Quaternion.identity;
-		brr.transform.localScale = Vector3.one;
-		brr.transform.localPosition = new Vector3(brr.transform.localPosition.x, notificationBarHeight, brr.transform.localPosition.z);
+		var bar = ZalvovexPool.Spawn(notificationBar.gameObject);
+		bar.layer = panel.layer;
+		bar.transform.parent = panel.transform;
+		bar.transform.localPosition = Vector3.zero;
+		bar.transform.localRotation = Quaternion.identity;
+		bar.transform.localScale = Vector3.one;
+		bar.transform.localPosition = new Vector3(bar.transform.localPosition.x, notificationBarHeight, bar.transform.localPosition.z);
 		var noti = ZalvovexObjectPool<Notification>.Get();
-		noti.bar = brr;
+		noti.bar = bar;
 		noti.startTime = ZalvovexTime.time;
 		noti.lastY = Mathf.Infinity;
-		if (!brr.GetComponent<TweenPosition>()) {
-			brr.AddComponent<TweenPosition>().enabled = false;
+		if (!bar.GetComponent<TweenPosition>()) {
+			bar.AddComponent<TweenPosition>().enabled = false;
 		} else {
-			brr.GetComponent<TweenPosition>().enabled = false;
+			bar.GetComponent<TweenPosition>().enabled = false;
 		}
 		notifications.Add(noti);
 
-		var label = brr.GetComponentsInChildren<UILabel>(true)[0];
+		var label = bar.GetComponentsInChildren<UILabel>(true)[0];
 		label.text = text;
 	}
 		

@@ -518,8 +518,8 @@ public class QuadTree
     if(element == null){
       return;
     }
-    float tmp = element.GetPosition().magnitude;
-    if(float.IsInfinity(tmp) || float.IsNaN(tmp)){
+    float magnitude = element.GetPosition().magnitude;
+    if(float.IsInfinity(magnitude) || float.IsNaN(magnitude)){
       throw new System.Exception("Invalid element position!");
     }
 

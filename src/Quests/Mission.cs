@@ -37,9 +37,9 @@ public class Mission : MonoBehaviour
 	{				
 		if(Application.isPlaying)
 		{
-			Requirement[] g = GetComponents<Requirement>();			
+			Requirement[] found = GetComponents<Requirement>();			
 			requirements = new List<Requirement>();
-			foreach(Requirement req in g)
+			foreach(Requirement req in found)
 			{
 				requirements.Insert(Algorithms.FindLastIndexWhere<Requirement>(requirements, (Requirement o) => o.order < req.order) + 1, req);
 			}

@@ -20,14 +20,14 @@ public class MineGolder : MonoBehaviour {
 	{
 		Vector2 mypos = TileBase.WorldToLocal (transform.position);
 		var myHitable = GetComponent<Hitable> ();
-		var hitable = Hitable.FindHitablesInLineOfSight (mypos, radius, Hitable.MineGoldableTeam, myHitable, mypos);
+		var hitables = Hitable.FindHitablesInLineOfSight (mypos, radius, Hitable.MineGoldableTeam, myHitable, mypos);
 		
-		for (int i = 0; i < Mathf.Min (hitable.Count, enemyCount); ++i)
+		for (int i = 0; i < Mathf.Min (hitables.Count, enemyCount); ++i)
 		{
-			StartCoroutine(HandleTarget(hitable[i]));
+			StartCoroutine(HandleTarget(hitables[i]));
 		}	
 
-		Hitable.AddListToPool (hitable);
+		Hitable.AddListToPool (hitables);
 	}
 
 	private IEnumerator HandleTarget (Hitable target)

@@ -71,8 +71,8 @@ public class DetatchedSerialization {
         {
             if (HasSerializableFields(component))
             {
-                string data = component.GetType().Name;
-                XmlNode node = document.SelectSingleNode("/Root/" + data);
+                string typeName = component.GetType().Name;
+                XmlNode node = document.SelectSingleNode("/Root/" + typeName);
                 if (node != null)
                 {
                     try

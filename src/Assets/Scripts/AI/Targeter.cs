@@ -88,12 +88,12 @@ public abstract class Targeter : RareUpdateable
 
     public static Targeter[] GetTargeters(GameObject obj)
     {
-        var fh = obj.GetComponent<Targeter>();
-        if (fh.targeters == null)
+        var first = obj.GetComponent<Targeter>();
+        if (first.targeters == null)
         {
-            fh.targeters = obj.GetComponents<Targeter>();
+            first.targeters = obj.GetComponents<Targeter>();
         }
 
-        return fh.targeters;
+        return first.targeters;
     }
 }

@@ -65,10 +65,10 @@ public class InGameTutorial : RareUpdateable, QuadTree.QuadTreeElement
                 PlayerPrefsEnc.Instance.Save(false);
 
                 // Reinit tutorials based on this one
-                var ads = ZalvovexUtils.GetAllActiveRootObjects();
-                for (int i = 0; i < ads.Count; i++)
+                var roots = ZalvovexUtils.GetAllActiveRootObjects();
+                for (int i = 0; i < roots.Count; i++)
                 {
-                    var its = ads[i].GetComponentsInChildren<InGameTutorial>(true);
+                    var its = roots[i].GetComponentsInChildren<InGameTutorial>(true);
                     for (int j = 0; j < its.Length; j++)
                     {
                         its[j]._noticed = -1;
