@@ -237,8 +237,7 @@ public class QuadTree
       if(children != null){
         for(int i = 0; i < 4; i++){
           Node n = children[i];
-          var val = n.CheckInRadius(center, radius, selector);
-          if(val){
+          if(n.CheckInRadius(center, radius, selector)){
             return true;
           }
         }
@@ -519,8 +518,8 @@ public class QuadTree
     if(element == null){
       return;
     }
-    float tmp = element.GetPosition().magnitude;
-    if(float.IsInfinity(tmp) || float.IsNaN(tmp)){
+    float magnitude = element.GetPosition().magnitude;
+    if(float.IsInfinity(magnitude) || float.IsNaN(magnitude)){
       throw new System.Exception("Invalid element position!");
     }
 
