@@ -38,7 +38,7 @@ public class FPSWatcher : MonoBehaviour
 			{
 				fps += deltas[i];
 			}
-			fps = (float)count / fps;
+			fps = count / fps;
 		}
 	}
 	

@@ -39,8 +39,8 @@ public class SpikeTrap : RareUpdateable, QuadTree.Selector
 
 	protected void Awake()
 	{
-		audioController = GetComponent<AudioController>() as AudioController;
-		targetFollower = GetComponent<TargetFollower>() as TargetFollower;
+		audioController = GetComponent<AudioController>();
+		targetFollower = GetComponent<TargetFollower>();
 	}
 
 	void Start()
