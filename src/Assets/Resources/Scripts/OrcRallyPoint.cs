@@ -24,9 +24,9 @@ public class OrcRallyPoint : RareUpdateable, QuadTree.Collector
 		{
 			Orcontrolable orcontrolable = orc.GetComponent<Orcontrolable>();
 
-			bool orcontrole = !orcontrolable || !orcontrolable.IsOrcontroling();
+			bool notOrcontrolled = !orcontrolable || !orcontrolable.IsOrcontroling();
 
-			if (orcontrole)
+			if (notOrcontrolled)
 			{
 				if (!sentOrcs.Contains(orc))
 				{

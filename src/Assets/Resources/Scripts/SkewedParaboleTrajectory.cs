@@ -46,10 +46,10 @@ public class SkewedParaboleTrajectory : Trajectory
 			float yPositionOffset = ZalvovexMath.EvaluateQuadratic(gravity, verticalPosition, verticalSpeed, dIter);
 			
 			float x = Mathf.Lerp(start.x, dEnd.x, iRatio);
-			float z = Mathf.Lerp(start.y, dEnd.y, iRatio);
-			float y = Mathf.Lerp(start.z, dEnd.z, iRatio);
+			float y = Mathf.Lerp(start.y, dEnd.y, iRatio);
+			float z = Mathf.Lerp(start.z, dEnd.z, iRatio);
 			
-			Vector3 pos = new Vector3(x, z + yPositionOffset, y);
+			Vector3 pos = new Vector3(x, y + yPositionOffset, z);
 			trajectory.Add(pos);
 		}
 

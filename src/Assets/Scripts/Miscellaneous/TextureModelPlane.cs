@@ -20,12 +20,12 @@ public class TextureModelPlane : TileBase.TileBasePlane
         public int rotation;
         public bool high;
 
-        public TextureFillData(string fillerName, Color color, int rotation, bool height)
+        public TextureFillData(string fillerName, Color color, int rotation, bool high)
         {
             this.color = color;
             this.rotation = rotation;
             this.filler = ZalvovexAssets.LoadAssetFromFileName<GameObject>(fillerName);
-            this.high = height;
+            this.high = high;
         }
     }
 
