@@ -21,7 +21,7 @@ public class TerrainPlane : Singleton<TerrainPlane>
         transform.position = new Vector3(-overDraw / 2, -terrainHeight / 2, -overDraw / 2);
         transform.rotation = Quaternion.identity;
         gameObject.isStatic = true;
-        gameObject.layer = 10;
+        gameObject.layer = NTDSettings.PhysicsValues.TerrainBit;
         gameObject.name = "terrain";
         Terrain terrain = GetComponent<Terrain>();
         TerrainData data = null;
