@@ -206,8 +206,7 @@ public class TileBase : Singleton<TileBase> {
 
     public bool IsDirty()
     {
-        bool ret = false;
-        return ret;
+        return false;
     }
 
     void Start()
