@@ -66,7 +66,7 @@ public class MapManager : Singleton<MapManager>
 			return collectedGems;
 		} }
 
-	public int collectableStarCount { get { return maps.FindAll((MapInfo o) => o.isMap).Count * 3; } }
+	public int collectableStarCount { get { return maps.FindAll((MapInfo o) => o.isMap).Count * RewardManager.MaxStarCount; } }
 
 	public int collectedStarCount { get {
 			int collectedStars = 0;
