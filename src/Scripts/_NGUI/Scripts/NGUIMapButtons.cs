@@ -67,7 +67,7 @@ public class NGUIMapButtons : ZalvovexUtils.Singleton<NGUIMapButtons>
 			index = Mathf.Min(index, ZalvovexUtils.Singleton<MapManager>.Instance.maps.Count - 1);
 			NGUIButtonGroupManager.activeButton = buttons[index].activeButton;
 		}
-		else if(NGUIButtonGroupManager.lastChangeTime + 0.3f < ZalvovexTime.realTime)
+		else if(NGUIButtonGroupManager.lastChangeTime + NGUIButtonGroupManager.minTimeBetweenChanges < ZalvovexTime.realTime)
 		{
 			Vector2 move = ZalvovexUtils.Singleton<ZalvovexInput>.Instance.GetMovementVector();
 			
