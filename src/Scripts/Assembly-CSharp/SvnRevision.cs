@@ -9,8 +9,7 @@ public class SvnRevision {
 
     public static int GetRevision()
     {
-        int revision = GetRevisionFromFile();
-        return revision;
+        return GetRevisionFromFile();
     }
 
     static int GetRevisionFromFile()
