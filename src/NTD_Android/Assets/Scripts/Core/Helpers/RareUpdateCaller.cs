@@ -262,10 +262,10 @@ public class RareUpdateCaller : MonoBehaviour
         
         bool waitedRandom = false;
 
-        YieldInstruction slowWait = null;
+        YieldInstruction waitForNextFrame = null;
 
         //we wait the first frame because scripts may register themselves on the first frame
-        yield return slowWait;
+        yield return waitForNextFrame;
 
         while (true)
         {
@@ -305,7 +305,7 @@ public class RareUpdateCaller : MonoBehaviour
                 }
                 else
                 {
-                    yield return slowWait;
+                    yield return waitForNextFrame;
                 }
 
                 oldStartTime = newStartTime;
