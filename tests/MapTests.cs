@@ -226,8 +226,7 @@ public class MapTests : IDisposable
 		Engine.RunSeconds(1);
 		EndOfMap end = (EndOfMap)UnityEngine.Object.FindObjectOfType(typeof(EndOfMap));
 		end.enabled = false;
-		Input.SetKey(KeyCode.UpArrow, true);
-		Engine.RunSeconds(8);
+		World.Walk(KeyCode.UpArrow, 8);
 		end.enabled = true;
 		Engine.RunSeconds(1);
 		Assert.Equal(MenuManager.Menu.EndOfMap, MenuManager.Instance.currentMenu);
